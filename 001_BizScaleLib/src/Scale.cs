@@ -1,0 +1,12 @@
+using System.IO.Ports;
+
+namespace BizScaleLib
+{
+    public abstract class Scale:Device 
+    {
+        public abstract int GetStateWeightTare(out int state, out double weight, out decimal tare);
+        public abstract int Zero();
+        public abstract int Tare();
+        public abstract int GetTare(out decimal tare);
+    }
+}

@@ -1,0 +1,8 @@
+namespace PubConsole
+{
+
+    public enum PubCodeType
+    {
+        GiftClass
+    }
+}

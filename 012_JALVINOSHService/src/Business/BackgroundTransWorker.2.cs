@@ -1,0 +1,9 @@
+namespace JALVINO.SH.Service.Business {
+
+    /// <summary>
+    /// 后台数据发送器
+    /// </summary>
+    public class BackgroundTransWorker {
+
+    }
+}

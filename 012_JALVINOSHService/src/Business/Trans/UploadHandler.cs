@@ -1,0 +1,446 @@
+/*
+ * Uploads one table's changed rows to the server in batches ordered by time_stamp, and keeps a
+ * per-table breakpoint in t_transfer_endpoint between runs. UploadData drives each run. It first
+ * touches rows the server rejected earlier, then reads the stored breakpoint and the table's
+ * current maximum time_stamp as the range. It then loads a batch, posts it and lets
+ * HandleUploadResponse advance the breakpoint, repeating until no rows remain. Rejected batches
+ * are recorded row by row in sys_upload_error by primary key, and HandleLastError uses those keys
+ * on the next run so the rows are sent again. All methods share state through _uploadParameter,
+ * whose Starting, Ending, Data and CurrentTimestamp change as the loop runs.
+ */
+using EVMETOR.Core;
+using EVMETOR.Core.Data;
+using EVMETOR.Core.Data.Flying;
+using EVMETOR.Core.Data.Flying.Emit;
+using EVMETOR.Core.Data.Schema;
+using EVMETOR.SH.Trans.Contracts.DTO;
+using EVMETOR.SH.Trans.Contracts.DTO.Trans;
+using JALVINO.SH.Service.DTO;
+using JALVINO.SH.Service.Entities;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+
+namespace JALVINO.SH.Service.Business.Trans
+{
+    /// <summary>
+    /// Subclasses pick the row type T and the upload type; the virtual steps let them add a
+    /// pre-upload check or change how a batch is loaded, answered or recorded.
+    /// </summary>
+    public abstract class UploadHandler<T> : BaseTransHandler, IUploadHandler where T : IncrementUploadData
+    {
+        /// <summary>
+        /// Shared mutable state for the whole run (range bounds, current batch, its row count and
+        /// highest timestamp), and also the object posted to the server.
+        /// </summary>
+        protected UploadParameter _uploadParameter;
+
+        /// <summary>
+        /// Loaded once in the constructor; when null, UploadData stops at once, and both error
+        /// handlers take primary keys from it.
+        /// </summary>
+        protected Table _schema;
+
+        /// <summary>
+        /// Column that HandleLastError assigns to itself to touch rejected rows, so it must exist
+        /// in the uploaded table.
+        /// </summary>
+        protected string _updateTimestampByColumn = "other1";
+
+        /// <summary>
+        /// Optional SQL condition appended verbatim to that touch update; it can refer to the table
+        /// through the alias src, and when empty no condition is added.
+        /// </summary>
+        protected string _updateTimestampFilter = string.Empty;
+
+        public UploadHandler(UploadType uploadType)
+            : base("/DataTrans/Upload")
+        {
+            // The table to upload is read from UploadFlag, so the schema lookup below has to
+            // follow building this object.
+            this._uploadParameter = new UploadParameter
+            {
+                BranchNo = EVMETOREngine.Instance.Config.BranchNo,
+                UploadType = uploadType
+            };
+            this._schema = this._dbHelper.GetTableSchema(this._uploadParameter.UploadFlag.TableName);
+        }
+
+        public void UploadData(bool incrementUpload)
+        {
+            try
+            {
+                if (this._schema == null)
+                {
+                    this.OnError($"上传出错：没有此表结构：{this._uploadParameter.UploadFlag.TableName}");
+                    return;
+                }
+                // Errors while re-queuing earlier rejected rows are only logged, so they never
+                // stop the new upload.
+                try
+                {
+                    // Runs before LoadBreakpointScope: touching rejected rows gives them new
+                    // time_stamp values, which then fall inside the range read next.
+                    this.HandleLastError();
+                }
+                catch (Exception ex)
+                {
+                    this.Logger.Error("处理上次上传失败的数据时，出现异常：", ex);
+                }
+                this.ReportProgress("准备上传数据：" + this._uploadParameter.UploadFlag.DisplayName);
+                // The default check always passes; a subclass returning false ends the run without
+                // uploading or logging.
+                if (!this.CheckBeforeUpload())
+                {
+                    return;
+                }
+                this.ReportProgress("上传检查通过，开始上传...");
+                // The range is fixed once per run; rows changed later get a time_stamp above
+                // Ending and wait for the next run.
+                this.LoadBreakpointScope();
+                int num = 0;
+                while (true)
+                {
+                    this.StartTimeCounting();
+                    // False only when the schema cannot be read; the run then ends without the
+                    // final progress message.
+                    if (!this.LoadUploadData(incrementUpload))
+                    {
+                        return;
+                    }
+                    // A batch with no rows is what ends the loop.
+                    if (this._uploadParameter.Data == null)
+                    {
+                        this.ReportProgress($"没有要上传的{this._uploadParameter.UploadFlag.DisplayName}");
+                        break;
+                    }
+                    num++;
+                    // Starting is copied first because HandleUploadResponse may move it to the
+                    // batch's highest timestamp; both values go into the log.
+                    byte[] time_stamp = this._uploadParameter.Starting;
+                    DataTransResponseDTO dataTransResponse = HttpDownloader.PostData<DataTransResponseDTO>(this.ServiceAddress, this._uploadParameter, 100000);
+                    this.HandleUploadResponse(dataTransResponse);
+                    byte[] time_stamp2 = this._uploadParameter.Starting;
+                    // One log entry per batch, with each bound shown as hex from
+                    // BitConverter.ToString without dashes, e.g. bytes 00 00 00 00 00 00 07 D1
+                    // appear as 0x00000000000007D1.
+                    WriteTransLog(new DataTransLogDTO
+                    {
+                        Dir = TransDirection.Upload,
+                        DisplayName = this._uploadParameter.UploadFlag.DisplayName,
+                        TableName = this._uploadParameter.UploadFlag.TableName,
+                        ElapsedTime = base.ExecuteTime,
+                        RowCount = this._uploadParameter.RowCount,
+                        Success = dataTransResponse.Success,
+                        Error = dataTransResponse.Message,
+                        StackTrace = $"第{num}批数据上传数据，本次起始：{string.Format("0x{0}", BitConverter.ToString(time_stamp).Replace("-", ""))}，截止：{string.Format("0x{0}", BitConverter.ToString(time_stamp2).Replace("-", ""))}",
+                        TransTime = DateTime.Now
+                    });
+                }
+                this.ReportProgress($"本次任务上传{num}次，共耗时：{base.ExecuteTime}ms");
+            }
+            catch (Exception ex2)
+            {
+                // Any exception in the loop ends the run here; a failed log entry is written with
+                // the last batch's row count, and OnException reports it.
+                this.Logger.Error(ex2);
+                WriteTransLog(new DataTransLogDTO
+                {
+                    Dir = TransDirection.Upload,
+                    DisplayName = this._uploadParameter.UploadFlag.DisplayName,
+                    TableName = this._uploadParameter.UploadFlag.TableName,
+                    ElapsedTime = base.ExecuteTime,
+                    RowCount = this._uploadParameter.RowCount,
+                    Success = false,
+                    TransTime = DateTime.Now,
+                    Error = ex2.Message
+                });
+                this.OnException(ex2);
+            }
+        }
+
+        protected virtual void LoadBreakpointScope()
+        {
+            // Trailing spaces are removed from string columns before they reach the DTO.
+            string arg = string.Join(", ", (from c in this._breakPointTable.Columns
+                                            select c.GetCSharpType() == typeof(string) ? $"RTRIM([{c.ColumnName}]) AS [{c.ColumnName}]" : $"[{c.ColumnName}] AS [{c.ColumnName}]"));
+            string sql = $"SELECT {arg} FROM dbo.[{this._breakPointTable.TableName}] WHERE [com_table] = @com_table";
+            TransferBreakpointDTO transferBreakpointDTO = this._dbContext.SqlQuery<TransferBreakpointDTO>(sql, new
+            {
+                com_table = this._uploadParameter.UploadFlag.TableName
+            }, CommandType.Text).FirstOrDefault();
+            // With no stored row or an empty end_timestamp, the run starts from _emptyTimestamp.
+            this._uploadParameter.Starting = ((transferBreakpointDTO == null || transferBreakpointDTO.end_timestamp == null || transferBreakpointDTO.end_timestamp.Length == 0) ? this._emptyTimestamp : transferBreakpointDTO.end_timestamp);
+            // Ending is the table's highest time_stamp at this moment; an empty table gives
+            // _emptyTimestamp.
+            sql = $"SELECT MAX({"time_stamp"}) FROM [dbo].[{this._uploadParameter.UploadFlag.TableName}]";
+            byte[] array = this._dbContext.SqlQuery<byte[]>(sql, CommandType.Text, new FakeParameter[0]).FirstOrDefault();
+            this._uploadParameter.Ending = ((array == null || array.Length == 0) ? this._emptyTimestamp : array);
+        }
+
+        protected virtual bool CheckBeforeUpload()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Loads the next batch of up to DaysumUploadBatchSize rows and records its size and
+        /// highest timestamp; returns false only when the schema is missing.
+        /// </summary>
+        protected virtual bool LoadUploadData(bool incrementUpload)
+        {
+            Table tableSchema = this._dbHelper.GetTableSchema(this._uploadParameter.UploadFlag.TableName);
+            string arg = string.Empty;
+            if (tableSchema == null)
+            {
+                this.OnError("上传失败，没有表结构：" + this._uploadParameter.UploadFlag.TableName);
+                return false;
+            }
+            arg = string.Join(", ", (from c in tableSchema.Columns
+                                     select c.GetCSharpType() == typeof(string) ? $"RTRIM([{c.ColumnName}]) AS [{c.ColumnName}]" : $"[{c.ColumnName}] AS [{c.ColumnName}]").ToArray());
+            string sql = $"SELECT TOP {EVMETOREngine.Instance.Config.DaysumUploadBatchSize} {arg} FROM [dbo].[{this._uploadParameter.UploadFlag.TableName}]";
+            object parameter = new object();
+            // The range filter applies only to an incremental upload with both bounds non-empty;
+            // otherwise the first batch-size rows of the whole table are read.
+            if (incrementUpload && this._uploadParameter.Starting != null && this._uploadParameter.Starting.Length != 0 && this._uploadParameter.Ending != null && this._uploadParameter.Ending.Length != 0)
+            {
+                sql += $" WHERE [{"time_stamp"}] > @start AND [{"time_stamp"}] <= @end";
+                parameter = new
+                {
+                    start = this._uploadParameter.Starting,
+                    end = this._uploadParameter.Ending
+                };
+            }
+            // Ascending order makes each batch the oldest rows past Starting, so moving Starting
+            // to the batch maximum skips none of them.
+            sql = $"{sql} ORDER BY [{"time_stamp"}] ASC";
+            List<T> list = this._dbContext.SqlQuery<T>(sql, parameter, CommandType.Text).ToList();
+            this._uploadParameter.RowCount = list.Count;
+            if (list.Count > 0)
+            {
+                this._uploadParameter.Data = list;
+                // Highest timestamp of the batch, found by reading each value as a hex number:
+                // bytes 00 00 00 00 00 00 07 D1 become "0x00000000000007D1", which Convert.ToInt64
+                // with base 16 parses as 2001.
+                this._uploadParameter.CurrentTimestamp = (from d in (from c in list
+                                                                     select new
+                                                                     {
+                                                                         ts = c.time_stamp,
+                                                                         val = Convert.ToInt64(string.Format("0x{0}", BitConverter.ToString(c.time_stamp, 0).Replace("-", "")), 16)
+                                                                     }) orderby d.val descending
+                                                          select d).First().ts;
+            }
+            else
+            {
+                // Null Data is the signal for UploadData to stop.
+                this._uploadParameter.Data = null;
+            }
+            return true;
+        }
+
+        protected virtual void HandleUploadResponse(DataTransResponseDTO dataTransResponse)
+        {
+            // A successful upload counts as handled; a failed one only if its rows were recorded
+            // in sys_upload_error.
+            bool flag = true;
+            if (!dataTransResponse.Success)
+            {
+                flag = this.HandleUploadError(dataTransResponse.Message);
+            }
+            // flag2 is true unless IsTrue holds for the ignore_upload_err value. Since either flag
+            // advances the breakpoint, a failed batch keeps the old breakpoint only when that
+            // variable is set and recording failed.
+            bool flag2 = !EVMETOR.Core.Extensions.IsTrue(this._dbContext.SqlQuery<string>("SELECT sys_var_value FROM t_sys_system WHERE sys_var_id = @sys_var_id", new
+            {
+                sys_var_id = "ignore_upload_err"
+            }, CommandType.Text).FirstOrDefault());
+            if (flag | flag2)
+            {
+                // Upserts the table's breakpoint row: a new row gets end_cm_com_no -1, while an
+                // existing row keeps it and only end_timestamp and update_date change.
+                string sql = "IF NOT EXISTS(SELECT 1 FROM t_transfer_endpoint WHERE com_table = @com_table) \r\n                    BEGIN INSERT INTO dbo.t_transfer_endpoint(com_table, end_timestamp, end_cm_com_no, update_date) VALUES(@com_table, @end_timestamp, @end_cm_com_no, @update_date) END ELSE \r\n                    BEGIN UPDATE dbo.t_transfer_endpoint SET end_timestamp = @end_timestamp, update_date = @update_date WHERE com_table = @com_table END";
+
+                var cur_time = DateTime.Now;
+
+                this._dbContext.SqlQuery(sql, new
+                {
+                    com_table = this._uploadParameter.UploadFlag.TableName,
+                    end_timestamp = this._uploadParameter.CurrentTimestamp,
+                    end_cm_com_no = -1,
+
+                    update_date = cur_time
+                }, CommandType.Text);
+                // Moving Starting makes the next LoadUploadData read only rows after this batch.
+                this._uploadParameter.Starting = this._uploadParameter.CurrentTimestamp;
+            }
+        }
+
+        /// <summary>
+        /// Records each row of the rejected batch in sys_upload_error by up to five primary-key
+        /// values; returns true only when all rows were written and committed.
+        /// </summary>
+        protected virtual bool HandleUploadError(string error)
+        {
+            if (this._uploadParameter.Data == null || this._schema == null)
+            {
+                return false;
+            }
+            if (!(this._uploadParameter.Data is IEnumerable<IncrementUploadData> source) || source.Count() == 0)
+            {
+                return false;
+            }
+            // Properties come from the runtime type of the first row and are matched to key
+            // columns by exact, case-sensitive name.
+            IEnumerable<PropertyInfo> properties = from p in source.First().GetType().GetProperties()
+                                                   where p.CanWrite && p.CanRead
+                                                   select p;
+            // This query is deferred, so each later Count, First and Skip evaluates it again and
+            // builds new getters.
+            var from = from c in this._schema.Columns
+                       where c.IsPrimaryKey
+                       select new
+                       {
+                           prop = properties.FirstOrDefault((PropertyInfo p) => string.Equals(p.Name, c.ColumnName)),
+                           columnName = c.ColumnName,
+                           getter = properties.FirstOrDefault((PropertyInfo p) => string.Equals(p.Name, c.ColumnName)) is PropertyInfo prop ? DelegateGenerator.CreateValueGetter(prop) : null
+                       };
+            // A key column without a matching property makes recording impossible; an operator log
+            // names the first such column and the batch is not recorded.
+            if (from.Any(k => k.prop == null))
+            {
+                EVMETOREngine.Instance.DbLogger.AddOperatorLogAsync(new[]
+                {
+                    new t_sys_operator_log
+                    {
+                        oper_date = DateTime.Now,
+                        oper_id = "0000",
+                        trans_no = "UP",
+                        computer_name = Environment.MachineName,
+                        description = $"处理{this._uploadParameter.UploadFlag.TableName}上传失败数据时错误：找不到主键列[{from.First(k => k.prop == null).columnName}]数据。"
+                    }
+                });
+                return false;
+            }
+            try
+            {
+                // The WHERE text grows with the key count, e.g. two keys give "key1 = @key1 AND
+                // key2 = @key2"; key columns past the fifth are ignored.
+                string text = string.Format("key1 = @key1{0}{1}{2}{3}", from.Count() > 1 ? " AND key2 = @key2" : string.Empty, from.Count() > 2 ? " AND key3 = @key3" : string.Empty, from.Count() > 3 ? " AND key4 = @key4" : string.Empty, from.Count() > 4 ? " AND key5 = @key5" : string.Empty);
+                // Does nothing when sys_upload_error is absent; otherwise a row already recorded
+                // gets error_count raised and err_msg replaced, and a new one is inserted with
+                // count 1.
+                string sql = "IF EXISTS(SELECT 1 FROM INFORMATION_SCHEMA.tables WHERE TABLE_NAME = 'sys_upload_error') BEGIN \r\n                    IF EXISTS ( SELECT 1 FROM dbo.sys_upload_error WHERE " + text + " ) BEGIN \r\n                    UPDATE dbo.sys_upload_error SET error_count = error_count + 1, err_msg = @err_msg WHERE " + text + " END ELSE BEGIN \r\n                    INSERT INTO dbo.sys_upload_error ([name], key1, key2, key3, key4, key5, err_msg, error_count) VALUES (@name, @key1, @key2, @key3, @key4, @key5, @err_msg, 1) END END";
+                // One transaction per batch, so either every row is recorded or none.
+                this._dbContext.Session.BeginTransaction();
+                foreach (IncrementUploadData o in source)
+                {
+                    // key1 is stored as text, e.g. an integer key 42 becomes "42"; a null first
+                    // key throws, and the batch rolls back.
+                    string value = from.First().getter(o).ToString();
+                    // Unused or null later keys are sent as DBNull, so the insert stores NULL for
+                    // them.
+                    object value2 = (from.Count() <= 1) ? ((object)DBNull.Value) : from.Skip(1).First().getter(o);
+                    object value3 = (from.Count() <= 2) ? ((object)DBNull.Value) : from.Skip(2).First().getter(o);
+                    object value4 = (from.Count() <= 3) ? ((object)DBNull.Value) : from.Skip(3).First().getter(o);
+                    object value5 = (from.Count() <= 4) ? ((object)DBNull.Value) : from.Skip(4).First().getter(o);
+                    value2 = ((value2 == null) ? DBNull.Value : value2);
+                    value3 = ((value3 == null) ? DBNull.Value : value3);
+                    value4 = ((value4 == null) ? DBNull.Value : value4);
+                    value5 = ((value5 == null) ? DBNull.Value : value5);
+                    var param = new
+                    {
+                        name = this._uploadParameter.UploadFlag.TableName,
+                        key1 = value,
+                        key2 = value2,
+                        key3 = value3,
+                        key4 = value4,
+                        key5 = value5,
+                        err_msg = error
+                    };
+                    this._dbContext.SqlQuery(sql, param, CommandType.Text);
+                }
+                this._dbContext.Session.CommitTransaction();
+                return true;
+            }
+            catch (Exception o)
+            {
+                // After rollback the method reports failure, which can leave the breakpoint
+                // unmoved in HandleUploadResponse.
+                this._dbContext.Session.RollbackTransaction();
+                this.Logger.Error(o);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// FirstOrDefault yields 0 when the query returns nothing.
+        /// </summary>
+        protected int LastErrorDataCount()
+        {
+            return this._dbContext.SqlQuery<int>("SELECT COUNT(1) FROM sys_upload_error WHERE name = @name", new
+            {
+                name = this._uploadParameter.UploadFlag.TableName
+            }, CommandType.Text).FirstOrDefault();
+        }
+
+        protected virtual void HandleLastError()
+        {
+            if (this.LastErrorDataCount() > 0)
+            {
+                this.ReportProgress("处理上次上传失败的数据：" + this._uploadParameter.UploadFlag.DisplayName);
+                List<Column> list = this._schema.Columns.Where((Column f) => f.IsPrimaryKey).ToList();
+                if (list.Any())
+                {
+                    // Assigning {0} to itself changes no data but makes SQL Server give each
+                    // touched row a new rowversion in time_stamp, which brings rejected rows into
+                    // the next upload range.
+                    string text = "UPDATE src SET src.{0} = src.{0} FROM {1} src INNER JOIN sys_upload_error err ON ";
+                    // Joins key column i to err.key(i+1), e.g. keys branch_no and item_no give
+                    // "src.branch_no = err.key1 AND src.item_no = err.key2"; the break after the
+                    // fifth key matches the five keys HandleUploadError stores.
+                    for (int i = 0; i < list.Count; i++)
+                    {
+                        text += $"src.{list[i].ColumnName} = err.key{i + 1}";
+                        if (i == 4)
+                        {
+                            break;
+                        }
+                        if (i + 1 < list.Count)
+                        {
+                            text += " AND ";
+                        }
+                    }
+                    text += " WHERE err.name = @name";
+                    if (this._updateTimestampFilter != string.Empty)
+                    {
+                        text += " AND {2}";
+                    }
+                    // {0} is _updateTimestampByColumn, {1} the table name and {2} the filter,
+                    // which appears in the text only when a filter is set.
+                    string sql = string.Format(text, this._updateTimestampByColumn, this._uploadParameter.UploadFlag.TableName, this._updateTimestampFilter);
+                    string sql2 = "DELETE FROM sys_upload_error WHERE name = @name";
+                    var nameParam = new
+                    {
+                        name = this._uploadParameter.UploadFlag.TableName
+                    };
+                    try
+                    {
+                        // Touch and delete share one transaction, so error rows are cleared only
+                        // together with the touch; on failure both stay for the next run.
+                        this._dbContext.Session.BeginTransaction();
+                        this._dbContext.SqlQuery(sql, nameParam, CommandType.Text);
+                        this._dbContext.SqlQuery(sql2, nameParam, CommandType.Text);
+                        this._dbContext.Session.CommitTransaction();
+                    }
+                    catch (Exception ex)
+                    {
+                        this._dbContext.Session.RollbackTransaction();
+                        this.Logger.Error("处理上次上传失败的数据时，出现异常：", ex);
+                    }
+                }
+            }
+        }
+    }
+}

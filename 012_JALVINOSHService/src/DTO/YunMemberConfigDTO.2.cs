@@ -1,0 +1,3 @@
+namespace JALVINO.SH.Service.DTO
+{
+}
