@@ -133,6 +133,11 @@ namespace Jalvino.SQ10.Core
             return Convert.ChangeType(srcValue, destinationType);
         }
 
+        public static bool IsNullOrEmpty(this string value)
+        {
+            return string.IsNullOrEmpty(value);
+        }
+
         /// <summary>
         /// Removes currency signs before parsing with the current culture. For example, "￥12.50"
         /// gives 12.50, while null, DBNull, "" or an unparseable text give defDec.
@@ -202,8 +207,8 @@ namespace Jalvino.SQ10.Core
         public static IList<T> ToList<T>(this DataTable table) where T : class, new()
         {
             // Builds the models by passing a DataTableReader over the table to
-            // DataReaderConverter.
-            IEnumerable<T> enumerable = DataReaderConverter.ToList<T>(table.CreateDataReader());
+            // ObjectLinqConverter.
+            IEnumerable<T> enumerable = ObjectLinqConverter.ToList<T>(table.CreateDataReader());
 
             return enumerable.ToList();
         }
