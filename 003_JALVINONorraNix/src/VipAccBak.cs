@@ -2,9 +2,6 @@
  * Holds an AccBll and two settings strings, which one of the two Init overloads sets up.
  */
 using System.Timers;
-using JALVINO.NorraNix.Model;
-using JALVINO.NorraNix.Bll;
-using JALVINO.NorraNix.DAL;
 
 namespace JALVINO.NorraNix
 {

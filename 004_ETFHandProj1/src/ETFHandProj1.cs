@@ -139,6 +139,24 @@ namespace ETFHandProj1
         [System.Runtime.InteropServices.DispIdAttribute(-512)]
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         public virtual extern void set_Font([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.ComAliasNameAttribute("stdole.IFontDisp")] ref stdole.IFontDisp Value);
+
+        public virtual extern event ETFHandProj1.IETFHandEvents_OnActivateEventHandler OnActivate;
+
+        public virtual extern event ETFHandProj1.IETFHandEvents_OnClickEventHandler OnClick;
+
+        public virtual extern event ETFHandProj1.IETFHandEvents_OnCreateEventHandler OnCreate;
+
+        public virtual extern event ETFHandProj1.IETFHandEvents_OnDblClickEventHandler OnDblClick;
+
+        public virtual extern event ETFHandProj1.IETFHandEvents_OnDestroyEventHandler OnDestroy;
+
+        public virtual extern event ETFHandProj1.IETFHandEvents_OnDeactivateEventHandler OnDeactivate;
+
+        public virtual extern event ETFHandProj1.IETFHandEvents_OnKeyPressEventHandler OnKeyPress;
+
+        public virtual extern event ETFHandProj1.IETFHandEvents_OnPaintEventHandler OnPaint;
+
+        public virtual extern event ETFHandProj1.IETFHandEvents_OnOutTextEventHandler OnOutText;
     }
 
     [System.Runtime.InteropServices.GuidAttribute("B5EDF7F2-922A-44A9-875E-C70C8137AEB8")]
@@ -162,6 +180,29 @@ namespace ETFHandProj1
         void set_Font([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.ComAliasNameAttribute("stdole.IFontDisp")] ref stdole.IFontDisp Value);
     }
     
+    [System.Runtime.InteropServices.GuidAttribute("B5EDF7F2-922A-44A9-875E-C70C8137AEB8")]
+    [System.Runtime.InteropServices.CoClassAttribute(typeof(ETFHandProj1.ETFHandClass))]
+    [System.Runtime.InteropServices.ComImportAttribute()]
+    public interface ETFHand : ETFHandProj1.IETFHand, ETFHandProj1.IETFHandEvents_Event
+    {
+    }
+
+    [System.Runtime.InteropServices.ComEventInterfaceAttribute(typeof(ETFHandProj1.IETFHandEvents), typeof(ETFHandProj1.IETFHandEvents_EventProvider))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(16)))]
+    [System.Runtime.InteropServices.ComVisibleAttribute(false)]
+    public interface IETFHandEvents_Event
+    {
+        event ETFHandProj1.IETFHandEvents_OnActivateEventHandler OnActivate;
+        event ETFHandProj1.IETFHandEvents_OnClickEventHandler OnClick;
+        event ETFHandProj1.IETFHandEvents_OnCreateEventHandler OnCreate;
+        event ETFHandProj1.IETFHandEvents_OnDblClickEventHandler OnDblClick;
+        event ETFHandProj1.IETFHandEvents_OnDestroyEventHandler OnDestroy;
+        event ETFHandProj1.IETFHandEvents_OnDeactivateEventHandler OnDeactivate;
+        event ETFHandProj1.IETFHandEvents_OnKeyPressEventHandler OnKeyPress;
+        event ETFHandProj1.IETFHandEvents_OnPaintEventHandler OnPaint;
+        event ETFHandProj1.IETFHandEvents_OnOutTextEventHandler OnOutText;
+    }
+
     [System.Runtime.InteropServices.GuidAttribute("2265C153-DC52-40BE-835D-E0C8CE9B1044")]
     public enum TxMouseButton : int {
         

@@ -745,14 +745,103 @@ namespace ETFHandProj1
                     Monitor.Exit(this);
             }
         }
+        event IETFHandEvents_OnActivateEventHandler IETFHandEvents_Event.OnActivate
+        {
+            add { add_OnActivate(value); }
+            remove { remove_OnActivate(value); }
+        }
+
+        event IETFHandEvents_OnClickEventHandler IETFHandEvents_Event.OnClick
+        {
+            add { add_OnClick(value); }
+            remove { remove_OnClick(value); }
+        }
+
+        event IETFHandEvents_OnCreateEventHandler IETFHandEvents_Event.OnCreate
+        {
+            add { add_OnCreate(value); }
+            remove { remove_OnCreate(value); }
+        }
+
+        event IETFHandEvents_OnDblClickEventHandler IETFHandEvents_Event.OnDblClick
+        {
+            add { add_OnDblClick(value); }
+            remove { remove_OnDblClick(value); }
+        }
+
+        event IETFHandEvents_OnDestroyEventHandler IETFHandEvents_Event.OnDestroy
+        {
+            add { add_OnDestroy(value); }
+            remove { remove_OnDestroy(value); }
+        }
+
+        event IETFHandEvents_OnDeactivateEventHandler IETFHandEvents_Event.OnDeactivate
+        {
+            add { add_OnDeactivate(value); }
+            remove { remove_OnDeactivate(value); }
+        }
+
+        event IETFHandEvents_OnKeyPressEventHandler IETFHandEvents_Event.OnKeyPress
+        {
+            add { add_OnKeyPress(value); }
+            remove { remove_OnKeyPress(value); }
+        }
+
+        event IETFHandEvents_OnPaintEventHandler IETFHandEvents_Event.OnPaint
+        {
+            add { add_OnPaint(value); }
+            remove { remove_OnPaint(value); }
+        }
+
+        event IETFHandEvents_OnOutTextEventHandler IETFHandEvents_Event.OnOutText
+        {
+            add { add_OnOutText(value); }
+            remove { remove_OnOutText(value); }
+        }
+
         /// <summary>
-        /// Runs Finalize directly on the calling thread. GC.SuppressFinalize then stops the runtime
-        /// from running the finalizer again for this object, so that cleanup runs only once.
+        /// Runs the cleanup directly on the calling thread. GC.SuppressFinalize then stops the
+        /// runtime from running the finalizer again for this object, so that cleanup runs only once.
         /// </summary>
         public void Dispose()
         {
-            Finalize();
+            Cleanup();
             GC.SuppressFinalize(this);
+        }
+
+        ~IETFHandEvents_EventProvider()
+        {
+            Cleanup();
+        }
+
+        /// <summary>
+        /// Unadvises every sink still held and releases the connection point.
+        /// </summary>
+        private void Cleanup()
+        {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                if (m_ConnectionPoint != null)
+                {
+                    foreach (IETFHandEvents_SinkHelper sinkHelper in m_aEventSinkHelpers)
+                    {
+                        m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject((object)m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                if (lockTaken)
+                    Monitor.Exit(this);
+            }
         }
     }
 }

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PubConsole.PubAPI;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;

@@ -3,12 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using Sheet;
-using Phs.Client;
-using Phs.Core;
-using Phs.Core.Res;
-using Phs.Sle.Wsf;
-using PhsPosEnt;
 
 namespace PubConsole
 {

@@ -5,7 +5,6 @@ using System.Web;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 
-using ICSharpCode.SharpZipLib.Zip;
 
 using Microsoft.Reporting.WinForms;
 

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using PubConsole.Prom;
 using System.Data.SqlClient;
 
 namespace PubConsole

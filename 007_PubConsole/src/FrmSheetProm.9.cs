@@ -1,12 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Data;
-using SpObject;
-using SpUtility;
-using SpBLL.Prom;
-using SpControl.Component;
 using System.Drawing;
-using SpBLL.BaseData;
 
 namespace PubConsole
 {

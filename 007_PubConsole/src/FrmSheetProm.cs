@@ -4,17 +4,12 @@ using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using ICSharpCode.SharpZipLib.Zip;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 using PubConsole.ExControl;
 using PubConsole.Model;
-using PubConsole.PubForm;
-using PubLib.Helper;
-using PubLib.interClass;
-using PubLib.DataBridge;
 
 namespace PubConsole
 {
@@ -90,7 +85,6 @@ namespace PubConsole
         #endregion
 
         #region //界面控件
-        private IContainer components;
         private TabControlNav tcnMain;
         private TabPage tpMaster;
         private TabPage tpMode;

@@ -7,20 +7,13 @@ using System.Drawing;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Management;
-using CD.BPF.Service.SecurityManagement;
-using CD.BPF.Service;
-using CD.BPF.Client;
-using CD.BPF.Common.Serialization;
-using CD.BPF.Common;
 using ThoughtWorks.QRCode.Codec;
 using System.Text;
 using System.Drawing.Imaging;
-using PromSheetDesigner;
 using System.Security.Cryptography;
 using Microsoft.Win32;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
-using PubConsole.Dialog;
 
 namespace PubConsole
 {

@@ -10,7 +10,6 @@ using System.Net;
 using PubConsole.WebApi;
 using JalviNo.QrLogin.Model;
 using Newtonsoft.Json;
-using PromSheetDesigner;
 
 namespace PubConsole
 {

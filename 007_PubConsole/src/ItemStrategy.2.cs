@@ -1,6 +1,5 @@
 using System.Linq;
 using Newtonsoft.Json;
-using SqlHelper;
 using System.Collections.Generic;
 using System.Data;
 using System;

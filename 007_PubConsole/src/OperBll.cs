@@ -6,15 +6,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using PromSheetDesigner;
 using PubConsole.BLL;
-using PubConsole.Component;
-using PubConsole.Entity;
-using PubConsole.Utils;
-using PubHelper;
-using PubHelper.Component;
-using PubHelper.Entity.FWorkOrder;
-using ST.BLL.LocalDal;
 
 #endregion
 

@@ -1,12 +1,7 @@
-using ObjInvokeGZip;
 using System.Collections.Generic;
 using ThoughtWorks.QRCode.Codec;
-using SqlHelper;
-using SisCache;
 using System.Windows.Forms;
 using System.Data.Common;
-using PromSheetDesigner.Forms;
-using PubConsole_ALVOLIO.DataReports;
 
 namespace PubConsole
 {

@@ -1,8 +1,5 @@
 #pragma warning disable 1591
-using SiUtils;
 using System;
-using PromSheetDesigner;
-using JalviNoRsaAndAES;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net;

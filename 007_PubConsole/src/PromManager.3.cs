@@ -18,8 +18,6 @@ using System.Threading;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using System.Data;
-using ICSharpCode.SharpZipLib.Core;
-using ICSharpCode.SharpZipLib.Zip;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.Data.SqlClient;

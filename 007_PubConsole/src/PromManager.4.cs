@@ -2,12 +2,9 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using PubConsole.Common;
-using PromSheetDesigner;
-using JalviNoRsaAndAES;
 using ThoughtWorks.QRCode.Codec;
 using ThoughtWorks.QRCode.Codec.Data;
 using Microsoft.Win32;
-using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
   
 namespace PubConsole

@@ -4,7 +4,6 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
-using ICSharpCode.SharpZipLib.Zip.Compression;
 using Newtonsoft.Json;
 
 namespace PubConsole
@@ -13,8 +12,7 @@ namespace PubConsole
     /// COM-visible entry point; the fixed Guid keeps the class identity stable for callers that
     /// bind to it, so it must not change once clients are registered.
     /// </summary>
-    [Guid("43B0CA4E-0F73-4F61-BE2C-5052737D0E9E")]
-    public class PromManager
+    public partial class PromManager
     {
         /// <summary>
         /// 发送微信营销消息

@@ -9,16 +9,12 @@
  */
 using System;
 using System.Data;
-using PubConsole.Process;
 using System.Windows.Forms;
-using JalviNo.Communication.Client;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Net.Security;
 using Newtonsoft.Json;
-using PubConsole.Print;
 using System.IO;
-using PubConsole.GiftInterface;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography.X509Certificates;

@@ -6,9 +6,6 @@ using System.Data.SqlClient;
 using PubConsole.DAL;
 using System.Windows.Forms;
 using PubConsole.Properties;
-using Com.SIS.Platform.Log;
-using PubConsole.ControlPro.SignControl;
-using SmartPosCore;
 
 namespace PubConsole
 {

@@ -7,7 +7,7 @@ namespace PubConsole
     /// <summary>
     /// 促销活动主表数据处理
     /// </summary>
-    public class PromSheetMasterDal : BaseSheetDal
+    public partial class PromSheetMasterDal : BaseSheetDal
     {
 
         /// <summary>

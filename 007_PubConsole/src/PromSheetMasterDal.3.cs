@@ -7,7 +7,7 @@ namespace PubConsole
     /// Builds one INSERT statement per promotion-plan table; the entity's runtime type name selects
     /// the table, and an unrecognized name yields an empty string.
     /// </summary>
-    public class PromSheetMasterDal : BaseSheetDal
+    public partial class PromSheetMasterDal : BaseSheetDal
     {
         public string GetInsertSql(IEntity entity, int index)
         {

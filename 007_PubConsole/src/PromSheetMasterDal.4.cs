@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace PubConsole
 {
-    public class PromSheetMasterDal:BaseSheetDal
+    public partial class PromSheetMasterDal : BaseSheetDal
     {
         public override SqlParameter[] GetInsertParamete(IEntity entity, int index)
         {

@@ -9,7 +9,7 @@ namespace PubConsole
     /// <summary>
     /// 总部基础促销单转通用文件
     /// </summary>
-    public class PromSheetMasterDal : BaseSheetDal
+    public partial class PromSheetMasterDal : BaseSheetDal
     {
         /// <summary>
         /// 基础促销单转为通用促销单检测

@@ -3,15 +3,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using Sail.Addin.Designers;
-using ICSharpCode.SharpZipLib.Zip;
 using System.Data.SQLite;
 using System.Windows.Forms;
 using System.IO;
 
 namespace PubConsole
 {
-    public class PromSheetMasterDal : BaseSheetDal
+    public partial class PromSheetMasterDal : BaseSheetDal
     {
         /// <summary>
         /// The helper and the common data-access object are tied to the shared context chosen by

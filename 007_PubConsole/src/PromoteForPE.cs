@@ -1,7 +1,5 @@
 namespace PubConsole
 {
-    using Domain.Model;
-    using Spring.SaSquare.SAL;
     using System;
     using System.Collections.Generic;
     using System.Linq;

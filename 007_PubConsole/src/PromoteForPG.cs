@@ -1,12 +1,9 @@
 namespace PubConsole
 {
-    using Domain.Model;
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using JalviNo;
     using System.Windows.Forms;
-    using Spring.SaSquare.SAL;
 
     /// <summary>
     /// 组合促销

@@ -1,10 +1,7 @@
 namespace PubConsole
 {
-    using Domain.Model;
     using System.Collections.Generic;
-    using JalviNo;
     using System.Windows.Forms;
-    using Spring.SaSquare.SAL;
 
     /// <summary>
     /// 单品促销

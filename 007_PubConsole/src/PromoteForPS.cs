@@ -1,8 +1,5 @@
 namespace PubConsole
 {
-    using SPosRequestModel;
-    using SPosRequestModel.PosPromote;
-    using SpecialLib.Utils;
     using System;
     using System.Collections.Generic;
 

@@ -1,7 +1,5 @@
 namespace PubConsole
 {
-    using SPosRequestModel;
-    using SPosRequestModel.PosPromote;
     using System;
     using System.Collections.Generic;
     using System.Data;

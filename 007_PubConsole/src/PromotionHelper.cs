@@ -7,12 +7,7 @@ using System.Data;
 
 using System.Windows.Forms;
 using System.Threading;
-using ICSharpCode.SharpZipLib.Zip;
-using OBSAVIA.GeneralLibrary;
-using NorleDexPos.IServer;
 using System.Xml.Serialization;
-using DraveLioPos.CXFHttpClient;
-using PubConsole.RemotingHelper;
 #endregion UsingDirectives
 
 namespace PubConsole

@@ -1,6 +1,4 @@
-using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
-using PubConsole.Dbg;
 using PubConsole.Gift;
 using System;
 using System.Collections.Generic;

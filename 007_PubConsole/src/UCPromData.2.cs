@@ -4,10 +4,6 @@ using System.ComponentModel;
 using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Forms;
-using Application;
-using ICSharpCode.SharpZipLib.Zip;
-using Pub.Bll;
-using Pub.Class;
 
 namespace PubConsole
 {

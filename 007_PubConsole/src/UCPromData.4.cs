@@ -3,7 +3,6 @@ using System.Data;
 using System.Windows.Forms;
 using System.IO;
 using System.Data.OleDb;
-using PubConsole.BLL.Base;
 
 namespace PubConsole
 {

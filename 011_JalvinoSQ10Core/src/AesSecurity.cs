@@ -73,10 +73,10 @@ namespace Jalvino.SQ10.Core
             var orgin = new byte[encryptByte.Length];
             var ms = new MemoryStream(encryptByte);
             var encStream = new CryptoStream(ms, mRijndael.CreateDecryptor(), CryptoStreamMode.Read);
-            encStream.Read(orgin, 0, orgin.Length);
+            var length = encStream.Read(orgin, 0, orgin.Length);
             encStream.Close();
             ms.Close();
-            return Encoding.UTF8.GetString(orgin);
+            return Encoding.UTF8.GetString(orgin, 0, length);
         }
 
 

@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using SDK_Core.BaseConvert;
 
 #endregion
 

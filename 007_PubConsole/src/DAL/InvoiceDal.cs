@@ -1,4 +1,3 @@
-using PubConsole.Constant;
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PubConsole.CrashProtection;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

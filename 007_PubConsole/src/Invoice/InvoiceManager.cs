@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using PubConsole.BLL;
-using PubConsole.Invoice.QrLogin;
 using PubConsole.WebApi;
 using JalviNo.QrLogin.Client;
 

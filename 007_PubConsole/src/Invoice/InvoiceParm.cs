@@ -1,7 +1,5 @@
-using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PubConsole.printer;
 using System;
 using System.Collections.Generic;
 using System.Data.OleDb;

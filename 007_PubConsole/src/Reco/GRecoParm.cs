@@ -3,16 +3,6 @@
   using System.Security.Cryptography;
   using System.Data.SQLite;
 
-  using PubConsole.Service;
-  using PubConsole.FrmSet;
-  using PubConsole.FrmDetail;
-  using PubConsole.FrmList;
-  using PubConsole.Basic_Info;
-  using PubConsole.Oper_Manage;
-  using PubConsole.FrmPop;
-  using PubConsole.StockManager;
-  using PubConsole.ReportSet;
-  using PubConsole.ReportForm;
 
   using JalviNo.QrLogin.Client;
 

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PubClienWinAPI;
 using PubConsole.Reco;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using com.bravetia.db;
-using PubConsole.YunJieKou;
 using System.Data;
 using Newtonsoft.Json;
-using PubConsole.Service.Sales;
 using PubConsole;
 using PubConsole.YunVip;
 namespace PubConsole.YunVip

@@ -28,8 +28,8 @@ namespace JALVINO.Mall.Service.Service
             }
         }
 
-        private const string _test_url = @"http://store.lottery-host.example/OperAtion/T?operation=UpdateAwardVipNum";
-        private const string _pro_url = @"http://shop.lottery-host.example/OperAtion/T?operation=UpdateAwardVipNum";
+        private static string _test_url { get { return MSConfig.Settings["LotteryV2TestUrl"] ?? @"http://store.lottery-host.example/OperAtion/T?operation=UpdateAwardVipNum"; } }
+        private static string _pro_url { get { return MSConfig.Settings["LotteryV2ProUrl"] ?? @"http://shop.lottery-host.example/OperAtion/T?operation=UpdateAwardVipNum"; } }
 
         public LotteryServiceV2()
         {

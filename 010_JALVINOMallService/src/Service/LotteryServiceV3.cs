@@ -19,8 +19,8 @@ namespace JALVINO.Mall.Service.Service
     {
         #region Member
 
-        protected const string _test_base = "https://teststore.example";
-        protected const string _pro_base = "https://shop.example";
+        protected static string _test_base { get { return MSConfig.Settings["LotteryTestBase"] ?? "https://teststore.example"; } }
+        protected static string _pro_base { get { return MSConfig.Settings["LotteryProBase"] ?? "https://shop.example"; } }
         private const string _url = "/vstore/lottery-service/offline/lottery/payreward/addLotteryTime";
 
         protected static List<LotteryTime> _cacheList = new List<LotteryTime>();

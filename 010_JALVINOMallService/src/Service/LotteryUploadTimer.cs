@@ -101,7 +101,7 @@ namespace JALVINO.Mall.Service.Service
                 {
                     lose = new RewardLose();
                     lose.flow_no = time.orderNo;
-                    lose.lottery_activity_id = time.lotteryActivityId.TryParseLong();
+                    lose.lottery_activity_id = time.lotteryActivityId.TryLong();
                     lose.git_value = time.addTimes;
                     lose.upload_flag = result.Result.ToString();
                     listLose.Add(lose);

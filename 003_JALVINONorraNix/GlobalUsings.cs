@@ -1,0 +1,1 @@
+global using SIString = Jalvino.SQ10.Core.SIString;

@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using Jalvino.SQ10.Core;
+using Xunit;
+
+public class SQ10CoreTests
+{
+    public class Member
+    {
+        public string card_id { get; set; }
+        public decimal acc_num { get; set; }
+    }
+
+    [Fact]
+    public void AesAndDesRoundTrip()
+    {
+        string key = "0123456789abcdef";
+        Assert.Equal("会员 1001", AesSecurity.AESDecrypt(AesSecurity.AESEncrypt("会员 1001", key), key));
+        Assert.Equal("branch=0001", DESEncrypt.Decrypt(DESEncrypt.Encrypt("branch=0001")));
+        Assert.Equal("pos-01", DESEncrypt.DESCroDecrypt(DESEncrypt.DESCroEncrypt("pos-01", "k1k2k3k4"), "k1k2k3k4"));
+    }
+
+    [Fact]
+    public void DecryptToTypeReadsTheEncryptedObjectAndRefusesEmptyText()
+    {
+        var member = DESEncrypt.Decrypt<Member>(DESEncrypt.Encrypt(new Member { card_id = "V01", acc_num = 12.5m }));
+        Assert.Equal("V01", member.card_id);
+        Assert.Equal(12.5m, member.acc_num);
+        Assert.ThrowsAny<System.Exception>(() => DESEncrypt.Decrypt<Member>(DESEncrypt.Encrypt("")));
+    }
+
+    [Fact]
+    public void ListAndTableConvertBothWays()
+    {
+        var list = new List<Member> { new Member { card_id = "A", acc_num = 1 }, new Member { card_id = "B", acc_num = 2.5m } };
+        var table = list.ToDataTable();
+        Assert.Equal(2, table.Rows.Count);
+
+        var back = table.ToList<Member>();
+        Assert.Equal(new[] { "A", "B" }, new[] { back[0].card_id, back[1].card_id });
+        Assert.Equal(2.5m, back[1].acc_num);
+    }
+
+    [Fact]
+    public void JsonHelpersConvert()
+    {
+        var list = JsonKit.DeserializeJsonToList<Member>("[{\"card_id\":\"C9\",\"acc_num\":3}]");
+        Assert.Equal("C9", list[0].card_id);
+        Assert.Contains("\"card_id\":\"C9\"", JsonKit.SerializeList(list));
+        Assert.Equal(3m, JsonKit.Deserialize<Member>("{\"card_id\":\"C9\",\"acc_num\":\"3\"}").acc_num);
+    }
+}
