@@ -12,11 +12,11 @@ namespace BizScaleLib
             ONE_PLUS_ONE,
             TSCALE
         }
-        private const string NORMELOR_DIR1 = @"C:\Program Files\Bizerba";
-        private const string NORMELOR_DIR2 = @"C:\Program Files (x86)\Bizerba";
-        private const string SNBC_PRINTER_FLAG_64 = @"C:\Windows\System32\spool\drivers\x64\3\BTPS80.GPD";
-        private const string SNBC_PRINTER_FLAG_32 = @"C:\Windows\System32\spool\drivers\w32x86\3\BTPS80XP.GPD";
-        private const string ONE_PLUS_ONE_DLL = "ScalesSDK.dll";
+        public static string NORMELOR_DIR1 = @"C:\Program Files\Bizerba";
+        public static string NORMELOR_DIR2 = @"C:\Program Files (x86)\Bizerba";
+        public static string SNBC_PRINTER_FLAG_64 = @"C:\Windows\System32\spool\drivers\x64\3\BTPS80.GPD";
+        public static string SNBC_PRINTER_FLAG_32 = @"C:\Windows\System32\spool\drivers\w32x86\3\BTPS80XP.GPD";
+        public static string ONE_PLUS_ONE_DLL = "ScalesSDK.dll";
         
 
         private static ScaleType GetScaleType()

@@ -43,11 +43,11 @@ namespace ProLibrary
                     string postvalue = "{\"dogno\":\"" + dogid + "_" + guid + "\"}";
                     if (isTest)
                     {
-                        strUrl = "http://shop-test.example/api/services/app/ShopInfoService/OfflineGetShopInfo";
+                        strUrl = ServiceUrl.Of("http://shop-test.example/api/services/app/ShopInfoService/OfflineGetShopInfo");
                     }
                     else
                     {
-                        strUrl = "http://shop.example/api/services/app/ShopInfoService/OfflineGetShopInfo";
+                        strUrl = ServiceUrl.Of("http://shop.example/api/services/app/ShopInfoService/OfflineGetShopInfo");
                     }
                     strPost = MU.HttpReqJson(strUrl, strSendUrl, postvalue, 10);
                     dynamic resultJson = JsonConvert.DeserializeObject(strPost);
@@ -64,11 +64,11 @@ namespace ProLibrary
                     LogWriter.WriteLog("PostParm:" + postvalue + "  shopid:" + shopid);
                     if (isTest)
                     {
-                        strUrl = "https://qr-test.example/api/Wechat/SaveQRCode";
+                        strUrl = ServiceUrl.Of("https://qr-test.example/api/Wechat/SaveQRCode");
                     }
                     else
                     {
-                        strUrl = "https://qr.example/api/Wechat/SaveQRCode";
+                        strUrl = ServiceUrl.Of("https://qr.example/api/Wechat/SaveQRCode");
                     }
 
                     postvalue = "{ \"shopid\":\"" + shopid + "\", \"scene\":\"" + shopid + "\"}";
@@ -79,11 +79,11 @@ namespace ProLibrary
                         string imgUrl = string.Empty;
                         if (isTest)
                         {
-                            imgUrl = "https://qr-test.example/Images/" + resultJson.data.qrFileName.Value;
+                            imgUrl = ServiceUrl.Of("https://qr-test.example/Images/") + resultJson.data.qrFileName.Value;
                         }
                         else
                         {
-                            imgUrl = "https://qr.example/Images/" + resultJson.data.qrFileName.Value;
+                            imgUrl = ServiceUrl.Of("https://qr.example/Images/") + resultJson.data.qrFileName.Value;
                         }
                          
                         WebClient client = new WebClient();

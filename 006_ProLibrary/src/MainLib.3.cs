@@ -14,8 +14,7 @@ namespace ProLibrary
 	/// 主开放式调用函数
 	/// 备注:开放式调用函数都要启动线程执行,要求在200ms以内执行完成返回
 	/// </summary>
-	[Guid("6d9ce419-c01d-45c4-b481-9aa13c1cf889")]
-	public class MainLib
+	public partial class MainLib
 	{
         /// <summary>
         /// 启动线程更新商户助手广告和小程序码
@@ -56,11 +55,11 @@ namespace ProLibrary
                     LogWriter.WriteLog("是否测试环境:" + strTest);
                     if (bTest)
                     {
-                        requestUrl = "http://test-api.example/api/services/app/ShopInfoService/OfflineGetBossShopInfo";
+                        requestUrl = ServiceUrl.Of("http://test-api.example/api/services/app/ShopInfoService/OfflineGetBossShopInfo");
                     }
                     else
                     {
-                        requestUrl = "http://api.example/api/services/app/ShopInfoService/OfflineGetBossShopInfo";
+                        requestUrl = ServiceUrl.Of("http://api.example/api/services/app/ShopInfoService/OfflineGetBossShopInfo");
                     }
                     if (boss_req_log)
                     {

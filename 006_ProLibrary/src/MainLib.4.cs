@@ -55,22 +55,22 @@ namespace ProLibrary
                     {
                         if (shopid.Substring(0, 2) == "88")
                         {
-                            urlPath = "https://testwxd.vendor.example/mall/api/services/app/VipInfo/GetQRCoderByOffline";//测试地址
+                            urlPath = ServiceUrl.Of("https://testwxd.vendor.example/mall/api/services/app/VipInfo/GetQRCoderByOffline");//测试地址
                         }
                         else
                         {
-                            urlPath = "http://teststoreadminv3.vendor.example/o2o/ecard/api/services/app/VipInfo/GetQRCoderByOffline";//测试地址
+                            urlPath = ServiceUrl.Of("http://teststoreadminv3.vendor.example/o2o/ecard/api/services/app/VipInfo/GetQRCoderByOffline");//测试地址
                         }
                     }
                     else
                     {
                         if (shopid.Substring(0, 2) == "88")
                         {
-                            urlPath = "https://wxdshop.vendor.example/mall/api/services/app/VipInfo/GetQRCoderByOffline";//正式地址
+                            urlPath = ServiceUrl.Of("https://wxdshop.vendor.example/mall/api/services/app/VipInfo/GetQRCoderByOffline");//正式地址
                         }
                         else
                         {
-                            urlPath = "https://shopadmin.vendor.example/o2o/ecard/api/services/app/VipInfo/GetQRCoderByOffline";//正式地址
+                            urlPath = ServiceUrl.Of("https://shopadmin.vendor.example/o2o/ecard/api/services/app/VipInfo/GetQRCoderByOffline");//正式地址
                         }
 
                     }
@@ -79,11 +79,11 @@ namespace ProLibrary
                     {
                         if (shopid.Substring(0, 2) == "88")
                         {
-                            urlPath = "https://wxdshop-hd.vendor.example/mall/api/services/app/VipInfo/GetQRCoderByOffline";//正式地址
+                            urlPath = ServiceUrl.Of("https://wxdshop-hd.vendor.example/mall/api/services/app/VipInfo/GetQRCoderByOffline");//正式地址
                         }
                         else
                         {
-                            urlPath = "https://shopadmin-hd.vendor.example/o2o/ecard/api/services/app/VipInfo/GetQRCoderByOffline";//正式地址
+                            urlPath = ServiceUrl.Of("https://shopadmin-hd.vendor.example/o2o/ecard/api/services/app/VipInfo/GetQRCoderByOffline");//正式地址
                         }
                     }
                     strResponseJson = ProLibraryAES.MU.HttpReqJson(urlPath, strText, oDicSPara, 10);//超时时间10秒

@@ -88,26 +88,26 @@ namespace ProLibrary
                     if (bTest)
                     {
                         if (shopid.Substring(0, 2) == "88")
-                            url = "https://test-microshop.example/o2o/open/api/services/app/MallOpenOAuth/access_token";
+                            url = ServiceUrl.Of("https://test-microshop.example/o2o/open/api/services/app/MallOpenOAuth/access_token");
                         else
-                            url = "https://test-storeapi.example/o2o/open/api/services/app/MallOpenOAuth/access_token";
+                            url = ServiceUrl.Of("https://test-storeapi.example/o2o/open/api/services/app/MallOpenOAuth/access_token");
                     }
                     else if (shopid.Substring(0, 2) == "88")
                     {
-                        url = "https://microshop.example/o2o/open/api/services/app/MallOpenOAuth/access_token";
+                        url = ServiceUrl.Of("https://microshop.example/o2o/open/api/services/app/MallOpenOAuth/access_token");
                     }
                     else
                     {
-                        url = "https://shopapi.example/o2o/open/api/services/app/MallOpenOAuth/access_token";
+                        url = ServiceUrl.Of("https://shopapi.example/o2o/open/api/services/app/MallOpenOAuth/access_token");
                     }
                     if (bhd)
                     {
                         if (shopid.Substring(0, 2) == "88")
                         {
-                            url = "https://microshop-hd.example/o2o/open/api/services/app/MallOpenOAuth/access_token";
+                            url = ServiceUrl.Of("https://microshop-hd.example/o2o/open/api/services/app/MallOpenOAuth/access_token");
                         }
                         else
-                            url = "https://shopapi-hd.example/o2o/open/api/services/app/MallOpenOAuth/access_token";
+                            url = ServiceUrl.Of("https://shopapi-hd.example/o2o/open/api/services/app/MallOpenOAuth/access_token");
                     }
 
                     byte[] bytestr = Encoding.UTF8.GetBytes(shopid);

@@ -42,31 +42,31 @@ namespace ProLibrary
                     {
                         if (shopid.Substring(0, 2) == "88")
                         {
-                            url = "https://test-shop-a.example/o2o/open/api/services/app/shop/GetAppId";
+                            url = ServiceUrl.Of("https://test-shop-a.example/o2o/open/api/services/app/shop/GetAppId");
                         }
                         else
                         {
-                            url = "http://test-store-api.example/o2o/open/api/services/app/shop/GetAppId";
+                            url = ServiceUrl.Of("http://test-store-api.example/o2o/open/api/services/app/shop/GetAppId");
                         }
                     }
                     else if (shopid.Substring(0, 2) == "88")
                     {
-                        url = "https://shop-a.example/o2o/open/api/services/app/shop/GetAppId";
+                        url = ServiceUrl.Of("https://shop-a.example/o2o/open/api/services/app/shop/GetAppId");
                     }
                     else
                     {
-                        url = "https://shop-api.example/o2o/open/api/services/app/shop/GetAppId";
+                        url = ServiceUrl.Of("https://shop-api.example/o2o/open/api/services/app/shop/GetAppId");
                     }
 
                     if (isHd)
                     {
                         if (shopid.Substring(0, 2) == "88")
                         {
-                            url = "https://shop-a-hd.example/o2o/open/api/services/app/shop/GetAppId";
+                            url = ServiceUrl.Of("https://shop-a-hd.example/o2o/open/api/services/app/shop/GetAppId");
                         }
                         else
                         {
-                            url = "https://shop-api-hd.example/o2o/open/api/services/app/shop/GetAppId";
+                            url = ServiceUrl.Of("https://shop-api-hd.example/o2o/open/api/services/app/shop/GetAppId");
                         }
                     }
 

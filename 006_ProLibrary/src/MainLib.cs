@@ -11,7 +11,7 @@ using JalviNo.QrLogin.Client;
 namespace ProLibrary
 {
     [Guid("6d9ce419-c01d-45c4-b481-9aa13c1cf889")]
-    public class MainLib
+    public partial class MainLib
     {
         public string GetQrCodeImage(string appDir, string productShortName, string branchNo, string posId, string dogId, string strIsPos, string onlineGet = "0")
         {

@@ -6,7 +6,6 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 
 
-using Microsoft.Reporting.WinForms;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Management;
-using ThoughtWorks.QRCode.Codec;
 using System.Text;
 using System.Drawing.Imaging;
 using System.Security.Cryptography;

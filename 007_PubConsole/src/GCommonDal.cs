@@ -8,7 +8,6 @@ using System.Linq;
 using System.IO;
 using System.Net;
 using PubConsole.WebApi;
-using JalviNo.QrLogin.Model;
 using Newtonsoft.Json;
 
 namespace PubConsole

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ThoughtWorks.QRCode.Codec;
 using System.Windows.Forms;
 using System.Data.Common;
 

@@ -11,7 +11,6 @@ using System.Runtime.InteropServices;
 using System.Data.SQLite;
 using System.Windows.Forms;
 using Newtonsoft.Json;
-using Microsoft.Reporting.WinForms;
 using System.Drawing;
 using ThoughtWorks.QRCode.Codec;
 

@@ -1,6 +1,5 @@
 namespace PubConsole
 {
-    using PubConsole.Properties;
     using System;
     using System.Collections.Generic;
     using System.Data;

@@ -151,6 +151,14 @@ namespace PubElecApi
         /// 自动打开下传电子秤端口， 默认关闭，解决超市中控pos与当前樱花值称冲突问题
         /// </summary>
         public static bool DownCheckPortEnable = false;
+        /// <summary>
+        /// 发送秤文件邮件的SMTP服务器，为空时为 "mail." + 发件人域名
+        /// </summary>
+        public static string SmtpHost = string.Empty;
+        /// <summary>
+        /// 发送秤文件邮件的SMTP端口
+        /// </summary>
+        public static int SmtpPort = 25;
 
         /// <summary>
         /// 已加载电子秤DLL文件列表，避免重复加载

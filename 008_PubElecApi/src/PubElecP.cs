@@ -154,7 +154,7 @@ namespace PubElecApi
             GParam.ProductName = productname;
             GParam.ScaleWinType = wintype;//软件类型
 
-            dirPath = Environment.CurrentDirectory + "\\";
+            dirPath = Environment.CurrentDirectory + Path.DirectorySeparatorChar;
             WriteLogData(">========================================================================", false);
             WriteLogData("输入各参数值：", false);
             WriteLogData("-->     dogid：" + dogid, false);
@@ -186,7 +186,7 @@ namespace PubElecApi
             }
             catch (Exception)
             {
-                versionString = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName", 0);
+                versionString = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName", "");
             }
 
             if (string.IsNullOrEmpty(versionString))
@@ -395,7 +395,8 @@ namespace PubElecApi
                     SmtpClient smtpClient = new SmtpClient()
                     {
                         DeliveryMethod = SmtpDeliveryMethod.Network,
-                        Host = "mail." + mailMessage.From.Host,
+                        Host = string.IsNullOrEmpty(GParam.SmtpHost) ? "mail." + mailMessage.From.Host : GParam.SmtpHost,
+                        Port = GParam.SmtpPort,
                         Credentials = new NetworkCredential(mailMessage.From.Address, username)
                     };
                     smtpClient.Send(mailMessage);
@@ -552,9 +553,9 @@ namespace PubElecApi
             {
                 string path = string.Empty;
 
-                path = dirPath + "\\ApiPubLog";
+                path = Path.Combine(dirPath, "ApiPubLog");
                 if (bErr)
-                    path = dirPath + "\\ApiPubLog\\ErrLog";
+                    path = Path.Combine(dirPath, "ApiPubLog", "ErrLog");
 
                 string fileName = Path.Combine(path, DateTime.Now.ToString("yyyyMMdd") + ".txt");
 

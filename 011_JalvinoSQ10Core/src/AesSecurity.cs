@@ -131,7 +131,7 @@ namespace Jalvino.SQ10.Core
         /// <param name="key">密钥</param>
         /// <param name="iv"></param>
         /// <returns></returns>
-        internal static string EncodeAES(string text, string key, string iv)
+        public static string EncodeAES(string text, string key, string iv)
         {
             try
             {

@@ -114,11 +114,13 @@ namespace ETFHandStandIn
     /// <summary>The font the host hands the control (on Windows an OLE StdFont).</summary>
     public class FontDisp : stdole.IFontDisp
     {
-        public readonly System.Drawing.Font Font;
-
-        public FontDisp(System.Drawing.Font font)
-        {
-            Font = font;
-        }
+        public string Name { get; set; }
+        public decimal Size { get; set; }
+        public bool Bold { get; set; }
+        public bool Italic { get; set; }
+        public bool Underline { get; set; }
+        public bool Strikethrough { get; set; }
+        public short Weight { get; set; }
+        public short Charset { get; set; }
     }
 }

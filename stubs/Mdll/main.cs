@@ -51,7 +51,7 @@ namespace Mdll
             }
             try
             {
-                File.AppendAllText(ScaleFile(_ip), text.ToString(), Encoding.UTF8);
+                File.AppendAllText(ScaleFile(_ip), text.ToString());
             }
             catch (Exception ex)
             {

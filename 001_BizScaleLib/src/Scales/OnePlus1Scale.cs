@@ -125,13 +125,13 @@ namespace BizScaleLib.Scales
                 {
                     state = 3;
                 }
+                else if ("F" == arr[0])
+                {
+                    state = netWeight < 0 ? UNDERLOAD : OVERLOAD;
+                }
                 else if ("S" == arr[1])
                 {
                     state = 0;
-                }
-                else if ("F" == arr[1])
-                {
-                    state = netWeight < 0 ? UNDERLOAD : OVERLOAD;
                 }
                 else if ("U" == arr[1])
                 {

@@ -4,7 +4,6 @@ using System.Data.SQLite;
 using System.Timers;
 using System.Windows.Forms;
 using System.Threading;
-using Microsoft.Reporting.WinForms;
 using Timer = System.Timers.Timer;
 using System.Windows.Forms.Design;
 using System.Linq.Expressions;

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using System.Reflection;
 using ThoughtWorks.QRCode.Codec;
 using System.Drawing.Imaging;
-using JalviNo.QrLogin.Client;
 
 namespace PubConsole.Gift
 {

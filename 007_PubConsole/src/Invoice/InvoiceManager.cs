@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using PubConsole.BLL;
 using PubConsole.WebApi;
-using JalviNo.QrLogin.Client;
 
 
 namespace PubConsole.Invoice

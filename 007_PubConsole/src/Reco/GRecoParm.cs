@@ -4,7 +4,6 @@
   using System.Data.SQLite;
 
 
-  using JalviNo.QrLogin.Client;
 
 
   namespace PubConsole.Reco

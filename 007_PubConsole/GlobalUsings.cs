@@ -1,0 +1,3 @@
+global using SISString = Jalvino.SQ10.Core.SISString;
+global using static Jalvino.SQ10.Core.SISString;
+global using SIIniFile = PubElecApi.SIIniFile;

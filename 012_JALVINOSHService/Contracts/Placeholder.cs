@@ -1,0 +1,1 @@
+namespace EVMETOR.SH.Trans.Contracts { }

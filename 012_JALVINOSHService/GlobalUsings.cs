@@ -1,0 +1,1 @@
+// Shared helpers written once in 011.
