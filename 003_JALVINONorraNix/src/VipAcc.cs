@@ -754,7 +754,7 @@ namespace JALVINO.NorraNix
 
                         // Profit-rate exclusion: a line whose margin, in percent, is below the
                         // configured threshold earns nothing.
-                        if (Models.GAccParam.ls_lessrate_flag == "1")
+                        if (Models.GAccParam.ls_lessrate_flag.StartsWith("1"))
                         {
                             ls_item_sup_flag = saleflow.item_sup_flag;
                             ln_sup_ly_rate = saleflow.sup_ly_rate;
@@ -783,10 +783,9 @@ namespace JALVINO.NorraNix
                             }
                             else
                             {
-                                // The threshold is the text after the first two characters, and
-                                // the shared setting is then cut to its first character.
+                                // The threshold is the text after the first two characters, so
+                                // 1/20 means no points below a 20 % margin.
                                 ln_percent = Convert.ToDecimal(Models.GAccParam.ls_lessrate_flag.Substring(2, Models.GAccParam.ls_lessrate_flag.Length - 2));
-                                Models.GAccParam.ls_lessrate_flag = Models.GAccParam.ls_lessrate_flag.Substring(0, 1);
                             }
                             if (ln_profitrate < ln_percent)
                             {
@@ -1039,7 +1038,7 @@ namespace JALVINO.NorraNix
                         #endregion
                         #region 毛利率小于 X 时不积分
 
-                        if (Models.GAccParam.ls_lessrate_flag == "1")
+                        if (Models.GAccParam.ls_lessrate_flag.StartsWith("1"))
                         {
                             ls_item_sup_flag = saleflow.item_sup_flag;
                             ln_sup_ly_rate = saleflow.sup_ly_rate;
@@ -1063,7 +1062,6 @@ namespace JALVINO.NorraNix
                             else
                             {
                                 ln_percent = Convert.ToDecimal(Models.GAccParam.ls_lessrate_flag.Substring(2, Models.GAccParam.ls_lessrate_flag.Length - 2));
-                                Models.GAccParam.ls_lessrate_flag = Models.GAccParam.ls_lessrate_flag.Substring(0, 1);
                             }
                             if (ln_profitrate < ln_percent)
                             {

@@ -39,7 +39,7 @@ namespace ProLibrary
                 // folder plus initFile.
                 string localSysParam = SIIniFile.GetLocalSysParam("app_env", "doginfo", "", Application.StartupPath + "\\" + initFile);
                 LogWriter.WriteLog("本地取值：" + localSysParam + "," + Application.StartupPath + "\\" + initFile);
-                string text2 = Application.StartupPath + "\\" + fileName;
+                string text2 = Path.Combine(Application.StartupPath, fileName);
                 if (System.IO.File.Exists(text2))
                 {
                     FileInfo fileInfo = new FileInfo(text2);

@@ -283,7 +283,7 @@ namespace PubConsole
             return ExecuteSql(strSql, (SqlParameter[])null);
         }
 
-        public int ExecuteSql(string strSql, SqlParameter[] cmdParams)
+        public int ExecuteSql(string strSql, params SqlParameter[] cmdParams)
         {
             using (SqlConnection conn = new SqlConnection(ConnectString))
             {

@@ -2747,7 +2747,7 @@ FROM t_im_checkrecord_master
 
         }
 
-        public string GetInsrtSql(DataRow dr, string table, List<string> IgnoreCol)
+        public string GetInsrtSql(DataRow dr, string table, List<string> IgnoreCol = null)
         {
             StringBuilder strSql = new StringBuilder();
             strSql.AppendFormat("INSERT INTO {0} (", table);
@@ -2777,7 +2777,7 @@ FROM t_im_checkrecord_master
             return strSql.ToString();
         }
 
-        public List<SqlParameter> GetParameterSql(DataRow row, List<string> IgnoreCol)
+        public List<SqlParameter> GetParameterSql(DataRow row, List<string> IgnoreCol = null)
         {
             List<SqlParameter> param = new List<SqlParameter>();
             for (int i = 0; i < row.Table.Columns.Count; i++)

@@ -18,6 +18,10 @@ namespace PubConsole
 
         public static string AppId = "PubConsole";
 
+        public const int SW_SHOWNORMAL = 1;
+        public const uint SWP_NOSIZE = 0x0001;
+        public const uint SWP_NOMOVE = 0x0002;
+
         /// <summary>
         /// 加密des3
         /// </summary>

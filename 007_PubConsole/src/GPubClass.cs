@@ -1440,7 +1440,7 @@ namespace PubConsole
         /// </summary>
         /// <param name="gift"></param>
         /// <returns></returns>
-        public static BaseResponse<T> ReCalcAmt<T>(Gift.GiftOption gift)
+        public static BaseResponse<T> ReCalcAmt<T>(GiftOption gift)
         {
             // The whole recalculation is done by GiftContext, and its response is returned
             // unchanged.

@@ -688,7 +688,7 @@ namespace PubConsole
             {
                 // A new entity carrying just plan_no and stop_man is enough for EndSheet here;
                 // other fields stay at their defaults.
-                Model.t_pub_plan_master entity = new Model.t_pub_plan_master();
+                t_pub_plan_master entity = new t_pub_plan_master();
                 entity.plan_no = plan_no;
                 entity.stop_man = oper_id;
                 rse = _dal.EndSheet(entity);

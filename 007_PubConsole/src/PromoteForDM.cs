@@ -137,7 +137,7 @@ namespace PubConsole
                             pro_dm.DtCond.DefaultView.Sort = "qty desc";
                             if (pro_dm.DtCond.DefaultView.Count > 0)
                             {
-                                decimal sumQty = BririRix.TryDec(pro_dm.DtCond.DefaultView[0]["qty"]);
+                                decimal sumQty = SISString.TryDec(pro_dm.DtCond.DefaultView[0]["qty"]);
                                 // startRangeQty can only exceed the chosen tier's qty once it
                                 // passes the top tier; with over_nodis set, units beyond it keep
                                 // their price.
@@ -149,7 +149,7 @@ namespace PubConsole
                                         continue; //区间出错,那么不执行折扣率
                                     }
                                 }
-                                decimal disRate = BririRix.TryDec(pro_dm.DtCond.DefaultView[0]["dis"]);
+                                decimal disRate = SISString.TryDec(pro_dm.DtCond.DefaultView[0]["dis"]);
                                 // The rate applies to source_price, and is written only when it
                                 // beats the current sale_price, so a better earlier promotion is
                                 // never replaced. Example: source 20, rate 0.8 gives 16, applied
@@ -175,7 +175,7 @@ namespace PubConsole
                     if (dr != null && dr.Length > 0)
                     {
                         decimal disRate = 1;
-                        disRate = BririRix.TryDec(dr[0]["dis"]);
+                        disRate = SISString.TryDec(dr[0]["dis"]);
                         // A tier rate of 0 is taken as no discount rather than a free item.
                         if (disRate == 0)
                         {

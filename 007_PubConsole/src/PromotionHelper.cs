@@ -370,8 +370,8 @@ namespace PubConsole
                         PubConsole.BLL.PromoteSelGift psg = new PubConsole.BLL.PromoteSelGift(master, minGift, spCont.SParam.IsNotPosCxMaMultiple, spCont.SParam.gift_num);
                         if (psg.isSelect)
                         {
-                            int selectQty = psg.ItemQty;
-                            int selectMultiple = psg.ItemMultiple;
+                            decimal selectQty = psg.ItemQty;
+                            decimal selectMultiple = psg.ItemMultiple;
 
                             tmplstPromot = psg.LstPromoteGift;
                             tmpPG = psg.LstPromoteGiftZZ;

@@ -1,5 +1,5 @@
 -- 010 JALVINO.Mall.Service: tables read and written by Business (LotteryV3Biz, PosBiz).
--- t_sys_system, t_rm_saleflow, t_bd_item_info belong to the POS database; only the columns used here.
+-- t_sys_system, t_rm_saleflow, t_bd_item_info belong to the POS database (only the columns used here).
 create table t_sys_system (
     sys_var_id varchar(60) not null primary key,
     sys_var_value varchar(255) null
@@ -21,7 +21,7 @@ create table t_rm_saleflow (
     primary key (flow_no, flow_id)
 );
 
--- 支付有礼规则：最新一条生效；value 为条件 json，如 [{"no":"0101"}]
+-- 支付有礼规则：最新一条生效，value 为条件 json，如 [{"no":"0101"}]
 create table t_wxsf_pay_reward (
     reward_id int not null primary key,
     condition_type int not null,
@@ -36,7 +36,7 @@ create table t_wxsf_prize_item (
     git_value int not null
 );
 
--- 未上传成功的抽奖次数，upload_flag: 1 已上传 2 上传失败 3 无匹配规则 空 其他错误
+-- 未上传成功的抽奖次数 upload_flag: 1 已上传 2 上传失败 3 无匹配规则 空 其他错误
 create table t_wxsf_reward_lose (
     flow_no varchar(30) not null primary key,
     card_id varchar(30) null,

@@ -6,6 +6,7 @@
 //   v2 <order.json> <draw.json>  receipt-mode lottery, the draw settings handed in through InvokePrepared
 //   activities | records [page] | winning [page] [cashStatus]
 //   form                         activity list, then the winning-record query form
+//   sql <file.sql>               runs a T-SQL file on the POS database (schema, rule and sale rows for a run)
 //   cash <id> <activityId>       the prize redemption dialog for one record
 using System;
 using System.Collections.Generic;
@@ -28,7 +29,7 @@ static class Program
     {
         if (args.Length < 2)
         {
-            Console.WriteLine("usage: MallServiceHost <settings file> sale|upload|timer|v2|activities|records|winning|form|cash [args]");
+            Console.WriteLine("usage: MallServiceHost <settings file> sale|upload|timer|v2|activities|records|winning|form|cash|sql [args]");
             return 1;
         }
         // key=value lines: ShopId, BranchNo, IsTest, PrivateKey, IV go to MSConfig, the rest to MSConfig.Settings
@@ -81,6 +82,13 @@ static class Program
                 frm.LoadActivity(result.Result as List<LotteryActivity> ?? new List<LotteryActivity>());
                 Application.Run(frm);
                 break;
+            case "sql":
+                using (var conn = new System.Data.SqlClient.SqlConnection(JALVINO.Mall.Service.Business.DBAccess.ConnectionString))
+                {
+                    conn.Open();
+                    Console.WriteLine(new System.Data.SqlClient.SqlCommand(File.ReadAllText(a2), conn).ExecuteNonQuery() + " rows");
+                }
+                return 0;
             case "cash":
                 using (var cash = new FrmCashPrize(new List<LExchangePrize>() { new LExchangePrize() { id = long.Parse(a2), lotteryActivityId = long.Parse(args[3]) } }))
                 {

@@ -14,37 +14,40 @@ namespace SqlServerStandIn
 
         public static void Register(SqliteConnection c, Engine e)
         {
-            c.CreateFunction("tsql_add", (object[] a) => Add(N(a[0]), N(a[1])));
-            c.CreateFunction("tsql_sub", (object[] a) => Sub(N(a[0]), N(a[1])));
-            c.CreateFunction("tsql_cmp", (object[] a) => (object)Values.Compare(N(a[0]), N(a[1])));
-            c.CreateFunction("tsql_convert", (object[] a) => Convert(N(a[0]), N(a[1]), a.Length > 2 && N(a[2]) != null ? (int)(long)a[2] : 0));
-            c.CreateFunction("tsql_now", (object[] a) => DateTime.Now.ToString(SqlType.DateFormat, Inv));
-            c.CreateFunction("tsql_utcnow", (object[] a) => DateTime.UtcNow.ToString(SqlType.DateFormat, Inv));
-            c.CreateFunction("tsql_dateadd", (object[] a) => DateAdd((string)a[0], N(a[1]), N(a[2])));
-            c.CreateFunction("tsql_datediff", (object[] a) => DateDiff((string)a[0], N(a[1]), N(a[2])));
-            c.CreateFunction("tsql_datepart", (object[] a) => DatePart((string)a[0], N(a[1])));
-            c.CreateFunction("tsql_datename", (object[] a) => DateName((string)a[0], N(a[1])));
-            c.CreateFunction("tsql_charindex", (object[] a) => CharIndex(N(a[0]), N(a[1]), a.Length > 2 ? N(a[2]) : null));
-            c.CreateFunction("tsql_substring", (object[] a) => Substring(N(a[0]), N(a[1]), N(a[2])));
-            c.CreateFunction("tsql_left", (object[] a) => N(a[0]) == null || N(a[1]) == null ? null : Substring(a[0], 1L, a[1]));
-            c.CreateFunction("tsql_right", (object[] a) => Right(N(a[0]), N(a[1])));
-            c.CreateFunction("tsql_len", (object[] a) => N(a[0]) == null ? null : (object)(long)Values.AsString(a[0]).TrimEnd(' ').Length);
-            c.CreateFunction("tsql_replicate", (object[] a) => N(a[0]) == null || N(a[1]) == null ? null : Repeat(Values.AsString(a[0]), System.Convert.ToInt32(a[1])));
-            c.CreateFunction("tsql_space", (object[] a) => N(a[0]) == null ? null : Repeat(" ", System.Convert.ToInt32(a[0])));
-            c.CreateFunction("tsql_str", (object[] a) => Str(N(a[0]), a.Length > 1 ? N(a[1]) : null, a.Length > 2 ? N(a[2]) : null));
-            c.CreateFunction("tsql_stuff", (object[] a) => Stuff(N(a[0]), N(a[1]), N(a[2]), N(a[3])));
-            c.CreateFunction("tsql_round", (object[] a) => Round(N(a[0]), N(a[1]), a.Length > 2 ? N(a[2]) : null));
-            c.CreateFunction("tsql_ceiling", (object[] a) => N(a[0]) == null ? null : Whole(Math.Ceiling(Values.ToDouble(a[0], "float")), a[0]));
-            c.CreateFunction("tsql_floor", (object[] a) => N(a[0]) == null ? null : Whole(Math.Floor(Values.ToDouble(a[0], "float")), a[0]));
-            c.CreateFunction("tsql_power", (object[] a) => N(a[0]) == null || N(a[1]) == null ? null : (object)Math.Pow(Values.ToDouble(a[0], "float"), Values.ToDouble(a[1], "float")));
-            c.CreateFunction("tsql_isnumeric", (object[] a) => (object)(N(a[0]) != null && Values.TryNumber(a[0], out _) ? 1L : 0L));
-            c.CreateFunction("tsql_isdate", (object[] a) => (object)(N(a[0]) is string s && Values.TryDate(s, out _) ? 1L : 0L));
-            c.CreateFunction("tsql_newid", (object[] a) => Guid.NewGuid().ToString().ToUpperInvariant());
-            c.CreateFunction("tsql_objname", (object[] a) => ObjName(Values.AsString(N(a[0]))));
-            c.CreateFunction("tsql_reverse", (object[] a) => N(a[0]) == null ? null : Reverse(Values.AsString(a[0])));
-            c.CreateFunction("tsql_ltrim", (object[] a) => N(a[0]) == null ? null : Values.AsString(a[0]).TrimStart(' '));
-            c.CreateFunction("tsql_rtrim", (object[] a) => N(a[0]) == null ? null : Values.AsString(a[0]).TrimEnd(' '));
-            c.CreateFunction("tsql_udf", (object[] a) => e.CallFunction((string)a[0], a));
+            void Fn(string name, Func<object[], object> f) =>
+                c.CreateFunction(name, (object[] a) => { try { return f(a); } catch (SqlError err) { e.FunctionError = err; throw; } });
+            Fn("tsql_add", a => Add(N(a[0]), N(a[1])));
+            Fn("tsql_sub", a => Sub(N(a[0]), N(a[1])));
+            Fn("tsql_cmp", a => (object)Values.Compare(N(a[0]), N(a[1])));
+            Fn("tsql_convert", a => Convert(N(a[0]), N(a[1]), a.Length > 2 && N(a[2]) != null ? (int)(long)a[2] : 0));
+            Fn("tsql_now", a => DateTime.Now.ToString(SqlType.DateFormat, Inv));
+            Fn("tsql_utcnow", a => DateTime.UtcNow.ToString(SqlType.DateFormat, Inv));
+            Fn("tsql_dateadd", a => DateAdd((string)a[0], N(a[1]), N(a[2])));
+            Fn("tsql_datediff", a => DateDiff((string)a[0], N(a[1]), N(a[2])));
+            Fn("tsql_datepart", a => DatePart((string)a[0], N(a[1])));
+            Fn("tsql_datename", a => DateName((string)a[0], N(a[1])));
+            Fn("tsql_charindex", a => CharIndex(N(a[0]), N(a[1]), a.Length > 2 ? N(a[2]) : null));
+            Fn("tsql_substring", a => Substring(N(a[0]), N(a[1]), N(a[2])));
+            Fn("tsql_left", a => N(a[0]) == null || N(a[1]) == null ? null : Substring(a[0], 1L, a[1]));
+            Fn("tsql_right", a => Right(N(a[0]), N(a[1])));
+            Fn("tsql_len", a => N(a[0]) == null ? null : (object)(long)Values.AsString(a[0]).TrimEnd(' ').Length);
+            Fn("tsql_replicate", a => N(a[0]) == null || N(a[1]) == null ? null : Repeat(Values.AsString(a[0]), System.Convert.ToInt32(a[1])));
+            Fn("tsql_space", a => N(a[0]) == null ? null : Repeat(" ", System.Convert.ToInt32(a[0])));
+            Fn("tsql_str", a => Str(N(a[0]), a.Length > 1 ? N(a[1]) : null, a.Length > 2 ? N(a[2]) : null));
+            Fn("tsql_stuff", a => Stuff(N(a[0]), N(a[1]), N(a[2]), N(a[3])));
+            Fn("tsql_round", a => Round(N(a[0]), N(a[1]), a.Length > 2 ? N(a[2]) : null));
+            Fn("tsql_ceiling", a => N(a[0]) == null ? null : Whole(Math.Ceiling(Values.ToDouble(a[0], "float")), a[0]));
+            Fn("tsql_floor", a => N(a[0]) == null ? null : Whole(Math.Floor(Values.ToDouble(a[0], "float")), a[0]));
+            Fn("tsql_power", a => N(a[0]) == null || N(a[1]) == null ? null : (object)Math.Pow(Values.ToDouble(a[0], "float"), Values.ToDouble(a[1], "float")));
+            Fn("tsql_isnumeric", a => (object)(N(a[0]) != null && Values.TryNumber(a[0], out _) ? 1L : 0L));
+            Fn("tsql_isdate", a => (object)(N(a[0]) is string s && Values.TryDate(s, out _) ? 1L : 0L));
+            Fn("tsql_newid", a => Guid.NewGuid().ToString().ToUpperInvariant());
+            Fn("tsql_objname", a => ObjName(Values.AsString(N(a[0]))));
+            Fn("tsql_reverse", a => N(a[0]) == null ? null : Reverse(Values.AsString(a[0])));
+            Fn("tsql_ltrim", a => N(a[0]) == null ? null : Values.AsString(a[0]).TrimStart(' '));
+            Fn("tsql_rtrim", a => N(a[0]) == null ? null : Values.AsString(a[0]).TrimEnd(' '));
+            Fn("tsql_rv", a => { var b = BitConverter.GetBytes((long)a[0]); Array.Reverse(b); return b; });
+            Fn("tsql_udf", a => e.CallFunction((string)a[0], a));
         }
 
         static string Repeat(string s, int n) { var b = new System.Text.StringBuilder(); for (int i = 0; i < n; i++) b.Append(s); return b.ToString(); }

@@ -50,6 +50,7 @@ namespace SqlServerStandIn
                 while (true)
                 {
                     byte type = _ts.ReadMessage(out var body);
+                    if (_ts.ResetConnection) _engine?.Reset();
                     switch (type)
                     {
                         case PacketType.PreLogin: PreLogin(); break;

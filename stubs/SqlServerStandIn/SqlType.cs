@@ -16,7 +16,16 @@ namespace SqlServerStandIn
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         public const string DateFormat = "yyyy-MM-dd HH:mm:ss.fff";
 
+        public string Name;
+
         public static SqlType FromName(string name, int? p1 = null, int? p2 = null)
+        {
+            var t = Make(name, p1, p2);
+            t.Name = name.ToLowerInvariant();
+            return t;
+        }
+
+        static SqlType Make(string name, int? p1, int? p2)
         {
             switch (name.ToLowerInvariant())
             {
@@ -54,23 +63,32 @@ namespace SqlServerStandIn
             return FromName(name, p1, p2);
         }
 
-        /// <summary>Declared type kept in the SQLite schema; it fixes the column's affinity and is read back by DeclTypeOf.</summary>
+        /// <summary>
+        /// Declared type kept in the SQLite schema; it fixes the column's affinity and is read back by DeclTypeOf.
+        /// Decimal and money names carry "real" so SQLite keeps them as REAL (10.0 / 4 stays 2.5, as in T-SQL).
+        /// </summary>
         public string DeclName
         {
             get
             {
                 switch (Kind)
                 {
-                    case K.Int: case K.SmallInt: case K.TinyInt: return "int";
+                    case K.Int: return "int";
+                    case K.SmallInt: return "smallint";
+                    case K.TinyInt: return "tinyint";
                     case K.BigInt: return "bigint";
                     case K.Bit: return "bit";
                     case K.Float: return "float";
-                    case K.Decimal: return "decimal_" + Prec + "_" + Scale;
-                    case K.Money: return "money";
-                    case K.DateTime: return "datetime";
-                    case K.Binary: return Timestamp ? "timestamp" : "varbinary";
+                    case K.Decimal: return "decimal_" + Prec + "_" + Scale + "_real";
+                    case K.Money: return "money_real";
+                    case K.DateTime: return Name == "smalldatetime" || Name == "date" ? Name : "datetime";
+                    case K.Binary: return Timestamp ? "timestamp" : Name == "image" || Name == "binary" ? Name : "varbinary";
                     case K.Guid: return "uniqueidentifier";
-                    default: return Len > 0 ? (Fixed ? "nchar(" : "nvarchar(") + Len + ")" : "ntext";
+                    default:
+                        {
+                            var n = Name == "varchar" || Name == "char" || Name == "nchar" || Name == "text" ? Name : Fixed ? "nchar" : Len > 0 ? "nvarchar" : "ntext";
+                            return Len > 0 && n != "text" ? n + "(" + Len + ")" : n;
+                        }
                 }
             }
         }
@@ -92,11 +110,11 @@ namespace SqlServerStandIn
             {
                 case "integer": case "int": return new SqlType(K.Int);
                 case "num": return null;
-                case "bigint": case "bit": case "float": case "money": case "datetime": case "timestamp": case "uniqueidentifier":
+                case "money_real": return FromName("money");
+                case "bigint": case "bit": case "float": case "money": case "smallint": case "tinyint": case "smalldatetime": case "date":
+                case "varchar": case "char": case "text": case "image": case "binary": case "datetime": case "timestamp": case "uniqueidentifier":
                 case "nvarchar": case "nchar": case "ntext": case "varbinary":
-                    return FromName(d, len);
-                case "real": return new SqlType(K.Float);
-                case "text": return new SqlType(K.String);
+                    return FromName(d, len ?? -1);
             }
             return null;
         }
@@ -127,9 +145,7 @@ namespace SqlServerStandIn
                 case K.Decimal: case K.Money:
                     {
                         double d = Values.ToDouble(v, Kind == K.Money ? "money" : "numeric");
-                        d = Math.Round(d, Kind == K.Money ? 4 : Scale, MidpointRounding.AwayFromZero);
-                        if (d == Math.Floor(d) && Math.Abs(d) < 9e15) return (long)d;
-                        return d;
+                        return Math.Round(d, Kind == K.Money ? 4 : Scale, MidpointRounding.AwayFromZero);
                     }
                 case K.DateTime:
                     {

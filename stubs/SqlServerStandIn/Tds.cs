@@ -38,8 +38,11 @@ namespace SqlServerStandIn
         }
 
         /// <summary>Reads one message (all its packets); returns its type and body.</summary>
+        public bool ResetConnection;
+
         public byte ReadMessage(out byte[] body)
         {
+            ResetConnection = false;
             var ms = new MemoryStream();
             var head = new byte[8];
             byte type;
@@ -51,6 +54,7 @@ namespace SqlServerStandIn
                 var b = new byte[len - 8];
                 ReadExact(b, 0, b.Length);
                 ms.Write(b, 0, b.Length);
+                if ((head[1] & 0x18) != 0) ResetConnection = true;
                 if ((head[1] & 0x01) != 0) break;
             }
             body = ms.ToArray();

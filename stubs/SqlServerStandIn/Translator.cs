@@ -81,6 +81,9 @@ namespace SqlServerStandIn
                     return TableRef(u.FirstTableReference) + " CROSS JOIN " + TableRef(u.SecondTableReference);
                 case JoinParenthesisTableReference p:
                     return "(" + TableRef(p.Join) + ")";
+                case SchemaObjectFunctionTableReference tf:
+                    if (tf.Columns.Count > 0) throw NotSupported(tf);
+                    return Q(_e.TableFunction(tf.SchemaObject.BaseIdentifier.Value, tf.Parameters, _f)) + Alias(tf.Alias ?? tf.SchemaObject.BaseIdentifier);
             }
             throw NotSupported(t);
         }
@@ -132,6 +135,9 @@ namespace SqlServerStandIn
             if (s.UniqueRowFilter == UniqueRowFilter.Distinct) sb.Append("DISTINCT ");
             var cols = new List<ColInfo>();
             var items = new List<string>();
+            var outerOrder = _order; _order = s.OrderByClause;
+            var outerScope = _scope; _scope = new List<(string Alias, string Table)>();
+            if (s.FromClause != null) foreach (var t in s.FromClause.TableReferences) Scope(t);
             foreach (var el in s.SelectElements)
             {
                 switch (el)
@@ -177,9 +183,39 @@ namespace SqlServerStandIn
             if (s.OffsetClause != null) sb.Append(" LIMIT " + Expr(s.OffsetClause.FetchExpression) + " OFFSET " + Expr(s.OffsetClause.OffsetExpression));
             if (s.ForClause != null) throw NotSupported(s.ForClause);
             Cols = cols;
+            _order = outerOrder; _scope = outerScope;
             var sql = sb.ToString();
             if (inCompound && (s.TopRowFilter != null || s.OrderByClause != null)) sql = "SELECT * FROM (" + sql + ")";
             return sql;
+        }
+
+        OrderByClause _order;
+        List<(string Alias, string Table)> _scope;
+
+        void Scope(TableReference t)
+        {
+            switch (t)
+            {
+                case NamedTableReference n: _scope.Add((n.Alias?.Value ?? n.SchemaObject.BaseIdentifier.Value, n.SchemaObject.BaseIdentifier.Value)); break;
+                case VariableTableReference v: _scope.Add((v.Alias?.Value ?? v.Variable.Name, _f.TableVar(v.Variable.Name))); break;
+                case JoinTableReference j: Scope(j.FirstTableReference); Scope(j.SecondTableReference); break;
+                case JoinParenthesisTableReference p: Scope(p.Join); break;
+            }
+        }
+
+        /// <summary>The declared type of a column of a table named in the current FROM clause.</summary>
+        SqlType ColumnHint(ColumnReferenceExpression c)
+        {
+            if (_scope == null || c.ColumnType != ColumnType.Regular) return null;
+            var ids = c.MultiPartIdentifier.Identifiers;
+            var col = ids[ids.Count - 1].Value;
+            foreach (var (alias, table) in _scope)
+                if (ids.Count < 2 || ids[ids.Count - 2].Value.Equals(alias, StringComparison.OrdinalIgnoreCase))
+                {
+                    var decl = _e.ColumnDecl(table, col);
+                    if (decl != null) return SqlType.DeclTypeOf(decl);
+                }
+            return null;
         }
 
         public string Where(WhereClause w)
@@ -193,20 +229,27 @@ namespace SqlServerStandIn
         {
             switch (e)
             {
+                case ColumnReferenceExpression cr: return ColumnHint(cr);
                 case CastCall c: return SqlType.From(c.DataType);
                 case ConvertCall c: return SqlType.From(c.DataType);
                 case VariableReference v: return _f.Lookup(v.Name)?.Type;
                 case ParenthesisExpression p: return Hint(p.Expression);
                 case StringLiteral _: return new SqlType(K.String);
                 case IntegerLiteral _: return new SqlType(K.Int);
-                case GlobalVariableExpression _: return new SqlType(K.Int);
+                case GlobalVariableExpression g: return g.Name.Equals("@@identity", StringComparison.OrdinalIgnoreCase) ? new SqlType(K.Decimal) { Prec = 38 } : new SqlType(K.Int);
                 case FunctionCall f:
                     switch (f.FunctionName.Value.ToLowerInvariant())
                     {
                         case "getdate": case "dateadd": case "sysdatetime": case "getutcdate": return new SqlType(K.DateTime);
                         case "count": case "row_number": case "rank": case "dense_rank": case "len": case "charindex": case "datediff": case "datepart": case "year": case "month": case "day": return new SqlType(K.Int);
                         case "scope_identity": case "ident_current": return new SqlType(K.Decimal) { Prec = 38 };
-                        case "isnull": case "sum": case "max": case "min": return Hint(f.Parameters[0]);
+                        case "isnull": case "max": case "min": return Hint(f.Parameters[0]);
+                        case "sum": case "avg":
+                            {
+                                var h = Hint(f.Parameters[0]);
+                                if (h != null && h.Kind == K.Decimal) h = new SqlType(K.Decimal) { Prec = 38, Scale = h.Scale };
+                                return h;
+                            }
                     }
                     break;
             }
@@ -297,6 +340,7 @@ namespace SqlServerStandIn
                         default: return Lit("dbo");
                     }
                 case FunctionCall f: return Function(f);
+                case IdentityFunctionCall idf: return "(row_number() OVER (" + OrderBy(_order).Trim() + ")" + (idf.Seed != null ? " - 1 + " + Expr(idf.Seed) : "") + ")";
             }
             throw NotSupported(e);
         }
@@ -314,6 +358,7 @@ namespace SqlServerStandIn
         {
             if (e is ColumnReferenceExpression c) return Lit(c.MultiPartIdentifier.Identifiers.Last().Value);
             if (e is StringLiteral s) return Lit(s.Value);
+            if (e is IdentifierLiteral il) return Lit(il.Value);
             throw NotSupported(e);
         }
 
@@ -372,6 +417,12 @@ namespace SqlServerStandIn
                     return "(SELECT id FROM sysobjects WHERE name = tsql_objname(" + A(0) + ") COLLATE NOCASE" + (ps.Count > 1 ? " AND type = trim(" + A(1) + ") COLLATE NOCASE" : "") + ")";
                 case "col_length":
                     return "(SELECT length FROM syscolumns WHERE id = (SELECT id FROM sysobjects WHERE name = tsql_objname(" + A(0) + ") COLLATE NOCASE) AND name = " + A(1) + " COLLATE NOCASE)";
+                case "objectproperty":
+                    return "(SELECT CASE lower(" + A(1) + ") WHEN 'isusertable' THEN xtype = 'U' WHEN 'isprocedure' THEN xtype = 'P' WHEN 'isview' THEN xtype = 'V' "
+                        + "WHEN 'istable' THEN xtype = 'U' ELSE xtype IN ('FN', 'TF', 'IF') END FROM sysobjects WHERE id = " + A(0) + ")";
+                case "columnproperty":
+                    return "(SELECT CASE lower(" + A(2) + ") WHEN 'isidentity' THEN (p.pk = 1 AND p.type = 'INTEGER') WHEN 'allowsnull' THEN (p.\"notnull\" = 0) END"
+                        + " FROM sysobjects o JOIN pragma_table_info(o.name) p WHERE o.id = " + A(0) + " AND p.name = " + A(1) + " COLLATE NOCASE)";
                 case "object_name": return "(SELECT name FROM sysobjects WHERE id = " + A(0) + ")";
                 case "db_name": return Lit(_e.Db);
                 case "user_name": case "suser_sname": case "suser_name": case "current_user": return Lit("dbo");

@@ -7,6 +7,7 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Linq;
+using EVMETOR.Core.Data.Flying;
 using EVMETOR.Core.Data.Schema;
 
 namespace EVMETOR.Core.Data

@@ -1,1 +1,0 @@
-namespace EVMETOR.SH.Trans.Contracts { }

@@ -1,0 +1,74 @@
+// Test helper for the SQL Server stand-in (stubs/SqlServerStandIn): starts
+// `dotnet SqlServerStandIn.dll <port> <dataDir>` on a free port, waits until it answers, gives
+// connection strings, and stops it on Dispose. It does not build the stand-in.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace StandIns
+{
+    public sealed class SqlStandIn : IDisposable
+    {
+        readonly Process _process;
+        public int Port { get; }
+        public string DataDir { get; }
+
+        readonly bool _ownsDataDir;
+
+        /// <summary>Starts the stand-in; without dataDir it keeps its files in a new temp folder removed on Dispose.</summary>
+        public SqlStandIn(string dataDir = null)
+        {
+            _ownsDataDir = dataDir == null;
+            DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataDir);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var dll = Path.Combine(RepoRoot(), "stubs", "SqlServerStandIn", "bin", "Debug", "SqlServerStandIn.dll");
+            if (!File.Exists(dll)) throw new FileNotFoundException("Build the stand-in first: dotnet build stubs/SqlServerStandIn/SqlServerStandIn.csproj", dll);
+            _process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" " + Port + " \"" + DataDir + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            _process.OutputDataReceived += (s, e) => { };
+            _process.ErrorDataReceived += (s, e) => { };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+            var until = DateTime.Now.AddSeconds(30);
+            while (true)
+            {
+                try { using (var c = new TcpClient()) { c.Connect(IPAddress.Loopback, Port); break; } }
+                catch (SocketException)
+                {
+                    if (_process.HasExited || DateTime.Now > until) throw new InvalidOperationException("SQL Server stand-in did not start on port " + Port);
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        public string ConnectionString(string db) =>
+            "Data Source=127.0.0.1," + Port + ";Initial Catalog=" + db + ";User ID=sa;Password=sa";
+
+        /// <summary>The folder holding EnterpriseApps.sln, found from the test's base directory upwards.</summary>
+        public static string RepoRoot()
+        {
+            var d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (d != null && !File.Exists(Path.Combine(d.FullName, "EnterpriseApps.sln"))) d = d.Parent;
+            if (d == null) throw new DirectoryNotFoundException("EnterpriseApps.sln not found above " + AppDomain.CurrentDomain.BaseDirectory);
+            return d.FullName;
+        }
+
+        public void Dispose()
+        {
+            try { if (!_process.HasExited) { _process.Kill(); _process.WaitForExit(5000); } } catch (InvalidOperationException) { }
+            _process.Dispose();
+            if (_ownsDataDir) try { Directory.Delete(DataDir, true); } catch (IOException) { }
+        }
+    }
+}
