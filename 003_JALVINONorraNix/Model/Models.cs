@@ -64,6 +64,22 @@ namespace JALVINO.NorraNix.Models
         public string bth_flag { get; set; } = "";//农历/公历
         public DateTime birthday { get; set; }
         public decimal acc_rate { get; set; }//积分系数
+        // 门店服务(012)从云会员资料填入的其余字段
+        public string card_type { get; set; } = "";
+        public string type_name { get; set; } = "";
+        public string vip_name { get; set; } = "";
+        public string mobile { get; set; } = "";
+        public char card_status { get; set; } = '1';
+        public string price_type { get; set; } = "";
+        public decimal discount { get; set; }
+        public decimal acc_num { get; set; }
+        public decimal dec_num { get; set; }
+        public decimal consum_amt { get; set; }
+        public string residual_amt { get; set; } = "";
+        public string saving_flag { get; set; } = "";
+        public int use_num { get; set; }
+        public DateTime? vip_start_date { get; set; }
+        public DateTime? vip_end_date { get; set; }
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace PubConsole
     /// Shared runtime settings for the console. Every member is a plain field or property with no
     /// locking, so values set on one thread carry no ordering guarantee for readers on another.
     /// </summary>
-    class GParm
+    public class GParm
     {
         public bool IsRecordPosIoParam = false;
         public bool IsPromPageQuery = false;

@@ -3,7 +3,6 @@
  * BranchConfiguration routes cover initialization, connection and version checks, and settings.
  * The DataTrans routes cover uploads, downloads and their verification.
  */
-using EVMETOR.SH.Trans.Contracts.App;
 
 namespace JALVINO.SH.Service
 {

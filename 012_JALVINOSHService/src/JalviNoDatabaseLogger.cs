@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using EVMETOR.Core.Data.Flying;
-using EVMETOR.Core.Data.Flying.Configuration;
 using System.Data.Common;
 using Castle.Windsor;
 using System.Data;

@@ -24,6 +24,14 @@ namespace EVMETOR.Core
             }
         }
 
+        /// <summary>Converts a value (number, text) to decimal, or gives def when it cannot.</summary>
+        public static decimal TryDecimal(this object value, decimal def = 0)
+        {
+            if (value == null || value == DBNull.Value) return def;
+            decimal d;
+            return decimal.TryParse(value.ToString().Trim(), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out d) ? d : def;
+        }
+
         public static bool IsInt(this string value)
         {
             int i;

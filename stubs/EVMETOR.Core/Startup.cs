@@ -44,7 +44,8 @@ namespace EVMETOR.Core
         }
     }
 
-    /// <summary>A four-part version number.</summary>
+    /// <summary>A four-part version number (written as "1.2.3.4" in JSON and settings).</summary>
+    [System.ComponentModel.TypeConverter(typeof(AppVersionConverter))]
     public class AppVersion : IComparable<AppVersion>
     {
         private readonly Version _version;
@@ -67,6 +68,13 @@ namespace EVMETOR.Core
             return new AppVersion(new Version(info.FileMajorPart, info.FileMinorPart, info.FileBuildPart, info.FilePrivatePart));
         }
 
+        /// <summary>"1.2.3.4" as a version; empty or unreadable text gives MinimalVersion.</summary>
+        public static implicit operator AppVersion(string version)
+        {
+            Version v;
+            return Version.TryParse(version, out v) ? new AppVersion(v) : MinimalVersion;
+        }
+
         public int CompareTo(AppVersion other) { return other == null ? 1 : _version.CompareTo(other._version); }
         public override bool Equals(object obj) { var o = obj as AppVersion; return !ReferenceEquals(o, null) && _version.Equals(o._version); }
         public override int GetHashCode() { return _version.GetHashCode(); }
@@ -78,5 +86,28 @@ namespace EVMETOR.Core
         public static bool operator <(AppVersion a, AppVersion b) { return b != null && b.CompareTo(a) > 0; }
         public static bool operator >=(AppVersion a, AppVersion b) { return a == b || a > b; }
         public static bool operator <=(AppVersion a, AppVersion b) { return a == b || a < b; }
+    }
+
+    public class AppVersionConverter : System.ComponentModel.TypeConverter
+    {
+        public override bool CanConvertFrom(System.ComponentModel.ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override bool CanConvertTo(System.ComponentModel.ITypeDescriptorContext context, Type destinationType)
+        {
+            return destinationType == typeof(string) || base.CanConvertTo(context, destinationType);
+        }
+
+        public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+        {
+            return value is string ? (AppVersion)(string)value : base.ConvertFrom(context, culture, value);
+        }
+
+        public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
+        {
+            return destinationType == typeof(string) && value != null ? value.ToString() : base.ConvertTo(context, culture, value, destinationType);
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace EVMETOR.SH.Trans.Contracts.DTO
         public bool Success { get; set; }
         public string Error { get; set; }
         public string StackTrace { get; set; }
-        public long ElapsedTime { get; set; }
+        public decimal ElapsedTime { get; set; }
         public DateTime TransTime { get; set; }
     }
 
@@ -63,7 +63,7 @@ namespace EVMETOR.SH.Trans.Contracts.DTO
             Files = new List<FileItem>();
         }
 
-        public string Version { get; set; }
+        public EVMETOR.Core.AppVersion Version { get; set; }
         public List<FileItem> Files { get; set; }
     }
 }

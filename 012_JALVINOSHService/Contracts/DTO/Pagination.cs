@@ -36,7 +36,10 @@ namespace EVMETOR.SH.Trans.Contracts.DTO
             };
         }
     }
+}
 
+namespace EVMETOR.SH.Trans.Contracts.DTO.Sys
+{
     /// <summary>分页参数(EasyUI)</summary>
     public class QueryPaginationModel
     {

@@ -3,7 +3,7 @@ namespace JALVINO.SH.Service.Business {
     /// <summary>
     /// 后台数据发送器
     /// </summary>
-    public class BackgroundTransWorker {
+    public partial class BackgroundTransWorker {
 
     }
 }

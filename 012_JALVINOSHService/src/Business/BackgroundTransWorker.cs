@@ -31,7 +31,7 @@ namespace JALVINO.SH.Service.Business
     /// <summary>
     /// 定时作业管理
     /// </summary>
-    public class BackgroundTransWorker
+    public partial class BackgroundTransWorker
     {
         /// <summary>
         /// Used only to build the scheduler in the constructor; the scheduler itself is held in

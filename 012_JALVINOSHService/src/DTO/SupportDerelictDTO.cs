@@ -1,5 +1,6 @@
 /*
- * ReVipInfoDTO adds an untyped dataInfo payload to the shared returnCode and message reply fields.
+ * ReVipInfoDTO adds an untyped dataInfo payload to the shared returnCode and message reply fields
+ * (ReVipDTOBase, shared with 007 in 011).
  * AesInfoDTO pairs a merchant id with a data string.
  */
 namespace JALVINO.SH.Service.DTO
@@ -7,13 +8,6 @@ namespace JALVINO.SH.Service.DTO
     public class ReVipInfoDTO : ReVipDTOBase
     {
         public object dataInfo { get; set; }
-    }
-
-    public class ReVipDTOBase
-    {
-        public int returnCode { get; set; }
-
-        public string message { get; set; }
     }
 
     public class AesInfoDTO

@@ -1,5 +1,4 @@
 using EVMETOR.Core;
-using EVMETOR.Core.Common;
 using EVMETOR.Core.Data;
 using EVMETOR.Core.Data.Flying;
 using EVMETOR.SH.Trans.Contracts.Socket;

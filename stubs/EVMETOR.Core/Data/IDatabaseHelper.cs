@@ -14,10 +14,12 @@ namespace EVMETOR.Core.Data
         int ExecuteNonQuery(string sql, params DbParameter[] parameters);
         int ExecuteNonQuery(string sql, CommandType commandType, params DbParameter[] parameters);
         bool ExecuteNonQuery(List<SqlCommandModel> commands, IsolationLevel level = IsolationLevel.ReadCommitted);
+        object ExecuteQueryAsSingle(string sql, params DbParameter[] parameters);
         object ExecuteQueryAsSingle(string sql, CommandType commandType, params DbParameter[] parameters);
         DataTable ExecuteQueryAsDataTable(string sql, CommandType commandType, params DbParameter[] parameters);
         DataSet ExecuteQueryAsDataSet(string sql, CommandType commandType, params DbParameter[] parameters);
         List<T> ExecuteQueryAsList<T>(string sql, CommandType commandType, params DbParameter[] parameters) where T : new();
         Table GetTableSchema(string tableName);
+        void BulkWriteData(DataTable data, int batchSize = 0, int timeout = 0, System.Data.SqlClient.SqlBulkCopyOptions options = System.Data.SqlClient.SqlBulkCopyOptions.Default);
     }
 }

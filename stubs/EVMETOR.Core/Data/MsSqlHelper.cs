@@ -94,6 +94,11 @@ namespace EVMETOR.Core.Data
             return true;
         }
 
+        public object ExecuteQueryAsSingle(string sql, params DbParameter[] parameters)
+        {
+            return ExecuteQueryAsSingle(sql, CommandType.Text, parameters);
+        }
+
         public object ExecuteQueryAsSingle(string sql, CommandType commandType, params DbParameter[] parameters)
         {
             return Run(sql, commandType, parameters, cmd => DbCommandRunner.Scalar(cmd));
@@ -132,6 +137,7 @@ namespace EVMETOR.Core.Data
             });
         }
 
+        /// <summary>The table's columns, or null when there is no such table.</summary>
         public Table GetTableSchema(string tableName)
         {
             const string sql = @"SELECT c.COLUMN_NAME, c.DATA_TYPE, c.COLUMN_DEFAULT, c.IS_NULLABLE,
@@ -141,6 +147,7 @@ namespace EVMETOR.Core.Data
         WHERE t.CONSTRAINT_TYPE = 'PRIMARY KEY' AND k.TABLE_NAME = c.TABLE_NAME AND k.COLUMN_NAME = c.COLUMN_NAME) THEN 1 ELSE 0 END AS IS_PK
 FROM INFORMATION_SCHEMA.COLUMNS c WHERE c.TABLE_NAME = @table ORDER BY c.ORDINAL_POSITION";
             var dt = ExecuteQueryAsDataTable(sql, CommandType.Text, new SqlParameter("@table", tableName));
+            if (dt.Rows.Count == 0) return null;
             var table = new Table { TableName = tableName };
             foreach (DataRow r in dt.Rows)
             {
@@ -157,7 +164,7 @@ FROM INFORMATION_SCHEMA.COLUMNS c WHERE c.TABLE_NAME = @table ORDER BY c.ORDINAL
             return table;
         }
 
-        public void BulkWriteData(DataTable data, int batchSize, int timeout = 0, SqlBulkCopyOptions options = SqlBulkCopyOptions.Default)
+        public void BulkWriteData(DataTable data, int batchSize = 0, int timeout = 0, SqlBulkCopyOptions options = SqlBulkCopyOptions.Default)
         {
             using (var bulk = new SqlBulkCopy(ConnectionString, options))
             {

@@ -7,6 +7,8 @@ namespace EVMETOR.Core.Data
 {
     public class SqlCommandModel
     {
+        public SqlCommandModel() : this(string.Empty) { }
+
         public SqlCommandModel(string sql) : this(sql, new List<DbParameter>()) { }
 
         public SqlCommandModel(string sql, List<DbParameter> parameters)

@@ -121,21 +121,27 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
 
     public class RptCustomerConsumeBranchDayDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
     {
-        public decimal? amt { get; set; }
+        public decimal count { get; set; }
+        public decimal amt { get; set; }
         public string branch_no { get; set; }
-        public decimal? avg_amt { get; set; }
+        public decimal avg_amt { get; set; }
         public string branch_name { get; set; }
         public DateTime? oper_date { get; set; }
         public string flow_no { get; set; }
+        public decimal amt_per { get; set; }
+        public decimal count_per { get; set; }
     }
 
     public class RptCustomerConsumeBranchDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
     {
-        public decimal? amt { get; set; }
+        public decimal count { get; set; }
+        public decimal amt { get; set; }
         public string branch_no { get; set; }
-        public decimal? avg_amt { get; set; }
+        public decimal avg_amt { get; set; }
         public string branch_name { get; set; }
         public string flow_no { get; set; }
+        public decimal amt_per { get; set; }
+        public decimal count_per { get; set; }
     }
 
     public class RptCustomerConsumeClassDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO

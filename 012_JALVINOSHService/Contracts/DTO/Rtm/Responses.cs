@@ -32,10 +32,11 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public GridResponseDTO()
         {
             rows = new List<object>();
+            footer = new List<object>();
         }
 
         public List<object> rows { get; set; }
-        public object footer { get; set; }
+        public List<object> footer { get; set; }
         public int total { get; set; }
     }
 

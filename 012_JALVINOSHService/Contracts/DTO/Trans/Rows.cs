@@ -1,5 +1,5 @@
 // The service's own protocol with head office: the rows each download kind carries (class name =
-// DownloadType name), and the day-end rows uploaded.
+// DownloadType name; properties = the local table's columns used), and the day-end rows uploaded.
 using System;
 using System.Collections.Generic;
 
@@ -7,104 +7,225 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
 {
     public class Branch
     {
+        public string branch_no { get; set; }
+        public string branch_name { get; set; }
+        public string property { get; set; }
+        public string branch_man { get; set; }
+        public string branch_tel { get; set; }
+        public string branch_add { get; set; }
+        public string trade_type { get; set; }
+        public string display_flag { get; set; }
     }
 
     public class DualSetting
     {
+        public int id { get; set; }
+        public string var_id { get; set; }
+        public string var_value { get; set; }
+        public string file_path { get; set; }
+        public string memo { get; set; }
     }
 
     public class IntegralRuleCollection
     {
+        public string vip_item_cls { get; set; }
+        public decimal vip_amt { get; set; }
+        public string branch_no { get; set; }
+        public string memo { get; set; }
     }
 
     public class VipSetParameter
     {
+        public string vip_item_cls { get; set; }
+        public decimal vip_amt { get; set; }
+        public string branch_no { get; set; }
+        public string memo { get; set; }
     }
 
     public class ItemPrice
     {
+        public string item_no { get; set; }
+        public decimal? price { get; set; }
+        public decimal? sale_price { get; set; }
+        public decimal? vip_price { get; set; }
+        public decimal? vip_price1 { get; set; }
+        public decimal? vip_price2 { get; set; }
+        public decimal? trans_price { get; set; }
+        public decimal? base_price { get; set; }
+        public string supcust_no { get; set; }
+        public string sale_way { get; set; }
     }
 
     public class PlusItemData
     {
-    }
-
-    public class PlusVipMaster
-    {
+        public string item_no { get; set; }
+        public decimal? plus_price { get; set; }
+        public string branch_no { get; set; }
+        public DateTime? start_date { get; set; }
+        public DateTime? end_date { get; set; }
     }
 
     public class PlusVip
     {
-    }
-
-    public class PosFlow
-    {
-    }
-
-    public class PosSale
-    {
-    }
-
-    public class PosPay
-    {
+        public string card_id { get; set; }
+        public string plus_type { get; set; }
+        public DateTime? start_date { get; set; }
+        public DateTime? end_date { get; set; }
+        public string status { get; set; }
     }
 
     public class SysParameter
     {
+        public string sys_var_id { get; set; }
+        public string sys_var_name { get; set; }
+        public string sys_var_value { get; set; }
+        public string vch_file { get; set; }
     }
 
     public class VipSysParameter
     {
+        public string sys_var_id { get; set; }
+        public string sys_var_name { get; set; }
+        public string sys_var_value { get; set; }
     }
 
-    public class VipDeductPlan
+    public class VipDeductDetail
     {
-    }
-
-    public class VipDeductPlanDetail
-    {
-    }
-
-    public class VipRebatePlan
-    {
+        public string plan_no { get; set; }
+        public string item_no { get; set; }
+        public string level_no { get; set; }
+        public decimal? deduct_rate { get; set; }
+        public decimal? deduct_rate1 { get; set; }
+        public decimal? deduct_amt { get; set; }
     }
 
     public class VipRebatePlanDetail
     {
+        public string plan_no { get; set; }
+        public string item_no { get; set; }
+        public decimal? rebate_rate { get; set; }
+        public decimal? rebate_amt { get; set; }
     }
 
     public class VipRebatePlanBranch
     {
+        public string plan_no { get; set; }
+        public string branch_no { get; set; }
     }
 
     public class WddRepairPayway
     {
+        public string orderno { get; set; }
+        public string payway { get; set; }
     }
 
     public class WXOrderShareCard
     {
+        public string sheet_no { get; set; }
+        public string share_cardid { get; set; }
+        public string item_no { get; set; }
+        public string card_no { get; set; }
+        public decimal? share_amt { get; set; }
     }
 
-    public class ItemData
+    public class PosSale
     {
+        public string flow_no { get; set; }
+        public int flow_id { get; set; }
+        public string item_no { get; set; }
+        public decimal sale_price { get; set; }
+        public decimal sale_qnty { get; set; }
+        public decimal sale_money { get; set; }
+        public string sell_way { get; set; }
+        public DateTime? oper_date { get; set; }
     }
 
-    public class StockPriceData
+    public class PosPay
     {
+        public string flow_no { get; set; }
+        public int flow_id { get; set; }
+        public string pay_way { get; set; }
+        public decimal pay_amount { get; set; }
+        public decimal sale_amount { get; set; }
+        public string sell_way { get; set; }
+        public string card_no { get; set; }
+        public string memo { get; set; }
+    }
+
+    public class PlusVipMaster
+    {
+        public string card_id { get; set; }
+        public List<PlusVip> lstPlusVip { get; set; }
+    }
+
+    public class PosFlow
+    {
+        public string flow_no { get; set; }
+        public string branch_no { get; set; }
+        public DateTime? oper_date { get; set; }
+        public List<PosSale> PosSales { get; set; }
+        public List<PosPay> PosPays { get; set; }
+    }
+
+    public class VipDeductPlan
+    {
+        public string plan_no { get; set; }
+        public string plan_name { get; set; }
+        public DateTime? start_date { get; set; }
+        public DateTime? end_date { get; set; }
+        public string status { get; set; }
+        public List<VipDeductDetail> Details { get; set; }
+    }
+
+    public class VipRebatePlan
+    {
+        public string plan_no { get; set; }
+        public string plan_name { get; set; }
+        public DateTime? start_date { get; set; }
+        public DateTime? end_date { get; set; }
+        public string status { get; set; }
+        public List<VipRebatePlanDetail> Details { get; set; }
+        public List<VipRebatePlanBranch> Branches { get; set; }
+    }
+
+    public class ItemData : BatchIncrementData
+    {
+        public string item_no { get; set; }
+        public string item_subno { get; set; }
+        public string item_name { get; set; }
+        public string item_clsno { get; set; }
+        public string unit_no { get; set; }
+        public decimal? price { get; set; }
+        public decimal? sale_price { get; set; }
+        public string status { get; set; }
+    }
+
+    public class StockPriceData : BatchIncrementData
+    {
+        public string branch_no { get; set; }
+        public string item_no { get; set; }
+        public decimal? sale_price { get; set; }
+        public decimal? vip_price { get; set; }
     }
 
     public class Daysum : IncrementUploadData
     {
+        public string branch_no { get; set; }
+        public DateTime? oper_date { get; set; }
         public const string TABLE_NAME = "t_rm_daysum";
     }
 
     public class CasherDaysum : IncrementUploadData
     {
+        public string branch_no { get; set; }
+        public DateTime? oper_date { get; set; }
         public const string TABLE_NAME = "t_rm_casher_daysum";
     }
 
     public class SalemanDaysum : IncrementUploadData
     {
+        public string branch_no { get; set; }
+        public DateTime? oper_date { get; set; }
         public const string TABLE_NAME = "t_rm_saleman_daysum";
     }
 }

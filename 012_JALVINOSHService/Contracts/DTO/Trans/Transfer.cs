@@ -120,8 +120,8 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
         {
             get
             {
-                var field = typeof(DownloadType).GetField(DownloadType.ToString());
-                return field == null ? null : field.GetCustomAttribute<DownloadFlagAttribute>(false);
+                var member = typeof(DownloadType).GetField(DownloadType.ToString());
+                return member == null ? null : member.GetCustomAttribute<DownloadFlagAttribute>(false);
             }
         }
 
@@ -152,6 +152,8 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
     /// <summary>下载应答: 数据、被删除的数据和新的断点</summary>
     public class DownloadResponseDTO : DataTransResponseDTO
     {
+        /// <summary>本次返回的行数</summary>
+        public int Rows { get; set; }
         public byte[] CurrentTimestamp { get; set; }
         public decimal CurrentDeletedIndex { get; set; }
         public JToken DeletedData { get; set; }
@@ -184,8 +186,8 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
         {
             get
             {
-                var field = typeof(UploadType).GetField(UploadType.ToString());
-                return field == null ? null : field.GetCustomAttribute<UploadFlagAttribute>(false);
+                var member = typeof(UploadType).GetField(UploadType.ToString());
+                return member == null ? null : member.GetCustomAttribute<UploadFlagAttribute>(false);
             }
         }
     }

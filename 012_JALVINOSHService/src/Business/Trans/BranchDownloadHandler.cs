@@ -6,7 +6,7 @@
 using EVMETOR.Core.Data;
 using EVMETOR.Core.Data.Flying;
 using EVMETOR.SH.Trans.Contracts.DTO.Trans;
-using EVMETOREngine = EVMETOR.Core.EVMETOREngine;
+using EVMETOREngine = JALVINO.SH.Service.EVMETOREngine;
 using System;
 using System.Collections.Generic;
 

@@ -10,7 +10,6 @@
 using JALVINO.SH.Service.Entities;
 using EVMETOR.Core;
 using EVMETOR.Core.Data;
-using EVMETOR.Core.Data.Dynamic;
 using EVMETOR.Core.Data.Flying;
 using EVMETOR.Core.Data.Schema;
 using EVMETOR.SH.Trans.Contracts.DTO;

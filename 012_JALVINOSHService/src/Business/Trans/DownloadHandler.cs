@@ -259,9 +259,9 @@ namespace JALVINO.SH.Service.Business.Trans
                     var deletedData = responseDTO.GetDeletedData<List<T>>();
                     if (deletedData != null && deletedData.Count > 0)
                     {
-                        var commandModels = SaveAndDeleteData(schema, deletedData);
+                        var deleteCommands = SaveAndDeleteData(schema, deletedData);
                         //更新本地数据库断点
-                        commandModels.Add(new SqlCommandModel(@"IF NOT EXISTS(SELECT 1 FROM t_transfer_endpoint WHERE com_table = @com_table) 
+                        deleteCommands.Add(new SqlCommandModel(@"IF NOT EXISTS(SELECT 1 FROM t_transfer_endpoint WHERE com_table = @com_table) 
                             BEGIN INSERT INTO dbo.t_transfer_endpoint(com_table, end_timestamp, end_cm_com_no, update_date) VALUES(@com_table, CAST(0x0000000000000000 AS VARBINARY(8)), @end_cm_com_no, @update_date) END ELSE 
                             BEGIN UPDATE dbo.t_transfer_endpoint SET end_cm_com_no = @end_cm_com_no, update_date = @update_date WHERE com_table = @com_table END", new List<DbParameter>
                             {
@@ -271,7 +271,7 @@ namespace JALVINO.SH.Service.Business.Trans
                             }));
                         // This branch runs its commands directly and never creates a staging
                         // table.
-                        _dbHelper.ExecuteNonQuery(commandModels);
+                        _dbHelper.ExecuteNonQuery(deleteCommands);
                     }
                 }
 

@@ -7,7 +7,6 @@
  * Returns the number of rows handled, 0 for an empty batch and -1 when nothing could be applied.
  */
 using Newtonsoft.Json;
-using JALVINO.SH.Service.Utilities;
 using EVMETOR.Core;
 using EVMETOR.Core.Data;
 using EVMETOR.Core.Data.Flying;

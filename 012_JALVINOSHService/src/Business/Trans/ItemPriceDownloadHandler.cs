@@ -7,7 +7,6 @@
  * nothing.
  */
 using Newtonsoft.Json;
-using JALVINO.SH.Service.Utilities;
 using EVMETOR.Core;
 using EVMETOR.Core.Data;
 using EVMETOR.Core.Data.Flying;

@@ -17,7 +17,6 @@ using EVMETOR.SH.Trans.Contracts.DTO.Trans;
 using JALVINO.SH.Service.DTO;
 using JALVINO.SH.Service.Entities;
 using EVMETOR.SH.Trans.Contracts.DTO;
-using EVMETOR.Core.Utilities;
 
 namespace JALVINO.SH.Service.Business.Trans
 {

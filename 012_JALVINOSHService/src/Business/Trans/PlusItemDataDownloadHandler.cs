@@ -7,7 +7,6 @@
  * database error rolls everything back and returns -1.
  */
 using Newtonsoft.Json;
-using JALVINO.SH.Service.Utilities;
 using EVMETOR.Core;
 using EVMETOR.Core.Data;
 using EVMETOR.Core.Data.Flying;
@@ -63,7 +62,7 @@ namespace JALVINO.SH.Service.Business.Trans
 
                         if (pageitem.Any())
                         {
-                            _dbContext.Session.ExecuteNonQuery(deleteSql, CommandType.Text, pageitem.Clone().ToArray());
+                            _dbContext.Session.ExecuteNonQuery(deleteSql, CommandType.Text, ParameterUtils.Clone(pageitem).ToArray());
                         }
                     }
                 }
@@ -132,7 +131,7 @@ namespace JALVINO.SH.Service.Business.Trans
                 return string.Empty;
             }
 
-            List<Column> matchedColumns = GetMatchedColumns(table, dtoType, out error);
+            List<Column> matchedColumns = GetMatchedColumns(table, dtoType, ref error);
             if (matchedColumns == null)
             {
                 DownloadError(error, p, null);

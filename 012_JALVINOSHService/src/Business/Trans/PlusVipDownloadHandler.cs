@@ -9,9 +9,6 @@
 using Newtonsoft.Json.Linq;
 using JALVINO.SH.Service.Utils;
 using EVMETOR.Core;
-using EVMETOR.Core.Messaging.Query;
-using EVMETOR.Core.Utilities;
-using EVMETOR.Core.Windsor;
 using EVMETOR.SH.Trans.Contracts.DTO;
 using EVMETOR.SH.Trans.Contracts.DTO.Trans;
 using System;

@@ -131,10 +131,10 @@ namespace JALVINO.SH.Service.Business.Trans
         /// when a non-nullable or primary-key column has no DTO property of the same name, compared
         /// ignoring case.
         /// </summary>
-        private List<Schema.Column> GetMatchedColumns(Schema.Table schema, Type dataType, ref string errMsg)
+        private List<EVMETOR.Core.Data.Schema.Column> GetMatchedColumns(EVMETOR.Core.Data.Schema.Table schema, Type dataType, ref string errMsg)
         {
             var dataProps = dataType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty).Select(p => p.Name);
-            var matches = new List<Schema.Column>();
+            var matches = new List<EVMETOR.Core.Data.Schema.Column>();
             foreach (var field in schema.Columns)
             {
                 //排除公共字段值

@@ -83,7 +83,7 @@ namespace JALVINO.SH.Service.Business.Trans
             }
             catch (Exception ex)
             {
-                this.Logger.Error("缴款数据上传失败", ex);
+                Logger.Error("缴款数据上传失败", ex);
             }
         }
     }

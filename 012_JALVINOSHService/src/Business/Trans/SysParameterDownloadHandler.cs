@@ -78,7 +78,7 @@ namespace JALVINO.SH.Service.Business.Trans
 	                }
                     catch (Exception e)
                     {
-                        this.Logger.Error(e);
+                        Logger.Error(e);
                         continue;
                     }
 

@@ -87,7 +87,7 @@ namespace JALVINO.SH.Service.Business.Trans
                 }
                 catch (Exception ex)
                 {
-                    this.Logger.Error("处理上次上传失败的数据时，出现异常：", ex);
+                    Logger.Error("处理上次上传失败的数据时，出现异常：", ex);
                 }
                 this.ReportProgress("准备上传数据：" + this._uploadParameter.UploadFlag.DisplayName);
                 // The default check always passes; a subclass returning false ends the run without
@@ -145,7 +145,7 @@ namespace JALVINO.SH.Service.Business.Trans
             {
                 // Any exception in the loop ends the run here; a failed log entry is written with
                 // the last batch's row count, and OnException reports it.
-                this.Logger.Error(ex2);
+                Logger.Error(ex2);
                 WriteTransLog(new DataTransLogDTO
                 {
                     Dir = TransDirection.Upload,
@@ -252,10 +252,10 @@ namespace JALVINO.SH.Service.Business.Trans
             // flag2 is true unless IsTrue holds for the ignore_upload_err value. Since either flag
             // advances the breakpoint, a failed batch keeps the old breakpoint only when that
             // variable is set and recording failed.
-            bool flag2 = !EVMETOR.Core.Extensions.IsTrue(this._dbContext.SqlQuery<string>("SELECT sys_var_value FROM t_sys_system WHERE sys_var_id = @sys_var_id", new
+            bool flag2 = !this._dbContext.SqlQuery<string>("SELECT sys_var_value FROM t_sys_system WHERE sys_var_id = @sys_var_id", new
             {
                 sys_var_id = "ignore_upload_err"
-            }, CommandType.Text).FirstOrDefault());
+            }, CommandType.Text).FirstOrDefault().IsTrue();
             if (flag | flag2)
             {
                 // Upserts the table's breakpoint row: a new row gets end_cm_com_no -1, while an
@@ -369,7 +369,7 @@ namespace JALVINO.SH.Service.Business.Trans
                 // After rollback the method reports failure, which can leave the breakpoint
                 // unmoved in HandleUploadResponse.
                 this._dbContext.Session.RollbackTransaction();
-                this.Logger.Error(o);
+                Logger.Error(o);
                 return false;
             }
         }
@@ -437,7 +437,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     catch (Exception ex)
                     {
                         this._dbContext.Session.RollbackTransaction();
-                        this.Logger.Error("处理上次上传失败的数据时，出现异常：", ex);
+                        Logger.Error("处理上次上传失败的数据时，出现异常：", ex);
                     }
                 }
             }

@@ -23,7 +23,7 @@ using EVMETOR.Core;
 using EVMETOR.Core.Data;
 using EVMETOR.SH.Trans.Contracts;
 using VipAcc;
-using VipAcc.Model;
+using JALVINO.NorraNix.Models;
 
 namespace JALVINO.SH.Service.Business.Trans
 {
@@ -50,7 +50,7 @@ namespace JALVINO.SH.Service.Business.Trans
             }
             else
             {
-                this.Logger.Error("云会员对接地址vipurl未配置！");
+                Logger.Error("云会员对接地址vipurl未配置！");
             }
         }
 

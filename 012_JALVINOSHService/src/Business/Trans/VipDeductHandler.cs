@@ -12,7 +12,6 @@ using Newtonsoft.Json;
 using JALVINO.SH.Service.DTO;
 using JALVINO.SH.Service.Entities;
 using JALVINO.SH.Service.Utils;
-using EVMETOR.Core.Configurations;
 using EVMETOR.SH.Trans.Contracts.DTO;
 using EVMETOR.SH.Trans.Contracts.DTO.Rtm;
 using EVMETOR.SH.Trans.Contracts.DTO.Trans;
@@ -22,13 +21,10 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using EVMETOR.Core.Data;
-using EVMETOR.Core.Data.Flying.Profiling;
-using JALVINO.SH.Service.DTO.Mobile;
 using EVMETOR.Core.Data.Flying;
 using System.Data.SqlClient;
 using System.Data.Common;
 using EVMETOR.SH.Trans.Contracts;
-using EVMETOR.Core.Data.Flying.Profiling.Factories;
 
 namespace JALVINO.SH.Service.Business.Trans
 {

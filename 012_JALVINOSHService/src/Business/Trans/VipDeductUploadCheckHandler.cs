@@ -182,7 +182,7 @@ namespace JALVINO.SH.Service.Business.Trans
             {
                 // Database or upload exceptions are logged and reported as false; the caller still
                 // moves on to the next day.
-                this.Logger.Error(ex);
+                Logger.Error(ex);
                 return false;
             }
         }

@@ -13,8 +13,6 @@ using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
-using EVMETOR.Core.Config;
-using EVMETOR.Michelle.Utilities.Net;
 using EVMETOR.SH.Trans.Contracts.DTO.Trans;
 using EVMETOR.SH.Trans.Contracts.DTO;
 using EVMETOR.Core.Data;

@@ -8,9 +8,6 @@
 using CSock.Dependency;
 using Newtonsoft.Json;
 using JALVINO.SH.Service.Business;
-using JALVINO.SH.Service.CConst;
-using JALVINO.SH.Service.Socket.Helper;
-using JALVINO.SH.Service.Util;
 using EVMETOR.SH.Trans.Contracts.Socket.Adm;
 using System;
 using System.Linq;

@@ -5,7 +5,6 @@
  */
 using CSock.Dependency;
 using JALVINO.SH.Service.Business;
-using JALVINO.SH.Service.Socket.Helper;
 using EVMETOR.SH.Trans.Contracts.Socket.Adm;
 using EVMETOR.Core.Data.Flying;
 using System.Collections.Generic;

@@ -19,7 +19,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using MS = System.Data;
+using MsData = System.Data;
 
 namespace JALVINO.SH.Service.Socket.Configure
 {
@@ -115,12 +115,12 @@ namespace JALVINO.SH.Service.Socket.Configure
             {
                 start = queryParameter.beginPosition.GetValueOrDefault(),
                 end = queryParameter.endPosition.GetValueOrDefault()
-            }, MS.CommandType.Text).ToList();
+            }, MsData.CommandType.Text).ToList();
             GridResponseDTO resp = new GridResponseDTO() { success = true };
             resp.rows.AddRange(list);
             // total is counted separately over the whole journal, so it stays the same from page
             // to page.
-            resp.total = _dbContext.SqlQuery<int>("SELECT COUNT(0) FROM sys_DataTransferJournal", MS.CommandType.Text, new FakeParameter[] { }).FirstOrDefault();
+            resp.total = _dbContext.SqlQuery<int>("SELECT COUNT(0) FROM sys_DataTransferJournal", MsData.CommandType.Text, new FakeParameter[] { }).FirstOrDefault();
             return resp;
         }
 
@@ -195,7 +195,7 @@ namespace JALVINO.SH.Service.Socket.Configure
                     _dbContext.Session.BeginTransaction();
                     // Deleting first keeps at most one row per code for this branch. Registering
                     // the same code again replaces the stored registration code.
-                    _dbContext.SqlQuery("delete t_sys_system where sys_var_id = @id and branch_no = @no", new { id = funcCode, no = EVMETOREngine.Instance.Config.BranchNo }, MS.CommandType.Text);
+                    _dbContext.SqlQuery("delete t_sys_system where sys_var_id = @id and branch_no = @no", new { id = funcCode, no = EVMETOREngine.Instance.Config.BranchNo }, MsData.CommandType.Text);
                     //增加注册码注册信息后续可以查询增值功能
                     _dbContext.SqlQuery("insert into t_sys_system(sys_var_id, sys_var_name, sys_var_value, branch_no) values(@id, @name, @value, @no)",
                         new
@@ -204,13 +204,13 @@ namespace JALVINO.SH.Service.Socket.Configure
                             name = nameMapping.ContainsKey(funcCode) ? nameMapping[funcCode] : funcCode,
                             value = registCode,
                             no = EVMETOREngine.Instance.Config.BranchNo
-                        }, MS.CommandType.Text);
+                        }, MsData.CommandType.Text);
 
                     if (string.Equals(funcCode, "vafunc_23", StringComparison.CurrentCultureIgnoreCase))
                     {
                         // The insert below runs only when no row with pay_way YZF and pay_flag '0'
                         // exists, so repeated registrations never add a second one.
-                        List<CommonDataDTO> list = _dbContext.SqlQuery<CommonDataDTO>("select pay_way as [id], pay_name as [text] from t_bd_payment_info where pay_flag = '0' and pay_way = 'YZF'", MS.CommandType.Text, new FakeParameter[] { }).ToList();
+                        List<CommonDataDTO> list = _dbContext.SqlQuery<CommonDataDTO>("select pay_way as [id], pay_name as [text] from t_bd_payment_info where pay_flag = '0' and pay_way = 'YZF'", MsData.CommandType.Text, new FakeParameter[] { }).ToList();
                         if (list == null || list.Count == 0)
                         {
                             _dbContext.SqlQuery("insert into t_bd_payment_info(pay_way, pay_flag, pay_name, rate, default_amt, pay_memo, is_opdrawer) values(@pay_way, @pay_flag, @pay_name, @rate, @default_amt, @pay_memo, @is_opdrawer)",
@@ -223,7 +223,7 @@ namespace JALVINO.SH.Service.Socket.Configure
                                 default_amt = 0.0000m,
                                 pay_memo = "系统默认",
                                 is_opdrawer = "0"
-                            }, MS.CommandType.Text);
+                            }, MsData.CommandType.Text);
                         }
                     }
                     _dbContext.Session.CommitTransaction();

@@ -18,7 +18,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using MS = System.Data;
+using MsData = System.Data;
 
 namespace JALVINO.SH.Service.Socket.Prc
 {
@@ -59,7 +59,7 @@ namespace JALVINO.SH.Service.Socket.Prc
                 sb.Append(" and a.item_no like @itemNo ");
                 // This is a prefix match. For example, "0102" becomes "0102%" and matches every
                 // item number that starts with 0102.
-                parameters.Add(new FakeMsSqlParameter("@itemNo", value + "%") { SqlDbType = MS.SqlDbType.VarChar, Size = 20 });
+                parameters.Add(new FakeMsSqlParameter("@itemNo", value + "%") { SqlDbType = MsData.SqlDbType.VarChar, Size = 20 });
             }
             value = conditions.ContainsKey("item_clsno") ? conditions["item_clsno"].ToObject<string>() : string.Empty;
             if (!string.IsNullOrEmpty(value))
@@ -67,7 +67,7 @@ namespace JALVINO.SH.Service.Socket.Prc
                 // The class filter is also a prefix match. It applies to the main item's class
                 // b.item_clsno, not to the related item's class.
                 sb.Append(" and b.item_clsno like @ItemClsNo ");
-                parameters.Add(new FakeMsSqlParameter("@ItemClsNo", value + "%") { SqlDbType = MS.SqlDbType.VarChar, Size = 20 });
+                parameters.Add(new FakeMsSqlParameter("@ItemClsNo", value + "%") { SqlDbType = MsData.SqlDbType.VarChar, Size = 20 });
             }
 
             return sb.ToString();
@@ -105,7 +105,7 @@ namespace JALVINO.SH.Service.Socket.Prc
 
                 // A receipt number with no flow rows stops here with success false, and the branch
                 // and receipt are logged.
-                int cnt = _dbContext.SqlQuery<int>(@"SELECT COUNT(0) FROM t_rm_posflow where pos_no=@pos_no", new { pos_no = pos_no }, MS.CommandType.Text).FirstOrDefault();
+                int cnt = _dbContext.SqlQuery<int>(@"SELECT COUNT(0) FROM t_rm_posflow where pos_no=@pos_no", new { pos_no = pos_no }, MsData.CommandType.Text).FirstOrDefault();
                 if (cnt == 0)
                 {
                     Logger.Info(string.Format("branchNo:{0},posNo:{1}", branch_no, pos_no));
@@ -113,7 +113,7 @@ namespace JALVINO.SH.Service.Socket.Prc
                 }
                 // Only the first flow row's vip_no is read. A null or blank value chooses the
                 // item-based path below.
-                string cardId = _dbContext.SqlQuery<string>(@"SELECT vip_no FROM t_rm_posflow where pos_no=@pos_no", new { pos_no = pos_no }, MS.CommandType.Text).FirstOrDefault();
+                string cardId = _dbContext.SqlQuery<string>(@"SELECT vip_no FROM t_rm_posflow where pos_no=@pos_no", new { pos_no = pos_no }, MsData.CommandType.Text).FirstOrDefault();
                 string commandText = string.Empty;
                 List<HotSpecItemDTO> hotDTOList = new List<HotSpecItemDTO>();
                 //判断销售单是否有会员卡号，以便判断是否启用会员关联商品
@@ -122,7 +122,7 @@ namespace JALVINO.SH.Service.Socket.Prc
 
                     commandText = "EXEC pr_get_vip_rela_item @card_id,@branch_no,@QtyPerBat ";
                     hotDTOList = _dbContext.SqlQuery<HotSpecItemDTO>(commandText,
-                        new { card_id = cardId.Trim(), branch_no = branch_no, QtyPerBat = pageSize }, MS.CommandType.Text).ToList();
+                        new { card_id = cardId.Trim(), branch_no = branch_no, QtyPerBat = pageSize }, MsData.CommandType.Text).ToList();
                 }
                 else
                 {
@@ -130,11 +130,11 @@ namespace JALVINO.SH.Service.Socket.Prc
                     commandText = "select distinct rtrim(item_no) from t_rm_possale where pos_no = @pos_no ";
                     // Item numbers are right-trimmed and deduplicated. They are then joined with
                     // commas, so items A1 and B2 are passed to pr_get_rela_item as "A1,B2".
-                    List<string> itemList = _dbContext.SqlQuery<string>(commandText, new { pos_no = pos_no }, MS.CommandType.Text).ToList();
+                    List<string> itemList = _dbContext.SqlQuery<string>(commandText, new { pos_no = pos_no }, MsData.CommandType.Text).ToList();
                     string itemNos = string.Join(",", itemList);
                     commandText = "EXEC pr_get_rela_item @item_no,@branch_no,@QtyPerBat ";
                     hotDTOList = _dbContext.SqlQuery<HotSpecItemDTO>(commandText,
-                        new { item_no = itemNos, branch_no = branch_no, QtyPerBat = pageSize }, MS.CommandType.Text).ToList();
+                        new { item_no = itemNos, branch_no = branch_no, QtyPerBat = pageSize }, MsData.CommandType.Text).ToList();
                 }
                 // total counts the rows the procedure returned. rows is filled through Distinct
                 // keyed on the related item, its name, its prices and spec_enddate, so rows can

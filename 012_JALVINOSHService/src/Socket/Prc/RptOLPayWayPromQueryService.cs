@@ -1,9 +1,7 @@
-using JALVINO.O2O.Coupon;
 using JALVINO.SH.Service.Utils;
 using EVMETOR.SH.Trans.Contracts.DTO;
 using EVMETOR.SH.Trans.Contracts.Socket.Prc;
 using EVMETOR.Core.Data;
-using EVMETOR.Core.Data.Exceptions;
 using EVMETOR.Core.Data.Flying;
 using System;
 using System.Collections.Generic;
@@ -21,7 +19,7 @@ namespace JALVINO.SH.Service.Socket.Prc
     {
         protected EVMETOR.Core.Data.IDatabaseHelper _helper;
 
-        public RptOLPayWayPromQueryService() { _helper = EVMETOR.Core.EVMETOREngine.Instance.Container.Get<EVMETOR.Core.Data.IDatabaseHelper>(); }
+        public RptOLPayWayPromQueryService() { _helper = EVMETOREngine.Instance.Container.Get<EVMETOR.Core.Data.IDatabaseHelper>(); }
         /// <summary>
         /// 默认排序字段
         /// </summary>

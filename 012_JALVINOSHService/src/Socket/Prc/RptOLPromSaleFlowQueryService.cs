@@ -9,7 +9,6 @@
 using CSock.Dependency;
 using Newtonsoft.Json.Linq;
 using EVMETOR.Core.Data.Flying;
-using EVMETOR.Core.Utility;
 using EVMETOR.SH.Trans.Contracts.DTO.Prc;
 using EVMETOR.SH.Trans.Contracts.Socket.Prc;
 using System;

@@ -17,21 +17,13 @@ using System.Data;
 using System.Data.SqlClient;
 
 using CSock.Dependency;
-using CSock.Protocol;
-using CSock.Sockets;
-using CSock.Protocol.Converter;
 using Newtonsoft.Json;
 
 using EVMETOR.SH.Trans.Contracts.Socket;
 using EVMETOR.SH.Trans.Contracts.Socket.Rtm;
 using EVMETOR.SH.Trans.Contracts.DTO;
-using JALVINO.SH.Utils;
-using JALVINO.SH.Service.Session;
 using JALVINO.SH.Service.Socket;
-using EVMETOR.SH.Service;
-using EVMETOR.SH.Service.Entities;
 using JALVINO.SH.Service.Utils;
-using JALVINO.SH.Service.Utils.Compress;
 using EVMETOR.SH.Trans.Contracts.DTO.Rtm;
 using EVMETOR.Core.Data.Flying;
 using Newtonsoft.Json.Linq;

@@ -12,24 +12,16 @@ using System.Net.Http.Headers;
 using System.Data;
 
 using CSock.Dependency;
-using CSock.Protocol;
-using CSock.Sockets;
-using CSock.Protocol.Converter;
 using Newtonsoft.Json;
 
 using EVMETOR.SH.Trans.Contracts.Socket;
 using EVMETOR.SH.Trans.Contracts.DTO;
 using EVMETOR.SH.Trans.Contracts.Socket.Rtm;
-using JALVINO.SH.Service.Session;
 using JALVINO.SH.Service.Socket;
-using EVMETOR.SH.Service;
-using EVMETOR.SH.Service.Entities;
 using EVMETOR.SH.Trans.Contracts.DTO.Rtm;
 using JALVINO.SH.Service.Utils;
 using EVMETOR.Core.Data.Flying;
-using JALVINO.SH.Service.Utils.Compress;
 using Newtonsoft.Json.Linq;
-using EVMETOR.SH.Service.Utils;
 
 
 namespace JALVINO.SH.Service.Socket.Rtm

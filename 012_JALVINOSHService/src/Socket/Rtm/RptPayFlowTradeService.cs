@@ -7,10 +7,6 @@ using System.Text;
 using EVMETOR.SH.Trans.Contracts.Socket.Rtm;
 using EVMETOR.SH.Trans.Contracts.DTO.Rtm;
 using EVMETOR.Core.Data.Flying;
-using EVMETOR.Core.Service;
-using EVMETOR.Core.Data.Flying.Management;
-using CSock.Exceptions;
-using EVMETOR.SH.Trans.Contracts.DTO.Bd;
 using System.Data;
 
 namespace JALVINO.SH.Service.Socket.Rtm

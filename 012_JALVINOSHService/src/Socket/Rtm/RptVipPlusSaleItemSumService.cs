@@ -8,10 +8,8 @@
 using CSock.Dependency;
 using Newtonsoft.Json.Linq;
 using EVMETOR.Core.Data.Flying;
-using EVMETOR.Core.Utility.Extensions;
 using EVMETOR.SH.Trans.Contracts.DTO.Rtm;
 using EVMETOR.SH.Trans.Contracts.Socket.Rtm;
-using EVMETOR.SH.Trans.Service.Database;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using System;
 using System.Data;
 using System.Text;
-using EVMETOR.Core.Data.Flying.Management;
-using EVMETOR.Core.Service;
 
 namespace JALVINO.SH.Service.Socket.Rtm
 {

@@ -12,11 +12,11 @@ namespace EVMETOR.Core.Data.Flying
         IEnumerable<dynamic> SqlQuery(string sql);
         IEnumerable<dynamic> SqlQuery(string sql, object parameters);
         IEnumerable<dynamic> SqlQuery(string sql, object parameters, CommandType commandType);
-        IEnumerable<dynamic> SqlQuery(string sql, CommandType commandType, params FakeParameter[] parameters);
+        IEnumerable<dynamic> SqlQuery(string sql, CommandType commandType = CommandType.Text, params FakeParameter[] fakeParams);
         IEnumerable<T> SqlQuery<T>(string sql);
         IEnumerable<T> SqlQuery<T>(string sql, object parameters);
         IEnumerable<T> SqlQuery<T>(string sql, object parameters, CommandType commandType);
-        IEnumerable<T> SqlQuery<T>(string sql, CommandType commandType, params FakeParameter[] parameters);
+        IEnumerable<T> SqlQuery<T>(string sql, CommandType commandType = CommandType.Text, params FakeParameter[] fakeParams);
     }
 
     public interface ISession

@@ -66,7 +66,7 @@ namespace EVMETOR.Core.Data.Flying.Drivers.SqlServer
         public IEnumerable<dynamic> SqlQuery(string sql) { return SqlQuery<dynamic>(sql); }
         public IEnumerable<dynamic> SqlQuery(string sql, object parameters) { return SqlQuery<dynamic>(sql, parameters); }
         public IEnumerable<dynamic> SqlQuery(string sql, object parameters, CommandType commandType) { return SqlQuery<dynamic>(sql, parameters, commandType); }
-        public IEnumerable<dynamic> SqlQuery(string sql, CommandType commandType, params FakeParameter[] parameters) { return SqlQuery<dynamic>(sql, commandType, parameters); }
+        public IEnumerable<dynamic> SqlQuery(string sql, CommandType commandType = CommandType.Text, params FakeParameter[] fakeParams) { return SqlQuery<dynamic>(sql, commandType, fakeParams); }
 
         public IEnumerable<T> SqlQuery<T>(string sql) { return SqlQuery<T>(sql, null, CommandType.Text); }
         public IEnumerable<T> SqlQuery<T>(string sql, object parameters) { return SqlQuery<T>(sql, parameters, CommandType.Text); }
@@ -76,9 +76,9 @@ namespace EVMETOR.Core.Data.Flying.Drivers.SqlServer
             return Run(conn => conn.Query<T>(sql, parameters, _transaction, true, null, commandType).ToList());
         }
 
-        public IEnumerable<T> SqlQuery<T>(string sql, CommandType commandType, params FakeParameter[] parameters)
+        public IEnumerable<T> SqlQuery<T>(string sql, CommandType commandType = CommandType.Text, params FakeParameter[] fakeParams)
         {
-            return Run(conn => conn.Query<T>(sql, new FakeParameterBag(parameters), _transaction, true, null, commandType).ToList());
+            return Run(conn => conn.Query<T>(sql, new FakeParameterBag(fakeParams), _transaction, true, null, commandType).ToList());
         }
 
         private TResult Run<TResult>(Func<SqlConnection, TResult> action)

@@ -1,0 +1,56 @@
+using System;
+using System.Threading;
+using EVMETOR.SH.Trans.Contracts.DTO.Trans;
+using JALVINO.SH.Service;
+using JALVINO.SH.Service.Business.Trans;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace SHServiceTests
+{
+    public class ServiceTests
+    {
+        public ServiceTests()
+        {
+            ShEnv.Init();
+        }
+
+        [Fact]
+        public void HeadOfficeInvokesAServiceThroughTheSocket()
+        {
+            var answer = ShEnv.Socket.Invoke(ShEnv.BranchNo, "BranchConfigureService:LoadSyncConfig", "[]", TimeSpan.FromSeconds(30));
+
+            Assert.Null(answer.Error);
+            Assert.Equal(EVMETOREngine.Instance.Config.DownloadInterval, (int)((JObject)answer.Data)["download_interval"]);
+        }
+
+        [Fact]
+        public void BranchDownloadMarksOwnAndChildBranches()
+        {
+            ShEnv.HeadOffice((int)DownloadType.Branch,
+                "[{branch_no:'0001',branch_name:'本店'},{branch_no:'0002',branch_name:'二店'},{branch_no:'000101',branch_name:'本店仓'}]");
+
+            EVMETOREngine.Instance.Container.Get<DownloadHandler>().Download(DownloadType.Branch);
+
+            Assert.Equal("1", ShEnv.Scalar("SELECT property FROM t_bd_branch_info WHERE branch_no = '0001'"));
+            Assert.Equal("0", ShEnv.Scalar("SELECT property FROM t_bd_branch_info WHERE branch_no = '0002'"));
+            Assert.Equal("2", ShEnv.Scalar("SELECT property FROM t_bd_branch_info WHERE branch_no = '000101'"));
+        }
+
+        [Fact]
+        public void PushedDataTransCommandDownloadsThatKind()
+        {
+            ShEnv.HeadOffice((int)DownloadType.Branch, "[{branch_no:'0003',branch_name:'三店'}]");
+            ShEnv.Run("DELETE FROM t_transfer_endpoint");
+
+            ShEnv.Socket.Push(ShEnv.BranchNo, "DataTrans/" + (int)DownloadType.Branch);
+
+            var until = DateTime.Now.AddSeconds(30);
+            while (Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_bd_branch_info WHERE branch_no = '0003'")) == 0)
+            {
+                Assert.True(DateTime.Now < until, "the pushed download did not arrive");
+                Thread.Sleep(200);
+            }
+        }
+    }
+}

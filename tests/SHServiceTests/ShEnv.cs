@@ -1,0 +1,109 @@
+using System;
+using System.Configuration;
+using System.Data.SqlClient;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using CSock;
+using CSock.Server;
+using HttpStandIn;
+using JALVINO.SH.Service;
+using JALVINO.SH.Service.Infrastructure;
+using StandIns;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SHServiceTests
+{
+    /// <summary>
+    /// The branch service started once, as Program.Main starts it (Config boot), against the SQL
+    /// Server, head-office web and head-office socket stand-ins. The console the Config boot waits on
+    /// is held open until the tests end.
+    /// </summary>
+    public static class ShEnv
+    {
+        public const string BranchNo = "0001";
+        public static readonly SqlStandIn Sql;
+        public static readonly StandInServer Web;
+        public static readonly SockServerStandIn Socket;
+        public static readonly string ConnectionString;
+        private static readonly ManualResetEvent Quit = new ManualResetEvent(false);
+
+        static ShEnv()
+        {
+            Sql = new SqlStandIn();
+            ConnectionString = Sql.ConnectionString("branch");
+            Run(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "schema.sql")));
+            Web = StandInServer.Start(FreePort(), Path.Combine(Sql.DataDir, "web"));
+            SockClient.Serialization = new JsonSerialization();
+            Socket = new SockServerStandIn();
+
+            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            config.ConnectionStrings.ConnectionStrings["BranchDb"].ConnectionString = ConnectionString;
+            config.AppSettings.Settings["server_address"].Value = Web.BaseUrl.TrimEnd('/');
+            config.AppSettings.Settings["socket_address"].Value = "127.0.0.1:" + Socket.Port;
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("connectionStrings");
+            ConfigurationManager.RefreshSection("appSettings");
+
+            Console.SetIn(new HeldConsole());
+            new Thread(() => EVMETOREngine.Initialize(false)) { IsBackground = true }.Start();
+            if (!Socket.WaitForClient(BranchNo, TimeSpan.FromSeconds(60)))
+                throw new InvalidOperationException("the service did not connect to the socket stand-in");
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => { Quit.Set(); Socket.Dispose(); Web.Dispose(); Sql.Dispose(); };
+        }
+
+        public static void Init() { }
+
+        public static int Run(string sql)
+        {
+            using (var conn = new SqlConnection(ConnectionString))
+            {
+                conn.Open();
+                var cmd = conn.CreateCommand();
+                cmd.CommandText = sql;
+                return cmd.ExecuteNonQuery();
+            }
+        }
+
+        public static object Scalar(string sql)
+        {
+            using (var conn = new SqlConnection(ConnectionString))
+            {
+                conn.Open();
+                var cmd = conn.CreateCommand();
+                cmd.CommandText = sql;
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        /// <summary>Rows head office holds for a download kind.</summary>
+        public static void HeadOffice(int downloadType, string jsonRows)
+        {
+            var dir = Path.Combine(Web.DataDir, "hq", "download");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, downloadType + ".json"), jsonRows);
+        }
+
+        private static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>Console input that gives a line only when the tests end.</summary>
+        private class HeldConsole : TextReader
+        {
+            public override string ReadLine()
+            {
+                Quit.WaitOne();
+                return null;
+            }
+        }
+    }
+}
