@@ -2365,7 +2365,7 @@ namespace PubConsole
                                 saleflow2.sale_qnty += saleflow.sale_qnty;
                                 // After the quantity is added, the surviving row is reset without
                                 // recalculation. The merged row is then removed.
-                                PromotionHelper.ResetSaleflow(saleflow2, calculate: false);
+                                PromotionHelper.ResetSaleflow(saleflow2, roolBack: false);
                                 LogWriter.WriteLog($"第{saleflow.com_no}行货号[{saleflow.item_no}数量{saleflow.sale_qnty}累加到第{saleflow2.com_no}行上，累加后数量{saleflow2.sale_qnty}]", true);
                                 listSaleFlow.RemoveAt(i);
                             }
