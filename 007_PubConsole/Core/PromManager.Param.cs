@@ -35,6 +35,7 @@ namespace PubConsole
             parm.PosLimitSpec = GetCalculteParam(spCont, "pos_limit_spec", "0") == "1";
             parm.IsFRMultiplePlan = GetCalculteParam(spCont, "pub_fr_nomultiplan", "0") == "1";
             parm.IsSpecPriceNotJoinPE = GetCalculteParam(spCont, "pos_pe_nospecitem", "0") == "1";
+            InitYunParam(spCont);
             try
             {
                 LogWriter.WriteLog("记录计算促销参数：" + JsonConvert.SerializeObject(new

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Drawing;
 
 namespace PubConsole.Gift
 {
@@ -13,7 +15,7 @@ namespace PubConsole.Gift
         /// <summary>已用券号, "|"分隔</summary>
         public string UsedGiftList { get; set; }
         public string UsedGiftListTemp { get; set; }
-        public string VipSaleState { get; set; }
+        public bool VipSaleState { get; set; }
         /// <summary>1 销售, 0 退货</summary>
         public string bsFlag { get; set; }
         public string card_id { get; set; }
@@ -27,8 +29,8 @@ namespace PubConsole.Gift
         public List<t_rm_gift_certificate> lstTmpCertificate { get; set; }
         public decimal needPayAmt { get; set; }
         public string oper_id { get; set; }
-        public decimal point { get; set; }
-        public ResultClass result { get; set; }
+        public Point point { get; set; }
+        public ResultClass result { get; set; } = new ResultClass();
         public string update_flag { get; set; }
         public decimal use_amt { get; set; }
     }
@@ -48,6 +50,7 @@ namespace PubConsole.Gift
         public string itemsingletypes { get; set; }
         public string itemtypes { get; set; }
         public int platform { get; set; }
+        public string memo { get; set; }
     }
 
     /// <summary>
@@ -56,7 +59,6 @@ namespace PubConsole.Gift
     public class G_giftInfoCalc : G_giftInfo
     {
         public decimal RealAmt { get; set; }
-        public string memo { get; set; }
     }
 
     /// <summary>
@@ -66,7 +68,7 @@ namespace PubConsole.Gift
     {
         public decimal giftAddMoney { get; set; }
         public string giftcert_no { get; set; }
-        public string is_sale_gift { get; set; }
+        public bool is_sale_gift { get; set; }
         public string item_brand { get; set; }
         public string item_clsno { get; set; }
         public string item_no { get; set; }
@@ -104,8 +106,10 @@ namespace PubConsole.Gift
     public class GiftUseJson
     {
         public string CardNo { get; set; }
-        public string CoupleData { get; set; }
-        public string CoupleType { get; set; }
+        /// <summary>新线上券 (CoupleType 1) 按 Coupon_Id 退回</summary>
+        public List<GiftCoupleData> CoupleData { get; set; }
+        /// <summary>0 旧线上券, 1 新线上券</summary>
+        public int CoupleType { get; set; }
         public string FlowNo { get; set; }
         public string GiftCertNo { get; set; }
         public string Memo { get; set; }
@@ -116,5 +120,126 @@ namespace PubConsole.Gift
         public decimal giftcert_amt { get; set; }
         public List<G_giftInfo> listGift { get; set; }
         public decimal needPayAmt { get; set; }
+    }
+
+    /// <summary>
+    /// 新线上券 (退回时用)
+    /// </summary>
+    public class GiftCoupleData
+    {
+        public string Coupon_Id { get; set; }
+    }
+
+    /// <summary>
+    /// 礼券收款入参: G_giftuse 加上 POS 的支付选项
+    /// </summary>
+    public class G_giftPay : G_giftuse
+    {
+        public bool IsMobilePayAvailable { get; set; }
+        public bool Project25 { get; set; }
+    }
+
+    /// <summary>
+    /// 礼券增加
+    /// </summary>
+    public class G_CertAdd
+    {
+        public string giftcert_no { get; set; }
+        public string gift_type { get; set; }
+        public decimal gift_money { get; set; }
+        public string oper_id { get; set; }
+        public DateTime begin_date { get; set; }
+        public DateTime end_date { get; set; }
+        public string send_branch { get; set; }
+        public string card_id { get; set; }
+        public string vmplan_no { get; set; }
+        public string sale_flow_no { get; set; }
+        public string bag_no { get; set; }
+        public string memo { get; set; }
+        public string source_type { get; set; }
+    }
+
+    /// <summary>
+    /// 会员礼券查询入参
+    /// </summary>
+    public class G_CerfList
+    {
+        public string IsConnectServer { get; set; }
+        public string card_id { get; set; }
+    }
+
+    /// <summary>
+    /// 会员礼券
+    /// </summary>
+    public class G_CertVipGift
+    {
+        public string giftcert_no { get; set; }
+        public string gift_type { get; set; }
+        public decimal gift_money { get; set; }
+        public DateTime? begin_date { get; set; }
+        public DateTime? end_date { get; set; }
+    }
+
+    public class G_VipGiftList
+    {
+        public List<G_CertVipGift> data { get; set; } = new List<G_CertVipGift>();
+    }
+
+    /// <summary>
+    /// 礼券 Init 入参
+    /// </summary>
+    public class InitGiftJson
+    {
+        public string ServerName { get; set; }
+        public string Database { get; set; }
+        public string LogId { get; set; }
+        public string LogPass { get; set; }
+        public string webApiUrl { get; set; }
+        public string ProductId { get; set; }
+        public string ProductName { get; set; }
+        public string OperId { get; set; }
+        public string zbBranchNo { get; set; }
+        public string BranchNo { get; set; }
+        public string StockNo { get; set; }
+        public string AppDir { get; set; } = "";
+        public string ThemeColor { get; set; }
+        public bool IsWdForWinXp { get; set; }
+        public bool is_SelfPos { get; set; }
+        public string Oper_GrantBranch { get; set; }
+    }
+
+    public class GiftSetJson
+    {
+        public string GrantString { get; set; }
+    }
+
+    public class GiftTypeJson
+    {
+        public string GrantString { get; set; }
+        public string ItemStatusSQL { get; set; }
+        public string yPos { get; set; }
+    }
+
+    public class GiftCertJson
+    {
+        public string GrantString { get; set; }
+        public string yPos { get; set; }
+    }
+
+    public class GiftCertConvetClass
+    {
+        public string grantString { get; set; }
+    }
+
+    /// <summary>
+    /// 发券后回显
+    /// </summary>
+    public class t_rm_gift_certificate_pl_temp
+    {
+        public string Giftcert_no { get; set; }
+        public string TypeName { get; set; }
+        public decimal Value { get; set; }
+        public string begin_date { get; set; }
+        public string end_date { get; set; }
     }
 }

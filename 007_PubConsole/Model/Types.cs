@@ -172,12 +172,12 @@ namespace PubConsole
     /// </summary>
     public class SelectItemEventArgs : System.EventArgs
     {
-        public SelectItemEventArgs(DataGridViewRow[] rows)
+        public SelectItemEventArgs(System.Collections.Generic.List<DataGridViewRow> rows)
         {
             DataGridViewRows = rows;
         }
 
-        public DataGridViewRow[] DataGridViewRows { get; private set; }
+        public System.Collections.Generic.List<DataGridViewRow> DataGridViewRows { get; private set; }
     }
 
     /// <summary>

@@ -14,3 +14,13 @@ CREATE TABLE t_sys_system (
     PRIMARY KEY (sys_var_id, branch_no)
 );
 GO
+CREATE TABLE t_sys_operator (
+    oper_id       varchar(20)  NOT NULL PRIMARY KEY,
+    oper_name     varchar(50)  NULL
+);
+GO
+CREATE TABLE t_bd_branch_info (
+    branch_no     varchar(20)  NOT NULL PRIMARY KEY,
+    branch_name   varchar(100) NULL
+);
+GO

@@ -592,10 +592,10 @@ namespace PubConsole
                 {
                     ListParams lp = new ListParams();
                     lp.Add("type_id", ComparOperators.Like, ParamDataType.String, "%");
-                    DataTable dt = _comBll.GetPromVipType2(lp);
-                    if (dt != null && dt.Rows.Count > 0)
+                    DataTable dtVip = _comBll.GetPromVipType2(lp);
+                    if (dtVip != null && dtVip.Rows.Count > 0)
                     {
-                        rows = dt.Select("type_id ='" + (m.vip_type ?? "").Replace("'", "''") + "'");
+                        rows = dtVip.Select("type_id ='" + (m.vip_type ?? "").Replace("'", "''") + "'");
                         if (rows.Length > 0)
                         {
                             ucscVipType.TexBoxObjName.Text = rows[0]["type_name"].ToString().Trim();

@@ -158,7 +158,10 @@ namespace JALVINO.SH.Service
         {
             try
             {
-                var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                // The file this program's settings are read from (JALVINO.SH.Service.exe.config).
+                var config = ConfigurationManager.OpenMappedExeConfiguration(
+                    new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile },
+                    ConfigurationUserLevel.None);
                 var settings = config.AppSettings.Settings;
                 foreach (var p in SettingProperties)
                 {

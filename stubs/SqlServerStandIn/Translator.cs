@@ -236,7 +236,7 @@ namespace SqlServerStandIn
                 case ParenthesisExpression p: return Hint(p.Expression);
                 case StringLiteral _: return new SqlType(K.String);
                 case IntegerLiteral _: return new SqlType(K.Int);
-                case GlobalVariableExpression g: return g.Name.Equals("@@identity", StringComparison.OrdinalIgnoreCase) ? new SqlType(K.Decimal) { Prec = 38 } : new SqlType(K.Int);
+                case GlobalVariableExpression g: return g.Name.Equals("@@identity", StringComparison.OrdinalIgnoreCase) ? new SqlType(K.Decimal) { Prec = 38 } : g.Name.Equals("@@version", StringComparison.OrdinalIgnoreCase) || g.Name.Equals("@@servername", StringComparison.OrdinalIgnoreCase) ? new SqlType(K.String) : new SqlType(K.Int);
                 case FunctionCall f:
                     switch (f.FunctionName.Value.ToLowerInvariant())
                     {

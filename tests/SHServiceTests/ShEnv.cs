@@ -29,7 +29,6 @@ namespace SHServiceTests
         public static readonly StandInServer Web;
         public static readonly SockServerStandIn Socket;
         public static readonly string ConnectionString;
-        private static readonly ManualResetEvent Quit = new ManualResetEvent(false);
 
         static ShEnv()
         {
@@ -40,19 +39,22 @@ namespace SHServiceTests
             SockClient.Serialization = new JsonSerialization();
             Socket = new SockServerStandIn();
 
-            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            var config = ConfigurationManager.OpenMappedExeConfiguration(
+                new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile },
+                ConfigurationUserLevel.None);
             config.ConnectionStrings.ConnectionStrings["BranchDb"].ConnectionString = ConnectionString;
             config.AppSettings.Settings["server_address"].Value = Web.BaseUrl.TrimEnd('/');
             config.AppSettings.Settings["socket_address"].Value = "127.0.0.1:" + Socket.Port;
             config.Save(ConfigurationSaveMode.Modified);
             ConfigurationManager.RefreshSection("connectionStrings");
             ConfigurationManager.RefreshSection("appSettings");
+            File.WriteAllText("/tmp/sh012/dbg.txt", ConfigurationManager.AppSettings["socket_address"] + " " + Socket.Port + " " + AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
 
             Console.SetIn(new HeldConsole());
             new Thread(() => EVMETOREngine.Initialize(false)) { IsBackground = true }.Start();
             if (!Socket.WaitForClient(BranchNo, TimeSpan.FromSeconds(60)))
                 throw new InvalidOperationException("the service did not connect to the socket stand-in");
-            AppDomain.CurrentDomain.DomainUnload += (s, e) => { Quit.Set(); Socket.Dispose(); Web.Dispose(); Sql.Dispose(); };
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => { HeldConsole.Quit.Set(); Socket.Dispose(); Web.Dispose(); Sql.Dispose(); };
         }
 
         public static void Init() { }
@@ -99,6 +101,8 @@ namespace SHServiceTests
         /// <summary>Console input that gives a line only when the tests end.</summary>
         private class HeldConsole : TextReader
         {
+            public static readonly ManualResetEvent Quit = new ManualResetEvent(false);
+
             public override string ReadLine()
             {
                 Quit.WaitOne();

@@ -18,7 +18,7 @@ namespace PubConsole.Gift
         /// matched exactly and are case-sensitive; any other name returns a failure result without
         /// deserializing the input.
         /// </summary>
-        internal string CallProm(string methodName, string utf8)
+        public string CallProm(string methodName, string utf8)
         {
             string result = string.Empty;
             // The payload arrives percent-encoded, so it is unescaped once here and every handler
@@ -331,7 +331,7 @@ namespace PubConsole.Gift
         /// </summary>
         /// <param name="json"></param>
         /// <returns></returns>
-        internal string GiftCertUse(string json)
+        public string GiftCertUse(string json)
         {
             G_giftuse giftInfo = new G_giftuse();
             try
@@ -398,7 +398,7 @@ namespace PubConsole.Gift
         /// </summary>
         /// <param name="json"></param>
         /// <returns></returns>
-        internal string GiftQuery(string json)
+        public string GiftQuery(string json)
         {
             ResultClass result = new ResultClass();
             try
@@ -705,7 +705,7 @@ namespace PubConsole.Gift
         /// auto-redeem option is on. It stops when the amount is covered or a stop rule below is
         /// hit.
         /// </summary>
-        internal string AutoUseGiftCert(string json)
+        public string AutoUseGiftCert(string json)
         {
             G_giftuse giftInfo = new G_giftuse();
             try
@@ -815,7 +815,7 @@ namespace PubConsole.Gift
         /// </summary>
         /// <param name="json"></param>
         /// <returns></returns>
-        internal string UpdateGiftCertState(string json)
+        public string UpdateGiftCertState(string json)
         {
             ResultClass result = new ResultClass();
             GiftUseJson giftuseInfo = new GiftUseJson();
@@ -1007,7 +1007,7 @@ namespace PubConsole.Gift
         /// </summary>
         /// <param name="json"></param>
         /// <returns></returns>
-        internal string GiftCerfList(string json)
+        public string GiftCerfList(string json)
         {
             ResultClass result = new ResultClass();
             try
@@ -1069,7 +1069,7 @@ namespace PubConsole.Gift
         /// </summary>
         /// <param name="json"></param>
         /// <returns></returns>
-        internal string GiftCertAdd(string json)
+        public string GiftCertAdd(string json)
         {
             LogWriter.WriteLog("GiftCertAdd:" + json, false);
             ResultListData<List<t_rm_gift_certificate_pl_temp>> result = new ResultListData<List<t_rm_gift_certificate_pl_temp>>();
@@ -1177,7 +1177,7 @@ namespace PubConsole.Gift
         /// </summary>
         /// <param name="json"></param>
         /// <returns></returns>
-        internal string GiftPay(string json)
+        public string GiftPay(string json)
         {
             G_giftPay paramJson = new G_giftPay();
             G_giftuse giftInfo = new G_giftuse();
@@ -1531,7 +1531,7 @@ namespace PubConsole.Gift
         /// </summary>
         /// <param name="json"></param>
         /// <returns></returns>
-        internal string VipGiftCertQuery(string json)
+        public string VipGiftCertQuery(string json)
         {
             ResultClass result = new ResultClass();
             try
@@ -1600,7 +1600,7 @@ namespace PubConsole.Gift
         /// </summary>
         /// <param name="json"></param>
         /// <returns></returns>
-        internal string GiftCertConvertToNew(string json)
+        public string GiftCertConvertToNew(string json)
         {
             GiftCertConvetClass giftJson = new GiftCertConvetClass();
             ResultClass result = new ResultClass();
@@ -1767,7 +1767,7 @@ namespace PubConsole.Gift
         /// The input is the receipt number itself, not JSON. The coupon numbers found are returned
         /// in ErrorMessage.
         /// </summary>
-        internal string GetFlowNoGiftQuery(string json)
+        public string GetFlowNoGiftQuery(string json)
         {
             //赠送券小票的赠送券,内部使用，暂时不需添加加折扣券
             ResultClass result = new ResultClass();
@@ -1817,7 +1817,7 @@ namespace PubConsole.Gift
         /// Same receipt lookup, returning number and status for each coupon in Data. The "#" in the
         /// messages tells these replies apart from GetFlowNoGiftQuery.
         /// </summary>
-        internal string GetFlowNoGiftQueryDetails(string json)
+        public string GetFlowNoGiftQueryDetails(string json)
         {
             //赠送券小票的赠送券,内部使用，暂时不需添加加折扣券
             ResultListData<List<t_rm_gift_certificate>> result = new ResultListData<List<t_rm_gift_certificate>>();
@@ -1879,7 +1879,7 @@ namespace PubConsole.Gift
         /// <summary>
         /// Both the receipt number and the branch are required, and blank values are refused.
         /// </summary>
-        internal string GetPubGiftCertificateInfoQuery(string flowNo, string branchNo)
+        public string GetPubGiftCertificateInfoQuery(string flowNo, string branchNo)
         {
             //赠送券小票的赠送券,内部使用，暂时不需添加加折扣券
             ResultList<List<t_rm_gift_certificate>> result = new ResultList<List<t_rm_gift_certificate>>();
@@ -1928,7 +1928,7 @@ namespace PubConsole.Gift
             return JsonConvert.SerializeObject(result);
         }
 
-        internal string GetPubGiftCertificateInfoQueryDetail(string flowNo, string branchNo)
+        public string GetPubGiftCertificateInfoQueryDetail(string flowNo, string branchNo)
         {
             //赠送券小票的赠送券,内部使用，暂时不需添加加折扣券
             ResultList<List<t_rm_gift_certificate>> result = new ResultList<List<t_rm_gift_certificate>>();
@@ -1990,7 +1990,7 @@ namespace PubConsole.Gift
         /// <summary>
         /// A self-service check is the same as GiftCertUse and changes no state.
         /// </summary>
-        internal string CheckCertForSelf(string json)
+        public string CheckCertForSelf(string json)
         {
             return this.GiftCertUse(json);
         }
@@ -1999,7 +1999,7 @@ namespace PubConsole.Gift
         /// Self-service redemption first checks the coupon, then marks it used for the receipt. On
         /// success it returns the check result unchanged.
         /// </summary>
-        internal string UserCertForSelf(string json)
+        public string UserCertForSelf(string json)
         {
             G_giftuse giftInfo = new G_giftuse();
             try

@@ -1287,7 +1287,7 @@ namespace PubConsole.Invoice
                 {
                     LogWriter.WriteLog("MerchantAuthorize ISV授权");
                     string p_json = "{\"Key\":\"" + taxno + "\"}";
-                    Tuple<bool, string> result = WebApiHelper.PostHttp("http://data.service.example/api/Home/GetRedisData", null, p_json, "application/json;charset=utf-8");
+                    Tuple<bool, string> result = WebApiHelper.PostHttp(System.Configuration.ConfigurationManager.AppSettings["InvoiceAuthCodeUrl"] ?? "http://data.service.example/api/Home/GetRedisData", null, p_json, "application/json;charset=utf-8");
                     if (result.Item1)
                     {
                         resultSX resultMode = Newtonsoft.Json.JsonConvert.DeserializeObject<resultSX>(result.Item2);

@@ -188,7 +188,7 @@ namespace PubConsole.YunVip
         /// iv
         /// </summary>
         public string YunSecretOffset { get; set; }
-        private string _yunVipUrl = "vip.example";
+        private string _yunVipUrl = System.Configuration.ConfigurationManager.AppSettings["YunVipUrl"] ?? "vip.example";
         /// <summary>
         /// 云会员Url
         /// </summary>
