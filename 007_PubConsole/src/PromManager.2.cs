@@ -49,11 +49,11 @@ namespace PubConsole
 
                     if (testModel)
                     {
-                        postUrl = "http://laoban.retailcloud.example/api/services/app/ShopInfoService/OfflineGetShopInfo";
+                        postUrl = (System.Configuration.ConfigurationManager.AppSettings["BossTestUrl"] ?? "http://laoban.retailcloud.example") + "/api/services/app/ShopInfoService/OfflineGetShopInfo";
                     }
                     else
                     {
-                        postUrl = "http://boss.retailcloud.example/api/services/app/ShopInfoService/OfflineGetShopInfo";
+                        postUrl = (System.Configuration.ConfigurationManager.AppSettings["BossUrl"] ?? "http://boss.retailcloud.example") + "/api/services/app/ShopInfoService/OfflineGetShopInfo";
                     }
                     
                     post_back = MU.HttpReqJson(postUrl, token, post, 10);
@@ -74,11 +74,11 @@ namespace PubConsole
                     LogWriter.WriteLog("PostParm:" + post+"  shopid:"+ shopid);
                     if (testModel)
                     {
-                        postUrl = "https://testaionline.retailcloud.example/api/Wechat/SaveQRCode";
+                        postUrl = (System.Configuration.ConfigurationManager.AppSettings["AiOnlineTestUrl"] ?? "https://testaionline.retailcloud.example") + "/api/Wechat/SaveQRCode";
                     }
                     else
                     {
-                        postUrl = "https://aionline.retailcloud.example/api/Wechat/SaveQRCode";
+                        postUrl = (System.Configuration.ConfigurationManager.AppSettings["AiOnlineUrl"] ?? "https://aionline.retailcloud.example") + "/api/Wechat/SaveQRCode";
                     }
                     post = "{ \"shopid\":\""+ shopid + "\", \"scene\":\""+ shopid + "\"}";
 
@@ -89,11 +89,11 @@ namespace PubConsole
                         string qrCodeUrl = string.Empty;
                         if (testModel)
                         {
-                            qrCodeUrl = "https://testaionline.retailcloud.example/Images/" + result.data.qrFileName.Value;
+                            qrCodeUrl = (System.Configuration.ConfigurationManager.AppSettings["AiOnlineTestUrl"] ?? "https://testaionline.retailcloud.example") + "/Images/" + result.data.qrFileName.Value;
                         }
                         else
                         {
-                            qrCodeUrl = "https://aionline.retailcloud.example/Images/" + result.data.qrFileName.Value;
+                            qrCodeUrl = (System.Configuration.ConfigurationManager.AppSettings["AiOnlineUrl"] ?? "https://aionline.retailcloud.example") + "/Images/" + result.data.qrFileName.Value;
                         }
                         WebClient client = new WebClient();
 

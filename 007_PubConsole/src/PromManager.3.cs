@@ -421,7 +421,7 @@ namespace PubConsole
 
                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                string url = "https://update-center.example/UploadSql/version.json";
+                string url = (System.Configuration.ConfigurationManager.AppSettings["UpdateCenterUrl"] ?? "https://update-center.example") + "/UploadSql/version.json";
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "GET";
                 HttpWebResponse res = (HttpWebResponse)request.GetResponse();
@@ -450,7 +450,7 @@ namespace PubConsole
                 LogWriter.WriteLog("开始下载yunke_db.zip");
 
                 //下载线上文件
-                string downLoadUrl = "https://update-center.example/UploadSql/yunke_db.zip";
+                string downLoadUrl = (System.Configuration.ConfigurationManager.AppSettings["UpdateCenterUrl"] ?? "https://update-center.example") + "/UploadSql/yunke_db.zip";
 
                 HttpWebRequest request1 = (HttpWebRequest)WebRequest.Create(downLoadUrl);
                 request1.Method = "GET";
@@ -582,7 +582,7 @@ namespace PubConsole
         {
             System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-            string url = "https://update-center.example/api/Version/UploadSqlFiles";
+            string url = (System.Configuration.ConfigurationManager.AppSettings["UpdateCenterUrl"] ?? "https://update-center.example") + "/api/Version/UploadSqlFiles";
             OpenFileDialog file_dialog = new OpenFileDialog();
 
             file_dialog.InitialDirectory = Application.StartupPath;

@@ -32,11 +32,11 @@ namespace PubConsole
                 string AnchorPointDataJson = "{" + "\"dogno\":\"" + dogid + "_" + guid + "\"" + "}";
                 if (bTest)
                 {
-                    HelpApi = "http://laoban.example/api/services/app/ShopInfoService/OfflineGetShopInfo";
+                    HelpApi = (System.Configuration.ConfigurationManager.AppSettings["BossHelpTestUrl"] ?? "http://laoban.example") + "/api/services/app/ShopInfoService/OfflineGetShopInfo";
                 }
                 else
                 {
-                    HelpApi = "http://boss.example/api/services/app/ShopInfoService/OfflineGetShopInfo";
+                    HelpApi = (System.Configuration.ConfigurationManager.AppSettings["BossHelpUrl"] ?? "http://boss.example") + "/api/services/app/ShopInfoService/OfflineGetShopInfo";
                 }
                 dogno = MU.HttpReqJson(HelpApi, _sign, AnchorPointDataJson, 10);
                 var _dt = JsonConvert.DeserializeObject<dynamic>(dogno);

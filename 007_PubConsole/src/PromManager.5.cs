@@ -62,11 +62,11 @@ namespace PubConsole
                             bool isTest = SIIniFile.GetLocalSysParam("weixin", "member_code_test", "false", iniFile) == "true";//读取ini配置文件，是否为测试环境
                             if (isTest)
                             {
-                                getUrl = "https://test.cloud.example/api/SupplyChain/ListSupplyAccounts";
+                                getUrl = (System.Configuration.ConfigurationManager.AppSettings["CloudTestUrl"] ?? "https://test.cloud.example") + "/api/SupplyChain/ListSupplyAccounts";
                             }
                             else
                             {
-                                getUrl = "https://cloud.example/api/SupplyChain/ListSupplyAccounts";
+                                getUrl = (System.Configuration.ConfigurationManager.AppSettings["CloudUrl"] ?? "https://cloud.example") + "/api/SupplyChain/ListSupplyAccounts";
                             }
                             WebClient getWebClient = new WebClient();
                             getWebClient.Headers["Content-Type"] = "application/json";
@@ -138,7 +138,7 @@ namespace PubConsole
 
                     // The send address is always the production one, even when the sub-account
                     // lookup above used the test environment.
-                    string sendUrl = "https://cloud.example/api/SupplyChain/SendMpMessage";
+                    string sendUrl = (System.Configuration.ConfigurationManager.AppSettings["CloudUrl"] ?? "https://cloud.example") + "/api/SupplyChain/SendMpMessage";
                     Dictionary<string, string> mess = new Dictionary<string, string>
                     {
                         {"first", first},

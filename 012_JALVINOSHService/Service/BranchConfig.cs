@@ -118,8 +118,16 @@ namespace JALVINO.SH.Service
 
         public static string GetDatabaseConnectionString()
         {
-            var setting = ConfigurationManager.ConnectionStrings[ConnectionStringName];
+            var setting = OpenConfigFile().ConnectionStrings.ConnectionStrings[ConnectionStringName];
             return setting == null ? string.Empty : setting.ConnectionString;
+        }
+
+        /// <summary>The file this program's settings live in (JALVINO.SH.Service.exe.config), read afresh.</summary>
+        private static Configuration OpenConfigFile()
+        {
+            return ConfigurationManager.OpenMappedExeConfiguration(
+                new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile },
+                ConfigurationUserLevel.None);
         }
 
         private static PropertyInfo[] SettingProperties
@@ -135,12 +143,12 @@ namespace JALVINO.SH.Service
         /// <param name="initialSettingsOnly">只读初始化设置(门店号、总部地址)</param>
         public void Load(bool initialSettingsOnly)
         {
-            ConfigurationManager.RefreshSection("appSettings");
+            var settings = OpenConfigFile().AppSettings.Settings;
             foreach (var p in SettingProperties)
             {
                 var attr = p.GetCustomAttribute<SettingKeyAttribute>(false);
                 if (initialSettingsOnly && !attr.IsInitialSetting) continue;
-                var value = ConfigurationManager.AppSettings[attr.Key];
+                var value = settings[attr.Key] == null ? null : settings[attr.Key].Value;
                 if (value == null) continue;
                 try
                 {
@@ -158,10 +166,7 @@ namespace JALVINO.SH.Service
         {
             try
             {
-                // The file this program's settings are read from (JALVINO.SH.Service.exe.config).
-                var config = ConfigurationManager.OpenMappedExeConfiguration(
-                    new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile },
-                    ConfigurationUserLevel.None);
+                var config = OpenConfigFile();
                 var settings = config.AppSettings.Settings;
                 foreach (var p in SettingProperties)
                 {
@@ -174,7 +179,6 @@ namespace JALVINO.SH.Service
                         settings[attr.Key].Value = value.ToString();
                 }
                 config.Save(ConfigurationSaveMode.Modified);
-                ConfigurationManager.RefreshSection("appSettings");
                 return true;
             }
             catch (Exception ex)

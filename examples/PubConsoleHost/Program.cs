@@ -2,7 +2,7 @@
 // creates the manager late-bound and calls CallProm(method, URL-escaped JSON).
 // Usage: PubConsoleHost <Manager> <method> [json | @file] [<method> json | @file ...]   e.g. PubConsoleHost HttpReq GetURL http://127.0.0.1:8080/files/a.txt
 //        PubConsoleHost PromManager Init @init.json
-//        PubConsoleHost Gift.AbandonGiftManager Init @init.json GiftCertAdd @add.json   (one process: Init first)
+//        PubConsoleHost PubConsole.Gift.AbandonGiftManager Init @init.json GiftCertAdd @add.json   (one process: Init first)
 // A job CallProm does not dispatch (the gift manager's GiftPay, GiftCertUse, GiftCertAdd, UpdateGiftCertState, ...)
 // is called by its public method with the plain JSON, as the POS calls it.
 using System;

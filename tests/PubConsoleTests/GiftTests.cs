@@ -40,6 +40,7 @@ namespace PubConsoleTests
         public void Dispose()
         {
             _sql.Dispose();
+            try { Directory.Delete(_appDir, true); } catch (IOException) { }
         }
 
         JObject Call(string method, string json) => JObject.Parse(_gift.CallProm(method, Uri.EscapeDataString(json)));

@@ -48,7 +48,6 @@ namespace SHServiceTests
             config.Save(ConfigurationSaveMode.Modified);
             ConfigurationManager.RefreshSection("connectionStrings");
             ConfigurationManager.RefreshSection("appSettings");
-            File.WriteAllText("/tmp/sh012/dbg.txt", ConfigurationManager.AppSettings["socket_address"] + " " + Socket.Port + " " + AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
 
             Console.SetIn(new HeldConsole());
             new Thread(() => EVMETOREngine.Initialize(false)) { IsBackground = true }.Start();

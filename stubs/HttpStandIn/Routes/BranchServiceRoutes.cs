@@ -3,7 +3,8 @@
 //                                     breakpoint is the row count, so a caller already at it gets no rows
 //   POST /DataTrans/Upload*           the body is kept as hq/upload/<route>/<n>.json; answers Success
 //   POST /DataTrans/Verify*UploadData the flow numbers held for the day (FLOW_NO/flow_no of uploaded rows
-//                                     whose oper_date is CheckDate)
+//                                     whose oper_date is CheckDate; com_no of UploadVipDeductFlow rows for
+//                                     VerifyVipDeductUploadData)
 //   POST /DataTrans/GetWXOrderShareCard  rows of hq/download/WXOrderShareCard.json whose sheet_no was asked
 //   POST /BranchConfiguration/*       TestConnection: Success; CheckUpdate/CheckPosUpdate: hq/version.json or
 //                                     hq/posversion.json (no new version when missing)
@@ -42,7 +43,7 @@ namespace HttpStandIn
             {
                 if (route == "Download") answer = Download(hq, (JObject)request);
                 else if (route.StartsWith("Upload", StringComparison.Ordinal)) answer = Keep(hq, route, body);
-                else if (route.StartsWith("Verify", StringComparison.Ordinal)) answer = Verify(hq, (JObject)request);
+                else if (route.StartsWith("Verify", StringComparison.Ordinal)) answer = Verify(hq, route, (JObject)request);
                 else if (route == "GetWXOrderShareCard") answer = ShareCards(hq, request);
                 else if (route == "CheckUpdate" || route == "CheckPosUpdate")
                 {
@@ -90,20 +91,22 @@ namespace HttpStandIn
             return Ok(null);
         }
 
-        private static JObject Verify(string hq, JObject p)
+        private static JObject Verify(string hq, string route, JObject p)
         {
             var day = ((DateTime)p["CheckDate"]).Date;
             var flows = new JArray();
-            string dir = Path.Combine(hq, "upload", "Upload");
+            bool deduct = route == "VerifyVipDeductUploadData";
+            string dir = Path.Combine(hq, "upload", deduct ? "UploadVipDeductFlow" : "Upload");
             if (Directory.Exists(dir))
                 foreach (var file in Directory.GetFiles(dir).OrderBy(f => f))
                 {
-                    var data = JObject.Parse(File.ReadAllText(file))["Data"] as JArray;
+                    var body = JToken.Parse(File.ReadAllText(file));
+                    var data = (body as JArray) ?? (body["Data"] as JArray);
                     if (data == null) continue;
                     foreach (JObject row in data)
                     {
                         var date = row["oper_date"];
-                        var flow = row["FLOW_NO"] ?? row["flow_no"];
+                        var flow = deduct ? (row["com_no"] ?? row["Com_NO"]) : (row["FLOW_NO"] ?? row["flow_no"]);
                         if (flow != null && date != null && date.Type != JTokenType.Null && ((DateTime)date).Date == day)
                             flows.Add(flow);
                     }

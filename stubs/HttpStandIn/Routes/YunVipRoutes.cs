@@ -11,7 +11,7 @@
 //   addFinanceOrder stored-value order: operateType 1 adds amount to balance and rechargeAmount/rebateAmount/
 //                 pettyAmount to their balances, 2 takes amount off balance (2002 when short); the answer's
 //                 dataInfo and top level carry orderId, mainOrderNo, operateOrderNo and signature = MD5 (upper hex)
-//                 of orderId + mainOrderNo + operateOrderNo + merchant key
+//                 of orderId + mainOrderNo + operateOrderNo + merchant key (its "signKey" instead when one is given)
 // Orders are kept as yunvip/orders/<operateOrderNo>.json. Other actions answer 1004 (not offered here).
 using System;
 using System.IO;
@@ -76,7 +76,7 @@ namespace HttpStandIn
                     string orderFile = Path.Combine(dir, "orders", orderNo + ".json");
                     if (string.IsNullOrEmpty(orderNo) || File.Exists(orderFile)) return Fail(2003, "订单号重复");
                     bool refill = (int)request["operateType"] == 1;
-                    JObject answer = action == "addScoredOrder" ? Scored(card, request, refill) : Finance(card, request, refill, (string)merchant["key"]);
+                    JObject answer = action == "addScoredOrder" ? Scored(card, request, refill) : Finance(card, request, refill, (string)merchant["signKey"] ?? (string)merchant["key"]);
                     if ((int)answer["returnCode"] != 1000) return answer;
                     File.WriteAllText(cardFile, card.ToString());
                     File.WriteAllText(orderFile, request.ToString());

@@ -210,6 +210,7 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
 
     public class Daysum : IncrementUploadData
     {
+        public decimal FLOW_NO { get; set; }
         public string branch_no { get; set; }
         public DateTime? oper_date { get; set; }
         public const string TABLE_NAME = "t_rm_daysum";
@@ -219,6 +220,8 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
     {
         public string branch_no { get; set; }
         public DateTime? oper_date { get; set; }
+        public string casher_no { get; set; }
+        public string pay_way { get; set; }
         public const string TABLE_NAME = "t_rm_casher_daysum";
     }
 
@@ -226,6 +229,7 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
     {
         public string branch_no { get; set; }
         public DateTime? oper_date { get; set; }
+        public string sale_man { get; set; }
         public const string TABLE_NAME = "t_rm_saleman_daysum";
     }
 }

@@ -69,9 +69,9 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
         SysParameter = 5,
         [DownloadFlag("双屏设置", "t_sys_dual", DataCategory.Basic, IsCustomHandle = true)]
         DualSetting = 6,
-        [DownloadFlag("POS流水", "t_rm_posflow", DataCategory.Basic, IsCustomHandle = true)]
+        [DownloadFlag("POS流水", "t_rm_posflow_ipad", DataCategory.Basic, IsCustomHandle = true)]
         PosFlow = 7,
-        [DownloadFlag("WDD支付方式修复", "t_rm_pospay", DataCategory.Basic, IsCustomHandle = true)]
+        [DownloadFlag("WDD支付方式修复", "wxsf_order_repair_payway", DataCategory.Basic, IsCustomHandle = true)]
         WddRepairPayway = 8,
         [DownloadFlag("积分规则", "t_rm_vip_set", DataCategory.Member, IsCustomHandle = true)]
         IntegralRuleCollection = 20,

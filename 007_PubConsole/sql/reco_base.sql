@@ -1,0 +1,63 @@
+-- Back office tables the recommendation procedures (InitSQL_Reco: pr_gen_item_like, pr_get_rela_item,
+-- pr_get_hot_reco_item) read but no script of their own creates (only the columns they use; batches
+-- separated by GO).
+if not exists(select 1 from sysobjects where name='t_bd_item_info' and type='U')
+CREATE TABLE t_bd_item_info (
+    item_no     varchar(20)   NOT NULL PRIMARY KEY,
+    item_subno  varchar(20)   NULL,
+    item_name   varchar(100)  NULL,
+    item_size   varchar(50)   NULL,
+    unit_no     varchar(20)   NULL,
+    item_clsno  varchar(20)   NULL,
+    item_brand  varchar(20)   NULL,
+    sale_price  numeric(16,4) NULL,
+    status      varchar(2)    NULL
+);
+if not exists(select 1 from sysobjects where name='t_bd_base_code' and type='U')
+CREATE TABLE t_bd_base_code (
+    type_no   varchar(10)  NOT NULL,
+    code_id   varchar(20)  NOT NULL,
+    code_name varchar(100) NULL,
+    PRIMARY KEY (type_no, code_id)
+);
+if not exists(select 1 from sysobjects where name='t_pc_branch_price' and type='U')
+CREATE TABLE t_pc_branch_price (
+    branch_no  varchar(20)   NOT NULL,
+    item_no    varchar(20)   NOT NULL,
+    sale_price numeric(16,4) NULL,
+    PRIMARY KEY (branch_no, item_no)
+);
+if not exists(select 1 from sysobjects where name='t_rm_saleflow' and type='U')
+CREATE TABLE t_rm_saleflow (
+    com_no      numeric(18,0) NOT NULL PRIMARY KEY,
+    flow_no     varchar(30)   NOT NULL,
+    branch_no   varchar(20)   NULL,
+    item_no     varchar(20)   NOT NULL,
+    sale_qnty   numeric(16,4) NULL,
+    sale_money  numeric(16,4) NULL,
+    card_id     varchar(30)   NULL,
+    oper_date   datetime      NULL
+);
+if not exists(select 1 from sysobjects where name='t_rm_plan_master' and type='U')
+CREATE TABLE t_rm_plan_master (
+    plan_no      varchar(20) NOT NULL PRIMARY KEY,
+    week         varchar(7)  NULL,
+    approve_flag char(1)     NULL,
+    vip_type     varchar(10) NULL,
+    confirm_date datetime    NULL
+);
+if not exists(select 1 from sysobjects where name='t_rm_plan_flow' and type='U')
+CREATE TABLE t_rm_plan_flow (
+    plan_no    varchar(20)   NOT NULL,
+    item_no    varchar(20)   NOT NULL,
+    rule_no    varchar(10)   NULL,
+    price      numeric(16,4) NULL,
+    begin_date datetime      NULL,
+    end_date   datetime      NULL
+);
+if not exists(select 1 from sysobjects where name='t_rm_plan_branch' and type='U')
+CREATE TABLE t_rm_plan_branch (
+    plan_no   varchar(20) NOT NULL,
+    branch_no varchar(20) NOT NULL
+);
+GO

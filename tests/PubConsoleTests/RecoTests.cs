@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using PubConsole;
+using PubConsole.Reco;
+using StandIns;
+using Xunit;
+
+namespace PubConsoleTests
+{
+    /// <summary>Recommendations through RecoManager on the SQL Server stand-in: Init installs the tables and procedures.</summary>
+    [Collection("SpContext")]
+    public class RecoTests : IDisposable
+    {
+        readonly SqlStandIn _sql = new SqlStandIn();
+        readonly DBHelper _db = new DBHelper();
+        readonly RecoManager _reco = new RecoManager();
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "recotests" + Guid.NewGuid().ToString("N"));
+
+        public RecoTests()
+        {
+            Directory.CreateDirectory(_dir);
+            _db.ConnectString = _sql.ConnectionString("recodb");
+            foreach (string file in new[] { "schema.sql", "reco_base.sql" })
+                foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(SqlStandIn.RepoRoot(), "007_PubConsole", "sql", file)), @"^\s*GO\s*$", RegexOptions.Multiline))
+                    if (batch.Trim().Length > 0)
+                        _db.ExecuteSql(batch);
+            foreach (string item in new[] { "A", "B", "C" })
+                _db.ExecuteSql("insert into t_bd_item_info(item_no, item_subno, item_name, unit_no, sale_price, status) values('" + item + "', '" + item + "', 'item " + item + "', 'PCS', 10, '1')");
+            // three sales: A with B twice, A with C once
+            string[][] sales = { new[] { "F1", "A" }, new[] { "F1", "B" }, new[] { "F2", "A" }, new[] { "F2", "B" }, new[] { "F3", "A" }, new[] { "F3", "C" } };
+            for (int i = 0; i < sales.Length; i++)
+                _db.ExecuteSql("insert into t_rm_saleflow(com_no, flow_no, branch_no, item_no, sale_qnty, sale_money, oper_date) values(" + (i + 1) + ", '" + sales[i][0] + "', '000', '" + sales[i][1] + "', 1, 10, getdate())");
+            var init = new JObject
+            {
+                ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "recodb", ["LogId"] = "sa", ["LogPass"] = "", ["ProductId"] = "mall", ["ProductName"] = "mall",
+                ["OperId"] = "1001", ["zbBranchNo"] = "000", ["BranchNo"] = "000", ["StockNo"] = "000", ["AppDir"] = _dir
+            };
+            JObject reply = Call("Init", init.ToString());
+            Assert.True(reply["ErrorCode"].ToString() == "1", reply.ToString());
+        }
+
+        public void Dispose()
+        {
+            _sql.Dispose();
+        }
+
+        JObject Call(string method, string json)
+        {
+            return JObject.Parse(_reco.CallProm(method, Uri.EscapeDataString(json)));
+        }
+
+        List<string> Related(string item)
+        {
+            // the day-sum (FrmRecoDaysum) builds the item pairs from the sales
+            new RecoBll(SpContext.GetMcContext().SRecoParam.dbHelper).RecoItemDaySum();
+            JObject reply = Call("GetRelaItemRecord", "{\"ItemNo\":\"" + item + "\",\"BranchNo\":\"000\",\"QtyPerBat\":5,\"Batch\":1}");
+            Assert.True(reply["ErrorCode"].ToString() == "1", reply.ToString());
+            return reply["DataList"].Select(r => r["RelaItemNo"].ToString()).ToList();
+        }
+
+        [Fact(Skip = "waits for the SQL Server stand-in: stubs/SqlServerStandIn/REQUESTS.md, Reco table constraint")]
+        public void RelatedItems_ComeFromTheSalesMostOftenTogetherFirst()
+        {
+            Assert.Equal(new[] { "B", "C" }, Related("A"));
+            Assert.Equal(new[] { "A" }, Related("B"));
+        }
+
+        [Fact(Skip = "waits for the SQL Server stand-in: stubs/SqlServerStandIn/REQUESTS.md, Reco table constraint")]
+        public void NotRecommendedItems_AreLeftOut()
+        {
+            string err;
+            Assert.True(new RecoBll(SpContext.GetMcContext().SRecoParam.dbHelper).SaveLikeExtItem(new List<t_rm_like_ext> { new t_rm_like_ext { item_no = "B" } }, out err), err);
+            Assert.Equal(new[] { "C" }, Related("A"));
+        }
+
+        [Fact]
+        public void HotItems_InTheirOrder()
+        {
+            string err;
+            var hot = new List<t_rm_item_hot> { new t_rm_item_hot { item_no = "C", order_no = 1 }, new t_rm_item_hot { item_no = "A", order_no = 2 } };
+            Assert.True(new RecoBll(SpContext.GetMcContext().SRecoParam.dbHelper).SaveRecoHotItem(hot, out err), err);
+            JObject reply = Call("GetHotRecoItemRecord", "{\"BranchNo\":\"000\",\"QtyPerBat\":5,\"Batch\":1}");
+            Assert.True(reply["ErrorCode"].ToString() == "1", reply.ToString());
+            Assert.Equal(new[] { "C", "A" }, reply["DataList"].Select(r => r["ItemNo"].ToString()));
+        }
+    }
+}
