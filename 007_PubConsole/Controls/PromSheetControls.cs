@@ -456,6 +456,7 @@ namespace PubConsole
             SheetQueryParamsEntity entity = new SheetQueryParamsEntity();
             entity.BeginDate = ucdtStart.DateValue.ToString("yyyy-MM-dd HH:mm:ss");
             entity.EndDate = ucdtEnd.DateValue.ToString("yyyy-MM-dd HH:mm:ss");
+            entity.Oper_GrantBranch = SpContext.GetMcContext().SParam.Oper_GrantBranch;
             if (OnPromListConditonQuery != null)
                 OnPromListConditonQuery(entity);
         }

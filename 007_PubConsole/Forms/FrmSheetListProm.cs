@@ -106,6 +106,7 @@ namespace PubConsole
             entity.IsCompareOperDate = "1";
             entity.SheetNo = txtSheetNo.Text.Trim();
             entity.DataGrantBranch = spCon.SParam.BranchNo;
+            entity.Oper_GrantBranch = spCon.SParam.Oper_GrantBranch;
             entity.DataGrantType = spCon.SParam.DataGrantType;
             entity.ItemBrandDataGrant = spCon.SParam.ItemBrandDataGrant;
             entity.ItemClsDataGrant = spCon.SParam.ItemClsDataGrant;

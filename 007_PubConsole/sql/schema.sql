@@ -24,3 +24,55 @@ CREATE TABLE t_bd_branch_info (
     branch_name   varchar(100) NULL
 );
 GO
+-- WeChat QR pictures the back office keeps (one current picture per qrcode_type); PromManager/Reco save and read them.
+CREATE TABLE t_wxd_qrcode_image (
+    qrcode_type     char(1)        NOT NULL PRIMARY KEY,
+    is_qrcode_print char(1)        NULL,
+    pic_data        varbinary(max) NULL
+);
+GO
+CREATE PROCEDURE pr_save_wxd_qrcode_image (@image varbinary(max), @is_qrcode_print char(1), @qrcode_type char(1))
+AS
+BEGIN
+    DELETE FROM t_wxd_qrcode_image WHERE qrcode_type = @qrcode_type;
+    INSERT INTO t_wxd_qrcode_image (qrcode_type, is_qrcode_print, pic_data) VALUES (@qrcode_type, @is_qrcode_print, @image);
+END
+GO
+-- Old-style special prices of the POS (t_rm_spec_price); "SpecConvertToNew" turns them into promotion plans.
+-- other3 holds the source sheet number (2-letter sheet type + branch + number).
+CREATE TABLE t_rm_spec_price (
+    flow_no        int IDENTITY   NOT NULL PRIMARY KEY,
+    item_no        varchar(20)    NULL,
+    branch_no      varchar(10)    NULL,
+    special_type   varchar(2)     NULL,
+    sort_no        int            NULL,
+    old_price      numeric(16,4)  NULL,
+    spe_price      numeric(16,4)  NULL,
+    discount       numeric(16,4)  NULL,
+    sale_qty       numeric(16,4)  NULL,
+    limited_qty    numeric(16,4)  NULL,
+    start_date     datetime       NULL,
+    end_date       datetime       NULL,
+    begin_time     varchar(8)     NULL,
+    end_time       varchar(8)     NULL,
+    week           varchar(7)     NULL,
+    other1         varchar(20)    NULL,
+    other3         varchar(40)    NULL,
+    gift_item      varchar(20)    NULL,
+    gift_qty       numeric(16,4)  NULL,
+    gift_startdate datetime       NULL,
+    gift_enddate   datetime       NULL
+);
+GO
+-- Price sheets the special prices come from (the conversion reads their operator and dates).
+CREATE TABLE t_pc_price_flow_master (
+    sheet_no     varchar(20) NOT NULL PRIMARY KEY,
+    trans_no     varchar(2)  NULL,
+    approve_flag char(1)     NULL,
+    end_date     datetime    NULL,
+    oper_id      varchar(10) NULL,
+    oper_date    datetime    NULL,
+    confirm_man  varchar(10) NULL,
+    work_date    datetime    NULL
+);
+GO

@@ -46,7 +46,7 @@ namespace JALVINO.SH.Service
         public bool SystemInitilized { get; set; }
 
         /// <summary>总部Web服务地址, 如 http://host:port</summary>
-        [SettingKey("server_address", IsInitialSetting = true)]
+        [SettingKey("server_address")]
         public string ServerAddress { get; set; }
 
         /// <summary>总部Socket服务地址, host:port</summary>
@@ -161,7 +161,7 @@ namespace JALVINO.SH.Service
             }
         }
 
-        /// <summary>把设置写回配置文件(未赋值的文字设置保留原值)</summary>
+        /// <summary>把设置写回配置文件。初始化设置(门店号、已初始化、Socket地址)不由此写入，未赋值的文字设置保留原值。</summary>
         public bool Save()
         {
             try
@@ -172,7 +172,7 @@ namespace JALVINO.SH.Service
                 {
                     var attr = p.GetCustomAttribute<SettingKeyAttribute>(false);
                     var value = p.GetValue(this, null);
-                    if (value == null) continue;
+                    if (attr.IsInitialSetting || value == null) continue;
                     if (settings[attr.Key] == null)
                         settings.Add(attr.Key, value.ToString());
                     else

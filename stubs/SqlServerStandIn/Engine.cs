@@ -25,7 +25,7 @@ namespace SqlServerStandIn
         public readonly List<string> Drop = new List<string>();
         public bool InProc, IsFunction; public long? Return; public object FnReturn; public string Proc;
 
-        static string Key(string name) => name.TrimStart('@').ToLowerInvariant();
+        static string Key(string name) => name.TrimStart('@').TrimEnd().ToLowerInvariant(); // SQL Server ignores trailing spaces in names
         public Var Lookup(string name) => Vars.TryGetValue(Key(name), out var v) ? v : null;
         public void Declare(string name, SqlType t, object value) => Vars[Key(name)] = new Var { Type = t, Value = value == null ? null : t.ToStore(value) };
         public string TableVar(string name) =>
@@ -58,10 +58,15 @@ namespace SqlServerStandIn
             Functions.Register(_c, this);
             Run("PRAGMA journal_mode=WAL");
             Run("PRAGMA busy_timeout=30000");
-            Run("CREATE TABLE IF NOT EXISTS __sis_objects(name TEXT COLLATE NOCASE PRIMARY KEY, type TEXT, body TEXT, created TEXT)");
-            Run("CREATE TABLE IF NOT EXISTS __sis_rowversion(v INTEGER)");
-            Run("INSERT INTO __sis_rowversion SELECT 2000 WHERE NOT EXISTS (SELECT 1 FROM __sis_rowversion)");
-            Run("CREATE TABLE IF NOT EXISTS __sis_params(proc TEXT COLLATE NOCASE, name TEXT, ord INT, type TEXT, length INT)");
+            // Only the first session writes these, so a login does not wait on another session's open transaction.
+            bool made; using (var cmd = _c.CreateCommand()) { cmd.CommandText = "SELECT count(*) FROM sqlite_master WHERE name = '__sis_params'"; made = Convert.ToInt64(cmd.ExecuteScalar()) > 0; }
+            if (!made)
+            {
+                Run("CREATE TABLE IF NOT EXISTS __sis_objects(name TEXT COLLATE NOCASE PRIMARY KEY, type TEXT, body TEXT, created TEXT)");
+                Run("CREATE TABLE IF NOT EXISTS __sis_rowversion(v INTEGER)");
+                Run("INSERT INTO __sis_rowversion SELECT 2000 WHERE NOT EXISTS (SELECT 1 FROM __sis_rowversion)");
+                Run("CREATE TABLE IF NOT EXISTS __sis_params(proc TEXT COLLATE NOCASE, name TEXT, ord INT, type TEXT, length INT)");
+            }
             Run(@"CREATE TEMP VIEW sysobjects AS
                 SELECT name, rowid AS id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type, 1 AS uid, 0 AS parent_obj, '2000-01-01 00:00:00.000' AS crdate
                   FROM main.sqlite_master WHERE type IN ('table','view') AND name NOT LIKE 'sqlite_%' AND name NOT LIKE '__sis_%'
@@ -89,7 +94,10 @@ namespace SqlServerStandIn
             Run(@"CREATE TEMP VIEW information_schema_table_constraints AS SELECT 'PK_' || o.name AS CONSTRAINT_NAME, o.name AS TABLE_NAME, 'dbo' AS TABLE_SCHEMA, 'PRIMARY KEY' AS CONSTRAINT_TYPE
                 FROM sysobjects o WHERE o.xtype = 'U' AND EXISTS (SELECT 1 FROM pragma_table_info(o.name) p WHERE p.pk > 0)");
             Run(@"CREATE TEMP VIEW information_schema_key_column_usage AS SELECT 'PK_' || o.name AS CONSTRAINT_NAME, o.name AS TABLE_NAME, 'dbo' AS TABLE_SCHEMA, p.name AS COLUMN_NAME, p.pk AS ORDINAL_POSITION
-                FROM sysobjects o JOIN pragma_table_info(o.name) p WHERE o.xtype = 'U' AND p.pk > 0");
+                FROM sysobjects o JOIN pragma_table_info(o.name) p WHERE o.xtype = 'U' AND p.pk > 0
+                  AND NOT EXISTS (SELECT 1 FROM pragma_index_list(o.name) il WHERE il.origin = 'c' AND il.""unique"" = 1 AND il.name LIKE 'PK!_%' ESCAPE '!')
+                UNION ALL SELECT 'PK_' || o.name, o.name, 'dbo', ii.name, ii.seqno + 1
+                FROM sysobjects o JOIN pragma_index_list(o.name) il JOIN pragma_index_info(il.name) ii WHERE o.xtype = 'U' AND il.origin = 'c' AND il.""unique"" = 1 AND il.name LIKE 'PK!_%' ESCAPE '!'");
         }
 
         /// <summary>A pooled connection is handed out again: session settings, temp tables and open work go.</summary>
@@ -98,7 +106,7 @@ namespace SqlServerStandIn
             _noCount = false; _fmtOnly = false; _bulk = null; _globalCursors.Clear();
             if (_tranCount > 0) { _tranCount = 0; try { Run("ROLLBACK"); } catch (SqliteException) { } }
             var temps = new List<string>();
-            using (var cmd = Cmd("SELECT name FROM temp.sqlite_master WHERE type = 'table'", null, null))
+            using (var cmd = Cmd("SELECT name FROM temp.sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite!_%' ESCAPE '!'", null, null))
             using (var r = cmd.ExecuteReader()) while (r.Read()) temps.Add(r.GetString(0));
             foreach (var t in temps) Run("DROP TABLE temp." + Translator.Q(t));
         }
@@ -868,7 +876,7 @@ namespace SqlServerStandIn
             if (identity) return sb.Append("INTEGER PRIMARY KEY AUTOINCREMENT").ToString();
             sb.Append(type.DeclName);
             if (type.Kind == K.String) sb.Append(" COLLATE NOCASE");
-            bool notNull = cd.Constraints.OfType<NullableConstraintDefinition>().Any(n => !n.Nullable) || cd.Constraints.OfType<UniqueConstraintDefinition>().Any(u => u.IsPrimaryKey) || inKey;
+            bool notNull = cd.Constraints.OfType<NullableConstraintDefinition>().Any(n => !n.Nullable) || cd.Constraints.OfType<UniqueConstraintDefinition>().Any(u => u.IsPrimaryKey && u.Columns.Count == 0) || inKey;
             string def = null;
             if (type.Timestamp) notNull = false;
             else if (cd.DefaultConstraint != null)
@@ -890,24 +898,35 @@ namespace SqlServerStandIn
             var tr = new Translator(this, f);
             var parts = new List<string>();
             bool hasIdentity = false; long seed = 1;
-            var keyCols = new HashSet<string>(def.TableConstraints.OfType<UniqueConstraintDefinition>().Where(u => u.IsPrimaryKey)
+            // A key with a column list written after a column (no comma between) is a table constraint, as in SQL Server.
+            var tableKeys = def.TableConstraints.OfType<UniqueConstraintDefinition>()
+                .Concat(def.ColumnDefinitions.SelectMany(c => c.Constraints.OfType<UniqueConstraintDefinition>()).Where(u => u.Columns.Count > 0)).ToList();
+            var keyCols = new HashSet<string>(tableKeys.Where(u => u.IsPrimaryKey)
                 .SelectMany(u => u.Columns.Select(c => c.Column.MultiPartIdentifier.Identifiers.Last().Value)), StringComparer.OrdinalIgnoreCase);
             foreach (var cd in def.ColumnDefinitions)
             {
                 parts.Add(ColumnSql(cd, tr, false, out var id, out _, keyCols.Contains(cd.ColumnIdentifier.Value)));
                 if (id) { hasIdentity = true; if (cd.IdentityOptions.IdentitySeed != null) seed = Convert.ToInt64(Eval(cd.IdentityOptions.IdentitySeed, f)); }
             }
+            // Beside an identity column (the SQLite primary key) the declared key is a unique index named PK_..., which INFORMATION_SCHEMA reports.
+            string pkIndex = null;
+            void Key(UniqueConstraintDefinition u, List<string> cols)
+            {
+                if (u.IsPrimaryKey && hasIdentity) pkIndex = "CREATE UNIQUE INDEX " + Translator.Q(u.ConstraintIdentifier?.Value ?? "PK_" + name) + " ON " + Translator.Q(name) + " (" + string.Join(", ", cols.Select(Translator.Q)) + ")";
+                else parts.Add((u.IsPrimaryKey ? "PRIMARY KEY (" : "UNIQUE (") + string.Join(", ", cols.Select(Translator.Q)) + ")");
+            }
             foreach (var cd in def.ColumnDefinitions)
-                foreach (var u in cd.Constraints.OfType<UniqueConstraintDefinition>())
-                    if (!(cd.IdentityOptions != null && u.IsPrimaryKey)) parts.Add("UNIQUE (" + Translator.Q(cd.ColumnIdentifier.Value) + ")");
-            foreach (var u in def.TableConstraints.OfType<UniqueConstraintDefinition>())
+                foreach (var u in cd.Constraints.OfType<UniqueConstraintDefinition>().Where(u => u.Columns.Count == 0))
+                    if (!(cd.IdentityOptions != null && u.IsPrimaryKey)) Key(u, new List<string> { cd.ColumnIdentifier.Value });
+            foreach (var u in tableKeys)
             {
                 var cols = u.Columns.Select(c => c.Column.MultiPartIdentifier.Identifiers.Last().Value).ToList();
                 bool onIdentity = cols.Count == 1 && def.ColumnDefinitions.Any(c => c.IdentityOptions != null && c.ColumnIdentifier.Value.Equals(cols[0], StringComparison.OrdinalIgnoreCase));
                 if (onIdentity) continue;
-                parts.Add((u.IsPrimaryKey && !hasIdentity ? "PRIMARY KEY (" : "UNIQUE (") + string.Join(", ", cols.Select(Translator.Q)) + ")");
+                Key(u, cols);
             }
             RunSql("CREATE " + (temp ? "TEMP " : "") + "TABLE " + Translator.Q(name) + " (" + string.Join(", ", parts) + ")", tr, f);
+            if (pkIndex != null) RunSql(pkIndex, tr, f);
             _identityTables.Remove(name);
             // A timestamp (rowversion) column takes the next database-wide version on every insert and update.
             foreach (var cd in def.ColumnDefinitions)

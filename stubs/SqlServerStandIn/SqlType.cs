@@ -132,6 +132,12 @@ namespace SqlServerStandIn
                         if (v is long || v is int || v is short || v is byte) return Convert.ToInt64(v);
                         if (v is bool b) return b ? 1L : 0L;
                         if (v is double || v is decimal || v is float) return (long)Math.Truncate(Convert.ToDouble(v));
+                        if (v is byte[] bytes) // binary / rowversion: its last bytes, big-endian
+                        {
+                            int n = Kind == K.BigInt ? 8 : Kind == K.Int ? 4 : Kind == K.SmallInt ? 2 : 1; long x = 0;
+                            for (int i = Math.Max(0, bytes.Length - n); i < bytes.Length; i++) x = (x << 8) | bytes[i];
+                            return Kind == K.Int ? (int)x : Kind == K.SmallInt ? (short)x : x;
+                        }
                         var s = Values.AsString(v).Trim();
                         if (long.TryParse(s, NumberStyles.AllowLeadingSign, Inv, out var l)) return l;
                         throw Values.ConvError(s, "int");
@@ -159,7 +165,7 @@ namespace SqlServerStandIn
                 case K.Binary:
                     if (v is byte[]) return v;
                     if (v is string bs) return System.Text.Encoding.Unicode.GetBytes(bs);
-                    if (v is long bl) return BitConverter.GetBytes(bl);
+                    if (v is long bl) { var lb = BitConverter.GetBytes(bl); Array.Reverse(lb); return lb; } // big-endian, as SQL Server
                     return v;
                 default:
                     {

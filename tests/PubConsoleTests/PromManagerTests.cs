@@ -112,5 +112,19 @@ namespace PubConsoleTests
             Assert.Equal("PS0000001", store.GetSingle("select plan_no from t_pub_plan_master").ToString().Trim());
             Assert.Equal(1, Convert.ToInt32(store.GetSingle("select count(*) from t_pub_plan_master")));
         }
+            [Fact]
+        public void SpecConvertToNew_TurnsTheStoresSpecialPricesIntoPlans()
+        {
+            DBHelper db = Db("store");
+            Init("store", "01");
+            db.ExecuteSql("insert into t_rm_spec_price(item_no, branch_no, special_type, old_price, spe_price, sale_qty, limited_qty, start_date, end_date, begin_time, end_time, week, other1, other3) " +
+                "values('I1', '01', '1', 10, 8, 0, 0, getdate() - 1, getdate() + 10, '00:00:00', '23:59:59', '1111111', '', 'PS01000001')");
+            Assert.Equal("1", Call("SpecConvertToNew", "{\"grantString\":\"1\"}")["ErrorCode"].ToString());
+            string errMsg;
+            int sheets = Application.OpenForms.OfType<FrmPromConvert>().Single().Convert(out errMsg);
+            Assert.Equal("", errMsg);
+            Assert.Equal(1, sheets);
+            Assert.Equal("PS", db.GetSingle("select rule_no from t_pub_plan_master").ToString());
+        }
     }
 }

@@ -30,8 +30,9 @@ namespace PubConsoleTests
                         _db.ExecuteSql(batch);
             foreach (string item in new[] { "A", "B", "C" })
                 _db.ExecuteSql("insert into t_bd_item_info(item_no, item_subno, item_name, unit_no, sale_price, status) values('" + item + "', '" + item + "', 'item " + item + "', 'PCS', 10, '1')");
-            // three sales: A with B twice, A with C once
-            string[][] sales = { new[] { "F1", "A" }, new[] { "F1", "B" }, new[] { "F2", "A" }, new[] { "F2", "B" }, new[] { "F3", "A" }, new[] { "F3", "C" } };
+            // five sales: A with B three times, A with C twice (pr_get_rela_item leaves out pairs bought together only once)
+            string[][] sales = { new[] { "F1", "A" }, new[] { "F1", "B" }, new[] { "F2", "A" }, new[] { "F2", "B" }, new[] { "F3", "A" }, new[] { "F3", "B" },
+                                 new[] { "F4", "A" }, new[] { "F4", "C" }, new[] { "F5", "A" }, new[] { "F5", "C" } };
             for (int i = 0; i < sales.Length; i++)
                 _db.ExecuteSql("insert into t_rm_saleflow(com_no, flow_no, branch_no, item_no, sale_qnty, sale_money, oper_date) values(" + (i + 1) + ", '" + sales[i][0] + "', '000', '" + sales[i][1] + "', 1, 10, getdate())");
             var init = new JObject
@@ -62,14 +63,14 @@ namespace PubConsoleTests
             return reply["DataList"].Select(r => r["RelaItemNo"].ToString()).ToList();
         }
 
-        [Fact(Skip = "waits for the SQL Server stand-in: stubs/SqlServerStandIn/REQUESTS.md, Reco table constraint")]
+        [Fact]
         public void RelatedItems_ComeFromTheSalesMostOftenTogetherFirst()
         {
             Assert.Equal(new[] { "B", "C" }, Related("A"));
             Assert.Equal(new[] { "A" }, Related("B"));
         }
 
-        [Fact(Skip = "waits for the SQL Server stand-in: stubs/SqlServerStandIn/REQUESTS.md, Reco table constraint")]
+        [Fact]
         public void NotRecommendedItems_AreLeftOut()
         {
             string err;

@@ -52,5 +52,14 @@ namespace SHServiceTests
                 Thread.Sleep(200);
             }
         }
+
+        [Fact]
+        public void AddinFunctionIsNotRegisteredWithoutTheLicence()
+        {
+            var answer = ShEnv.Socket.Invoke(ShEnv.BranchNo, "BranchConfigureService:RegistAddinFunction", "[\"vafunc_17\",\"ABCD-1234\"]", TimeSpan.FromSeconds(60));
+
+            Assert.False((bool)((JObject)answer.Data)["success"]);
+            Assert.Equal(0, Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_sys_system WHERE sys_var_id = 'vafunc_17'")));
+        }
     }
 }

@@ -45,6 +45,8 @@ namespace SHServiceTests
             config.ConnectionStrings.ConnectionStrings["BranchDb"].ConnectionString = ConnectionString;
             config.AppSettings.Settings["server_address"].Value = Web.BaseUrl.TrimEnd('/');
             config.AppSettings.Settings["socket_address"].Value = "127.0.0.1:" + Socket.Port;
+            config.AppSettings.Settings["branch_no"].Value = BranchNo;
+            config.AppSettings.Settings["system_initilized"].Value = "true";
             config.Save(ConfigurationSaveMode.Modified);
             ConfigurationManager.RefreshSection("connectionStrings");
             ConfigurationManager.RefreshSection("appSettings");

@@ -111,6 +111,19 @@ namespace SqlStandInTests
         }
 
         [Fact]
+        public void PrimaryKeyAfterColumnWithoutCommaIsTableKeyAndColumnKeyIsListed()
+        {
+            // 007 pr_gen_item_like: the key written after "sim ... null" is on (a, b); sim stays nullable
+            Exec("create table t_like(a varchar(30) not null, b varchar(30) not null, sim decimal(10,4) null --note\n primary key(a,b))");
+            Exec("insert into t_like(a, b) values('1', '2')");
+            Assert.Equal(2627, Assert.Throws<SqlException>(() => Exec("insert into t_like(a, b) values('1', '2')")).Number);
+            // 012: a column-level PRIMARY KEY shows in INFORMATION_SCHEMA
+            Exec("create table t_col(a varchar(10) not null primary key, b int null)");
+            using (var cmd = new SqlCommand("select count(*) from INFORMATION_SCHEMA.KEY_COLUMN_USAGE where TABLE_NAME = 't_col' and COLUMN_NAME = 'a'", _con))
+                Assert.Equal(1, (int)cmd.ExecuteScalar());
+        }
+
+        [Fact]
         public void BadStatementRaisesSqlException()
         {
             var e = Assert.Throws<SqlException>(() => Exec("select * from t_no_such_table"));

@@ -26,7 +26,7 @@ namespace JALVINO.SH.Service.Jobs
         }
     }
 
-    /// <summary>会员消费流水上传</summary>
+    /// <summary>会员消费流水上传: POS流水、POS消费、储值卡付款、会员流水</summary>
     [DisallowConcurrentExecution]
     public class VipSaleFlowJob : IJob
     {
@@ -34,7 +34,11 @@ namespace JALVINO.SH.Service.Jobs
         {
             try
             {
-                EVMETOREngine.Instance.Container.Get<VipSaleFlowHandler>().UploadData();
+                var handler = EVMETOREngine.Instance.Container.Get<VipSaleFlowHandler>();
+                handler.UploadPosFlow();
+                handler.UploadPosSale();
+                handler.UploadCardPayList();
+                handler.UploadVipFlow();
             }
             catch (Exception ex)
             {

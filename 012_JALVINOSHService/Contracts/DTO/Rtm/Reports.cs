@@ -49,6 +49,13 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
 
     public class RptBranchWxsfVipSaleDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
     {
+        // the columns pr_wxsf_vip_sale_flow_new returns
+        public string branch_no { get; set; }
+        public string branch_name { get; set; }
+        public string flow_no { get; set; }
+        public string card_id { get; set; }
+        public DateTime? oper_date { get; set; }
+        public decimal? sale_amt { get; set; }
     }
 
     public class RptCDKDailyShiftDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO

@@ -32,7 +32,7 @@ namespace JALVINO.SH.Service.Socket.Prc
             parameters = new List<FakeParameter> { };
             StringBuilder sb = new StringBuilder();
 
-            sb.Append(@"select t.* from (SELECT flow_no,branch_no=left(pf.branch_no,dbo.fn_gethqlen()),branch_name=(SELECT branch_name FROM t_bd_branch_info WHERE branch_no=left(pf.branch_no,dbo.fn_gethqlen())),
+            sb.Append(@"select t.* from (SELECT pf.flow_no,branch_no=left(pf.branch_no,dbo.fn_gethqlen()),branch_name=(SELECT branch_name FROM t_bd_branch_info WHERE branch_no=left(pf.branch_no,dbo.fn_gethqlen())),
 sheet_amt=(CASE WHEN pp.sell_way ='A' THEN sale_amount ELSE -1*sale_amount END),pf.oper_date,
 spec_sheet_no =(CASE WHEN pp.sell_way='A' THEN ot_spec_sheet_no ELSE (SELECT ot_spec_sheet_no FROM t_rm_possale WHERE pos_no=(SELECT pos_no FROM t_rm_posflow WHERE flow_no=pf.voucher_no)) end),
 spec_pref_amt=(CASE WHEN ps.sell_way ='A' THEN pay_amount ELSE -1*pay_amount end),
