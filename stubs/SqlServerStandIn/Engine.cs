@@ -123,7 +123,7 @@ namespace SqlServerStandIn
             var text = Encoding.Unicode.GetString(body, r.Pos, body.Length - r.Pos);
             if (_bulk == null && text.TrimStart().StartsWith("insert bulk", StringComparison.OrdinalIgnoreCase)) { StartBulk(w, text); return; }
             var f = new Frame();
-            Guard(w, Token.Done, () => { try { RunText(text, f); } finally { EndFrame(f); } });
+            Guard(w, Token.Done, () => { try { RunText(text, f); } catch (ReturnSignal) { } finally { EndFrame(f); } }); // RETURN ends the batch
         }
 
         void Guard(TdsWriter w, byte doneToken, Action a)
@@ -188,7 +188,7 @@ namespace SqlServerStandIn
                     {
                         var text = ps.Count > 0 ? Values.AsString(ps[0].Value) : "";
                         for (int i = 2; i < ps.Count; i++) f.Declare(ps[i].Name, ps[i].Type.ToSqlType(), ps[i].Value);
-                        try { RunText(text, f); } finally { EndFrame(f); }
+                        try { RunText(text, f); } catch (ReturnSignal) { } finally { EndFrame(f); }
                         for (int i = 2; i < ps.Count; i++)
                             if ((ps[i].Status & 1) != 0) rets.Add((i, ps[i].Name, ps[i].Type, f.Lookup(ps[i].Name)?.Value));
                     }
@@ -397,7 +397,7 @@ namespace SqlServerStandIn
                     {
                         var name = ct.SchemaObjectName.BaseIdentifier.Value;
                         CreateTable(name, ct.Definition, name.StartsWith("#"), f);
-                        if (f.InProc && name.StartsWith("#")) f.Drop.Add(name);
+                        if (f.InProc && name.StartsWith("#") && !name.StartsWith("##")) f.Drop.Add(name); // a ##global table outlives the procedure
                         return;
                     }
                 case AlterTableAddTableElementStatement at: AlterAdd(at, f); return;
@@ -643,7 +643,7 @@ namespace SqlServerStandIn
                 var name = ss.Into.BaseIdentifier.Value;
                 bool temp = name.StartsWith("#");
                 RunSql("CREATE " + (temp ? "TEMP " : "") + "TABLE " + Translator.Q(name) + " AS " + sql, tr, f);
-                if (temp && f.InProc) f.Drop.Add(name);
+                if (temp && f.InProc && !name.StartsWith("##")) f.Drop.Add(name);
                 using (var cmd = Cmd("SELECT count(*) FROM " + Translator.Q(name), null, f)) Done(0xC3, Convert.ToInt64(cmd.ExecuteScalar()));
                 return;
             }

@@ -139,6 +139,7 @@ namespace SqlServerStandIn
                             return Kind == K.Int ? (int)x : Kind == K.SmallInt ? (short)x : x;
                         }
                         var s = Values.AsString(v).Trim();
+                        if (s == "") return 0L; // SQL Server converts an empty string to int 0
                         if (long.TryParse(s, NumberStyles.AllowLeadingSign, Inv, out var l)) return l;
                         throw Values.ConvError(s, "int");
                     }

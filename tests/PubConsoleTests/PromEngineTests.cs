@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using PubConsole;
 using StandIns;
@@ -87,6 +88,100 @@ namespace PubConsoleTests
             new OperBll(new OperState()).FullAmtTOT("000", above, "");
             Assert.Equal(35m, above.Sum(l => l.sale_money));
             Assert.Equal("FR0000001", above[0].plan_no);
+        }
+
+        /// <summary>Item rules priced per line: PT (time-of-day price) when the item is keyed, PQ (price from a quantity) and PE (every second unit at R1) at order entry.</summary>
+        [Theory]
+        [InlineData("PT", false, 2, 16, new[] { "T1", "00:00:00", "T2", "23:59:59", "R1", "8" })]
+        [InlineData("PQ", true, 3, 21, new[] { "T1", "3", "R1", "7" })]
+        [InlineData("PQ", true, 2, 20, new[] { "T1", "3", "R1", "7" })]
+        [InlineData("PE", true, 2, 16, new[] { "R1", "6" })]
+        public void ItemRule_PricesTheItemLines(string rule, bool orderEntry, int qty, int total, string[] paras)
+        {
+            Plan(rule + "0000001", rule, "I", new[] { "ITEM1", "I1" }.Concat(paras).ToArray());
+            var sale = new List<t_rm_saleflow> { Line("I1", 10, qty), Line("I2", 5, 1) };
+            if (orderEntry)
+                new OperBll(new OperState()).FullAmtTOT("000", sale, "U");
+            else
+                new OperBll(new OperState()).SaleQtyInPLU("000", sale, true, false);
+            Assert.Equal((decimal)total, sale.Where(l => l.item_no == "I1").Sum(l => l.sale_money));
+            Assert.Equal(5m, sale.Single(l => l.item_no == "I2").sale_money);
+        }
+
+        /// <summary>Order rules that cut the price of the lines in their range: FS (reduction per full amount), DA (rate off),
+        /// FM (reduction at a quantity), and the mixed MR/MS/MP whose condition and result sit in the plan's amt/ex_amt.</summary>
+        [Theory]
+        [InlineData("FS", "I", 0, 0, 7, 60, new[] { "ITEM1", "I1", "T1", "30", "R1", "5" })]
+        [InlineData("DA", "I", 0, 0, 2, 16, new[] { "ITEM1", "I1", "R1", "0.8" })]
+        [InlineData("FM", "I", 0, 0, 3, 24, new[] { "ITEM1", "I1", "T1", "3", "R1", "6" })]
+        [InlineData("MR", "C", 3, 5, 4, 35, new[] { "CLS1", "01" })]
+        [InlineData("MS", "C", 7, 1, 7, 60, new[] { "CLS1", "01" })]
+        [InlineData("MP", "C", 2, 1, 2, 15, new[] { "CLS1", "01", "R1", "0.5" })]
+        public void OrderRule_CutsTheLinesInRange(string rule, string range, int amt, int exAmt, int qty, int total, string[] paras)
+        {
+            Plan(rule + "0000001", rule, range, paras);
+            _db.ExecuteSql("update t_pub_plan_master set amt = " + amt + ", ex_amt = " + exAmt + " where plan_no = '" + rule + "0000001'");
+            var sale = new List<t_rm_saleflow> { Line("I1", 10, qty) };
+            new OperBll(new OperState()).FullAmtTOT("000", sale, "");
+            Assert.Equal((decimal)total, sale.Sum(l => l.sale_money));
+            Assert.Equal(rule + "0000001", sale[0].plan_no);
+        }
+
+        [Fact]
+        public void FL_GivesTheCertificateWhenTheAmountIsReached()
+        {
+            Plan("FL0000001", "FL", "I", "ITEM1", "I1", "T1", "30", "GID1", "01", "GAM1", "10", "GQT1", "1");
+            var oper = new OperBll(new OperState());
+            var sale = new List<t_rm_saleflow> { Line("I1", 10, 4) };
+            oper.FullAmtTOT("000", sale, "");
+            Assert.Equal(40m, sale.Sum(l => l.sale_money));
+            var gift = Assert.Single(oper.listGift);
+            Assert.Equal("01", gift.Type);
+            Assert.Equal(10m, gift.Value);
+        }
+
+        /// <summary>With the selection window on (is_PopSel), FI opens the plan list and then the gift dialog;
+        /// cancelling the gift leaves the sale as it was. The dialogs are answered by a timer on the test's thread.</summary>
+        [Fact]
+        public void FI_PopSel_CancelledGiftLeavesTheSale()
+        {
+            Plan("FI0000001", "FI", "I", "ITEM1", "I1", "T1", "0", "T2", "30", "BARCODE1", "G1", "R1", "1");
+            // the store's item master, which the gift list joins
+            _db.ExecuteSql("create table t_bd_item_info(item_no varchar(20), item_name varchar(60), item_rem varchar(20), item_subno varchar(20), unit_no varchar(10), sale_price numeric(16,4))");
+            _db.ExecuteSql("insert into t_bd_item_info values('G1', 'gift', '', 'G1', 'pc', 3)");
+            var seen = new List<string>();
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (form is FrmPromotion && !seen.Contains("FrmPromotion"))
+                    {
+                        seen.Add("FrmPromotion");
+                        ((Button)form.AcceptButton).PerformClick();
+                    }
+                    else if (form is FrmSend && !seen.Contains("FrmSend"))
+                    {
+                        seen.Add("FrmSend");
+                        form.DialogResult = DialogResult.Cancel;
+                    }
+                }
+            };
+            SpContext.GetMcContext().SParam.is_PopSel = true;
+            timer.Start();
+            try
+            {
+                var sale = new List<t_rm_saleflow> { Line("I1", 10, 4) };
+                new OperBll(new OperState()).FullAmtTOT("000", sale, "");
+                Assert.Equal(new[] { "FrmPromotion", "FrmSend" }, seen);
+                Assert.Equal(40m, sale.Sum(l => l.sale_money));
+                Assert.False(sale.Exists(l => l.is_sale_gift));
+            }
+            finally
+            {
+                timer.Stop();
+                SpContext.GetMcContext().SParam.is_PopSel = false;
+            }
         }
     }
 }

@@ -29,6 +29,7 @@ namespace SHServiceTests
         {
             ShEnv.HeadOffice((int)DownloadType.Branch,
                 "[{branch_no:'0001',branch_name:'本店'},{branch_no:'0002',branch_name:'二店'},{branch_no:'000101',branch_name:'本店仓'}]");
+            ShEnv.Run("DELETE FROM t_transfer_endpoint");
 
             EVMETOREngine.Instance.Container.Get<DownloadHandler>().Download(DownloadType.Branch);
 

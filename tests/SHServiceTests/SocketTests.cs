@@ -40,7 +40,8 @@ namespace SHServiceTests
         {
             foreach (var name in new[] { "pr_gen_item_like", "pr_gen_vip_buy_his" })
                 if (ShEnv.Scalar($"SELECT OBJECT_ID('{name}')") is DBNull)
-                    ShEnv.Run($"CREATE PROCEDURE {name} AS BEGIN INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES ('test_{name}', '{name}') END");
+                    ShEnv.Run($"CREATE PROCEDURE {name} AS BEGIN DELETE FROM t_sys_system WHERE sys_var_id = 'test_{name}'; " +
+                              $"INSERT INTO t_sys_system (sys_var_id, sys_var_name, sys_var_value) VALUES ('test_{name}', 'test_{name}', '{name}') END");
             ShEnv.Run("DELETE FROM t_sys_system WHERE sys_var_id IN ('test_pr_gen_item_like', 'test_pr_gen_vip_buy_his', 'use_Pub_RecoIF', 'reco_daysum_flag');" +
                       "INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES ('use_Pub_RecoIF', '1')");
 

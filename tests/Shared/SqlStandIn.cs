@@ -66,6 +66,8 @@ namespace StandIns
 
         public void Dispose()
         {
+            // pooled connections would outlive this server and fail on a later one that gets the same port
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
             try { if (!_process.HasExited) { _process.Kill(); _process.WaitForExit(5000); } } catch (InvalidOperationException) { }
             _process.Dispose();
             if (_ownsDataDir) try { Directory.Delete(DataDir, true); } catch (IOException) { }

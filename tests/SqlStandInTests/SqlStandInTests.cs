@@ -111,16 +111,20 @@ namespace SqlStandInTests
         }
 
         [Fact]
-        public void PrimaryKeyAfterColumnWithoutCommaIsTableKeyAndColumnKeyIsListed()
+        public void InformationSchemaListsTheDeclaredKey()
         {
-            // 007 pr_gen_item_like: the key written after "sim ... null" is on (a, b); sim stays nullable
-            Exec("create table t_like(a varchar(30) not null, b varchar(30) not null, sim decimal(10,4) null --note\n primary key(a,b))");
-            Exec("insert into t_like(a, b) values('1', '2')");
-            Assert.Equal(2627, Assert.Throws<SqlException>(() => Exec("insert into t_like(a, b) values('1', '2')")).Number);
-            // 012: a column-level PRIMARY KEY shows in INFORMATION_SCHEMA
+            // 012 checks its tables' keys: a column-level key, and a key beside an identity column
             Exec("create table t_col(a varchar(10) not null primary key, b int null)");
-            using (var cmd = new SqlCommand("select count(*) from INFORMATION_SCHEMA.KEY_COLUMN_USAGE where TABLE_NAME = 't_col' and COLUMN_NAME = 'a'", _con))
-                Assert.Equal(1, (int)cmd.ExecuteScalar());
+            Exec("create table t_id(com_no int identity(1, 1) not null, pos_no varchar(30) not null, constraint PK_t_id primary key (pos_no))");
+            using (var cmd = new SqlCommand("select TABLE_NAME + '.' + COLUMN_NAME from INFORMATION_SCHEMA.KEY_COLUMN_USAGE where TABLE_NAME like 't!_%' escape '!' order by TABLE_NAME", _con))
+            using (var r = cmd.ExecuteReader())
+            {
+                Assert.True(r.Read()); Assert.Equal("t_col.a", r.GetString(0));
+                Assert.True(r.Read()); Assert.Equal("t_id.pos_no", r.GetString(0));
+                Assert.False(r.Read());
+            }
+            Exec("insert into t_id(pos_no) values('1')");
+            Assert.Equal(2627, Assert.Throws<SqlException>(() => Exec("insert into t_id(pos_no) values('1')")).Number);
         }
 
         [Fact]

@@ -27,6 +27,12 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Prc
     {
         public string branch_name { get; set; }
         public string branch_no { get; set; }
+        public string sell_way { get; set; }
+        public string pay_way { get; set; }
+        public decimal? pay_amount { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string card_no { get; set; }
+        public int? lq_qty { get; set; }
     }
 
     public class RptOLDMPromQueryDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -63,6 +69,13 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Prc
         public string ot_spec_sheet_no { get; set; }
         public string pos_no { get; set; }
         public string cashier_name { get; set; }
+        public decimal? sheet_amt { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string spec_sheet_no { get; set; }
+        public decimal? spec_pref_amt { get; set; }
+        public string spec_type { get; set; }
+        public string oper_name { get; set; }
+        public string prom_way { get; set; }
     }
 
     public class RptOLPromBrandSaleSummaryDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -99,6 +112,11 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Prc
         public string item_subno { get; set; }
         public string item_name { get; set; }
         public string item_clsno { get; set; }
+        public decimal? sup_ly_rate { get; set; }
+        public decimal? sale_qnty { get; set; }
+        public decimal? sale_money { get; set; }
+        public decimal? source_money { get; set; }
+        public decimal? dec_money { get; set; }
     }
 
     public class RptOLPromProSaleSummaryDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -141,6 +159,12 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Prc
         public DateTime? oper_date { get; set; }
         public string spec_id { get; set; }
         public string spec_name { get; set; }
+        public string item_clsno { get; set; }
+        public string item_clsname { get; set; }
+        public string item_brand { get; set; }
+        public string brand_name { get; set; }
+        public string plan_no { get; set; }
+        public string plan_name { get; set; }
     }
 
     public class RptOLPromTypeSaleSummaryDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO

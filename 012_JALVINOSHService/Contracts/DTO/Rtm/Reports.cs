@@ -37,6 +37,13 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public string item_clsno { get; set; }
         public string item_clsname { get; set; }
         public string id { get; set; }
+        public int? count { get; set; }
+        public int? flowno1 { get; set; }
+        public int? flowno2 { get; set; }
+        public decimal? qnty { get; set; }
+        public decimal? source_amt { get; set; }
+        public decimal? sale_amt { get; set; }
+        public decimal? promotion_sale_amt { get; set; }
     }
 
     public class RptSaleAnalyzeByHourDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -45,6 +52,7 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public decimal? sale_amt { get; set; }
         public string branch_no { get; set; }
         public string branch_name { get; set; }
+        public int? count { get; set; }
     }
 
     public class RptBranchWxsfVipSaleDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -72,6 +80,9 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public string pay_way { get; set; }
         public decimal? sale_amount_o { get; set; }
         public decimal? sale_amount_c { get; set; }
+        public string cashier_id { get; set; }
+        public decimal? sale_amount_y { get; set; }
+        public decimal? sale_amount_no { get; set; }
     }
 
     public class RptCashierCheckDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -90,6 +101,7 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public string pay_way { get; set; }
         public string coin_no { get; set; }
         public decimal? rate { get; set; }
+        public decimal? amt_exchange { get; set; }
     }
 
     public class RptCashierDailyReportDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -155,6 +167,10 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
     {
         public string cls_no { get; set; }
         public string flow_no { get; set; }
+        public string cls_name { get; set; }
+        public int? count { get; set; }
+        public decimal? amt { get; set; }
+        public decimal? avg_amt { get; set; }
     }
 
     public class RptDeliveryQueryDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -163,6 +179,21 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public string flowno_rand { get; set; }
         public string branch_no { get; set; }
         public string cashier_name { get; set; }
+        public string flow_no { get; set; }
+        public string cust_name { get; set; }
+        public string cust_man { get; set; }
+        public string cust_addr { get; set; }
+        public string cust_tel { get; set; }
+        public string cust_other1 { get; set; }
+        public string cust_other2 { get; set; }
+        public string cust_other3 { get; set; }
+        public decimal? take_change { get; set; }
+        public string send_oper { get; set; }
+        public decimal? sale_amt { get; set; }
+        public string pay_flag { get; set; }
+        public string oper_id { get; set; }
+        public string oper_name { get; set; }
+        public DateTime? oper_date { get; set; }
     }
 
     public class RptDepositQueryDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -170,6 +201,19 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public string branch_name { get; set; }
         public string flowno_rand { get; set; }
         public string branch_no { get; set; }
+        public string flow_no { get; set; }
+        public string oper_id { get; set; }
+        public string oper_name { get; set; }
+        public string oper_date { get; set; }
+        public string cust_no { get; set; }
+        public string cust_name { get; set; }
+        public string cust_addr { get; set; }
+        public string cust_tel { get; set; }
+        public decimal? order_amt { get; set; }
+        public string out_date { get; set; }
+        public string memo { get; set; }
+        public string other1 { get; set; }
+        public string other2 { get; set; }
     }
 
     public class RptInvoiceQueryDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -179,6 +223,10 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public DateTime? invoice_date { get; set; }
         public string oper_no { get; set; }
         public string branch_name { get; set; }
+        public string oper_name { get; set; }
+        public string qrcode_url { get; set; }
+        public decimal? invoice_amt { get; set; }
+        public string branch_no { get; set; }
     }
 
     public class RptMemberBrandSaleSummeryDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -251,6 +299,19 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public DateTime? oper_date { get; set; }
         public string oper_id { get; set; }
         public string counter_no { get; set; }
+        public decimal? pay_amount1 { get; set; }
+        public decimal? pay_rmb1 { get; set; }
+        public string oper_name { get; set; }
+        public string pay_way_name { get; set; }
+        public int? flow_id { get; set; }
+        public decimal? pay_rmb { get; set; }
+        public string sale_man { get; set; }
+        public string memo { get; set; }
+        public string voucher_no { get; set; }
+        public string posid { get; set; }
+        public DateTime? uptime { get; set; }
+        public string scs_flag { get; set; }
+        public string data_sources { get; set; }
     }
 
     public class RptPayFlowNotTradeDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -263,6 +324,13 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public string cashier_name { get; set; }
         public string pay_name { get; set; }
         public string pay_way { get; set; }
+        public string sell_way { get; set; }
+        public decimal? pay_amount { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_id { get; set; }
+        public string oper_name { get; set; }
+        public string sale_type { get; set; }
+        public string memo { get; set; }
     }
 
     public class RptVipCardPayflow1DTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -290,6 +358,11 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public decimal? sale_money { get; set; }
         public string oper_id { get; set; }
         public string item_clsname { get; set; }
+        public string cashier_name { get; set; }
+        public string main_supcust { get; set; }
+        public string item_brand { get; set; }
+        public string item_cls_name { get; set; }
+        public string item_cls { get; set; }
     }
 
     public class RptVipPlusSaleDetailDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -346,6 +419,11 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public string sale_name { get; set; }
         public string sale_man { get; set; }
         public string code_name { get; set; }
+        public string item_brand { get; set; }
+        public string brand_name { get; set; }
+        public decimal? dpfm_amt { get; set; }
+        public decimal? sale_money { get; set; }
+        public decimal? sale_num { get; set; }
     }
 
     public class RptShopAssClsSaleCommissionDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -355,6 +433,10 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public string sale_name { get; set; }
         public string sale_man { get; set; }
         public string item_clsname { get; set; }
+        public string item_clsno { get; set; }
+        public decimal? dpfm_amt { get; set; }
+        public decimal? sale_money { get; set; }
+        public decimal? sale_num { get; set; }
     }
 
     public class RptShopAssSaleCommissionDTO : EVMETOR.SH.Trans.Contracts.DTO.Rtm.BaseReportDTO
@@ -414,5 +496,23 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Rtm
         public string oper_id { get; set; }
         public string pay_card { get; set; }
         public string pay_name { get; set; }
+        public string other1 { get; set; }
+        public string item_supcust { get; set; }
+        public decimal? source_amt { get; set; }
+        public decimal? sale_qnty { get; set; }
+        public decimal? pref_amt { get; set; }
+        public decimal? pref { get; set; }
+        public string oper_name { get; set; }
+        public string counter_no { get; set; }
+        public string spec_flag { get; set; }
+        public string item_clsno { get; set; }
+        public string item_clsname { get; set; }
+        public string item_size { get; set; }
+        public string item_brand { get; set; }
+        public string brand_name { get; set; }
+        public string vip_no { get; set; }
+        public string spec_name { get; set; }
+        public string posid { get; set; }
+        public DateTime? uptime { get; set; }
     }
 }
