@@ -115,11 +115,15 @@ INSERT INTO t_rm_item_sale_times VALUES ('6902', 6);");
         }
 
         [Fact]
-        public void PosDetailsAndCashierDaysumComeBackForTheirKeys()
+        public void PosDetailsShowTheSaleLinesOfTheFlow()
         {
             var details = Call("SaleflowRptService:GetPosDetails", "0001202612010001");
             Assert.Equal("6901", details["sale_items"][0]["item_no"].ToString().Trim());
+        }
 
+        [Fact]
+        public void CashierDaysumComesBackForTheDayAndBranch()
+        {
             var daysum = (JArray)Call("JKAppService:GetCasherDaysumForJK",
                 new JObject { ["param"] = new JObject { ["oper_date"] = "2026-12-01", ["branch_no"] = ShEnv.BranchNo } });
             Assert.Equal("1001", daysum.Single()["casher_no"].ToString().Trim());

@@ -1,6 +1,6 @@
 /*
  * The boot tasks (Order 999): EVMETOREngine.Execute runs the one for the running boot type.
- * Service runs as a Windows service; Config runs the same service in this console, printing the
+ * Service runs as a Windows service (under Mono, in the foreground); Config runs the same service in this console, printing the
  * socket host's messages, until Enter (or the end of input); Upgrade copies the new version in
  * place (PostUpgrader) with the argument PreUpgrader started it with.
  */
@@ -23,7 +23,14 @@ namespace JALVINO.SH.Service.Infrastructure
             switch (engine.RunningType)
             {
                 case BootType.Service:
-                    System.ServiceProcess.ServiceBase.Run(new BranchWinService());
+                    if (Type.GetType("Mono.Runtime") == null)
+                    {
+                        System.ServiceProcess.ServiceBase.Run(new BranchWinService());
+                        break;
+                    }
+                    // Mono has no service control manager here: the service runs in the foreground until stopped.
+                    engine.StartService();
+                    System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
                     break;
                 case BootType.Upgrade:
                     var args = engine.StartupArgs;
