@@ -308,7 +308,7 @@ namespace PubConsole
                 strErrMsg = "请先保存促销方案！";
                 return false;
             }
-            if (_bdataChanged || _bEditing)
+            if (_bEditing)
             {
                 strErrMsg = "促销方案有修改，请先保存！";
                 return false;
