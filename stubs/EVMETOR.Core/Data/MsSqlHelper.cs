@@ -122,7 +122,7 @@ namespace EVMETOR.Core.Data
                         var table = new DataTable();
                         table.Load(reader);
                         ds.Tables.Add(table);
-                    } while (!reader.IsClosed && reader.NextResult());
+                    } while (!reader.IsClosed); // Load moves the reader on to the next result set
                 }
                 return ds;
             });
