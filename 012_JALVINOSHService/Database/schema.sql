@@ -334,7 +334,7 @@ SELECT COUNT(1) FROM (SELECT FLOW_NO FROM t_rm_daysum WHERE oper_date = @oper_da
 -- Socket/Sys, Socket/Adm); only the columns they use.
 IF NOT EXISTS (SELECT 1 FROM syscolumns WHERE id = OBJECT_ID('t_rm_casher_daysum') AND name = 'sale_way')
 ALTER TABLE t_rm_casher_daysum ADD sale_way CHAR(1) NULL, coin_no VARCHAR(10) NULL, pay_amt NUMERIC(16, 4) NULL,
-    real_amt NUMERIC(16, 4) NULL, other1 VARCHAR(20) NULL;
+    real_amt NUMERIC(16, 4) NULL, other1 VARCHAR(20) NULL, num3 NUMERIC(16, 4) NULL;
 IF OBJECT_ID('t_rm_saleflow') IS NULL
 CREATE TABLE t_rm_saleflow (
     com_no       INT IDENTITY(1, 1) NOT NULL,

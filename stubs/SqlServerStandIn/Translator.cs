@@ -31,7 +31,7 @@ namespace SqlServerStandIn
             return sb.ToString();
         }
 
-        public static string Q(string id) => "\"" + id.Replace("\"", "\"\"") + "\"";
+        public static string Q(string id) => "`" + id.Replace("`", "``") + "`"; // not "…": SQLite reads an unknown "name" as a string
         public static string Lit(string s) => s == null ? "NULL" : "'" + s.Replace("'", "''") + "'";
 
         public string Param(string name)
