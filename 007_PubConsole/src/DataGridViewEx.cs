@@ -1568,10 +1568,12 @@ namespace PubConsole
                             TempRow = PageSize * (this.PageIndex - 1) + e.RowIndex + 1;
                         }
                         // The number is written into the cell value during painting, so it always
-                        // reflects the current page and position.
-                        Rows[e.RowIndex].Cells[0].Value = TempRow.ToString();
+                        // reflects the current page and position (only when it differs: a write
+                        // repaints the cell, and repainting on each write never ends).
+                        if (!TempRow.ToString().Equals(Rows[e.RowIndex].Cells[0].Value))
+                            Rows[e.RowIndex].Cells[0].Value = TempRow.ToString();
                     }
-                    else
+                    else if (!(e.RowIndex + 1).ToString().Equals(Rows[e.RowIndex].Cells[0].Value))
                     {
                         Rows[e.RowIndex].Cells[0].Value = (e.RowIndex + 1).ToString();
                     }

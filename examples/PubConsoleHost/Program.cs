@@ -34,6 +34,9 @@ namespace PubConsoleHost
                     reply = direct.Invoke(manager, new object[] { json });
                 Console.WriteLine(reply);
             }
+            // The windows a call opens are non-modal: pump their messages while the first one is open, as the POS does.
+            if (System.Windows.Forms.Application.OpenForms.Count > 0)
+                System.Windows.Forms.Application.Run(System.Windows.Forms.Application.OpenForms[0]);
             return 0;
         }
     }

@@ -177,12 +177,12 @@ namespace PubConsoleTests
             _db.ExecuteSql("insert into t_pub_plan_branch(plan_no, branch_no) values(@no, '000')", new System.Data.SqlClient.SqlParameter("@no", planNo));
         }
 
-        [Fact(Skip = "the sheet opened from the list never returns from the message loop under Mono/Xvfb; not yet found why")]
+        [Fact]
         public void List_OpensTheSheetForNewEditCopyAndView()
         {
             InsertPlan("PS0000001");
             var opened = new List<string>();
-            foreach (string tool in new[] { "tliEdit", "tliCopy", "tliView" })
+            foreach (string tool in new[] { "tliNew", "tliEdit", "tliCopy", "tliView" })
                 OnUi(() =>
                 {
                     var list = new FrmSheetListProm("11");
@@ -196,7 +196,7 @@ namespace PubConsoleTests
                     opened.Add(tool + ":" + Field<TextBoxEx>(sheet, "txtPlanNo").Text + ":" + (tl == null ? "old" : tl.Items["tliSave"].Enabled ? "save" : "nosave"));
                     if (tool == "tliEdit") Snap(sheet, "promsheet-edit");
                 });
-            Assert.Equal(new[] { "tliEdit:PS0000001:save", "tliCopy::save", "tliView:PS0000001:nosave" }, opened);
+            Assert.Equal(new[] { "tliNew::old", "tliEdit:PS0000001:save", "tliCopy::save", "tliView:PS0000001:nosave" }, opened);
         }
 
         /// <summary>Screenshot of the form (under Xvfb) to /tmp, for looking at by hand.</summary>
