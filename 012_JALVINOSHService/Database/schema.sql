@@ -637,3 +637,12 @@ LEFT JOIN t_bd_branch_info b ON b.branch_no = t.branch_no
 WHERE @pagesize <= 0 OR (t.rn > (CASE WHEN @pageindex < 1 THEN 0 ELSE @pageindex - 1 END) * @pagesize
                          AND t.rn <= (CASE WHEN @pageindex < 1 THEN 1 ELSE @pageindex END) * @pagesize)
 ORDER BY t.rn');
+-- Branch stock prices, downloaded in batches (DownloadType.StockPriceData).
+IF OBJECT_ID('t_bd_branch_price') IS NULL
+CREATE TABLE t_bd_branch_price (
+    branch_no  VARCHAR(10)    NOT NULL,
+    item_no    VARCHAR(40)    NOT NULL,
+    sale_price NUMERIC(16, 4) NULL,
+    vip_price  NUMERIC(16, 4) NULL,
+    CONSTRAINT PK_t_bd_branch_price PRIMARY KEY (branch_no, item_no)
+);

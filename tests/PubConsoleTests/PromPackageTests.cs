@@ -1,0 +1,69 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using HttpStandIn;
+using Newtonsoft.Json.Linq;
+using PubConsole;
+using StandIns;
+using Xunit;
+
+namespace PubConsoleTests
+{
+    /// <summary>PromManager's cloud package update: yunke_db.zip is downloaded from the update centre (HTTP stand-in), unpacked by PubConRAR.exe and its scripts run on the database.</summary>
+    [Collection("SpContext")]
+    public class PromPackageTests : IDisposable
+    {
+        readonly SqlStandIn _sql = new SqlStandIn();
+        readonly StandInServer _http;
+        readonly DBHelper _db = new DBHelper();
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "prompkg" + Guid.NewGuid().ToString("N"));
+
+        public PromPackageTests()
+        {
+            Directory.CreateDirectory(_dir);
+            _http = StandInServer.Start(18093, Path.Combine(_dir, "http"));
+            InvoiceTests.AppSetting("BossHelpUrl", _http.BaseUrl.TrimEnd('/'));
+            InvoiceTests.AppSetting("UpdateCenterUrl", _http.BaseUrl + "files");
+            _db.ConnectString = _sql.ConnectionString("store");
+            foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(SqlStandIn.RepoRoot(), "007_PubConsole", "sql", "schema.sql")), @"^\s*GO\s*$", RegexOptions.Multiline))
+                if (batch.Trim().Length > 0)
+                    _db.ExecuteSql(batch);
+            string init = new JObject
+            {
+                ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "store", ["LogId"] = "sa", ["LogPass"] = "", ["DogId"] = "D0001",
+                ["ProductId"] = "pos", ["ProductName"] = "pos", ["ProductShortName"] = "pos", ["OperId"] = "1001", ["zbBranchNo"] = "000",
+                ["BranchNo"] = "000", ["StockNo"] = "000", ["AppDir"] = _dir, ["IsConnectServer"] = "1", ["NeedLocalDb"] = "0"
+            }.ToString();
+            Assert.Equal("1", JObject.Parse(new PromManager().CallProm("Init", Uri.EscapeDataString(init)))["ErrorCode"].ToString());
+        }
+
+        public void Dispose()
+        {
+            _http.Dispose();
+            _sql.Dispose();
+        }
+
+        [Fact]
+        public void YunkeUpdate_UnpacksThePackageAndRunsItsScripts()
+        {
+            string files = Path.Combine(_dir, "http", "files");
+            Directory.CreateDirectory(files);
+            File.WriteAllText(Path.Combine(files, "version.json"), "{\"version\":\"20261218\"}");
+            using (ZipArchive zip = ZipFile.Open(Path.Combine(files, "yunke_db.zip"), ZipArchiveMode.Create))
+            using (StreamWriter w = new StreamWriter(zip.CreateEntry("p1.sql").Open(), Encoding.ASCII))
+                w.Write("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('yk_script', '000', 'ran')\r\ngo\r\n");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PubConRAR.exe"), Path.Combine(_dir, "PubConRAR.exe"));   // where the console keeps it
+
+            new PromManager().YunkeUpdateRequest();
+            GCommonBll gBll = new GCommonBll(_db);
+            for (Stopwatch sw = Stopwatch.StartNew(); gBll.GetSysParm("yunke_db_version") != "20261218" && sw.Elapsed.TotalSeconds < 30; )
+                Thread.Sleep(200);
+            Assert.Equal("20261218", gBll.GetSysParm("yunke_db_version"));
+            Assert.Equal("ran", gBll.GetSysParm("yk_script"));
+        }
+    }
+}
