@@ -20,7 +20,18 @@ namespace PubConsole
 
         public FrmSend(t_rm_plan_master master, int multiCount, bool isNotPosCxMaMultiple, decimal giftNum)
         {
-            _sel = new PromoteSelGift(master, multiCount, isNotPosCxMaMultiple, giftNum);
+            // PromoteSelGift 在弹窗模式(is_PopSel)下不做默认勾选, 这里按非弹窗方式算出可赠送的商品, 供收银员确认
+            SpContext spCont = SpContext.GetMcContext();
+            bool isPopSel = spCont.SParam.is_PopSel;
+            spCont.SParam.is_PopSel = false;
+            try
+            {
+                _sel = new PromoteSelGift(master, multiCount, isNotPosCxMaMultiple, giftNum);
+            }
+            finally
+            {
+                spCont.SParam.is_PopSel = isPopSel;
+            }
             this.Text = "选择赠品 [" + master.plan_no + "]";
             this.Width = 560;
             this.Height = 360;

@@ -50,6 +50,14 @@ namespace PubConsoleTests
                 _db.ExecuteSql("insert into t_pub_plan_detail(plan_no, row_id, rule_para, rule_val) values('" + planNo + "', 1, '" + paras[i] + "', '" + paras[i + 1] + "')");
         }
 
+        /// <summary>The store's item master (and branch prices), which the gift list joins and ItemBll.GetItemInfo reads.</summary>
+        void GiftItem(string item)
+        {
+            _db.ExecuteSql("create table t_bd_item_info(item_no varchar(20), item_name varchar(60), item_rem varchar(20), item_subno varchar(20), unit_no varchar(10), sale_price numeric(16,4), item_clsno varchar(20), item_brand varchar(20), item_size varchar(20))");
+            _db.ExecuteSql("create table t_pc_branch_price(branch_no varchar(10), item_no varchar(20), sale_price numeric(16,4))");
+            _db.ExecuteSql("insert into t_bd_item_info values('" + item + "', 'gift', '', '" + item + "', 'pc', 3, '09', 'B9', '')");
+        }
+
         static t_rm_saleflow Line(string item, decimal price, decimal qty) => new t_rm_saleflow
         {
             item_no = item, item_clsno = "01", item_brand = "B1", sup_no = "S1", source_price = price, sale_price = price, sale_qnty = qty,
@@ -96,6 +104,7 @@ namespace PubConsoleTests
         [InlineData("PQ", true, 3, 21, new[] { "T1", "3", "R1", "7" })]
         [InlineData("PQ", true, 2, 20, new[] { "T1", "3", "R1", "7" })]
         [InlineData("PE", true, 2, 16, new[] { "R1", "6" })]
+        [InlineData("DQ", true, 3, 24, new[] { "T1", "3", "R1", "0.8" })]
         public void ItemRule_PricesTheItemLines(string rule, bool orderEntry, int qty, int total, string[] paras)
         {
             Plan(rule + "0000001", rule, "I", new[] { "ITEM1", "I1" }.Concat(paras).ToArray());
@@ -141,14 +150,14 @@ namespace PubConsoleTests
         }
 
         /// <summary>With the selection window on (is_PopSel), FI opens the plan list and then the gift dialog;
-        /// cancelling the gift leaves the sale as it was. The dialogs are answered by a timer on the test's thread.</summary>
-        [Fact]
-        public void FI_PopSel_CancelledGiftLeavesTheSale()
+        /// confirming the offered gift adds it as a gift line, cancelling leaves the sale as it was. The dialogs are answered by a timer on the test's thread.</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void FI_PopSel_GiftIsAddedOnlyWhenConfirmed(bool confirm)
         {
             Plan("FI0000001", "FI", "I", "ITEM1", "I1", "T1", "0", "T2", "30", "BARCODE1", "G1", "R1", "1");
-            // the store's item master, which the gift list joins
-            _db.ExecuteSql("create table t_bd_item_info(item_no varchar(20), item_name varchar(60), item_rem varchar(20), item_subno varchar(20), unit_no varchar(10), sale_price numeric(16,4))");
-            _db.ExecuteSql("insert into t_bd_item_info values('G1', 'gift', '', 'G1', 'pc', 3)");
+            GiftItem("G1");
             var seen = new List<string>();
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
@@ -163,7 +172,10 @@ namespace PubConsoleTests
                     else if (form is FrmSend && !seen.Contains("FrmSend"))
                     {
                         seen.Add("FrmSend");
-                        form.DialogResult = DialogResult.Cancel;
+                        if (confirm)
+                            ((Button)form.AcceptButton).PerformClick();
+                        else
+                            form.DialogResult = DialogResult.Cancel;
                     }
                 }
             };
@@ -174,8 +186,8 @@ namespace PubConsoleTests
                 var sale = new List<t_rm_saleflow> { Line("I1", 10, 4) };
                 new OperBll(new OperState()).FullAmtTOT("000", sale, "");
                 Assert.Equal(new[] { "FrmPromotion", "FrmSend" }, seen);
-                Assert.Equal(40m, sale.Sum(l => l.sale_money));
-                Assert.False(sale.Exists(l => l.is_sale_gift));
+                Assert.Equal(confirm, sale.Exists(l => l.is_sale_gift && l.item_no == "G1"));
+                Assert.Equal(40m, sale.Where(l => !l.is_sale_gift).Sum(l => l.sale_money));
             }
             finally
             {
