@@ -646,3 +646,30 @@ CREATE TABLE t_bd_branch_price (
     vip_price  NUMERIC(16, 4) NULL,
     CONSTRAINT PK_t_bd_branch_price PRIMARY KEY (branch_no, item_no)
 );
+IF OBJECT_ID('t_rm_vip_set') IS NULL
+CREATE TABLE t_rm_vip_set (
+    vip_item_cls VARCHAR(20)    NOT NULL,
+    vip_amt      NUMERIC(16, 4) NOT NULL,
+    CONSTRAINT PK_t_rm_vip_set PRIMARY KEY (vip_item_cls)
+);
+IF OBJECT_ID('t_pc_price_flow_master') IS NULL
+CREATE TABLE t_pc_price_flow_master (
+    sheet_no     VARCHAR(20)  NOT NULL,
+    trans_no     VARCHAR(4)   NOT NULL,
+    branchlist   VARCHAR(255) NOT NULL,
+    week         CHAR(7)      NOT NULL,
+    valid_date   DATETIME     NOT NULL,
+    end_date     DATETIME     NOT NULL,
+    valid_flag   CHAR(1)      NOT NULL,
+    approve_flag CHAR(1)      NOT NULL,
+    work_date    DATETIME     NOT NULL,
+    CONSTRAINT PK_t_pc_price_flow_master PRIMARY KEY (sheet_no)
+);
+IF OBJECT_ID('t_pc_price_flow_detail') IS NULL
+CREATE TABLE t_pc_price_flow_detail (
+    sheet_no   VARCHAR(20)    NOT NULL,
+    item_no    VARCHAR(20)    NOT NULL,
+    num1       NUMERIC(16, 4) NOT NULL,
+    begin_time CHAR(8)        NOT NULL,
+    end_time   CHAR(8)        NOT NULL
+);

@@ -32,6 +32,7 @@ namespace HttpStandIn
             Directory.CreateDirectory(DataDir);
             modules = typeof(StandInServer).Assembly.GetTypes()
                 .Where(t => typeof(IRouteModule).IsAssignableFrom(t) && !t.IsInterface && !t.IsAbstract)
+                .OrderBy(t => t == typeof(YunVipRoutes)) // it takes any POST under /member/, so it is asked last
                 .Select(t => (IRouteModule)Activator.CreateInstance(t)).ToArray();
             listener.Prefixes.Add(BaseUrl);
         }
