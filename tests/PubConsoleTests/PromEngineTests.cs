@@ -195,5 +195,66 @@ namespace PubConsoleTests
                 SpContext.GetMcContext().SParam.is_PopSel = false;
             }
         }
+
+        /// <summary>FG (buy to T1, add T2, get the gift) takes part only through the selection window (or at self-checkout):
+        /// confirmed, the gift becomes a gift line priced at the add-on T2.</summary>
+        [Theory]
+        [InlineData(true, 5)]
+        [InlineData(false, 0)]
+        public void FG_GiftLineAtTheAddOnPriceOnlyThroughTheWindow(bool popSel, int addOn)
+        {
+            Plan("FG0000001", "FG", "I", "ITEM1", "I1", "T1", "30", "T2", addOn.ToString(), "BARCODE1", "G1", "R1", "1");
+            GiftItem("G1");
+            var sale = new List<t_rm_saleflow> { Line("I1", 10, 4) };
+            if (popSel)
+                Assert.Equal(new[] { "FrmPromotion", "FrmSend" }, PopSel(() => new OperBll(new OperState()).FullAmtTOT("000", sale, "")));
+            else
+                new OperBll(new OperState()).FullAmtTOT("000", sale, "");
+            Assert.Equal(popSel ? 1 : 0, sale.Count(l => l.is_sale_gift && l.item_no == "G1" && l.sale_money == addOn && l.plan_no == "FG0000001"));
+            Assert.Equal(40m, sale.Where(l => !l.is_sale_gift).Sum(l => l.sale_money));
+        }
+
+        /// <summary>MG (mixed range: buy amt units of the class, get the plan's gift) through the selection window: reached, the gift is added; short of amt, nothing opens.</summary>
+        [Theory]
+        [InlineData(4, 1)]
+        [InlineData(2, 0)]
+        public void MG_PopSel_GiftWhenTheQuantityIsReached(int qty, int gifts)
+        {
+            Plan("MG0000001", "MG", "C", "CLS1", "01", "BARCODE1", "G1", "R1", "1");
+            _db.ExecuteSql("update t_pub_plan_master set amt = 3, ex_amt = 0 where plan_no = 'MG0000001'");
+            GiftItem("G1");
+            var sale = new List<t_rm_saleflow> { Line("I1", 10, qty) };
+            PopSel(() => new OperBll(new OperState()).FullAmtTOT("000", sale, ""));
+            Assert.Equal(gifts, sale.Count(l => l.is_sale_gift && l.item_no == "G1"));
+            Assert.Equal(10m * qty, sale.Where(l => !l.is_sale_gift).Sum(l => l.sale_money));
+        }
+
+        /// <summary>Runs the engine with the selection window on, confirming each pop-up once.</summary>
+        List<string> PopSel(Action run)
+        {
+            var seen = new List<string>();
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    if (!seen.Contains(form.GetType().Name) && form.AcceptButton != null)
+                    {
+                        seen.Add(form.GetType().Name);
+                        ((Button)form.AcceptButton).PerformClick();
+                    }
+            };
+            SpContext.GetMcContext().SParam.is_PopSel = true;
+            timer.Start();
+            try
+            {
+                run();
+            }
+            finally
+            {
+                timer.Stop();
+                SpContext.GetMcContext().SParam.is_PopSel = false;
+            }
+            return seen;
+        }
     }
 }
