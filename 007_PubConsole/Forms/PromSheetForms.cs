@@ -107,7 +107,7 @@ namespace PubConsole
                     _dt = bll.GetBranchAreaSearchFormData(lp);
                     break;
                 case SearchCodeFlag.PosPayWay:
-                    _dt = bll.GetPosPayWaySearchFormData(lp);
+                    _dt = bll.GetPosPayWaySearchFormData(UCSearchCodeHelper.GetListBllParms(_flag, _iFlag, "%"));
                     break;
                 case SearchCodeFlag.PromFPlan:
                     _dt = bll.GetPromFPlan(lp);
