@@ -229,6 +229,41 @@ namespace PubConsoleTests
             Assert.Equal(10m * qty, sale.Where(l => !l.is_sale_gift).Sum(l => l.sale_money));
         }
 
+        /// <summary>FH (T1 units for R1 in all): the set is priced at R1, spread over its lines.</summary>
+        [Fact]
+        public void FH_SetOfUnitsAtTheFixedPrice()
+        {
+            Plan("FH0000001", "FH", "I", "ITEM1", "I1", "T1", "2", "R1", "15");
+            var sale = new List<t_rm_saleflow> { Line("I1", 10, 2), Line("I2", 5, 1) };
+            new OperBll(new OperState()).FullAmtTOT("000", sale, "");
+            Assert.Equal(15m, sale.Where(l => l.item_no == "I1").Sum(l => l.sale_money));
+            Assert.Equal(5m, sale.Single(l => l.item_no == "I2").sale_money);
+        }
+
+        /// <summary>PG (item bundle from t_pub_plan_detail_b: extvalue units at value each): whole bundles take the price, the rest stays.</summary>
+        [Fact]
+        public void PG_BundleUnitsTakeThePlanPrice()
+        {
+            Plan("PG0000001", "PG", "I");
+            _db.ExecuteSql("insert into t_pub_plan_detail_b(plan_no, row_id, range_flag, item_no, value, extvalue, limit_qty, group_id, num1, other2) values('PG0000001', 1, 'I', 'I1', 8, 2, 0, '1', 0, '0')");
+            var sale = new List<t_rm_saleflow> { Line("I1", 10, 3) };
+            new OperBll(new OperState()).FullAmtTOT("000", sale, "");
+            Assert.Equal(26m, sale.Sum(l => l.sale_money));
+            Assert.Equal(2m, sale.Where(l => l.plan_no == "PG0000001").Sum(l => l.sale_qnty));
+        }
+
+        /// <summary>DM (rate R1 once T1 units of the range are bought): reached, every range line takes the rate.</summary>
+        [Theory]
+        [InlineData(3, 24)]
+        [InlineData(2, 20)]
+        public void DM_RateWhenTheQuantityIsReached(int qty, int total)
+        {
+            Plan("DM0000001", "DM", "I", "ITEM1", "I1", "T1", "3", "R1", "0.8");
+            var sale = new List<t_rm_saleflow> { Line("I1", 10, qty) };
+            new OperBll(new OperState()).FullAmtTOT("000", sale, "");
+            Assert.Equal((decimal)total, sale.Sum(l => l.sale_money));
+        }
+
         /// <summary>Runs the engine with the selection window on, confirming each pop-up once.</summary>
         List<string> PopSel(Action run)
         {
