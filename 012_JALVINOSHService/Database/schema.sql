@@ -673,3 +673,23 @@ CREATE TABLE t_pc_price_flow_detail (
     begin_time CHAR(8)        NOT NULL,
     end_time   CHAR(8)        NOT NULL
 );
+-- PLUS member item prices (DownloadType.PlusItemData).
+IF OBJECT_ID('t_vip_plus_item') IS NULL
+CREATE TABLE t_vip_plus_item (
+    item_no    VARCHAR(40)    NOT NULL,
+    plus_price NUMERIC(16, 4) NULL,
+    branch_no  VARCHAR(10)    NOT NULL,
+    start_date DATETIME       NULL,
+    end_date   DATETIME       NULL,
+    CONSTRAINT PK_t_vip_plus_item PRIMARY KEY (item_no, branch_no)
+);
+-- PLUS members (DownloadType.PlusVip).
+IF OBJECT_ID('t_vip_plus_info') IS NULL
+CREATE TABLE t_vip_plus_info (
+    card_id    VARCHAR(20) NOT NULL,
+    plus_type  VARCHAR(10) NOT NULL,
+    start_date DATETIME    NULL,
+    end_date   DATETIME    NULL,
+    status     CHAR(1)     NULL,
+    CONSTRAINT PK_t_vip_plus_info PRIMARY KEY (card_id, plus_type)
+);
