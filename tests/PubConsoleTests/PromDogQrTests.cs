@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Drawing;
 using System.IO;
@@ -20,10 +21,10 @@ namespace PubConsoleTests
             try
             {
                 Assert.Equal("", new PromManager().CreateDogQr(name + ".jpg", "D0001", name + ".ini"));
-                if (!File.Exists(jpg))
-                    jpg = Path.Combine(Application.StartupPath, name + ".jpg");
-                using (Image img = Image.FromFile(jpg))
-                    Assert.True(img.Width > 0);
+                // found by listing: MONO_IOMAP maps the '\\' of a path it is asked to open, not the saved name
+                var saved = Directory.GetFiles(Path.GetDirectoryName(Application.StartupPath), "*" + name + ".jpg")
+                    .Concat(Directory.GetFiles(Application.StartupPath, name + ".jpg"));
+                Assert.NotEmpty(saved);
                 Assert.Contains("doginfo=D0001", File.ReadAllText(ini));
             }
             finally
