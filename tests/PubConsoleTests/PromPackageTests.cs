@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -10,6 +13,7 @@ using Newtonsoft.Json.Linq;
 using PubConsole;
 using StandIns;
 using Xunit;
+using Forms = System.Windows.Forms;
 
 namespace PubConsoleTests
 {
@@ -65,5 +69,58 @@ namespace PubConsoleTests
             Assert.Equal("20261218", gBll.GetSysParm("yunke_db_version"));
             Assert.Equal("ran", gBll.GetSysParm("yk_script"));
         }
-    }
+            /// <summary>The upload posts both package files picked in the file dialog to the update centre, where the update
+        /// finds them. The dialogs are answered by a timer on their thread; Mono's dialog is clicked only once its thumbnail
+        /// thread has let go of its lock (clicking earlier deadlocks Mono's file view).</summary>
+        [Fact]
+        public void YunkeUpload_PostsThePickedFilesToTheUpdateCentre()
+        {
+            string pick = Path.Combine(_dir, "pick");
+            Directory.CreateDirectory(pick);
+            File.WriteAllText(Path.Combine(pick, "version.json"), "{\"version\":\"20261219\"}");
+            File.WriteAllBytes(Path.Combine(pick, "yunke_db.zip"), new byte[] { 80, 75, 5, 6, 0, 13, 10, 45, 45, 0 });
+            var boxes = new List<string>();
+            Exception error = null;
+            var t = new Thread(() =>
+            {
+                int ticks = 0;
+                var timer = new Forms.Timer { Interval = 200 };
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Forms.Form f in Forms.Application.OpenForms.Cast<Forms.Form>().ToList())
+                        if (f.GetType().GetField("owner", Private)?.GetValue(f) is Forms.OpenFileDialog dialog && ++ticks >= 5)
+                        {
+                            object view = typeof(Forms.FileDialog).GetField("mwfFileView", Private).GetValue(dialog);
+                            object creator = view.GetType().GetField("thumbCreator", Private).GetValue(view);
+                            object thumbLock = creator == null ? new object() : creator.GetType().GetField("lockobject", Private).GetValue(creator);
+                            if (!Monitor.TryEnter(thumbLock))
+                                continue;
+                            Monitor.Exit(thumbLock);
+                            ((Forms.ComboBox)typeof(Forms.FileDialog).GetField("fileNameComboBox", Private).GetValue(dialog)).Text =
+                                "\"" + Path.Combine(pick, "version.json") + "\" \"" + Path.Combine(pick, "yunke_db.zip") + "\"";
+                            ((Forms.Button)typeof(Forms.FileDialog).GetField("openSaveButton", Private).GetValue(dialog)).PerformClick();
+                        }
+                        else if (f.GetType().Name == "MessageBoxForm")
+                        {
+                            boxes.Add((string)f.GetType().GetField("msgbox_text", Private).GetValue(f));
+                            f.DialogResult = Forms.DialogResult.OK;
+                        }
+                };
+                timer.Start();
+                try { new PromManager().YunkeDBUpload(); }
+                catch (Exception ex) { error = ex; }
+                finally { timer.Stop(); }
+            });
+            t.SetApartmentState(ApartmentState.STA);
+            t.Start();
+            Assert.True(t.Join(TimeSpan.FromMinutes(1)), "the upload hung");
+            Assert.Null(error);
+            Assert.Equal(new[] { "操作完成！" }, boxes);
+            string files = Path.Combine(_dir, "http", "files");
+            Assert.Equal(File.ReadAllBytes(Path.Combine(pick, "yunke_db.zip")), File.ReadAllBytes(Path.Combine(files, "yunke_db.zip")));
+            Assert.Equal("{\"version\":\"20261219\"}", File.ReadAllText(Path.Combine(files, "version.json")));
+        }
+
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+}
 }
