@@ -3474,7 +3474,7 @@ end
                 string strAllData = JsonConvert.SerializeObject(CRD);
                 LogWriter.WriteLog("clr_Request_data为：" + strAllData.ToString(), false);
                 string encryptStr = SIEntrypt.EncodeAES(strAllData, "YOUR-AES-KEY-16B", "YOUR-AES-IV--16B");
-                string url = "http://aipromote.example/AI/ClrPromote";
+                string url = (System.Configuration.ConfigurationManager.AppSettings["AiPromoteUrl"] ?? "http://aipromote.example") + "/AI/ClrPromote";
                 
 
                 //推送。

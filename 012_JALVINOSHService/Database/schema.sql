@@ -400,6 +400,13 @@ CREATE TABLE t_bd_item_info (
     return_rate  NUMERIC(16, 4) NULL,
     sup_ly_rate  NUMERIC(16, 4) NULL,
     other1       NVARCHAR(40)   NULL,
+    price        NUMERIC(16, 4) NULL,
+    vip_price    NUMERIC(16, 4) NULL,
+    vip_price1   NUMERIC(16, 4) NULL,
+    vip_price2   NUMERIC(16, 4) NULL,
+    trans_price  NUMERIC(16, 4) NULL,
+    base_price   NUMERIC(16, 4) NULL,
+    item_sup_flag CHAR(1)       NULL,
     CONSTRAINT PK_t_bd_item_info PRIMARY KEY (item_no)
 );
 IF OBJECT_ID('t_bd_item_cls') IS NULL
@@ -650,7 +657,12 @@ IF OBJECT_ID('t_rm_vip_set') IS NULL
 CREATE TABLE t_rm_vip_set (
     vip_item_cls VARCHAR(20)    NOT NULL,
     vip_amt      NUMERIC(16, 4) NOT NULL,
-    CONSTRAINT PK_t_rm_vip_set PRIMARY KEY (vip_item_cls)
+    vip_num      NUMERIC(16, 4) NULL,
+    other1       VARCHAR(20)    NULL,
+    num1         NUMERIC(16, 4) NULL,
+    branch_no    VARCHAR(10)    NOT NULL DEFAULT '',
+    levelNo      VARCHAR(10)    NOT NULL DEFAULT '',
+    CONSTRAINT PK_t_rm_vip_set PRIMARY KEY (vip_item_cls, branch_no, levelNo)
 );
 IF OBJECT_ID('t_pc_price_flow_master') IS NULL
 CREATE TABLE t_pc_price_flow_master (
@@ -692,4 +704,66 @@ CREATE TABLE t_vip_plus_info (
     end_date   DATETIME    NULL,
     status     CHAR(1)     NULL,
     CONSTRAINT PK_t_vip_plus_info PRIMARY KEY (card_id, plus_type)
+);
+-- Downloads each handled by its own {DownloadType}DownloadHandler: second-screen settings (DualSetting),
+-- member system parameters (VipSysParameter), commission plans (VipDeductPlan), rebate plans (VipRebatePlan).
+IF OBJECT_ID('t_sys_dual') IS NULL
+CREATE TABLE t_sys_dual (
+    id          INT            NOT NULL,
+    var_id      VARCHAR(50)    NULL,
+    var_value   NVARCHAR(500)  NULL,
+    branch_list VARCHAR(500)   NULL,
+    file_body   VARBINARY(MAX) NULL,
+    CONSTRAINT PK_t_sys_dual PRIMARY KEY (id)
+);
+IF OBJECT_ID('t_vip_system') IS NULL
+CREATE TABLE t_vip_system (
+    sys_var_id    VARCHAR(50)   NOT NULL,
+    sys_var_name  NVARCHAR(100) NULL,
+    sys_var_value NVARCHAR(500) NULL,
+    branch_no     VARCHAR(10)   NOT NULL,
+    levelNo       VARCHAR(10)   NOT NULL,
+    CONSTRAINT PK_t_vip_system PRIMARY KEY (sys_var_id, branch_no, levelNo)
+);
+IF OBJECT_ID('t_vip_father_card_plan') IS NULL
+CREATE TABLE t_vip_father_card_plan (
+    plan_no    VARCHAR(20)   NOT NULL,
+    plan_name  NVARCHAR(100) NULL,
+    start_date DATETIME      NULL,
+    end_date   DATETIME      NULL,
+    status     CHAR(1)       NULL,
+    CONSTRAINT PK_t_vip_father_card_plan PRIMARY KEY (plan_no)
+);
+IF OBJECT_ID('t_vip_father_card_detail') IS NULL
+CREATE TABLE t_vip_father_card_detail (
+    plan_no      VARCHAR(20)    NOT NULL,
+    item_no      VARCHAR(40)    NOT NULL,
+    level_no     VARCHAR(10)    NOT NULL,
+    deduct_rate  NUMERIC(16, 4) NULL,
+    deduct_rate1 NUMERIC(16, 4) NULL,
+    deduct_amt   NUMERIC(16, 4) NULL,
+    CONSTRAINT PK_t_vip_father_card_detail PRIMARY KEY (plan_no, item_no, level_no)
+);
+IF OBJECT_ID('t_vip_rebate_plan') IS NULL
+CREATE TABLE t_vip_rebate_plan (
+    plan_no    VARCHAR(20)   NOT NULL,
+    plan_name  NVARCHAR(100) NULL,
+    start_date DATETIME      NULL,
+    end_date   DATETIME      NULL,
+    status     CHAR(1)       NULL,
+    CONSTRAINT PK_t_vip_rebate_plan PRIMARY KEY (plan_no)
+);
+IF OBJECT_ID('t_vip_rebate_plan_branch') IS NULL
+CREATE TABLE t_vip_rebate_plan_branch (
+    plan_no   VARCHAR(20) NOT NULL,
+    branch_no VARCHAR(10) NOT NULL,
+    CONSTRAINT PK_t_vip_rebate_plan_branch PRIMARY KEY (plan_no, branch_no)
+);
+IF OBJECT_ID('t_vip_rebate_plan_detail') IS NULL
+CREATE TABLE t_vip_rebate_plan_detail (
+    plan_no     VARCHAR(20)    NOT NULL,
+    item_no     VARCHAR(40)    NOT NULL,
+    rebate_rate NUMERIC(16, 4) NULL,
+    rebate_amt  NUMERIC(16, 4) NULL,
+    CONSTRAINT PK_t_vip_rebate_plan_detail PRIMARY KEY (plan_no, item_no)
 );

@@ -3,8 +3,6 @@ using System.Data.SqlClient;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using ProLibrary;
@@ -34,9 +32,7 @@ public class ProLibraryDbTests : IClassFixture<SqlFixture>
         server = "127.0.0.1," + sql.Sql.Port;
         db = "bo" + Guid.NewGuid().ToString("N").Substring(0, 8);
         cs = sql.Sql.ConnectionString(db);
-        string schema = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", "006_schema.sql"));
-        foreach (string batch in Regex.Split(schema, @"^GO\s*$", RegexOptions.Multiline).Where(b => b.Trim().Length > 0))
-            Exec(batch);
+        SqlStandIn.RunScript(cs, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", "006_schema.sql"));
         Directory.CreateDirectory(appDir);
 
         string dir = Path.Combine(http.DataDir, "prolibrary");

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.IO;
-using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using PubConsole;
 using PubConsole.Gift;
@@ -22,10 +21,7 @@ namespace PubConsoleTests
         {
             Directory.CreateDirectory(_appDir);
             _db.ConnectString = _sql.ConnectionString("giftdb");
-            foreach (string file in new[] { "schema.sql", "gift_base.sql" })
-                foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(SqlStandIn.RepoRoot(), "007_PubConsole", "sql", file)), @"^\s*GO\s*$", RegexOptions.Multiline))
-                    if (batch.Trim().Length > 0)
-                        _db.ExecuteSql(batch);
+            SqlStandIn.RunScript(_db.ConnectString, "007_PubConsole/sql/schema.sql", "007_PubConsole/sql/gift_base.sql");
             _db.ExecuteSql("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('pos_check_gwj', '000', '1')");
             var init = new JObject
             {

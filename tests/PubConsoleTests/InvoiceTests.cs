@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text.RegularExpressions;
 using HttpStandIn;
 using Newtonsoft.Json.Linq;
 using PubConsole;
@@ -28,9 +27,7 @@ namespace PubConsoleTests
             File.WriteAllText(Path.Combine(_dir, "invoice", "clients.json"), "{\"KEY1\":\"SECRET1\"}");
             AppSetting("NNOpenSDK.TokenUrl", _http.BaseUrl + "invoice/token");
             _db.ConnectString = _sql.ConnectionString("invdb");
-            foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(SqlStandIn.RepoRoot(), "007_PubConsole", "sql", "schema.sql")), @"^\s*GO\s*$", RegexOptions.Multiline))
-                if (batch.Trim().Length > 0)
-                    _db.ExecuteSql(batch);
+            SqlStandIn.RunScript(_db.ConnectString, "007_PubConsole/sql/schema.sql");
         }
 
         public void Dispose()

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text.RegularExpressions;
 using HttpStandIn;
 using Newtonsoft.Json.Linq;
 using PubConsole;
@@ -29,9 +28,7 @@ namespace PubConsoleTests
                 InvoiceTests.AppSetting(key, _http.BaseUrl.TrimEnd('/'));
             InvoiceTests.AppSetting("QrLoginUrl", _http.BaseUrl);
             _db.ConnectString = _sql.ConnectionString("store");
-            foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(SqlStandIn.RepoRoot(), "007_PubConsole", "sql", "schema.sql")), @"^\s*GO\s*$", RegexOptions.Multiline))
-                if (batch.Trim().Length > 0)
-                    _db.ExecuteSql(batch);
+            SqlStandIn.RunScript(_db.ConnectString, "007_PubConsole/sql/schema.sql");
             _db.ExecuteSql("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('boss3autoreg_guid', '000', 'G1')");
             string init = new JObject
             {

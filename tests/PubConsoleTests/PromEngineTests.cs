@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using PubConsole;
@@ -23,9 +22,7 @@ namespace PubConsoleTests
         {
             Directory.CreateDirectory(_appDir);
             _db.ConnectString = _sql.ConnectionString("store");
-            foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(SqlStandIn.RepoRoot(), "007_PubConsole", "sql", "schema.sql")), @"^\s*GO\s*$", RegexOptions.Multiline))
-                if (batch.Trim().Length > 0)
-                    _db.ExecuteSql(batch);
+            SqlStandIn.RunScript(_db.ConnectString, "007_PubConsole/sql/schema.sql");
             string init = new JObject
             {
                 ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "store", ["LogId"] = "sa", ["LogPass"] = "",

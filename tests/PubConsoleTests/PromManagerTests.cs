@@ -1,54 +1,20 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using PubConsole;
-using StandIns;
 using Xunit;
 
 namespace PubConsoleTests
 {
     /// <summary>PromManager jobs through CallProm (and its public calls) on the SQL Server stand-in.</summary>
     [Collection("SpContext")]
-    public class PromManagerTests : IDisposable
+    public class PromManagerTests : PromManagerTestBase
     {
-        readonly SqlStandIn _sql = new SqlStandIn();
-        readonly PromManager _prom = new PromManager();
-        readonly string _appDir = Path.Combine(Path.GetTempPath(), "promtests" + Guid.NewGuid().ToString("N"));
-
-        public PromManagerTests()
+        public PromManagerTests() : base("promtests")
         {
-            Directory.CreateDirectory(_appDir);
         }
-
-        public void Dispose()
-        {
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                f.Dispose();
-            _sql.Dispose();
-        }
-
-        JObject Call(string method, string json) => JObject.Parse(_prom.CallProm(method, Uri.EscapeDataString(json)));
-
-        /// <summary>A database with the back-office base tables, as the host has it before Init.</summary>
-        DBHelper Db(string name)
-        {
-            DBHelper db = new DBHelper();
-            db.ConnectString = _sql.ConnectionString(name);
-            foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(SqlStandIn.RepoRoot(), "007_PubConsole", "sql", "schema.sql")), @"^\s*GO\s*$", RegexOptions.Multiline))
-                if (batch.Trim().Length > 0)
-                    db.ExecuteSql(batch);
-            return db;
-        }
-
-        JObject Init(string db, string branch, bool online = true) => Call("Init", new JObject
-        {
-            ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = db, ["LogId"] = "sa", ["LogPass"] = "",
-            ["ProductId"] = "hbposv10", ["ProductName"] = "pos", ["OperId"] = "1001", ["zbBranchNo"] = "000", ["BranchNo"] = branch,
-            ["StockNo"] = branch, ["AppDir"] = _appDir, ["IsConnectServer"] = online ? "1" : "0", ["NeedLocalDb"] = online ? "0" : "1"
-        }.ToString());
 
         static void AddPlan(DBHelper db, string planNo, string branch)
         {

@@ -6,7 +6,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using HttpStandIn;
 using Newtonsoft.Json.Linq;
@@ -33,9 +32,7 @@ namespace PubConsoleTests
             InvoiceTests.AppSetting("BossHelpUrl", _http.BaseUrl.TrimEnd('/'));
             InvoiceTests.AppSetting("UpdateCenterUrl", _http.BaseUrl + "files");
             _db.ConnectString = _sql.ConnectionString("store");
-            foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(SqlStandIn.RepoRoot(), "007_PubConsole", "sql", "schema.sql")), @"^\s*GO\s*$", RegexOptions.Multiline))
-                if (batch.Trim().Length > 0)
-                    _db.ExecuteSql(batch);
+            SqlStandIn.RunScript(_db.ConnectString, "007_PubConsole/sql/schema.sql");
             string init = new JObject
             {
                 ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "store", ["LogId"] = "sa", ["LogPass"] = "", ["DogId"] = "D0001",

@@ -3,94 +3,21 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Text.RegularExpressions;
-using System.Threading;
 using System.Windows.Forms;
-using Newtonsoft.Json.Linq;
 using PubConsole;
-using StandIns;
 using Xunit;
 
 namespace PubConsoleTests
 {
     /// <summary>The promotion sheet (FrmSheetProm) and list (FrmSheetListProm) under Xvfb on the SQL Server stand-in.</summary>
-    public class PromSheetTests : IDisposable
+    public class PromSheetTests : PromSheetTestBase
     {
-        readonly SqlStandIn _sql = new SqlStandIn();
-        readonly DBHelper _db = new DBHelper();
-        readonly PromManager _prom = new PromManager();
-        readonly string _appDir = Path.Combine(Path.GetTempPath(), "promsheet" + Guid.NewGuid().ToString("N"));
-        readonly List<string> _boxes = new List<string>();
-
-        public PromSheetTests()
+        public PromSheetTests() : base("promsheet")
         {
-            Directory.CreateDirectory(_appDir);
-            _db.ConnectString = _sql.ConnectionString("promdb");
-            foreach (string file in new[] { "schema.sql", "prom_base.sql" })
-                foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(SqlStandIn.RepoRoot(), "007_PubConsole", "sql", file)), @"^\s*GO\s*$", RegexOptions.Multiline))
-                    if (batch.Trim().Length > 0)
-                        _db.ExecuteSql(batch);
             _db.ExecuteSql("insert into t_bd_branch_info(branch_no, branch_name) values('000', 'HQ'), ('001', 'Shop 1')");
             _db.ExecuteSql("insert into t_bd_item_info(item_no, item_name, sale_price) values('I1', 'Cola', 3)");
-            var init = new JObject
-            {
-                ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "promdb", ["LogId"] = "sa", ["LogPass"] = "",
-                ["ProductId"] = "hbposv10", ["ProductName"] = "pos", ["OperId"] = "1001", ["zbBranchNo"] = "000", ["BranchNo"] = "000",
-                ["StockNo"] = "000", ["AppDir"] = _appDir, ["IsConnectServer"] = "1"
-            };
-            JObject ret = JObject.Parse(_prom.CallProm("Init", Uri.EscapeDataString(init.ToString())));
-            Assert.True("1" == ret["ErrorCode"].ToString(), ret.ToString());
+            Init("hbposv10");
         }
-
-        public void Dispose()
-        {
-            _sql.Dispose();
-        }
-
-        /// <summary>Runs the body on an STA thread; message boxes are closed (answering "answer") and their texts kept in _boxes.</summary>
-        void OnUi(Action body, DialogResult answer = DialogResult.Yes)
-        {
-            Exception error = null;
-            var t = new Thread(() =>
-            {
-                var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                        if (f.GetType().Name == "MessageBoxForm")
-                        {
-                            FieldInfo fi = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                            _boxes.Add(fi == null ? f.Text : (string)fi.GetValue(f));
-                            f.DialogResult = answer;
-                        }
-                };
-                timer.Start();
-                Application.ThreadException += (s, e) => { if (error == null) error = e.Exception; };
-                try { body(); }
-                catch (Exception ex) { error = ex; }
-                finally
-                {
-                    timer.Stop();
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Dispose();
-                }
-            });
-            t.SetApartmentState(ApartmentState.STA);
-            t.Start();
-            Assert.True(t.Join(TimeSpan.FromMinutes(2)), "UI thread hung; boxes: " + string.Join(" / ", _boxes));
-            if (error != null) throw new Exception("boxes: " + string.Join(" / ", _boxes), error);
-        }
-
-        static void Pump(int ms = 300)
-        {
-            DateTime until = DateTime.Now.AddMilliseconds(ms);
-            while (DateTime.Now < until) { Application.DoEvents(); Thread.Sleep(20); }
-        }
-
-        static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-
-        static void Call(object o, string name, params object[] args) =>
-            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(o, args);
 
         /// <summary>A new special-price (PS) plan on the new-style sheet, filled in as a user would.</summary>
         FrmSheetProm NewPlan(string name = "Weekend", string itemNo = "I1")
@@ -146,6 +73,32 @@ namespace PubConsoleTests
             });
             Assert.Contains("审核成功", string.Join(" / ", _boxes));
             Assert.Equal("1", _db.GetSingle("select approve_flag from t_pub_plan_master where plan_no = '" + planNo + "'").ToString());
+        }
+
+        /// <summary>The toolbar deletes a saved plan and ends an approved one (approve_flag 2, the AI promotion service told), each once confirmed.</summary>
+        [Fact]
+        public void Toolbar_DeletesASavedPlanAndEndsAnApprovedOne()
+        {
+            string ended = null, dir = Path.Combine(_appDir, "http");
+            using (var ai = HttpStandIn.StandInServer.Start(18093, dir))   // the port App.config points AiPromoteUrl at
+            {
+                InvoiceTests.AppSetting("AiPromoteUrl", ai.BaseUrl.TrimEnd('/'));   // read from here once another test has set a setting
+                OnUi(() =>
+                {
+                    FrmSheetProm frm = NewPlan();
+                    Save(frm);
+                    Field<ToolStripEx>(frm, "_tlMain").Items["tliDelete"].PerformClick();
+                    frm = NewPlan("Second");
+                    Save(frm);
+                    ended = Field<TextBoxEx>(frm, "txtPlanNo").Text;
+                    Call(frm, "btnPre_Click", null, EventArgs.Empty);
+                    Field<ToolStripEx>(frm, "_tlMain").Items["tliEnd"].PerformClick();
+                });
+            }
+            Assert.Equal(0, Convert.ToInt32(_db.GetSingle("select count(*) from t_pub_plan_master where plan_name = 'Weekend'")));
+            Assert.Equal("2", _db.GetSingle("select approve_flag from t_pub_plan_master where plan_no = '" + ended + "'").ToString());
+            Assert.Contains("促销方案终止成功！", _boxes);
+            Assert.Equal(new[] { ended }, File.ReadAllLines(Path.Combine(dir, "aipromote", "stopped.txt")));
         }
 
         [Fact]

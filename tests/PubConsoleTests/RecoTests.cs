@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using PubConsole;
 using PubConsole.Reco;
@@ -24,10 +23,7 @@ namespace PubConsoleTests
         {
             Directory.CreateDirectory(_dir);
             _db.ConnectString = _sql.ConnectionString("recodb");
-            foreach (string file in new[] { "schema.sql", "reco_base.sql" })
-                foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(SqlStandIn.RepoRoot(), "007_PubConsole", "sql", file)), @"^\s*GO\s*$", RegexOptions.Multiline))
-                    if (batch.Trim().Length > 0)
-                        _db.ExecuteSql(batch);
+            SqlStandIn.RunScript(_db.ConnectString, "007_PubConsole/sql/schema.sql", "007_PubConsole/sql/reco_base.sql");
             foreach (string item in new[] { "A", "B", "C" })
                 _db.ExecuteSql("insert into t_bd_item_info(item_no, item_subno, item_name, unit_no, sale_price, status) values('" + item + "', '" + item + "', 'item " + item + "', 'PCS', 10, '1')");
             // five sales: A with B three times, A with C twice (pr_get_rela_item leaves out pairs bought together only once)

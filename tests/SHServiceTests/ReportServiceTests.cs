@@ -22,8 +22,8 @@ INSERT INTO t_bd_branch_info (branch_no, branch_name, property) SELECT '0001', N
 INSERT INTO t_bd_item_cls VALUES ('01', N'饮料', NULL);
 INSERT INTO t_bd_base_code VALUES ('PP', 'B1', N'品牌一');
 INSERT INTO t_bd_base_code VALUES ('SP', 'S', N'特价');
-INSERT INTO t_bd_item_info VALUES ('6901', '6901', N'可乐', '01', 'B1', '500ml', N'瓶', 3.5, 'S1', 'S1', '01', '0', 0.05, 0.1, NULL);
-INSERT INTO t_bd_item_info VALUES ('6902', '6902', N'雪碧', '01', 'B1', '500ml', N'瓶', 3.0, 'S1', 'S1', '01', '0', 0.05, 0.1, NULL);
+INSERT INTO t_bd_item_info (item_no, item_subno, item_name, item_clsno, item_brand, item_size, unit_no, sale_price, main_supcust, item_supcust, dept_clsno, dpfm_type, return_rate, sup_ly_rate, other1) VALUES ('6901', '6901', N'可乐', '01', 'B1', '500ml', N'瓶', 3.5, 'S1', 'S1', '01', '0', 0.05, 0.1, NULL);
+INSERT INTO t_bd_item_info (item_no, item_subno, item_name, item_clsno, item_brand, item_size, unit_no, sale_price, main_supcust, item_supcust, dept_clsno, dpfm_type, return_rate, sup_ly_rate, other1) VALUES ('6902', '6902', N'雪碧', '01', 'B1', '500ml', N'瓶', 3.0, 'S1', 'S1', '01', '0', 0.05, 0.1, NULL);
 INSERT INTO t_bd_payment_info VALUES ('RMB', N'人民币', '0', 1, '01');
 INSERT INTO t_bd_payment_info VALUES ('SAV', N'储值卡', '0', 1, '01');
 INSERT INTO t_bd_payment_info VALUES ('SHP', N'购物券', '0', 1, '01');

@@ -47,6 +47,8 @@ namespace SHServiceTests
             config.AppSettings.Settings["socket_address"].Value = "127.0.0.1:" + Socket.Port;
             config.AppSettings.Settings["branch_no"].Value = BranchNo;
             config.AppSettings.Settings["system_initilized"].Value = "true";
+            config.AppSettings.Settings.Remove("heartbeating_interval");
+            config.AppSettings.Settings.Add("heartbeating_interval", "1");
             config.Save(ConfigurationSaveMode.Modified);
             ConfigurationManager.RefreshSection("connectionStrings");
             ConfigurationManager.RefreshSection("appSettings");
@@ -82,12 +84,15 @@ namespace SHServiceTests
             }
         }
 
-        /// <summary>Rows head office holds for a download kind.</summary>
-        public static void HeadOffice(int downloadType, string jsonRows)
+        /// <summary>Rows head office holds for a download kind, and the rows it deleted (none when null).</summary>
+        public static void HeadOffice(int downloadType, string jsonRows, string jsonDeletedRows = null)
         {
             var dir = Path.Combine(Web.DataDir, "hq", "download");
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, downloadType + ".json"), jsonRows);
+            File.Delete(Path.Combine(dir, downloadType + ".deleted.json"));
+            if (jsonDeletedRows != null)
+                File.WriteAllText(Path.Combine(dir, downloadType + ".deleted.json"), jsonDeletedRows);
         }
 
         private static int FreePort()

@@ -1,6 +1,8 @@
 using System;
 using System.Threading;
+using CSock.Message;
 using EVMETOR.SH.Trans.Contracts.DTO.Trans;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace SHServiceTests
@@ -63,6 +65,20 @@ namespace SHServiceTests
             ShEnv.Socket.Push(ShEnv.BranchNo, $"vip_deduct_job_execute/{day}/{day}");
 
             WaitFor(() => JobsTests.Uploaded("UploadVipDeductFlow").Contains("FL-PUSH-1"), "the deduct rows were not sent");
+        }
+
+        [Fact]
+        public void HeartbeatSendsThisComputer()
+        {
+            var until = DateTime.Now.AddSeconds(100);
+            MessageDataPacket beat;
+            do
+            {
+                var left = until - DateTime.Now;
+                Assert.True(ShEnv.Socket.Received.TryTake(out beat, left > TimeSpan.Zero ? left : TimeSpan.Zero), "no heartbeat arrived");
+            } while (beat.MessageType != MessageType.Default || !beat.MessageBody.Contains("MachineName"));
+
+            Assert.Equal(Environment.MachineName, (string)JObject.Parse(beat.MessageBody)["MachineName"]);
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace StandIns
@@ -62,6 +63,20 @@ namespace StandIns
             while (d != null && !File.Exists(Path.Combine(d.FullName, "EnterpriseApps.sln"))) d = d.Parent;
             if (d == null) throw new DirectoryNotFoundException("EnterpriseApps.sln not found above " + AppDomain.CurrentDomain.BaseDirectory);
             return d.FullName;
+        }
+
+        /// <summary>Runs each .sql file (path from the repo root, or a full path) batch by batch, split on its GO lines.</summary>
+        public static void RunScript(string connectionString, params string[] paths)
+        {
+            using (var conn = new System.Data.SqlClient.SqlConnection(connectionString))
+            {
+                conn.Open();
+                foreach (string path in paths)
+                    foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(RepoRoot(), path)), @"^\s*GO\s*$", RegexOptions.Multiline))
+                        if (batch.Trim().Length > 0)
+                            using (var cmd = new System.Data.SqlClient.SqlCommand(batch, conn))
+                                cmd.ExecuteNonQuery();
+            }
         }
 
         public void Dispose()

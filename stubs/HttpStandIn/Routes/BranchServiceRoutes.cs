@@ -1,6 +1,7 @@
 // Stand-in for the head-office web API the branch service (012) talks to, kept under <dataDir>/hq/:
 //   POST /DataTrans/Download          rows from hq/download/<DownloadType number>.json (a JSON array); the
-//                                     breakpoint is the row count, so a caller already at it gets no rows
+//                                     breakpoint is the row count, so a caller already at it gets no rows;
+//                                     rows head office deleted from hq/download/<number>.deleted.json
 //   POST /DataTrans/Upload*           the body is kept as hq/upload/<route>/<n>.json; answers Success
 //   POST /DataTrans/Verify*UploadData the flow numbers held for the day (FLOW_NO/flow_no of uploaded rows
 //                                     whose oper_date is CheckDate; com_no of UploadVipDeductFlow rows for
@@ -79,7 +80,10 @@ namespace HttpStandIn
             var answer = Ok(sent);
             answer["Rows"] = sent.Count;
             answer["CurrentTimestamp"] = Convert.ToBase64String(stamp);
-            answer["CurrentDeletedIndex"] = 0;
+            string deleted = Path.Combine(hq, "download", (string)p["DownloadType"] + ".deleted.json");
+            var deletedRows = File.Exists(deleted) ? JArray.Parse(File.ReadAllText(deleted)) : new JArray();
+            answer["DeletedData"] = deletedRows;
+            answer["CurrentDeletedIndex"] = deletedRows.Count;
             return answer;
         }
 

@@ -30,7 +30,11 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
     {
         public string vip_item_cls { get; set; }
         public decimal vip_amt { get; set; }
+        public decimal? vip_num { get; set; }
+        public string other1 { get; set; }
+        public decimal? num1 { get; set; }
         public string branch_no { get; set; }
+        public string levelNo { get; set; }
         public string memo { get; set; }
     }
 
@@ -38,7 +42,11 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
     {
         public string vip_item_cls { get; set; }
         public decimal vip_amt { get; set; }
+        public decimal? vip_num { get; set; }
+        public string other1 { get; set; }
+        public decimal? num1 { get; set; }
         public string branch_no { get; set; }
+        public string levelNo { get; set; }
         public string memo { get; set; }
     }
 
@@ -87,6 +95,8 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
         public string sys_var_id { get; set; }
         public string sys_var_name { get; set; }
         public string sys_var_value { get; set; }
+        public string branch_no { get; set; }
+        public string levelNo { get; set; }
     }
 
     public class VipDeductDetail
