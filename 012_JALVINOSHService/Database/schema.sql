@@ -209,6 +209,7 @@ CREATE TABLE t_rm_possale (
     com_no           INT IDENTITY(1, 1) NOT NULL,
     pos_no           VARCHAR(30)    NOT NULL,
     flow_id          INT            NOT NULL,
+    flow_no          VARCHAR(20)    NULL,
     item_no          VARCHAR(40)    NULL,
     item_no_Fresh    VARCHAR(40)    NULL,
     sale_price       NUMERIC(16, 4) NULL,

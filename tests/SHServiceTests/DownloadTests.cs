@@ -132,6 +132,25 @@ namespace SHServiceTests
             Assert.Equal(0, Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_bd_item_info WHERE item_no = 'IP-2'")));
         }
 
+        [Fact]
+        public void PosFlowReplacesTheFlowAndItsLines()
+        {
+            ShEnv.Run("DELETE FROM t_rm_posflow WHERE pos_no = 'P-PF-1'; DELETE FROM t_rm_possale WHERE pos_no = 'P-PF-1'; DELETE FROM t_rm_pospay WHERE pos_no = 'P-PF-1'");
+            foreach (var amount in new[] { 9m, 12m })
+            {
+                ShEnv.HeadOffice((int)DownloadType.PosFlow, "[{pos_no:'P-PF-1',flow_no:'PF-1',branch_no:'0001'," +
+                    $"PosSales:[{{pos_no:'P-PF-1',flow_no:'PF-1',flow_id:1,item_no:'I1',sale_qnty:1,sale_money:{amount},sell_way:'A'}}]," +
+                    $"PosPays:[{{pos_no:'P-PF-1',flow_no:'PF-1',flow_id:1,pay_way:'RMB',pay_amount:{amount},sale_amount:{amount}}}]}}]");
+                ShEnv.Run("DELETE FROM t_transfer_endpoint WHERE com_table = 't_rm_posflow_ipad'");
+
+                EVMETOREngine.Instance.Container.Get<DownloadHandler>().Download(DownloadType.PosFlow);
+
+                Assert.Equal(1, Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_rm_posflow WHERE flow_no = 'PF-1'")));
+                Assert.Equal(amount, Convert.ToDecimal(ShEnv.Scalar("SELECT SUM(sale_money) FROM t_rm_possale WHERE flow_no = 'PF-1'")));
+                Assert.Equal(amount, Convert.ToDecimal(ShEnv.Scalar("SELECT SUM(pay_amount) FROM t_rm_pospay WHERE flow_no = 'PF-1'")));
+            }
+        }
+
         [Theory]
         [InlineData(DownloadType.VipDeductPlan, "t_vip_father_card_plan", "t_vip_father_card_detail", "(plan_no, item_no, level_no) VALUES ('DP-1', 'I1', '1')",
             "[{plan_no:'DP-1',plan_name:'提成',status:'1',Details:[{plan_no:'DP-1',item_no:'I2',level_no:'1',deduct_rate:0.1}]}]")]

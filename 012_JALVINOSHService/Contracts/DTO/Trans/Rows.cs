@@ -140,6 +140,7 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
 
     public class PosSale
     {
+        public string pos_no { get; set; }
         public string flow_no { get; set; }
         public int flow_id { get; set; }
         public string item_no { get; set; }
@@ -148,10 +149,26 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
         public decimal sale_money { get; set; }
         public string sell_way { get; set; }
         public DateTime? oper_date { get; set; }
+        public string item_no_Fresh { get; set; }
+        public decimal? source_price { get; set; }
+        public decimal? in_price { get; set; }
+        public decimal? pref_amt { get; set; }
+        public string sale_man { get; set; }
+        public string counter_no { get; set; }
+        public string chr_stan { get; set; }
+        public string kz_flag { get; set; }
+        public string spec_flag { get; set; }
+        public string spec_sheet_no { get; set; }
+        public string pr_spec_sheet_no { get; set; }
+        public decimal? pr_spec_pref_amt { get; set; }
+        public string ot_spec_sheet_no { get; set; }
+        public decimal? ot_spec_pref_amt { get; set; }
+        public DateTime? update_date { get; set; }
     }
 
     public class PosPay
     {
+        public string pos_no { get; set; }
         public string flow_no { get; set; }
         public int flow_id { get; set; }
         public string pay_way { get; set; }
@@ -170,9 +187,24 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
 
     public class PosFlow
     {
+        public string pos_no { get; set; }
         public string flow_no { get; set; }
         public string branch_no { get; set; }
         public DateTime? oper_date { get; set; }
+        public string oper_id { get; set; }
+        public string vip_no { get; set; }
+        public string remote_flag { get; set; }
+        public string shift_no { get; set; }
+        public string com_flag { get; set; }
+        public string posid { get; set; }
+        public DateTime? uptime { get; set; }
+        public string voucher_no { get; set; }
+        public string flowno_rand { get; set; }
+        public string paysum_flag { get; set; }
+        public string exchange_flag { get; set; }
+        public string kz_no { get; set; }
+        public string scs_flag { get; set; }
+        public string points_flag { get; set; }
         public List<PosSale> PosSales { get; set; }
         public List<PosPay> PosPays { get; set; }
     }

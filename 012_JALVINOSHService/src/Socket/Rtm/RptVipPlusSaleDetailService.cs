@@ -30,7 +30,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
             // line of 3 units shows sale_money 0 and sale_qty 3. Only headers with spec_flag 'VPS'
             // or '^VPS' and a non-empty vip_no qualify. Headers are paired with lines on pos_no,
             // and the inner join drops lines whose item is not in t_bd_item_info.
-            StringBuilder sql = new StringBuilder(@" select vip_no as card_no,flow_no,oper_date,
+            StringBuilder sql = new StringBuilder(@" select vip_no as card_no,m.flow_no,oper_date,
 	                SUM(CASE d.sell_way  WHEN 'C' THEN 0 WHEN 'B' THEN -d.sale_money ELSE d.sale_money END ) AS sale_money ,
 	                SUM(CASE d.sell_way WHEN 'B' THEN -d.sale_qnty ELSE d.sale_qnty END) AS sale_qty 
 	                from t_rm_posflow m,t_rm_possale d 
