@@ -67,8 +67,7 @@ namespace PubConsoleTests
             Assert.Equal("ran", gBll.GetSysParm("yk_script"));
         }
             /// <summary>The upload posts both package files picked in the file dialog to the update centre, where the update
-        /// finds them. The dialogs are answered by a timer on their thread; Mono's dialog is clicked only once its thumbnail
-        /// thread has let go of its lock (clicking earlier deadlocks Mono's file view).</summary>
+        /// finds them. The dialogs are answered by a timer on their thread.</summary>
         [Fact]
         public void YunkeUpload_PostsThePickedFilesToTheUpdateCentre()
         {
@@ -80,28 +79,17 @@ namespace PubConsoleTests
             Exception error = null;
             var t = new Thread(() =>
             {
-                int ticks = 0;
-                var timer = new Forms.Timer { Interval = 200 };
+                var timer = new Forms.Timer { Interval = 100 };
                 timer.Tick += (s, e) =>
                 {
                     foreach (Forms.Form f in Forms.Application.OpenForms.Cast<Forms.Form>().ToList())
-                        if (f.GetType().GetField("owner", Private)?.GetValue(f) is Forms.OpenFileDialog dialog && ++ticks >= 5)
+                        if (f.GetType().Name == "MessageBoxForm")
                         {
-                            object view = typeof(Forms.FileDialog).GetField("mwfFileView", Private).GetValue(dialog);
-                            object creator = view.GetType().GetField("thumbCreator", Private).GetValue(view);
-                            object thumbLock = creator == null ? new object() : creator.GetType().GetField("lockobject", Private).GetValue(creator);
-                            if (!Monitor.TryEnter(thumbLock))
-                                continue;
-                            Monitor.Exit(thumbLock);
-                            ((Forms.ComboBox)typeof(Forms.FileDialog).GetField("fileNameComboBox", Private).GetValue(dialog)).Text =
-                                "\"" + Path.Combine(pick, "version.json") + "\" \"" + Path.Combine(pick, "yunke_db.zip") + "\"";
-                            ((Forms.Button)typeof(Forms.FileDialog).GetField("openSaveButton", Private).GetValue(dialog)).PerformClick();
-                        }
-                        else if (f.GetType().Name == "MessageBoxForm")
-                        {
-                            boxes.Add((string)f.GetType().GetField("msgbox_text", Private).GetValue(f));
+                            boxes.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
                             f.DialogResult = Forms.DialogResult.OK;
                         }
+                        else
+                            PromSheetTestBase.AnswerFileDialog(f, "\"" + Path.Combine(pick, "version.json") + "\" \"" + Path.Combine(pick, "yunke_db.zip") + "\"");
                 };
                 timer.Start();
                 try { new PromManager().YunkeDBUpload(); }
@@ -117,7 +105,5 @@ namespace PubConsoleTests
             Assert.Equal(File.ReadAllBytes(Path.Combine(pick, "yunke_db.zip")), File.ReadAllBytes(Path.Combine(files, "yunke_db.zip")));
             Assert.Equal("{\"version\":\"20261219\"}", File.ReadAllText(Path.Combine(files, "version.json")));
         }
-
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-}
+    }
 }

@@ -80,5 +80,24 @@ namespace PubConsoleTests
 
         protected static void Call(object o, string name, params object[] args) =>
             o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(o, args);
+
+        /// <summary>Types the names into the Mono file dialog that form f shows and clicks its button; false while f is no file dialog
+        /// or not ready: half a second of ticks, and the dialog's thumbnail thread let go of its lock (clicking earlier deadlocks Mono's file view).</summary>
+        internal static bool AnswerFileDialog(Form f, string names)
+        {
+            const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+            if (!(f.GetType().GetField("owner", hidden)?.GetValue(f) is FileDialog dialog))
+                return false;
+            dialog.Tag = (int)(dialog.Tag ?? 0) + 1;
+            object view = typeof(FileDialog).GetField("mwfFileView", hidden).GetValue(dialog);
+            object creator = view.GetType().GetField("thumbCreator", hidden).GetValue(view);
+            object thumbLock = creator == null ? new object() : creator.GetType().GetField("lockobject", hidden).GetValue(creator);
+            if ((int)dialog.Tag < 5 || !Monitor.TryEnter(thumbLock))
+                return false;
+            Monitor.Exit(thumbLock);
+            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", hidden).GetValue(dialog)).Text = names;
+            ((Button)typeof(FileDialog).GetField("openSaveButton", hidden).GetValue(dialog)).PerformClick();
+            return true;
+        }
     }
 }

@@ -101,6 +101,45 @@ namespace PubConsoleTests
             Assert.Equal(new[] { ended }, File.ReadAllLines(Path.Combine(dir, "aipromote", "stopped.txt")));
         }
 
+        /// <summary>Copy turns a saved plan into a new one that saves under its own number with the same lines; New empties the sheet.</summary>
+        [Fact]
+        public void Toolbar_CopySavesAnotherPlanAndNewEmptiesTheSheet()
+        {
+            var seen = new List<string>();
+            OnUi(() =>
+            {
+                FrmSheetProm frm = NewPlan();
+                Save(frm);
+                ToolStripItemCollection tools = Field<ToolStripEx>(frm, "_tlMain").Items;
+                tools["tliCopy"].PerformClick();
+                seen.Add(Field<TextBoxEx>(frm, "txtPlanNo").Text + "|" + frm.Text);
+                Save(frm);
+                tools["tliNew"].PerformClick();
+                seen.Add(Field<TextBoxEx>(frm, "txtPlanNo").Text + "|" + Field<TextBoxEx>(frm, "txtPlanName").Text + "|" + tools["tliSave"].Enabled);
+            }, DialogResult.No);
+            Assert.Equal(new[] { "|特价[复制]", "||True" }, seen);
+            DataTable plans = _db.GetData("select m.plan_no, b.item_no from t_pub_plan_master m join t_pub_plan_detail_b b on b.plan_no = m.plan_no where m.plan_name = 'Weekend'");
+            Assert.Equal(2, plans.Rows.Count);
+            Assert.NotEqual(plans.Rows[0]["plan_no"], plans.Rows[1]["plan_no"]);
+            Assert.Equal("I1", plans.Rows[1]["item_no"].ToString());
+        }
+
+        /// <summary>Print exports the plan's item codes, one a line, to the file picked. The code takes only a path with a drive
+        /// colon, so the folder picked here has a colon in its name.</summary>
+        [Fact]
+        public void Print_ExportsTheItemCodes()
+        {
+            _exportTo = Path.Combine(_appDir, "d:", "plan.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(_exportTo));
+            OnUi(() => Field<ToolStripEx>(NewPlan(), "_tlMain").Items["tliPrint"].PerformClick());
+            Assert.Equal(new[] { "I1\t" }, File.ReadAllLines(_exportTo));
+            Assert.Contains("导出货号成功！", _boxes);
+        }
+
+        string _exportTo;
+
+        protected override void Answer(Form f) => AnswerFileDialog(f, _exportTo);
+
         [Fact]
         public void CheckSave_RefusesANamelessPlanAndRepeatedItems()
         {
