@@ -26,18 +26,7 @@ namespace PubConsoleTests
 
         string _pick;
 
-        /// <summary>Answers FrmSearchCode by picking the row whose code is _pick and OK.</summary>
-        protected override void Answer(Form f)
-        {
-            if (f is FrmSearchCode && f.Visible)
-            {
-                DataGridView dgv = Field<DataGridView>(f, "dgvCode");
-                dgv.ClearSelection();
-                foreach (DataGridViewRow row in dgv.Rows)
-                    row.Selected = row.Cells[0].Value.ToString().Trim() == _pick;
-                Call(f, "btnOk_Click", null, EventArgs.Empty);
-            }
-        }
+        protected override void Answer(Form f) => AnswerSearchCode(f, _pick);
 
         /// <summary>Opens a new ML sheet as the given product, checks the buttons are shown, lets choose() answer them, fills the plan and saves it.</summary>
         string SavePlan(string productId, Action<FrmSheetProm> choose, params string[] buttons)

@@ -81,6 +81,19 @@ namespace PubConsoleTests
         protected static void Call(object o, string name, params object[] args) =>
             o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(o, args);
 
+        /// <summary>Picks the row whose code is "code" in a shown FrmSearchCode and presses OK; false for other forms.</summary>
+        internal static bool AnswerSearchCode(Form f, string code)
+        {
+            if (!(f is FrmSearchCode) || !f.Visible)
+                return false;
+            DataGridView dgv = Field<DataGridView>(f, "dgvCode");
+            dgv.ClearSelection();
+            foreach (DataGridViewRow row in dgv.Rows)
+                row.Selected = row.Cells[0].Value.ToString().Trim() == code;
+            Call(f, "btnOk_Click", null, EventArgs.Empty);
+            return true;
+        }
+
         /// <summary>Types the names into the Mono file dialog that form f shows and clicks its button; false while f is no file dialog
         /// or not ready: half a second of ticks, and the dialog's thumbnail thread let go of its lock (clicking earlier deadlocks Mono's file view).</summary>
         internal static bool AnswerFileDialog(Form f, string names)

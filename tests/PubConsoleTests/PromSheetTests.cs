@@ -138,7 +138,11 @@ namespace PubConsoleTests
 
         string _exportTo;
 
-        protected override void Answer(Form f) => AnswerFileDialog(f, _exportTo);
+        protected override void Answer(Form f)
+        {
+            if (!AnswerSearchCode(f, "001"))
+                AnswerFileDialog(f, _exportTo);
+        }
 
         [Fact]
         public void CheckSave_RefusesANamelessPlanAndRepeatedItems()
@@ -189,6 +193,61 @@ namespace PubConsoleTests
                     if (tool == "tliEdit") Snap(sheet, "promsheet-edit");
                 });
             Assert.Equal(new[] { "tliNew::old", "tliEdit:PS0000001:save", "tliCopy::save", "tliView:PS0000001:nosave" }, opened);
+        }
+
+        /// <summary>The list's New opens the old-style wizard: the first page takes the name, weekdays, a time window and one branch
+        /// picked, the mode page special price by item, then Next/Previous step through to the detail page and Save. Minimize and
+        /// close the sheet: the list shows the plan.</summary>
+        [Fact]
+        public void ListNew_WizardStepsThroughThePagesAndSaves()
+        {
+            string planNo = null;
+            var seen = new List<string>();
+            OnUi(() =>
+            {
+                var list = new FrmSheetListProm("11");
+                list.Show();
+                Pump();
+                Field<ToolStripEx>(list, "tlMain").Items["tliNew"].PerformClick();
+                Pump();
+                FrmSheetProm frm = Application.OpenForms.OfType<FrmSheetProm>().Last();
+                TabControl tabs = Field<TabControl>(frm, "tcnMain");
+                ButtonEx next = Field<ButtonEx>(frm, "btnNext"), pre = Field<ButtonEx>(frm, "btnPre");
+                Action page = () => seen.Add(tabs.SelectedTab.Text + "|" + next.Text + "|" + pre.Enabled);
+                Field<TextBoxEx>(frm, "txtPlanName").Text = "Wizard";
+                Field<TextBoxEx>(frm, "txtPlanMemo").Text = "memo";
+                Field<CheckBoxEx>(frm, "chkW7").Checked = false;
+                Field<CheckBoxEx>(frm, "chkIsTime").Checked = true;
+                Field<DateTimePicker>(frm, "tBegin").Value = DateTime.Today.AddHours(9);
+                Field<DateTimePicker>(frm, "tEnd").Value = DateTime.Today.AddHours(18);
+                Field<Button>(Field<UCSearchCode>(frm, "ucBranch"), "btnSearch").PerformClick();
+                next.PerformClick();
+                page();
+                Field<RadioButtonEx>(frm, "rbTJ").Checked = true;
+                Field<RadioButtonEx>(frm, "rbItem").Checked = true;
+                next.PerformClick();
+                page();
+                pre.PerformClick();
+                page();
+                next.PerformClick();
+                DataTable dt = Field<UCPromData>(frm, "ucData").DgvData.DtSource;
+                DataRow row = dt.NewRow();
+                row["row_id"] = 1; row["item_no"] = "I1"; row["item_name"] = "Cola"; row["sale_price"] = 3m; row["spec_price"] = 2.5m;
+                dt.Rows.Add(row);
+                next.PerformClick();
+                planNo = Field<TextBoxEx>(frm, "txtPlanNo").Text;
+                Field<ButtonEx>(frm, "btnTMin").PerformClick();
+                seen.Add(frm.WindowState.ToString());
+                Field<ButtonEx>(frm, "btnTClose").PerformClick();
+                Pump();
+                seen.Add(frm.IsDisposed + "|" + Field<DataGridViewEx>(list, "dgvList").DtSource.Select("sheet_no = '" + planNo + "'").Length);
+            });
+            Assert.Equal(new[] { "促销模式|下一步(&N)|True", "促销明细|保存(&S)|True", "促销模式|下一步(&N)|True", "Minimized", "True|1" }, seen);
+            Assert.Contains("促销方案保存成功！", _boxes);
+            DataTable m = _db.GetData("select rule_no, range_flag, week, is_time, time_begin, time_end, oper_branch from t_pub_plan_master where plan_no = '" + planNo + "'");
+            Assert.Equal("PS|I|1111110|1|09:00:00|18:00:00|001", string.Join("|", m.Rows[0].ItemArray.Select(v => v.ToString().Trim())));
+            Assert.Equal("I1", _db.GetSingle("select item_no from t_pub_plan_detail_b where plan_no = '" + planNo + "'").ToString());
+            Assert.Equal("001", _db.GetSingle("select branch_no from t_pub_plan_branch where plan_no = '" + planNo + "'").ToString());
         }
 
         /// <summary>Screenshot of the form (under Xvfb) to /tmp, for looking at by hand.</summary>

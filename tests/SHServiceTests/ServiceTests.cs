@@ -1,9 +1,13 @@
 using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using EVMETOR.SH.Trans.Contracts.DTO.Trans;
 using JALVINO.SH.Service;
 using JALVINO.SH.Service.Business.Trans;
 using Newtonsoft.Json.Linq;
+using StandIns;
 using Xunit;
 
 namespace SHServiceTests
@@ -13,6 +17,32 @@ namespace SHServiceTests
         public ServiceTests()
         {
             ShEnv.Init();
+        }
+
+        /// <summary>The service boot as the program is started (-Service): under Mono it runs in the foreground, on its own
+        /// branch database, and opens the socket link to head office.</summary>
+        [Fact]
+        public void ServiceBootRunsInTheForegroundAndConnects()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory, exe = Path.Combine(bin, "JALVINO.SH.Service.exe");
+            string db = ShEnv.Sql.ConnectionString("branch2");
+            SqlStandIn.RunScript(db, Path.Combine(bin, "Database", "schema.sql"));
+            Configuration config = ConfigurationManager.OpenExeConfiguration(exe);
+            config.ConnectionStrings.ConnectionStrings["BranchDb"].ConnectionString = db;
+            config.AppSettings.Settings["server_address"].Value = ShEnv.Web.BaseUrl.TrimEnd('/');
+            config.AppSettings.Settings["socket_address"].Value = "127.0.0.1:" + ShEnv.Socket.Port;
+            config.AppSettings.Settings["branch_no"].Value = "0002";
+            config.Save(ConfigurationSaveMode.Modified);
+            using (Process service = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" -Service") { WorkingDirectory = bin, UseShellExecute = false }))
+                try
+                {
+                    Assert.True(ShEnv.Socket.WaitForClient("0002", TimeSpan.FromSeconds(60)), "the service did not connect");
+                    Assert.False(service.HasExited);
+                }
+                finally
+                {
+                    service.Kill();
+                }
         }
 
         [Fact]
