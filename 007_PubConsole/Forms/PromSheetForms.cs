@@ -113,7 +113,7 @@ namespace PubConsole
                     _dt = bll.GetPromFPlan(lp);
                     break;
                 case SearchCodeFlag.PromBranch:
-                    _dt = bll.GetPromBranchList(lp, spCon.SParam.Oper_GrantBranch);
+                    _dt = bll.GetPromBranchList(UCSearchCodeHelper.GetListBllParms(_flag, _iFlag, "%"), spCon.SParam.Oper_GrantBranch);
                     break;
                 case SearchCodeFlag.PromVipType2:
                     _dt = bll.GetPromVipType2(lp);

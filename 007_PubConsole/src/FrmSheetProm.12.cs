@@ -162,7 +162,7 @@ namespace PubConsole
             if (_newStyleRuleNo.Length > 0)
                 return;
             btnPre.Enabled = tcnMain.SelectedIndex > 0;
-            btnNext.Text = tcnMain.SelectedIndex == tcnMain.TabCount - 1 ? "保存(&S)" : "下一步";
+            btnNext.Text = tcnMain.SelectedIndex == tcnMain.TabCount - 1 ? "保存(&S)" : "下一步(&N)";
         }
         #endregion
 

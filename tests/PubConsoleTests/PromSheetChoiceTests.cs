@@ -63,6 +63,9 @@ namespace PubConsoleTests
                 {
                     _pick = "FV0000001";
                     Call(frm, "btnPlan_Click", null, EventArgs.Empty);
+                    Call(frm, "btnClearList_Click", null, EventArgs.Empty);
+                    Assert.Equal("", Field<TextBoxEx>(frm, "txtPlanList").Text);
+                    Call(frm, "btnPlan_Click", null, EventArgs.Empty);
                     _pick = "CRD";
                     Call(frm, "btnPayway_Click", null, EventArgs.Empty);
                 }, "btnPlan", "btnPayway");

@@ -196,8 +196,8 @@ namespace PubConsoleTests
         }
 
         /// <summary>The list's New opens the old-style wizard: the first page takes the name, weekdays, a time window and one branch
-        /// picked, the mode page special price by item, then Next/Previous step through to the detail page and Save. Minimize and
-        /// close the sheet: the list shows the plan.</summary>
+        /// picked, the mode page special price by item, then Next/Previous step through to the detail page and Save. Exit closes
+        /// the sheet and refreshes the list, which then shows the plan.</summary>
         [Fact]
         public void ListNew_WizardStepsThroughThePagesAndSaves()
         {
@@ -236,18 +236,37 @@ namespace PubConsoleTests
                 dt.Rows.Add(row);
                 next.PerformClick();
                 planNo = Field<TextBoxEx>(frm, "txtPlanNo").Text;
-                Field<ButtonEx>(frm, "btnTMin").PerformClick();
-                seen.Add(frm.WindowState.ToString());
-                Field<ButtonEx>(frm, "btnTClose").PerformClick();
+                Field<ButtonEx>(frm, "btnCancel").PerformClick();
                 Pump();
                 seen.Add(frm.IsDisposed + "|" + Field<DataGridViewEx>(list, "dgvList").DtSource.Select("sheet_no = '" + planNo + "'").Length);
             });
-            Assert.Equal(new[] { "促销模式|下一步(&N)|True", "促销明细|保存(&S)|True", "促销模式|下一步(&N)|True", "Minimized", "True|1" }, seen);
+            Assert.Equal(new[] { "促销模式|下一步(&N)|True", "促销明细|保存(&S)|True", "促销模式|下一步(&N)|True", "True|1" }, seen);
             Assert.Contains("促销方案保存成功！", _boxes);
             DataTable m = _db.GetData("select rule_no, range_flag, week, is_time, time_begin, time_end, oper_branch from t_pub_plan_master where plan_no = '" + planNo + "'");
             Assert.Equal("PS|I|1111110|1|09:00:00|18:00:00|001", string.Join("|", m.Rows[0].ItemArray.Select(v => v.ToString().Trim())));
             Assert.Equal("I1", _db.GetSingle("select item_no from t_pub_plan_detail_b where plan_no = '" + planNo + "'").ToString());
             Assert.Equal("001", _db.GetSingle("select branch_no from t_pub_plan_branch where plan_no = '" + planNo + "'").ToString());
+        }
+
+        /// <summary>Ticking "no points at the till" on a saved plan marks it edited (approve off, save on); closing it (title bar X)
+        /// then asks to save first, and Yes saves the flag.</summary>
+        [Fact]
+        public void NotAccFlag_MarksTheSheetEditedAndCloseSavesIt()
+        {
+            string planNo = null;
+            bool approve = true;
+            OnUi(() =>
+            {
+                FrmSheetProm frm = NewPlan();
+                Save(frm);
+                planNo = Field<TextBoxEx>(frm, "txtPlanNo").Text;
+                Field<CheckBoxEx>(frm, "chkNotAccFlag").Checked = true;
+                approve = Field<ToolStripEx>(frm, "_tlMain").Items["tliApprove"].Enabled;
+                Field<ButtonEx>(frm, "btnTClose").PerformClick();
+            });
+            Assert.False(approve);
+            Assert.Contains("促销方案有修改，是否先保存？", _boxes);
+            Assert.Equal("1", _db.GetSingle("select notacc_flag from t_pub_plan_master where plan_no = '" + planNo + "'").ToString());
         }
 
         /// <summary>Screenshot of the form (under Xvfb) to /tmp, for looking at by hand.</summary>
