@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using JALVINO.SH.Service;
+using JALVINO.SH.Service.Business.Trans;
 using JALVINO.SH.Service.Socket.Configure;
 using JALVINO.SH.Service.Upgrade;
 using Xunit;
@@ -32,6 +33,15 @@ namespace SHServiceTests
 
             Assert.False(answer.success);
             Assert.Null(JobsTests.Setting("vafunc_18"));
+        }
+
+        /// <summary>With the placeholder keys the licence query fails before asking (the job logs it), so no lock data goes to head office.</summary>
+        [Fact]
+        public void BranchLockInfoIsNotSentWhenTheLicenceRefuses()
+        {
+            Assert.ThrowsAny<Exception>(() => EVMETOREngine.Instance.Container.Get<BranchLockInfoHandler>().BranchLockInfoUpload());
+
+            Assert.Equal(string.Empty, JobsTests.Uploaded("UploadBranchLockInfo"));
         }
 
         /// <summary>Head office lists the given versions while the check runs.</summary>
