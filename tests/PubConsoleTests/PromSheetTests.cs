@@ -19,10 +19,11 @@ namespace PubConsoleTests
             Init("hbposv10");
         }
 
-        /// <summary>A new special-price (PS) plan on the new-style sheet, filled in as a user would.</summary>
-        FrmSheetProm NewPlan(string name = "Weekend", string itemNo = "I1")
+        /// <summary>A new plan on the new-style sheet (special price, PS, unless another rule is given), filled in as a user would:
+        /// by item, one line for I1 with the cells given as "column=value;...".</summary>
+        FrmSheetProm NewPlan(string name = "Weekend", string itemNo = "I1", string rule = "PS", string cells = "sale_price=3;spec_price=2.5")
         {
-            var frm = new FrmSheetProm(new PromInfo("PS", "特价"), new FuncMode { GrantEdit = true, GrantApprove = true });
+            var frm = new FrmSheetProm(new PromInfo(rule, rule == "PS" ? "特价" : rule), new FuncMode { GrantEdit = true, GrantApprove = true });
             frm.Show();
             Pump();
             Field<TextBoxEx>(frm, "txtPlanName").Text = name;
@@ -31,7 +32,9 @@ namespace PubConsoleTests
             Call(frm, "rbRange_CheckedChanged", Field<RadioButtonEx>(frm, "rbItem"), EventArgs.Empty);
             DataTable dt = Field<UCPromData>(frm, "ucData").DgvData.DtSource;
             DataRow row = dt.NewRow();
-            row["row_id"] = 1; row["item_no"] = itemNo; row["item_name"] = "Cola"; row["sale_price"] = 3m; row["spec_price"] = 2.5m;
+            row["row_id"] = 1; row["item_no"] = itemNo; row["item_name"] = "Cola";
+            foreach (string cell in cells.Split(';'))
+                row[cell.Split('=')[0]] = cell.Split('=')[1];
             dt.Rows.Add(row);
             return frm;
         }
@@ -57,6 +60,34 @@ namespace PubConsoleTests
             DataTable b = _db.GetData("select range_flag, item_no from t_pub_plan_detail_b where plan_no = '" + planNo + "'");
             Assert.Equal("I|I1", b.Rows[0][0] + "|" + b.Rows[0][1]);
             Assert.Equal(2, Convert.ToInt32(_db.GetSingle("select count(*) from t_pub_plan_branch where plan_no = '" + planNo + "'")));
+        }
+
+        /// <summary>Each rule panel saved with its rule and read back from the detail tables, by item: a discount (DD, UCPromZK),
+        /// a single-item buy-N (FM, UCPromMM without the mixed box) and a special price with a per-order limit picked in
+        /// UCPromSleLimit (PS, card_limit 2).</summary>
+        [Theory]
+        [InlineData("DD", "rate=0.9", "", "0.9", "R1|0.9")]
+        [InlineData("FM", "value=2;je=1", "", "2", "R1|1")]
+        [InlineData("PS", "sale_price=3;spec_price=2.5;limit_vip=5", "2", "2.5", "T1|5")]
+        public void RulePlans_AreSavedWithTheirDetail(string rule, string cells, string limit, string value, string para)
+        {
+            string planNo = null;
+            OnUi(() =>
+            {
+                FrmSheetProm frm = NewPlan(rule: rule, cells: cells);
+                if (limit.Length > 0) Field<UCPromSleLimit>(frm, "ucLimit").CombLimit.SelectedValue = limit;
+                Save(frm);
+                planNo = Field<TextBoxEx>(frm, "txtPlanNo").Text;
+            }, DialogResult.No);
+            Assert.True(planNo.Length > 0, string.Join(" / ", _boxes));
+            DataTable m = _db.GetData("select rule_no, card_limit from t_pub_plan_master where plan_no = '" + planNo + "'");
+            Assert.Equal(rule + "|" + limit, m.Rows[0][0] + "|" + (limit.Length > 0 ? m.Rows[0][1] : ""));
+            DataTable b = _db.GetData("select range_flag, item_no, value from t_pub_plan_detail_b where plan_no = '" + planNo + "'");
+            Assert.Equal("I|I1|" + value, b.Rows[0][0] + "|" + b.Rows[0][1] + "|" + Convert.ToDecimal(b.Rows[0][2]).ToString("0.##"));
+            List<string> d = _db.GetData("select rule_para, rule_val from t_pub_plan_detail where plan_no = '" + planNo + "'").Rows
+                .Cast<DataRow>().Select(r => r[0].ToString().Trim() + "|" + r[1].ToString().Trim()).ToList();
+            Assert.Contains("ITEM1|I1", d);
+            Assert.Contains(para, d);
         }
 
         [Fact]
