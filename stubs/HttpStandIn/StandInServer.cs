@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 
@@ -89,6 +90,36 @@ namespace HttpStandIn
             ctx.Response.ContentLength64 = body.Length;
             ctx.Response.OutputStream.Write(body, 0, body.Length);
             ctx.Response.OutputStream.Close();
+        }
+
+        /// <summary>AES-CBC with PKCS7 padding, key and IV given as UTF-8 text, cipher text in base64: the way the suite's
+        /// services encrypt what they exchange.</summary>
+        public static string AesEncrypt(string text, string key, string iv)
+        {
+            using (Aes aes = CreateAes(key, iv))
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(text);
+                return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(bytes, 0, bytes.Length));
+            }
+        }
+
+        public static string AesDecrypt(string base64, string key, string iv)
+        {
+            using (Aes aes = CreateAes(key, iv))
+            {
+                byte[] bytes = Convert.FromBase64String(base64);
+                return Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(bytes, 0, bytes.Length));
+            }
+        }
+
+        private static Aes CreateAes(string key, string iv)
+        {
+            Aes aes = Aes.Create();
+            aes.Mode = CipherMode.CBC;
+            aes.Padding = PaddingMode.PKCS7;
+            aes.Key = Encoding.UTF8.GetBytes(key);
+            aes.IV = Encoding.UTF8.GetBytes(iv);
+            return aes;
         }
 
         /// <summary>Appends a line to requests.log in the data folder, for the tester to read.</summary>

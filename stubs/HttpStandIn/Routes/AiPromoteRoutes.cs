@@ -6,8 +6,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using Newtonsoft.Json.Linq;
 
 namespace HttpStandIn
@@ -20,7 +18,7 @@ namespace HttpStandIn
         {
             if (ctx.Request.Url.AbsolutePath != "/AI/ClrPromote" || ctx.Request.HttpMethod != "POST")
                 return false;
-            JObject req = JObject.Parse(Crypt(StandInServer.ReadBody(ctx), false));
+            JObject req = JObject.Parse(StandInServer.AesDecrypt(StandInServer.ReadBody(ctx), Key, IV));
             string[] plans = (req["clr_t_promote_sheet"] ?? new JArray()).Concat(req["clr_t_promote_item_detail"] ?? new JArray())
                 .Select(p => (string)p["Plan_no"]).Where(p => !string.IsNullOrEmpty(p)).ToArray();
             if (plans.Length > 0)
@@ -29,22 +27,8 @@ namespace HttpStandIn
                 lock (this) File.AppendAllLines(Path.Combine(server.DataDir, "aipromote", "stopped.txt"), plans);
             }
             JObject ans = new JObject { ["res_code"] = plans.Length > 0 ? 0 : 1, ["msg"] = plans.Length > 0 ? "stopped " + string.Join(",", plans) : "no plan" };
-            StandInServer.Reply(ctx, "\"" + Crypt(ans.ToString(), true) + "\"");
+            StandInServer.Reply(ctx, "\"" + StandInServer.AesEncrypt(ans.ToString(), Key, IV) + "\"");
             return true;
-        }
-
-        private static string Crypt(string text, bool encrypt)
-        {
-            using (Aes aes = Aes.Create())
-            {
-                aes.Mode = CipherMode.CBC;
-                aes.Padding = PaddingMode.PKCS7;
-                aes.Key = Encoding.UTF8.GetBytes(Key);
-                aes.IV = Encoding.UTF8.GetBytes(IV);
-                byte[] bytes = encrypt ? Encoding.UTF8.GetBytes(text) : Convert.FromBase64String(text);
-                byte[] done = (encrypt ? aes.CreateEncryptor() : aes.CreateDecryptor()).TransformFinalBlock(bytes, 0, bytes.Length);
-                return encrypt ? Convert.ToBase64String(done) : Encoding.UTF8.GetString(done);
-            }
         }
     }
 }

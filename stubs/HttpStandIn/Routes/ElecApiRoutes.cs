@@ -8,8 +8,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -30,7 +28,7 @@ namespace HttpStandIn.Routes
             try
             {
                 var body = JObject.Parse(StandInServer.ReadBody(ctx));
-                files = JArray.Parse(Decrypt((string)body["signature"]));
+                files = JArray.Parse(StandInServer.AesDecrypt((string)body["signature"], Key, Iv));
             }
             catch (Exception ex)
             {
@@ -58,15 +56,6 @@ namespace HttpStandIn.Routes
             }
             StandInServer.Reply(ctx, JsonConvert.SerializeObject(new { IsSuccess = true, MessageCode = 0, Message = "", Data = data }));
             return true;
-        }
-
-        private static string Decrypt(string text)
-        {
-            using (var aes = new RijndaelManaged { Mode = CipherMode.CBC, Padding = PaddingMode.PKCS7, Key = Encoding.UTF8.GetBytes(Key), IV = Encoding.UTF8.GetBytes(Iv) })
-            {
-                byte[] cipher = Convert.FromBase64String(text);
-                return Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(cipher, 0, cipher.Length));
-            }
         }
     }
 }

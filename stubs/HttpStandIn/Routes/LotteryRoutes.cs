@@ -49,7 +49,7 @@ namespace HttpStandIn
             try
             {
                 string[] key = File.ReadAllLines(Path.Combine(dir, "key.txt"));
-                body = JToken.Parse(DecryptAes((string)request["data"], key[0].Trim(), key[1].Trim()));
+                body = JToken.Parse(StandInServer.AesDecrypt((string)request["data"], key[0].Trim(), key[1].Trim()));
             }
             catch (Exception ex)
             {
@@ -191,17 +191,6 @@ namespace HttpStandIn
             Save(dir, "awards.json", awards);
             int total = awards.Where(a => (string)a["openid"] == f[2] && (string)a["prize"] == f[4]).Sum(a => (int)a["num"]);
             Answer(ctx, new JObject { ["ErrorNo"] = 0, ["ErrorInfo"] = "", ["Data"] = total.ToString() });
-        }
-
-        private static string DecryptAes(string data, string key, string iv)
-        {
-            byte[] cipher = Convert.FromBase64String(data);
-            using (var aes = new RijndaelManaged { Mode = CipherMode.CBC, Padding = PaddingMode.PKCS7, KeySize = 128, BlockSize = 128 })
-            {
-                aes.Key = Encoding.UTF8.GetBytes(key);
-                aes.IV = Encoding.UTF8.GetBytes(iv);
-                return Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(cipher, 0, cipher.Length));
-            }
         }
 
         private static string ShopDir(StandInServer server, string shopId)

@@ -140,15 +140,9 @@ namespace HttpStandIn
 
         private static string Sign(string shopBase64, string key, string iv)
         {
-            using (var aes = new RijndaelManaged { Mode = CipherMode.CBC, Padding = PaddingMode.PKCS7, KeySize = 128, BlockSize = 128 })
-            {
-                aes.Key = Encoding.UTF8.GetBytes(key ?? "");
-                aes.IV = Encoding.UTF8.GetBytes(iv ?? "");
-                byte[] plain = Encoding.UTF8.GetBytes(shopBase64);
-                string cipher = Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
-                using (MD5 md5 = MD5.Create())
-                    return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes("shopid=" + cipher)).Select(b => b.ToString("X2")));
-            }
+            string cipher = StandInServer.AesEncrypt(shopBase64, key ?? "", iv ?? "");
+            using (MD5 md5 = MD5.Create())
+                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes("shopid=" + cipher)).Select(b => b.ToString("X2")));
         }
 
         private static void Reply(HttpListenerContext ctx, JObject body)

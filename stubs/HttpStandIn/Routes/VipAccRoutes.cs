@@ -8,8 +8,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -43,7 +41,7 @@ namespace HttpStandIn
             JObject request;
             try
             {
-                request = JObject.Parse(Decrypt((string)envelope["data"], (string)merchant["key"], (string)merchant["iv"]));
+                request = JObject.Parse(StandInServer.AesDecrypt((string)envelope["data"], (string)merchant["key"], (string)merchant["iv"]));
             }
             catch (Exception)
             {
@@ -60,19 +58,6 @@ namespace HttpStandIn
                 if (File.Exists(memberFile)) answer["dataInfo"] = JObject.Parse(File.ReadAllText(memberFile));
             }
             return answer;
-        }
-
-        private static string Decrypt(string data, string key, string iv)
-        {
-            using (Aes aes = Aes.Create())
-            {
-                aes.Mode = CipherMode.CBC;
-                aes.Padding = PaddingMode.PKCS7;
-                aes.Key = Encoding.UTF8.GetBytes(key);
-                aes.IV = Encoding.UTF8.GetBytes(iv);
-                byte[] bytes = Convert.FromBase64String(data);
-                return Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(bytes, 0, bytes.Length));
-            }
         }
     }
 }

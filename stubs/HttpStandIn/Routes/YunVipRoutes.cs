@@ -53,7 +53,7 @@ namespace HttpStandIn
             JObject request;
             try
             {
-                request = (JObject)JObject.Parse(Decrypt((string)envelope["data"], (string)merchant["key"], (string)merchant["iv"]))["paramData"];
+                request = (JObject)JObject.Parse(StandInServer.AesDecrypt((string)envelope["data"], (string)merchant["key"], (string)merchant["iv"]))["paramData"];
             }
             catch (Exception)
             {
@@ -144,19 +144,6 @@ namespace HttpStandIn
         private static JObject Load(string file)
         {
             return File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
-        }
-
-        private static string Decrypt(string data, string key, string iv)
-        {
-            using (Aes aes = Aes.Create())
-            {
-                aes.Mode = CipherMode.CBC;
-                aes.Padding = PaddingMode.PKCS7;
-                aes.Key = Encoding.UTF8.GetBytes(key);
-                aes.IV = Encoding.UTF8.GetBytes(iv);
-                byte[] bytes = Convert.FromBase64String(data);
-                return Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(bytes, 0, bytes.Length));
-            }
         }
     }
 }
