@@ -1,63 +1,59 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using HttpStandIn;
 using Newtonsoft.Json.Linq;
 using PubConsole;
-using StandIns;
 using Xunit;
 using Forms = System.Windows.Forms;
 
 namespace PubConsoleTests
 {
-    /// <summary>PromManager's cloud package update: yunke_db.zip is downloaded from the update centre (HTTP stand-in), unpacked by PubConRAR.exe and its scripts run on the database.</summary>
+    /// <summary>PromManager's cloud package update: yunke_db.zip is downloaded from the update centre (HTTP stand-in), unpacked by PubConRAR.exe and its scripts run on the database; and the upload of those files.</summary>
     [Collection("SpContext")]
-    public class PromPackageTests : IDisposable
+    public class PromPackageTests : PromManagerTestBase
     {
-        readonly SqlStandIn _sql = new SqlStandIn();
         readonly StandInServer _http;
-        readonly DBHelper _db = new DBHelper();
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "prompkg" + Guid.NewGuid().ToString("N"));
+        readonly DBHelper _db;
 
-        public PromPackageTests()
+        public PromPackageTests() : base("prompkg")
         {
-            Directory.CreateDirectory(_dir);
-            _http = StandInServer.Start(18093, Path.Combine(_dir, "http"));
+            _http = StandInServer.Start(18093, Path.Combine(_appDir, "http"));
             InvoiceTests.AppSetting("BossHelpUrl", _http.BaseUrl.TrimEnd('/'));
             InvoiceTests.AppSetting("UpdateCenterUrl", _http.BaseUrl + "files");
-            _db.ConnectString = _sql.ConnectionString("store");
-            SqlStandIn.RunScript(_db.ConnectString, "007_PubConsole/sql/schema.sql");
+            _db = Db("store");
             string init = new JObject
             {
                 ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "store", ["LogId"] = "sa", ["LogPass"] = "", ["DogId"] = "D0001",
                 ["ProductId"] = "pos", ["ProductName"] = "pos", ["ProductShortName"] = "pos", ["OperId"] = "1001", ["zbBranchNo"] = "000",
-                ["BranchNo"] = "000", ["StockNo"] = "000", ["AppDir"] = _dir, ["IsConnectServer"] = "1", ["NeedLocalDb"] = "0"
+                ["BranchNo"] = "000", ["StockNo"] = "000", ["AppDir"] = _appDir, ["IsConnectServer"] = "1", ["NeedLocalDb"] = "0"
             }.ToString();
             Assert.Equal("1", JObject.Parse(new PromManager().CallProm("Init", Uri.EscapeDataString(init)))["ErrorCode"].ToString());
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _http.Dispose();
-            _sql.Dispose();
+            base.Dispose();
         }
+
+        string _picked;
+
+        protected override void Answer(Forms.Form f) => AnswerFileDialog(f, _picked);
 
         [Fact]
         public void YunkeUpdate_UnpacksThePackageAndRunsItsScripts()
         {
-            string files = Path.Combine(_dir, "http", "files");
+            string files = Path.Combine(_appDir, "http", "files");
             Directory.CreateDirectory(files);
             File.WriteAllText(Path.Combine(files, "version.json"), "{\"version\":\"20261218\"}");
             using (ZipArchive zip = ZipFile.Open(Path.Combine(files, "yunke_db.zip"), ZipArchiveMode.Create))
             using (StreamWriter w = new StreamWriter(zip.CreateEntry("p1.sql").Open(), Encoding.ASCII))
                 w.Write("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('yk_script', '000', 'ran')\r\ngo\r\n");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PubConRAR.exe"), Path.Combine(_dir, "PubConRAR.exe"));   // where the console keeps it
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PubConRAR.exe"), Path.Combine(_appDir, "PubConRAR.exe"));   // where the console keeps it
 
             new PromManager().YunkeUpdateRequest();
             GCommonBll gBll = new GCommonBll(_db);
@@ -66,42 +62,20 @@ namespace PubConsoleTests
             Assert.Equal("20261218", gBll.GetSysParm("yunke_db_version"));
             Assert.Equal("ran", gBll.GetSysParm("yk_script"));
         }
-            /// <summary>The upload posts both package files picked in the file dialog to the update centre, where the update
-        /// finds them. The dialogs are answered by a timer on their thread.</summary>
+
+        /// <summary>The upload posts both package files picked in the file dialog to the update centre, where the update
+        /// finds them.</summary>
         [Fact]
         public void YunkeUpload_PostsThePickedFilesToTheUpdateCentre()
         {
-            string pick = Path.Combine(_dir, "pick");
+            string pick = Path.Combine(_appDir, "pick");
             Directory.CreateDirectory(pick);
             File.WriteAllText(Path.Combine(pick, "version.json"), "{\"version\":\"20261219\"}");
             File.WriteAllBytes(Path.Combine(pick, "yunke_db.zip"), new byte[] { 80, 75, 5, 6, 0, 13, 10, 45, 45, 0 });
-            var boxes = new List<string>();
-            Exception error = null;
-            var t = new Thread(() =>
-            {
-                var timer = new Forms.Timer { Interval = 100 };
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Forms.Form f in Forms.Application.OpenForms.Cast<Forms.Form>().ToList())
-                        if (f.GetType().Name == "MessageBoxForm")
-                        {
-                            boxes.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
-                            f.DialogResult = Forms.DialogResult.OK;
-                        }
-                        else
-                            PromSheetTestBase.AnswerFileDialog(f, "\"" + Path.Combine(pick, "version.json") + "\" \"" + Path.Combine(pick, "yunke_db.zip") + "\"");
-                };
-                timer.Start();
-                try { new PromManager().YunkeDBUpload(); }
-                catch (Exception ex) { error = ex; }
-                finally { timer.Stop(); }
-            });
-            t.SetApartmentState(ApartmentState.STA);
-            t.Start();
-            Assert.True(t.Join(TimeSpan.FromMinutes(1)), "the upload hung");
-            Assert.Null(error);
-            Assert.Equal(new[] { "操作完成！" }, boxes);
-            string files = Path.Combine(_dir, "http", "files");
+            _picked = "\"" + Path.Combine(pick, "version.json") + "\" \"" + Path.Combine(pick, "yunke_db.zip") + "\"";
+            OnUi(() => new PromManager().YunkeDBUpload(), Forms.DialogResult.OK);
+            Assert.Equal(new[] { "操作完成！" }, _boxes);
+            string files = Path.Combine(_appDir, "http", "files");
             Assert.Equal(File.ReadAllBytes(Path.Combine(pick, "yunke_db.zip")), File.ReadAllBytes(Path.Combine(files, "yunke_db.zip")));
             Assert.Equal("{\"version\":\"20261219\"}", File.ReadAllText(Path.Combine(files, "version.json")));
         }

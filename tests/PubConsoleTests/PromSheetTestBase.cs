@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -15,7 +13,6 @@ namespace PubConsoleTests
     public abstract class PromSheetTestBase : PromManagerTestBase
     {
         protected readonly DBHelper _db;
-        protected readonly List<string> _boxes = new List<string>();
 
         protected PromSheetTestBase(string dirName) : base(dirName)
         {
@@ -28,46 +25,6 @@ namespace PubConsoleTests
         {
             JObject ret = Init("promdb", "000", true, productId);
             Assert.True("1" == ret["ErrorCode"].ToString(), ret.ToString());
-        }
-
-        /// <summary>Runs the body on an STA thread; every "interval" ms message boxes are closed (answering "answer") with their texts kept in _boxes, and other forms go to Answer.</summary>
-        protected void OnUi(Action body, DialogResult answer = DialogResult.Yes, int interval = 100)
-        {
-            Exception error = null;
-            var t = new Thread(() =>
-            {
-                var timer = new System.Windows.Forms.Timer { Interval = interval };
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                        if (f.GetType().Name == "MessageBoxForm")
-                        {
-                            FieldInfo fi = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                            _boxes.Add(fi == null ? f.Text : (string)fi.GetValue(f));
-                            f.DialogResult = answer;
-                        }
-                        else
-                            Answer(f);
-                };
-                timer.Start();
-                Application.ThreadException += (s, e) => { if (error == null) error = e.Exception; };
-                try { body(); }
-                catch (Exception ex) { error = ex; }
-                finally
-                {
-                    timer.Stop();
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Dispose();
-                }
-            });
-            t.SetApartmentState(ApartmentState.STA);
-            t.Start();
-            Assert.True(t.Join(TimeSpan.FromMinutes(2)), "UI thread hung; boxes: " + string.Join(" / ", _boxes));
-            if (error != null) throw new Exception("boxes: " + string.Join(" / ", _boxes), error);
-        }
-
-        /// <summary>Called by OnUi's timer for each open form that is not a message box.</summary>
-        protected virtual void Answer(Form f)
-        {
         }
 
         protected static void Pump(int ms = 300)
@@ -91,25 +48,6 @@ namespace PubConsoleTests
             foreach (DataGridViewRow row in dgv.Rows)
                 row.Selected = row.Cells[0].Value.ToString().Trim() == code;
             Call(f, "btnOk_Click", null, EventArgs.Empty);
-            return true;
-        }
-
-        /// <summary>Types the names into the Mono file dialog that form f shows and clicks its button; false while f is no file dialog
-        /// or not ready: half a second of ticks, and the dialog's thumbnail thread let go of its lock (clicking earlier deadlocks Mono's file view).</summary>
-        internal static bool AnswerFileDialog(Form f, string names)
-        {
-            const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
-            if (!(f.GetType().GetField("owner", hidden)?.GetValue(f) is FileDialog dialog))
-                return false;
-            dialog.Tag = (int)(dialog.Tag ?? 0) + 1;
-            object view = typeof(FileDialog).GetField("mwfFileView", hidden).GetValue(dialog);
-            object creator = view.GetType().GetField("thumbCreator", hidden).GetValue(view);
-            object thumbLock = creator == null ? new object() : creator.GetType().GetField("lockobject", hidden).GetValue(creator);
-            if ((int)dialog.Tag < 5 || !Monitor.TryEnter(thumbLock))
-                return false;
-            Monitor.Exit(thumbLock);
-            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", hidden).GetValue(dialog)).Text = names;
-            ((Button)typeof(FileDialog).GetField("openSaveButton", hidden).GetValue(dialog)).PerformClick();
             return true;
         }
     }
