@@ -83,12 +83,7 @@ namespace SHServiceTests
             EVMETOREngine.Instance.Container.Get<DownloadHandler>().Download(DownloadType.SysParameter);
 
             // No Windows service control here: the job finds no agent service and logs so.
-            var until = DateTime.Now.AddSeconds(30);
-            while (!LogSince(log, from).Contains("IDASSyncAgent未安装"))
-            {
-                Assert.True(DateTime.Now < until, "the agent job did not run");
-                System.Threading.Thread.Sleep(200);
-            }
+            SocketTests.WaitFor(() => LogSince(log, from).Contains("IDASSyncAgent未安装"), "the agent job did not run");
         }
 
         private static string LogSince(string log, long from)

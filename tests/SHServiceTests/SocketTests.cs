@@ -15,7 +15,7 @@ namespace SHServiceTests
             ShEnv.Init();
         }
 
-        private static void WaitFor(Func<bool> done, string what)
+        internal static void WaitFor(Func<bool> done, string what)
         {
             var until = DateTime.Now.AddSeconds(30);
             while (!done())
