@@ -5,8 +5,16 @@
 //        PubConsoleHost PubConsole.Gift.AbandonGiftManager Init @init.json GiftCertAdd @add.json   (one process: Init first)
 // A job CallProm does not dispatch (the gift manager's GiftPay, GiftCertUse, GiftCertAdd, UpdateGiftCertState, ...)
 // is called by its public method with the plain JSON, as the POS calls it.
+// After PromManager Init the till's own calls: "OperBll @sale.json" prices a sale ({"StockNo":..,"Lines":[t_rm_saleflow, ..]})
+// through the promotion engine, "YunVipBll.<method> '[args]'" calls the cloud membership with its arguments as a JSON array.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using PubConsole;
+using PubConsole.YunVip;
 
 namespace PubConsoleHost
 {
@@ -28,6 +36,11 @@ namespace PubConsoleHost
                 string json = i + 1 < args.Length ? args[i + 1] : "";
                 if (json.StartsWith("@"))
                     json = File.ReadAllText(json.Substring(1));
+                if (args[i] == "OperBll" || args[i].StartsWith("YunVipBll."))
+                {
+                    Console.WriteLine(args[i] == "OperBll" ? Sale(json) : YunVip(args[i].Substring(10), json));
+                    continue;
+                }
                 object reply = type.GetMethod("CallProm").Invoke(manager, new object[] { args[i], Uri.EscapeDataString(json) });
                 var direct = type.GetMethod(args[i], new[] { typeof(string) });
                 if (reply.ToString().Contains("无效的函数名称") && direct != null)
@@ -38,6 +51,31 @@ namespace PubConsoleHost
             if (System.Windows.Forms.Application.OpenForms.Count > 0)
                 System.Windows.Forms.Application.Run(System.Windows.Forms.Application.OpenForms[0]);
             return 0;
+        }
+
+        /// <summary>Keys the lines one by one (SaleQtyInPLU on each), then totals the sale (FullAmtTOT), as the till does.</summary>
+        static string Sale(string json)
+        {
+            JObject sale = JObject.Parse(json);
+            string stockNo = (string)sale["StockNo"];
+            var state = new OperState { ListSaleFlow = new List<t_rm_saleflow>() };
+            var oper = new OperBll(state);
+            foreach (t_rm_saleflow line in sale["Lines"].ToObject<List<t_rm_saleflow>>())
+            {
+                state.ListSaleFlow.Add(line);
+                oper.SaleQtyInPLU(stockNo, state.ListSaleFlow, line, true, true);
+            }
+            oper.FullAmtTOT(stockNo, state.ListSaleFlow, "");
+            var lines = state.ListSaleFlow.Select(l => new { l.item_no, l.sale_price, l.sale_qnty, l.sale_money, l.plan_no, l.is_sale_gift });
+            return JsonConvert.SerializeObject(new { lines, total = state.ListSaleFlow.Sum(l => l.sale_money) });
+        }
+
+        static string YunVip(string method, string json)
+        {
+            var m = typeof(YunVipBll).GetMethod(method);
+            JArray values = JArray.Parse(json);
+            object[] parameters = m.GetParameters().Select((p, k) => values[k].ToObject(p.ParameterType)).ToArray();
+            return JsonConvert.SerializeObject(m.Invoke(new YunVipBll(), parameters));
         }
     }
 }
