@@ -1,5 +1,6 @@
 // Plays the host that calls ProLibrary.MainLib (through COM there, directly here). One job per run:
-//   ProLibraryHost qr <appDir> <branchNo> <posId> <dogId>      QR login image, then polls the scan result
+//   ProLibraryHost qr <appDir> <branchNo> <posId> <dogId> [onlineGet]   QR login image (onlineGet 0: an unexpired one
+//       from pubProm.ini is reused; default 1), then polls the scan result
 //   ProLibraryHost dogqr <dogId> <initFile>                    dongle QR image beside the exe
 //   ProLibraryHost appid <server> <db> <user> <pass> <shopid>  pay-as-member appids (test services)
 //   ProLibraryHost wxsave <server> <db> <user> <pass> <guid> <dogid>
@@ -19,7 +20,7 @@ class Program
         switch (a[0])
         {
             case "qr":
-                Console.WriteLine(lib.GetQrCodeImage(a[1], "pos", a[2], a[3], a[4], "1", "1"));
+                Console.WriteLine(lib.GetQrCodeImage(a[1], "pos", a[2], a[3], a[4], "1", a.Length > 5 ? a[5] : "1"));
                 for (int i = 0; i < 20; i++)
                 {
                     string ret = lib.LoopRet(a[2], "1001", "oper");

@@ -1,9 +1,10 @@
 // Plays the part of the host programs of 001, 002 and 008 (not in the repo), input from the command line:
 //   ScaleHost elec <url> <dogid> <productid> <productname> <productver> <scalever> <wintype> [smtpHost] [smtpPort]
 //       reports the scale drivers named in the current folder's scale list to the API (008 PubElecP.GetPubFuncData)
-//   ScaleHost plu <scaleIp> <items.csv> [internal]
-//       sends the rows of a CSV file (first line: column names) to a label scale (002 Provider.Download)
-//   ScaleHost devices [bizerba=<dir>] [snbc=<driver file>] [scalessdk=<file>] <receipt line>...
+//   ScaleHost plu <scaleIp> <items.csv> [internal] [<scale goods.csv>]
+//       sends the rows of a CSV file (first line: column names) to a label scale (002 Provider.Download),
+//       only those whose item_no is in the scale's goods list when one is given
+//   ScaleHost devices [bizerba=<dir>] [snbc=<driver file>] [scalessdk=<weight file>] <receipt line>...
 //       opens scale 1, drawer 1 and printer 1 as DevicesControler picks them from these settings,
 //       reads a weight, opens the drawer and prints the receipt lines (001 BizScaleLib)
 using System;
@@ -40,13 +41,19 @@ namespace ScaleHost
 
         static int Plu(string[] a)
         {
+            DataTable table = Csv(a[2]), goods = a.Skip(3).Where(s => s != "internal").Select(Csv).FirstOrDefault();
+            string msg = EVMETOR.ElectronicScale.Dll14.Provider.Download(a[1], table.Select(), goods, a.Skip(3).Contains("internal"));
+            Console.WriteLine(msg == "" ? "sent to " + a[1] + " from " + table.Rows.Count + " rows" : "error: " + msg);
+            return msg == "" ? 0 : 1;
+        }
+
+        static DataTable Csv(string file)
+        {
             var table = new DataTable();
-            string[] lines = File.ReadAllLines(a[2]);
+            string[] lines = File.ReadAllLines(file);
             foreach (string col in lines[0].Split(',')) table.Columns.Add(col.Trim());
             foreach (string line in lines.Skip(1).Where(l => l.Trim() != "")) table.Rows.Add(line.Split(','));
-            string msg = EVMETOR.ElectronicScale.Dll14.Provider.Download(a[1], table.Select(), null, a.Length > 3 && a[3] == "internal");
-            Console.WriteLine(msg == "" ? "sent " + table.Rows.Count + " rows to " + a[1] : "error: " + msg);
-            return msg == "" ? 0 : 1;
+            return table;
         }
 
         static int Devices(string[] a)
@@ -57,7 +64,7 @@ namespace ScaleHost
                 string key = s.Substring(0, s.IndexOf('=')), value = s.Substring(s.IndexOf('=') + 1);
                 if (key == "bizerba") DevicesControler.NORMELOR_DIR1 = value;
                 if (key == "snbc") DevicesControler.SNBC_PRINTER_FLAG_64 = value;
-                if (key == "scalessdk") DevicesControler.ONE_PLUS_ONE_DLL = value;
+                if (key == "scalessdk") Environment.SetEnvironmentVariable("SCALESSDK_WEIGHT_FILE", DevicesControler.ONE_PLUS_ONE_DLL = value);
             }
 
             Scale scale = DevicesControler.GetScale(1);
