@@ -48,13 +48,7 @@ namespace ETFHandStandIn
             font = Value;
         }
 
-        public void Activate() { Raise(s => s.OnActivate()); }
         public void Click() { Raise(s => s.OnClick()); }
-        public void Create() { Raise(s => s.OnCreate()); }
-        public void DblClick() { Raise(s => s.OnDblClick()); }
-        public void Destroy() { Raise(s => s.OnDestroy()); }
-        public void Deactivate() { Raise(s => s.OnDeactivate()); }
-        public void Paint() { Raise(s => s.OnPaint()); }
         public void OutText() { Raise(s => s.OnOutText()); }
 
         /// <summary>A key press goes through every sink, each may change the key; the last value comes back.</summary>

@@ -7,7 +7,6 @@
 using System;
 using System.Threading;
 using CSock;
-using CSock.Server;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

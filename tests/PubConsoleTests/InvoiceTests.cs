@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using HttpStandIn;
 using Newtonsoft.Json.Linq;
 using PubConsole;
@@ -120,10 +121,14 @@ namespace PubConsoleTests
             Assert.Contains("已经授权", Call("Authorize", "91330000TAX")["ErrorMessage"].ToString());
             Init(null, null);   // the token list is read at Init
 
-            Ok(Call("InvoiceScanCode", Order("S002")));
+            string qr = Ok(Call("InvoiceScanCode", Order("S002")))["StrResData"].ToString();
+            Ok(Call("InvoiceScanCode", Order("S005")));
+            new System.Net.WebClient().DownloadString(qr + "?payerName=ACME");   // the buyer opens S002's code: issued
             string day = DateTime.Now.ToString("yyyy-MM-dd");
             JObject query = Ok(Call("GetInvoiceQuery", "{\"beginDate\":\"" + day + "\",\"endDate\":\"" + day + "\",\"branchNo\":\"%\",\"flowNo\":\"\",\"orderStr\":\"\",\"pageIndex\":1,\"pageSize\":20,\"getAllData\":true}"));
-            Assert.Equal("2", query["ResData"][0]["queryInvoice"]["status"].ToString());
+            var states = query["ResData"].ToDictionary(r => r["flow_no"].ToString(), r => r["queryInvoice"]["status"].ToString());
+            Assert.Equal("2", states["S002"]);
+            Assert.Equal("0", states["S005"]);
         }
 
         [Fact]

@@ -6,7 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using CSock;
-using CSock.Server;
+using HeadOfficeSocket;
 using HttpStandIn;
 using JALVINO.SH.Service;
 using JALVINO.SH.Service.Infrastructure;

@@ -7,7 +7,9 @@
 //   POST /invoice/open      "NNFP" kind (NNOpenSDK): the accessToken header must be one this service issued for
 //                           the userTax header; the method header picks saveScanTemp (keeps the order, answers
 //                           code E0000 with result.ewmUrl) or queryInvoiceResult (the kept orders asked for by
-//                           orderNos). Errors answer another code with describe.
+//                           orderNos, each with its own status). Errors answer another code with describe.
+//   GET  /invoice/qr/<no>   the buyer opening an order's QR address (query payerName, payerTaxNo; both empty for a
+//                           person): a kept order still 0 (开票中) is issued, status 2 (开票成功).
 //   POST /invoice/token     form client_id, client_secret (invoice/clients.json {"appKey":"secret"}), grant_type
 //                           client_credentials, or authorization_code with a code from /invoice/authcode and its
 //                           taxNum: {"access_token":...,"expires_in":...} or {"error":...,"error_description":...};
@@ -33,7 +35,8 @@ namespace HttpStandIn
         public bool Handle(HttpListenerContext ctx, StandInServer server)
         {
             string path = ctx.Request.Url.AbsolutePath;
-            if (!path.StartsWith("/invoice/", StringComparison.Ordinal) || ctx.Request.HttpMethod != "POST")
+            bool scan = path.StartsWith("/invoice/qr/", StringComparison.Ordinal);
+            if (!path.StartsWith("/invoice/", StringComparison.Ordinal) || (ctx.Request.HttpMethod != "POST" && !scan))
                 return false;
             string dir = Path.Combine(server.DataDir, "invoice");
             Directory.CreateDirectory(Path.Combine(dir, "orders"));
@@ -41,8 +44,9 @@ namespace HttpStandIn
             JObject answer;
             lock (_lock)
             {
-                switch (path)
+                switch (scan ? "/invoice/qr/" : path)
                 {
+                    case "/invoice/qr/": answer = Scan(dir, Path.GetFileName(path), ctx.Request.QueryString); break;
                     case "/invoice/nn": answer = IssueNN(dir, HttpUtility.ParseQueryString(body), server.BaseUrl); break;
                     case "/invoice/open": answer = Open(dir, ctx.Request.Headers, body, server.BaseUrl); break;
                     case "/invoice/token": answer = Token(dir, HttpUtility.ParseQueryString(body)); break;
@@ -100,14 +104,37 @@ namespace HttpStandIn
                     {
                         string file = Path.Combine(dir, "orders", (string)no + ".json");
                         if (!File.Exists(file)) continue;
-                        JObject kept = JObject.Parse(File.ReadAllText(file));
-                        result.Add(new JObject { ["orderNo"] = (string)no, ["serialNo"] = kept["serialNo"], ["status"] = "2", ["statusMsg"] = "开票完成",
-                            ["failCause"] = "", ["pdfUrl"] = baseUrl + "invoice/pdf/" + (string)no, ["pictureUrl"] = kept["qrcodeUrl"] });
+                        result.Add(Invoice((string)no, JObject.Parse(File.ReadAllText(file))));
                     }
                     return new JObject { ["code"] = "E0000", ["describe"] = "", ["result"] = result };
                 default:
                     return new JObject { ["code"] = "E9101", ["describe"] = "未知的方法" };
             }
+        }
+
+        private static JObject Scan(string dir, string orderNo, System.Collections.Specialized.NameValueCollection query)
+        {
+            string file = Path.Combine(dir, "orders", orderNo + ".json");
+            if (!File.Exists(file))
+                return new JObject { ["code"] = "E9107", ["describe"] = "订单不存在" };
+            JObject order = JObject.Parse(File.ReadAllText(file));
+            if ((string)order["status"] == "0")
+            {
+                order["status"] = "2";
+                order["statusMsg"] = "开票成功";
+                order["payerName"] = query["payerName"] ?? "";
+                order["payerTaxNo"] = query["payerTaxNo"] ?? "";
+                order["invoiceTime"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                File.WriteAllText(file, order.ToString());
+            }
+            return new JObject { ["code"] = "E0000", ["describe"] = "", ["result"] = Invoice(orderNo, order) };
+        }
+
+        private static JObject Invoice(string orderNo, JObject kept)
+        {
+            return new JObject { ["orderNo"] = orderNo, ["serialNo"] = kept["serialNo"], ["status"] = kept["status"], ["statusMsg"] = kept["statusMsg"],
+                ["failCause"] = "", ["invoiceTime"] = kept["invoiceTime"], ["payerName"] = kept["payerName"], ["payerTaxNo"] = kept["payerTaxNo"],
+                ["orderAmount"] = kept["orderTotal"] ?? kept["ordertotal"] };
         }
 
         private static JObject Token(string dir, System.Collections.Specialized.NameValueCollection form)
@@ -150,6 +177,8 @@ namespace HttpStandIn
         {
             order["qrcodeUrl"] = url;
             order["serialNo"] = DateTime.Now.ToString("yyMMddHHmmssfff");
+            order["status"] = "0";
+            order["statusMsg"] = "开票中";
             File.WriteAllText(Path.Combine(dir, "orders", orderNo + ".json"), order.ToString());
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the online shop services that 006 ProLibrary (and 007's copies of its calls) use:
 //  - POST .../ShopInfoService/OfflineGetShopInfo {dogno}: {result:{success, shopid | message}}
 //  - POST .../ShopInfoService/OfflineGetBossShopInfo {dogno}: {success, shopid, <the shop's "boss" fields> | message}
-//  - POST /api/Wechat/SaveQRCode {shopid, scene}: draws the shop's code image into Images/, {isSuccess, data:{qrFileName}}
+//  - POST /api/Wechat/SaveQRCode {shopid, scene}: draws the scene's QR code into Images/, {isSuccess, data:{qrFileName}}
 //  - GET /Images/<file>, GET /prolibrary/img/<file>: the images
 //  - POST .../VipInfo/GetQRCoderByOffline {shopId}: {result:{code:1000000, <the shop's "microshop" image urls>}}
 //  - POST .../MallOpenOAuth/access_token {shopid (base64), sign}: checks sign = MD5("shopid=" + AES-128-CBC(shopid)
@@ -22,6 +22,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using QRCoder;
 
 namespace HttpStandIn
 {
@@ -67,13 +68,11 @@ namespace HttpStandIn
                     }
                     string name = Path.GetFileName((string)shop["shopid"] + "_" + (string)req["scene"]) + ".jpg";
                     Directory.CreateDirectory(Path.Combine(dir, "Images"));
-                    using (var bitmap = new Bitmap(240, 240))
-                    using (Graphics g = Graphics.FromImage(bitmap))
-                    {
-                        g.Clear(Color.White);
-                        g.DrawString((string)req["scene"], SystemFonts.DefaultFont, Brushes.Black, 10, 110);
+                    using (var generator = new QRCodeGenerator())
+                    using (QRCodeData data = generator.CreateQrCode((string)req["scene"], QRCodeGenerator.ECCLevel.M))
+                    using (var code = new QRCode(data))
+                    using (Bitmap bitmap = code.GetGraphic(8))
                         bitmap.Save(Path.Combine(dir, "Images", name), ImageFormat.Jpeg);
-                    }
                     Reply(ctx, new JObject { ["isSuccess"] = true, ["data"] = new JObject { ["qrFileName"] = name } });
                     return true;
                 }

@@ -1,5 +1,5 @@
 // Stand-in for EVMETOR.Core.Data.Interception (outside library): command interceptors that
-// MsSqlContext calls around each command it runs.
+// MsSqlHelper calls (through DbCommandRunner) around each command it runs.
 using System.Collections.Generic;
 using System.Data;
 

@@ -9,9 +9,10 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using CSock;
 using CSock.Message;
 
-namespace CSock.Server
+namespace HeadOfficeSocket
 {
     public class SockServerStandIn : IDisposable
     {
