@@ -645,6 +645,9 @@ LEFT JOIN t_bd_branch_info b ON b.branch_no = t.branch_no
 WHERE @pagesize <= 0 OR (t.rn > (CASE WHEN @pageindex < 1 THEN 0 ELSE @pageindex - 1 END) * @pagesize
                          AND t.rn <= (CASE WHEN @pageindex < 1 THEN 1 ELSE @pageindex END) * @pagesize)
 ORDER BY t.rn');
+-- The items' prices (DownloadType.ItemPrice writes them into t_bd_item_info): the name its breakpoint and row count go by.
+IF OBJECT_ID('t_bd_item_price') IS NULL
+EXEC('CREATE VIEW t_bd_item_price AS SELECT item_no, price, sale_price, vip_price, vip_price1, vip_price2, trans_price, base_price FROM t_bd_item_info');
 -- Branch stock prices, downloaded in batches (DownloadType.StockPriceData).
 IF OBJECT_ID('t_bd_branch_price') IS NULL
 CREATE TABLE t_bd_branch_price (

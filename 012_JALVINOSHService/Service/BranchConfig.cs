@@ -1,8 +1,9 @@
 /*
  * The branch service's configuration. The database connection string comes from the program's
  * config file (connectionStrings "BranchDb"); every property marked with SettingKey is an
- * appSettings entry of that file, read by Load and written back by Save. The lock (dongle) data
- * comes from the licence service, and the cloud-member settings from t_sys_system.
+ * appSettings entry of that file, read by Load (and by the constructor, over the defaults) and
+ * written back by Save. The lock (dongle) data comes from the licence service, and the
+ * cloud-member settings from t_sys_system.
  */
 using System;
 using System.Configuration;
@@ -30,6 +31,8 @@ namespace JALVINO.SH.Service
             EnableHeartbeating = true;
             HeartbeatingInterval = 3;
             DaysumUploadBatchSize = 500;
+            // A new config starts from the file, so a save keeps the settings it isn't given.
+            Load(false);
         }
 
         /// <summary>数据库连接串</summary>

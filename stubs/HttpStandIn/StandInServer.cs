@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -72,10 +73,16 @@ namespace HttpStandIn
             }
         }
 
+        private static readonly ConditionalWeakTable<HttpListenerContext, string> bodies = new ConditionalWeakTable<HttpListenerContext, string>();
+
+        /// <summary>The request's body, read once: a module that reads it and declines leaves it for the next.</summary>
         public static string ReadBody(HttpListenerContext ctx)
         {
-            using (var reader = new StreamReader(ctx.Request.InputStream, ctx.Request.ContentEncoding ?? Encoding.UTF8))
-                return reader.ReadToEnd();
+            return bodies.GetValue(ctx, c =>
+            {
+                using (var reader = new StreamReader(c.Request.InputStream, c.Request.ContentEncoding ?? Encoding.UTF8))
+                    return reader.ReadToEnd();
+            });
         }
 
         public static void Reply(HttpListenerContext ctx, string text, string contentType = "application/json", int status = 200)

@@ -42,6 +42,7 @@ namespace SHServiceTests
                     new JObject { ["download_interval"] = 7, ["upload_interval"] = 9, ["flush_days_before"] = 11 }));
 
                 Assert.Equal("7", Setting("download_interval"));
+                Assert.Equal("1", Setting("heartbeating_interval"));
                 Assert.Equal(9, config.UploadInterval);
                 Assert.Equal(11, (int)Call("BranchConfigureService:LoadSyncConfig")["flush_days_before"]);
             }

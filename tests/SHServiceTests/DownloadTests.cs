@@ -118,9 +118,13 @@ namespace SHServiceTests
             ShEnv.HeadOffice((int)DownloadType.ItemPrice, "[{item_no:'IP-1',sale_price:2.5,vip_price:2,supcust_no:'S9',sale_way:'C'},{item_no:'IP-2',sale_price:9}]");
             ShEnv.Run("DELETE FROM t_bd_item_info WHERE item_no LIKE 'IP-%';" +
                       "INSERT INTO t_bd_item_info (item_no, sale_price) VALUES ('IP-1', 1);" +
-                      "DELETE FROM t_transfer_endpoint WHERE com_table = 't_bd_item_info'");
+                      "DELETE FROM t_transfer_endpoint WHERE com_table IN ('t_bd_item_info', 't_bd_item_price');" +
+                      "INSERT INTO t_transfer_endpoint (com_table, end_timestamp) VALUES ('t_bd_item_info', 0x0000000000000007)");
 
             EVMETOREngine.Instance.Container.Get<DownloadHandler>().Download(DownloadType.ItemPrice);
+
+            // The items' own breakpoint stays: ItemPrice keeps its own.
+            Assert.Equal(new byte[] { 0, 0, 0, 0, 0, 0, 0, 7 }, (byte[])ShEnv.Scalar("SELECT end_timestamp FROM t_transfer_endpoint WHERE com_table = 't_bd_item_info'"));
 
             Assert.Equal(2.5m, Convert.ToDecimal(ShEnv.Scalar("SELECT sale_price FROM t_bd_item_info WHERE item_no = 'IP-1'")));
             Assert.Equal("S9C", ShEnv.Scalar("SELECT main_supcust + item_sup_flag FROM t_bd_item_info WHERE item_no = 'IP-1'"));

@@ -32,8 +32,7 @@ namespace SHServiceTests
 
             RunUpgrade(Md5(zip));
 
-            // The unpacker adds a backslash to the folder, so under Mono the files land in "branch\".
-            Assert.Equal("new build", File.ReadAllText(Path.Combine(Unpacked + "\\", "readme.txt")));
+            Assert.Equal("new build", File.ReadAllText(Path.Combine(Unpacked, "readme.txt")));
         }
 
         [Fact]
@@ -69,7 +68,6 @@ namespace SHServiceTests
         private static bool RunUpgrade(string hash)
         {
             Remove(Unpacked);
-            Remove(Unpacked + "\\");
             string list = Path.Combine(ShEnv.Web.DataDir, "hq", "version.json");
             Directory.CreateDirectory(Path.GetDirectoryName(list));
             File.WriteAllText(list, "{\"Version\":\"99.0.0.0\",\"Files\":[{\"Name\":\"branch.zip\",\"Link\":\"" +

@@ -45,6 +45,26 @@ namespace SHServiceTests
                 }
         }
 
+        /// <summary>-Upgrade with an argument it can't read logs so and ends (the engine's scheduler must not hold it).</summary>
+        [Fact]
+        public void UpgradeBootEndsAfterABadArgument()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory, exe = Path.Combine(bin, "JALVINO.SH.Service.exe");
+            Configuration config = ConfigurationManager.OpenExeConfiguration(exe);
+            config.ConnectionStrings.ConnectionStrings["BranchDb"].ConnectionString = ShEnv.ConnectionString;
+            config.Save(ConfigurationSaveMode.Modified);
+            using (Process upgrade = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" -Upgrade not-base64") { WorkingDirectory = bin, UseShellExecute = false }))
+                try
+                {
+                    Assert.True(upgrade.WaitForExit(60000), "-Upgrade did not end");
+                    Assert.Equal(1, Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM sys_DataTransferJournal WHERE Error LIKE '%not-base64%'")));
+                }
+                finally
+                {
+                    if (!upgrade.HasExited) upgrade.Kill();
+                }
+        }
+
         [Fact]
         public void HeadOfficeInvokesAServiceThroughTheSocket()
         {

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using JALVINO.SH.Service.Jobs;
 using Newtonsoft.Json.Linq;
@@ -24,7 +25,7 @@ namespace SHServiceTests
             Directory.CreateDirectory(Path.Combine(dir, "members"));
             File.WriteAllText(Path.Combine(dir, "merchants.json"), "{\"1001\":{\"key\":\"0123456789abcdef\",\"iv\":\"fedcba9876543210\"}}");
             File.WriteAllText(Path.Combine(dir, "members", "V7001.json"),
-                "{\"cardNo\":\"V7001\",\"memberName\":\"A\",\"levelNo\":\"1\",\"status\":1,\"scoredAbility\":1,\"financeAbility\":1}");
+                "{\"cardNo\":\"V7001\",\"accountCode\":\"A7001\",\"memberName\":\"A\",\"levelNo\":\"1\",\"status\":1,\"scoredAbility\":1,\"financeAbility\":1}");
             // Points by amount: class 01 earns one point per 10.
             JobsTests.Setting("pos_record_vip", "1");
             JobsTests.Setting("pos_consume_type", "1");
@@ -34,7 +35,14 @@ namespace SHServiceTests
                       "INSERT INTO t_rm_saleflow (flow_no, flow_id, branch_no, item_no, sale_price, source_price, sale_qnty, sale_money, sell_way, oper_date) VALUES ('VA0001', 1, '0001', 'VA-ITEM-1', 25, 25, 2, 50, 'A', GETDATE());" +
                       "INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, sale_amount, pay_way, pay_amount, sell_way) VALUES ('VA0001', 1, '0001', 50, 'RMB', 50, 'A');" +
                       "INSERT INTO t_rm_posflow (pos_no, flow_no, branch_no, vip_no, oper_date, points_flag) VALUES ('P-VA0001', 'VA0001', '0001', 'V7001', GETDATE(), '1');" +
-                      "INSERT INTO t_rm_pospay (pos_no, flow_id, flow_no, pay_way, pay_amount, sale_amount) VALUES ('P-VA0001', 1, 'VA0001', 'RMB', 50, 50)");
+                      "INSERT INTO t_rm_pospay (pos_no, flow_id, flow_no, pay_way, pay_amount, sale_amount) VALUES ('P-VA0001', 1, 'VA0001', 'RMB', 50, 50);" +
+                      // A sale whose points are still to post (flag 3), by the member's account code, and a return of VA0001.
+                      "INSERT INTO t_rm_saleflow (flow_no, flow_id, branch_no, item_no, sale_price, source_price, sale_qnty, sale_money, sell_way, oper_date) VALUES ('VA0002', 1, '0001', 'VA-ITEM-1', 30, 30, 1, 30, 'A', GETDATE());" +
+                      "INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, sale_amount, pay_way, pay_amount, sell_way) VALUES ('VA0002', 1, '0001', 30, 'RMB', 30, 'A');" +
+                      "INSERT INTO t_rm_posflow (pos_no, flow_no, branch_no, vip_no, oper_date, points_flag) VALUES ('P-VA0002', 'VA0002', '0001', 'A7001', GETDATE(), '3');" +
+                      "INSERT INTO t_rm_saleflow (flow_no, flow_id, branch_no, item_no, sale_price, source_price, sale_qnty, sale_money, sell_way, oper_date) VALUES ('VA0003', 1, '0001', 'VA-ITEM-1', 20, 20, 1, 20, 'B', GETDATE());" +
+                      "INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, sale_amount, pay_way, pay_amount, sell_way) VALUES ('VA0003', 1, '0001', 20, 'RMB', 20, 'B');" +
+                      "INSERT INTO t_rm_posflow (pos_no, flow_no, branch_no, vip_no, voucher_no, oper_date, points_flag) VALUES ('P-VA0003', 'VA0003', '0001', 'V7001', 'VA0001', GETDATE(), '1')");
 
             new VipAccJob().Execute(null);
 
@@ -42,7 +50,9 @@ namespace SHServiceTests
             Assert.Equal("V7001", (string)order["cardNo"]);
             Assert.Equal(5m, (decimal)order["scored"]);
             Assert.Equal(5000m, (decimal)order["amount"]);
-            Assert.Equal("0", ShEnv.Scalar("SELECT points_flag FROM t_rm_posflow WHERE pos_no = 'P-VA0001'").ToString());
+            Assert.Equal(0, Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_rm_posflow WHERE pos_no LIKE 'P-VA%' AND points_flag <> '0'")));
+            // VA0002's 3 points added, VA0003's 2 refunded against VA0001.
+            Assert.Equal(1m, (decimal)JObject.Parse(File.ReadAllText(Path.Combine(dir, "members", "V7001.json")))["surplusScore"]);
         }
     }
 }

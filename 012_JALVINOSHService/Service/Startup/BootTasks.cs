@@ -35,6 +35,8 @@ namespace JALVINO.SH.Service.Infrastructure
                 case BootType.Upgrade:
                     var args = engine.StartupArgs;
                     new Upgrade.PostUpgrader(args.Length > 2 ? args[2] : string.Empty).CopyToNewVersion();
+                    // The engine built the (unstarted) scheduler, whose threads would keep the process alive.
+                    engine.BackgroundWorker.JobScheduler.Shutdown();
                     break;
                 default:
                     engine.SocketHost.DisplayMsg = Console.WriteLine;

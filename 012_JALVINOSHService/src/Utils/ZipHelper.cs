@@ -251,11 +251,11 @@ namespace JALVINO.SH.Service.Utils
                 Directory.CreateDirectory(saveDirectory);
             }
 
-            // The trailing backslash makes the full path used for the containment check end in a
+            // The trailing separator makes the full path used for the containment check end in a
             // separator; "C:\app" becomes "C:\app\", so "C:\app2\x" does not count as inside.
-            if (saveDirectory.EndsWith("\\") == false)
+            if (saveDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
             {
-                saveDirectory += "\\";
+                saveDirectory += Path.DirectorySeparatorChar;
             }
             string saveDirectoryFullPath = Path.GetFullPath(saveDirectory);
             using (ZipInputStream zipInStream = new ZipInputStream(File.OpenRead(targetFile)))
@@ -278,7 +278,7 @@ namespace JALVINO.SH.Service.Utils
                         {
                             // For a directory entry "bin\x64\", GetDirectoryName returns
                             // "bin\x64", so the folder saveDirectory\bin\x64\ is created.
-                            unzipDirPath = Path.GetDirectoryName(file) + "\\";
+                            unzipDirPath = Path.GetDirectoryName(file) + Path.DirectorySeparatorChar;
                         }
                         string filePath = Path.Combine(saveDirectory, unzipDirPath);
                         // Directory entries that resolve outside the save directory, e.g.

@@ -63,7 +63,7 @@ namespace EVMETOR.SH.Trans.Contracts.DTO.Trans
         ItemData = 2,
         [DownloadFlag("商品库存价格", "t_bd_branch_price", DataCategory.Basic, SyncDeleteData = true)]
         StockPriceData = 3,
-        [DownloadFlag("商品价格", "t_bd_item_info", DataCategory.Basic, IsCustomHandle = true)]
+        [DownloadFlag("商品价格", "t_bd_item_price", DataCategory.Basic, IsCustomHandle = true)]
         ItemPrice = 4,
         [DownloadFlag("系统参数", "t_sys_system", DataCategory.Basic, IsCustomHandle = true)]
         SysParameter = 5,
