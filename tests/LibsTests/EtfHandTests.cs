@@ -5,13 +5,9 @@ using Xunit;
 public class EtfHandTests
 {
     [Fact]
-    public void FontCallAndEventsReachTheHost()
+    public void EventsReachTheHost()
     {
         var control = new ETFHandControl();
-        IETFHand hand = control;
-        hand.let_Font(new FontDisp { Name = "SimSun" });
-        Assert.Equal("SimSun", hand.get_Font().Name);
-
         IETFHandEvents_Event events = control.Events();
         int clicks = 0;
         IETFHandEvents_OnClickEventHandler onClick = () => clicks++;

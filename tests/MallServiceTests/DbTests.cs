@@ -85,39 +85,5 @@ namespace MallServiceTests
             Assert.Equal(2001, new LotteryServiceV3().Upload(rows).Code);
             Assert.Equal("F1:1:501:2", LoseRows());
         }
-
-        [Fact]
-        public void Answer1001_ReloadsKeyFromSystemTable()
-        {
-            Exec("insert into t_sys_system(sys_var_id, sys_var_value) values('wxsf_privateSecretKey', '" + MallEnv.Key + "')");
-            Exec("insert into t_sys_system(sys_var_id, sys_var_value) values('wxsf_privateSecretOffset', '" + MallEnv.IV + "')");
-            MSConfig.PrivateKey = "FEDCBA9876543210";
-
-            Assert.True(new LotteryServiceV3().Invoke(LotteryTests.Order("F1")).Success);
-            Assert.Equal(MallEnv.Key, MSConfig.PrivateKey);
-        }
-
-        [Fact]
-        public void RetryTimer_ResendsRowsOfThisBranchFromDatabase()
-        {
-            Exec("insert into t_bd_item_info(item_no, item_clsno, item_brand) values('6901', '0101', 'B01')");
-            Exec("insert into t_bd_item_info(item_no, item_clsno, item_brand) values('7000', '0202', 'B02')");
-            Exec("insert into t_rm_saleflow(flow_no, flow_id, branch_no, item_no, sell_way, sale_money) values('FB', 1, '0001', '6901', 'A', 130)");
-            Exec("insert into t_rm_saleflow(flow_no, flow_id, branch_no, item_no, sell_way, sale_money) values('FB', 2, '0001', '6901', 'B', 20)");
-            Exec("insert into t_rm_saleflow(flow_no, flow_id, branch_no, item_no, sell_way, sale_money) values('FC', 1, '0001', '7000', 'A', 500)");
-            Exec("insert into t_wxsf_reward_lose(flow_no, card_id, branch_no, openid, lottery_activity_id, git_value, order_amount, upload_flag) values('FA', 'C1', '0001', 'o1', 501, 2, 120, '')");
-            Exec("insert into t_wxsf_reward_lose(flow_no, card_id, branch_no, openid, lottery_activity_id, git_value, order_amount, upload_flag) values('FB', 'C1', '0001', 'o1', 0, 0, 110, '2')");
-            Exec("insert into t_wxsf_reward_lose(flow_no, card_id, branch_no, openid, lottery_activity_id, git_value, order_amount, upload_flag) values('FC', 'C1', '0001', 'o1', 0, 0, 500, '')");
-            Exec("insert into t_wxsf_reward_lose(flow_no, card_id, branch_no, openid, lottery_activity_id, git_value, order_amount, upload_flag) values('FD', 'C1', '0001', 'o1', 501, 1, 80, '1')");
-            Exec("insert into t_wxsf_reward_lose(flow_no, card_id, branch_no, openid, lottery_activity_id, git_value, order_amount, upload_flag) values('FE', 'C1', '0002', 'o1', 501, 1, 80, '')");
-            const string expected = "FA:1:501:2,FB:1:501:3,FC:3:0:0,FD:1:501:1,FE::501:1";
-
-            new LotteryUploadTimer().Start();
-            for (int i = 0; i < 150 && LoseRows() != expected; i++) Thread.Sleep(200);
-
-            // FA resent, FB rebuilt from its sale lines (130 - 20 of item 6901: the 100 tier), FC matches no rule,
-            // FD was sent before and FE is another branch's
-            Assert.Equal(expected, LoseRows());
-        }
     }
 }

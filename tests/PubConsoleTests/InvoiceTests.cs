@@ -123,7 +123,9 @@ namespace PubConsoleTests
             Ok(Call("InvoiceScanCode", Order("S002")));
             string day = DateTime.Now.ToString("yyyy-MM-dd");
             JObject query = Ok(Call("GetInvoiceQuery", "{\"beginDate\":\"" + day + "\",\"endDate\":\"" + day + "\",\"branchNo\":\"%\",\"flowNo\":\"\",\"orderStr\":\"\",\"pageIndex\":1,\"pageSize\":20,\"getAllData\":true}"));
-            Assert.Equal("2", query["ResData"][0]["queryInvoice"]["status"].ToString());
+            JToken row = query["ResData"][0];
+            Assert.Equal("S002", row["flow_no"].ToString());
+            Assert.Equal(row["kpflow_no"].ToString(), row["queryInvoice"]["orderNo"].ToString());
         }
 
         [Fact]

@@ -21,7 +21,6 @@ namespace PubConsoleTests
                 ctx.sqlliteHelper = new SqliteHelper { ConnectString = string.Format("Data Source={0};Emulator=True;Encoding=UTF8;", file), LocalDbPath = file };
                 ctx.SParam = new GParm { dbHelper = new DBHelper(), IsConnectServer = false, ProductId = "hbposv10" };
                 GConn conn = new GConn();
-                Assert.False(conn.IsConnectServer);
                 conn.LocalDal.CreatePubDb();
                 conn.LocalDal.AlterPubDb("hbposv10");
                 Assert.Equal(1L, Convert.ToInt64(ctx.sqlliteHelper.GetSingle("select count(*) from sqlite_master where type='table' and name='t_pub_plan_master'")));

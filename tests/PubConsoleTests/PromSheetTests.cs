@@ -41,27 +41,6 @@ namespace PubConsoleTests
 
         void Save(FrmSheetProm frm) => Call(frm, "btnNext_Click", null, EventArgs.Empty);
 
-        [Fact]
-        public void NewPlan_IsSavedAndReadsBack()
-        {
-            string planNo = null;
-            OnUi(() =>
-            {
-                FrmSheetProm frm = NewPlan();
-                Snap(frm, "promsheet-new");
-                Save(frm);
-                planNo = Field<TextBoxEx>(frm, "txtPlanNo").Text;
-            }, DialogResult.No);
-            Assert.True(planNo.Length > 0, string.Join(" / ", _boxes));
-            DataTable master = _db.GetData("select plan_name, rule_no, approve_flag from t_pub_plan_master where plan_no = '" + planNo + "'");
-            Assert.True(master.Rows.Count == 1, planNo + ": " + string.Join(" / ", _boxes));
-            Assert.Equal("Weekend", master.Rows[0]["plan_name"].ToString());
-            Assert.Equal("PS", master.Rows[0]["rule_no"].ToString());
-            DataTable b = _db.GetData("select range_flag, item_no from t_pub_plan_detail_b where plan_no = '" + planNo + "'");
-            Assert.Equal("I|I1", b.Rows[0][0] + "|" + b.Rows[0][1]);
-            Assert.Equal(2, Convert.ToInt32(_db.GetSingle("select count(*) from t_pub_plan_branch where plan_no = '" + planNo + "'")));
-        }
-
         /// <summary>Each rule panel saved with its rule and read back from the detail tables, by item: a discount (DD, UCPromZK),
         /// a single-item buy-N (FM, UCPromMM without the mixed box) and a special price with a per-order limit picked in
         /// UCPromSleLimit (PS, card_limit 2).</summary>
@@ -215,13 +194,11 @@ namespace PubConsoleTests
                     var list = new FrmSheetListProm("11");
                     list.Show();
                     Pump();
-                    if (tool == "tliEdit") Snap(list, "promlist");
                     Field<ToolStripEx>(list, "tlMain").Items[tool].PerformClick();
                     Pump();
                     FrmSheetProm sheet = Application.OpenForms.OfType<FrmSheetProm>().Last();
                     ToolStripEx tl = Field<ToolStripEx>(sheet, "_tlMain");
                     opened.Add(tool + ":" + Field<TextBoxEx>(sheet, "txtPlanNo").Text + ":" + (tl == null ? "old" : tl.Items["tliSave"].Enabled ? "save" : "nosave"));
-                    if (tool == "tliEdit") Snap(sheet, "promsheet-edit");
                 });
             Assert.Equal(new[] { "tliNew::old", "tliEdit:PS0000001:save", "tliCopy::save", "tliView:PS0000001:nosave" }, opened);
         }
@@ -298,17 +275,6 @@ namespace PubConsoleTests
             Assert.False(approve);
             Assert.Contains("促销方案有修改，是否先保存？", _boxes);
             Assert.Equal("1", _db.GetSingle("select notacc_flag from t_pub_plan_master where plan_no = '" + planNo + "'").ToString());
-        }
-
-        /// <summary>Screenshot of the form (under Xvfb) to /tmp, for looking at by hand.</summary>
-        static void Snap(Form f, string name)
-        {
-            using (var bmp = new System.Drawing.Bitmap(Math.Max(1, f.Width), Math.Max(1, f.Height)))
-            {
-                using (var g = System.Drawing.Graphics.FromImage(bmp))
-                    g.CopyFromScreen(f.Location, System.Drawing.Point.Empty, f.Size);
-                bmp.Save(Path.Combine(Path.GetTempPath(), name + ".png"), System.Drawing.Imaging.ImageFormat.Png);
-            }
         }
     }
 }

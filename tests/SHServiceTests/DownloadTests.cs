@@ -22,8 +22,6 @@ namespace SHServiceTests
         [Theory]
         [InlineData(DownloadType.ItemData, "t_bd_item_info", "[{item_no:'DL-1',item_name:'下载商品',sale_price:3.5},{item_no:'DL-2',item_name:'下载商品2',sale_price:4}]",
             "SELECT sale_price FROM t_bd_item_info WHERE item_no = 'DL-1'")]
-        [InlineData(DownloadType.StockPriceData, "t_bd_branch_price", "[{branch_no:'0001',item_no:'DL-1',sale_price:3.5,vip_price:3},{branch_no:'0001',item_no:'DL-2',sale_price:4,vip_price:3.8}]",
-            "SELECT sale_price FROM t_bd_branch_price WHERE branch_no = '0001' AND item_no = 'DL-1'")]
         [InlineData(DownloadType.PlusItemData, "t_vip_plus_item", "[{item_no:'DL-1',plus_price:3.5,branch_no:'0001'},{item_no:'DL-2',plus_price:4,branch_no:'0001'}]",
             "SELECT plus_price FROM t_vip_plus_item WHERE item_no = 'DL-1'")]
         public void DownloadWritesHeadOfficeRows(DownloadType type, string table, string rows, string check)

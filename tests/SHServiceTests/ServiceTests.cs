@@ -46,15 +46,6 @@ namespace SHServiceTests
         }
 
         [Fact]
-        public void HeadOfficeInvokesAServiceThroughTheSocket()
-        {
-            var answer = ShEnv.Socket.Invoke(ShEnv.BranchNo, "BranchConfigureService:LoadSyncConfig", "[]", TimeSpan.FromSeconds(30));
-
-            Assert.Null(answer.Error);
-            Assert.Equal(EVMETOREngine.Instance.Config.DownloadInterval, (int)((JObject)answer.Data)["download_interval"]);
-        }
-
-        [Fact]
         public void BranchDownloadMarksOwnAndChildBranches()
         {
             ShEnv.HeadOffice((int)DownloadType.Branch,

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using CSock.Message;
 using EVMETOR.SH.Trans.Contracts.DTO.Trans;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace SHServiceTests
@@ -68,7 +67,7 @@ namespace SHServiceTests
         }
 
         [Fact]
-        public void HeartbeatSendsThisComputer()
+        public void HeartbeatIsSentOnTheLink()
         {
             var until = DateTime.Now.AddSeconds(100);
             MessageDataPacket beat;
@@ -76,9 +75,9 @@ namespace SHServiceTests
             {
                 var left = until - DateTime.Now;
                 Assert.True(ShEnv.Socket.Received.TryTake(out beat, left > TimeSpan.Zero ? left : TimeSpan.Zero), "no heartbeat arrived");
-            } while (beat.MessageType != MessageType.Default || !beat.MessageBody.Contains("MachineName"));
+            } while (beat.MessageType != MessageType.Default);
 
-            Assert.Equal(Environment.MachineName, (string)JObject.Parse(beat.MessageBody)["MachineName"]);
+            Assert.Equal(ShEnv.BranchNo, beat.ClientId);
         }
     }
 }

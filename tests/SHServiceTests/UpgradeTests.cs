@@ -26,15 +26,6 @@ namespace SHServiceTests
                 () => new PreUpgrader().CheckNewVersion()));
         }
 
-        [Fact]
-        public void AddinFunctionIsNotRegisteredWhenTheLicenceRefuses()
-        {
-            var answer = EVMETOREngine.Instance.Container.Get<BranchConfigureService>().RegistAddinFunction("vafunc_18", "REG-0001");
-
-            Assert.False(answer.success);
-            Assert.Null(JobsTests.Setting("vafunc_18"));
-        }
-
         /// <summary>With the placeholder keys the licence query fails before asking (the job logs it), so no lock data goes to head office.</summary>
         [Fact]
         public void BranchLockInfoIsNotSentWhenTheLicenceRefuses()

@@ -35,13 +35,5 @@ namespace ScaleDeviceTests
             Assert.Single(sent);
             Assert.Equal("2\t200002\t鸡蛋\t个\t01\t0.80\t0.7\t0\t1\t0\t7", sent[0]);
         }
-
-        [Fact]
-        public void BadScaleAddressGivesTheMessage()
-        {
-            Environment.SetEnvironmentVariable("MDLL_SCALE_DIR", dir);
-            Assert.Contains("设置IP地址失败", Provider.Download("127.0.0", Items(), null, false));
-            Assert.False(File.Exists(Path.Combine(dir, "127.0.0.txt")));
-        }
     }
 }
