@@ -10,13 +10,17 @@ public class SQ10CoreTests
         public decimal acc_num { get; set; }
     }
 
+    /// <summary>The cipher texts were worked out with openssl enc (aes-128-cbc, des-cbc) from the same key, IV and text.</summary>
     [Fact]
-    public void AesAndDesRoundTrip()
+    public void AesAndDesGiveTheKnownCipherTextAndReadItBack()
     {
         string key = "0123456789abcdef";
-        Assert.Equal("会员 1001", AesSecurity.AESDecrypt(AesSecurity.AESEncrypt("会员 1001", key), key));
-        Assert.Equal("branch=0001", DESEncrypt.Decrypt(DESEncrypt.Encrypt("branch=0001")));
-        Assert.Equal("pos-01", DESEncrypt.DESCroDecrypt(DESEncrypt.DESCroEncrypt("pos-01", "k1k2k3k4"), "k1k2k3k4"));
+        Assert.Equal("jUcSMZG65HvWY3Yti9gVHA==", AesSecurity.AESEncrypt("会员 1001", key));
+        Assert.Equal("会员 1001", AesSecurity.AESDecrypt("jUcSMZG65HvWY3Yti9gVHA==", key));
+        Assert.Equal("4688D51644A912E60BED5242D182B467", DESEncrypt.Encrypt("branch=0001"));
+        Assert.Equal("branch=0001", DESEncrypt.Decrypt("4688D51644A912E60BED5242D182B467"));
+        Assert.Equal("HLIyotXT6W4=", DESEncrypt.DESCroEncrypt("pos-01", "k1k2k3k4"));
+        Assert.Equal("pos-01", DESEncrypt.DESCroDecrypt("HLIyotXT6W4=", "k1k2k3k4"));
     }
 
     [Fact]

@@ -63,9 +63,12 @@ public class ProLibraryTests
     [Fact]
     public void QrLoginRefusedGivesErrorAndClearsTheKeptImage()
     {
-        JObject qr = JObject.Parse(new MainLib().GetQrCodeImage(appDir, "pos", "0001", "01", "", "1", "1"));
+        var lib = new MainLib();
+        string kept = (string)JObject.Parse(lib.GetQrCodeImage(appDir, "pos", "0001", "01", "DOG1", "1", "1"))["fileName"];
+        JObject qr = JObject.Parse(lib.GetQrCodeImage(appDir, "pos", "0001", "01", "", "1", "1"));
         Assert.Equal("0", (string)qr["ErrorCode"]);
-        Assert.Contains("dogId", (string)qr["ErrorMessage"]);
+        Assert.False(File.Exists(kept));
+        Assert.Equal("", PubElecApi.SIIniFile.GetLocalSysParam("app_env", "fileName", "x", Path.Combine(appDir, "pubProm.ini")));
     }
 
     [Fact]

@@ -87,11 +87,15 @@ namespace ScaleUpgradeTests
         }
 
         [Fact]
-        public void NoArgument_ExitsWithoutWindow()
+        public void NoArgument_ExitsAndLeavesTheFolderAlone()
         {
+            File.WriteAllText(Path.Combine(appDir, "Scale.dll"), "v1");
+            string[] before = Directory.GetFileSystemEntries(appDir);
             Process p = Start("");
             Assert.True(p.WaitForExit(30000));
             Assert.Equal(0, p.ExitCode);
+            Assert.Equal(before, Directory.GetFileSystemEntries(appDir));   // no INI, no backup, main not started
+            Assert.Equal("v1", File.ReadAllText(Path.Combine(appDir, "Scale.dll")));
         }
 
         /// <summary>The argument as the main program makes it: the JSON through the updater's own Gfunc.DESEncrypt and key.</summary>
