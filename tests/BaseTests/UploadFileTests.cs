@@ -1,50 +1,19 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
+using HttpStandIn;
 using Newtonsoft.Json.Linq;
+using Shared;
 using UploadFile;
 using Xunit;
 
-public class UploadFileTests
+/// <summary>005 against the HTTP stand-in: its file upload route keeps the file, its routes answer the relayed JSON.</summary>
+public class UploadFileTests : IDisposable
 {
-    /// <summary>A listener on 127.0.0.1 that records one request body and answers with the given JSON.</summary>
-    private sealed class OneShotServer : IDisposable
+    private readonly StandInServer server = StandInServer.Start(Ports.Free(), Path.Combine(Path.GetTempPath(), "uploadfile-" + Guid.NewGuid().ToString("N")));
+
+    public void Dispose()
     {
-        private readonly HttpListener listener = new HttpListener();
-        private readonly Thread thread;
-        public string Url;
-        public string Body;
-        public string ContentType;
-
-        public OneShotServer(string answer)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/up/";
-            listener.Prefixes.Add(Url);
-            listener.Start();
-            thread = new Thread(() =>
-            {
-                var ctx = listener.GetContext();
-                ContentType = ctx.Request.ContentType;
-                using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) Body = reader.ReadToEnd();
-                var bytes = Encoding.UTF8.GetBytes(answer);
-                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                ctx.Response.Close();
-            });
-            thread.Start();
-        }
-
-        public void Dispose()
-        {
-            thread.Join(5000);
-            listener.Close();
-        }
+        server.Dispose();
     }
 
     [Fact]
@@ -52,40 +21,33 @@ public class UploadFileTests
     {
         string file = Path.Combine(Path.GetTempPath(), "scale_" + Guid.NewGuid().ToString("N") + ".txt");
         File.WriteAllText(file, "PLU 1001 apple");
-        string result;
-        using (var server = new OneShotServer("{\"code\":\"1\",\"msg\":\"ok\"}"))
-        {
-            result = new UploadFileHelper().UploadFile(server.Url, file);
-            server.Dispose();
-            Assert.StartsWith("multipart/form-data", server.ContentType);
-            Assert.Contains("PLU 1001 apple", server.Body);
-            Assert.Contains(Path.GetFileName(file), server.Body);
-        }
-        Assert.Equal("1{\"code\":\"1\",\"msg\":\"ok\"}", result);
+
+        string result = new UploadFileHelper().UploadFile(server.BaseUrl + "api/Version/UploadSqlFiles", file);
+
+        Assert.Equal("PLU 1001 apple", File.ReadAllText(Path.Combine(server.DataDir, "files", Path.GetFileName(file))));
+        Assert.Equal("200{\"code\":200,\"msg\":\"" + Path.GetFileName(file) + "\"}", result);
     }
 
     [Fact]
-    public void HttpPostRelaysTheDataAndMapsTheReply()
+    public void HttpPostRelaysTheDataAndReportsAReplyWithoutCodeAsZero()
     {
-        using (var server = new OneShotServer("{\"code\":\"200\",\"message\":\"saved\"}"))
-        {
-            string json = "{\"url\":\"" + server.Url + "\",\"data\":{\"branch_no\":\"0001\",\"amt\":12.5}}";
-            var result = JObject.Parse(new UploadFileHelper().HttpPost(json));
-            server.Dispose();
-            Assert.Equal("application/json", server.ContentType);
-            Assert.Equal("0001", (string)JObject.Parse(server.Body)["branch_no"]);
-            Assert.Equal("200", (string)result["ErrorCode"]);
-            Assert.Equal("saved", (string)result["ErrorMessage"]);
-        }
+        string json = "{\"url\":\"" + server.BaseUrl + "DataTrans/UploadSale\",\"data\":{\"branch_no\":\"0001\",\"amt\":12.5}}";
+
+        var result = JObject.Parse(new UploadFileHelper().HttpPost(json));
+
+        string kept = File.ReadAllText(Path.Combine(server.DataDir, "hq", "upload", "UploadSale", "000001.json"));
+        Assert.Equal("0001", (string)JObject.Parse(kept)["branch_no"]);
+        Assert.Equal("0", (string)result["ErrorCode"]);
     }
 
     [Fact]
-    public void HttpPostReportsAReplyWithoutCodeAsZero()
+    public void HttpPostMapsTheReplysCodeAndMessage()
     {
-        using (var server = new OneShotServer("{\"status\":\"up\"}"))
-        {
-            var result = JObject.Parse(new UploadFileHelper().HttpPost("{\"url\":\"" + server.Url + "\",\"data\":{}}"));
-            Assert.Equal("0", (string)result["ErrorCode"]);
-        }
+        string json = "{\"url\":\"" + server.BaseUrl + "MallOpenOAuth/access_token\",\"data\":{\"shopid\":\"\",\"sign\":\"\"}}";
+
+        var result = JObject.Parse(new UploadFileHelper().HttpPost(json));
+
+        Assert.Equal("4000001", (string)result["ErrorCode"]);
+        Assert.Equal("sign check failed", (string)result["ErrorMessage"]);
     }
 }

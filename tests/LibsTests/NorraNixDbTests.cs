@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.IO;
 using JALVINO.NorraNix;
 using JALVINO.NorraNix.Models;
@@ -8,21 +7,10 @@ using Xunit;
 
 public class NorraNixDbTests
 {
-    static void Exec(string cs, string sql, params object[] args)
-    {
-        using (var conn = new SqlConnection(cs))
-        using (var cmd = new SqlCommand(sql, conn))
-        {
-            for (int i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("@p" + i, args[i]);
-            conn.Open();
-            cmd.ExecuteNonQuery();
-        }
-    }
-
     static string Database(SqlStandIn sql)
     {
         string cs = sql.ConnectionString("bo");
-        Exec(cs, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", "003_schema.sql")));
+        SqlStandIn.RunScript(cs, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", "003_schema.sql"));
         return cs;
     }
 
@@ -32,15 +20,15 @@ public class NorraNixDbTests
         using (var sql = new SqlStandIn())
         {
             string cs = Database(sql);
-            Exec(cs, "insert into t_sys_system(sys_var_id, sys_var_value) values(@p0, @p1)", "POS_CONSUME_TYPE", " 1 ");
-            Exec(cs, "insert into t_sys_system(sys_var_id, sys_var_value) values(@p0, @p1)", "gl_itm_cls_nolen", "2");
-            Exec(cs, "insert into t_sys_system(sys_var_id, sys_var_value) values(@p0, @p1)", "pos_vip_weekn_double", "1/星期三");
-            Exec(cs, "insert into t_rm_vip_set(vip_item_cls, vip_amt) values(@p0, @p1)", "01", 10m);
+            SqlStandIn.Exec(cs, "insert into t_sys_system(sys_var_id, sys_var_value) values(@p0, @p1)", "POS_CONSUME_TYPE", " 1 ");
+            SqlStandIn.Exec(cs, "insert into t_sys_system(sys_var_id, sys_var_value) values(@p0, @p1)", "gl_itm_cls_nolen", "2");
+            SqlStandIn.Exec(cs, "insert into t_sys_system(sys_var_id, sys_var_value) values(@p0, @p1)", "pos_vip_weekn_double", "1/星期三");
+            SqlStandIn.Exec(cs, "insert into t_rm_vip_set(vip_item_cls, vip_amt) values(@p0, @p1)", "01", 10m);
             // One time slot running now, one whose day is over.
-            Exec(cs, "insert into t_pc_price_flow_master values(@p0, 'JF', '0001,0002', '1111111', @p1, @p2, '0', '1', @p3)", "JF1", DateTime.Today.AddDays(-1), DateTime.Today.AddDays(1), DateTime.Today);
-            Exec(cs, "insert into t_pc_price_flow_detail values(@p0, @p1, @p2, '00:00:00', '23:59:59')", "JF1", "ALL", 2m);
-            Exec(cs, "insert into t_pc_price_flow_master values(@p0, 'JF', '0001', '1111111', @p1, @p2, '0', '1', @p3)", "JF2", DateTime.Today.AddDays(-9), DateTime.Today.AddDays(-2), DateTime.Today);
-            Exec(cs, "insert into t_pc_price_flow_detail values(@p0, @p1, @p2, '00:00:00', '23:59:59')", "JF2", "01", 5m);
+            SqlStandIn.Exec(cs, "insert into t_pc_price_flow_master values(@p0, 'JF', '0001,0002', '1111111', @p1, @p2, '0', '1', @p3)", "JF1", DateTime.Today.AddDays(-1), DateTime.Today.AddDays(1), DateTime.Today);
+            SqlStandIn.Exec(cs, "insert into t_pc_price_flow_detail values(@p0, @p1, @p2, '00:00:00', '23:59:59')", "JF1", "ALL", 2m);
+            SqlStandIn.Exec(cs, "insert into t_pc_price_flow_master values(@p0, 'JF', '0001', '1111111', @p1, @p2, '0', '1', @p3)", "JF2", DateTime.Today.AddDays(-9), DateTime.Today.AddDays(-2), DateTime.Today);
+            SqlStandIn.Exec(cs, "insert into t_pc_price_flow_detail values(@p0, @p1, @p2, '00:00:00', '23:59:59')", "JF2", "01", 5m);
             GAccParam.InitFlag = false;
 
             Assert.True(new VipAcc().InitAccParam(cs));

@@ -1,11 +1,11 @@
 using System;
-using System.Data.SqlClient;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using ProLibrary;
+using Shared;
 using StandIns;
 using Xunit;
 
@@ -50,44 +50,20 @@ public class ProLibraryDbTests : IClassFixture<SqlFixture>
         }).ToString());
     }
 
-    void Exec(string sql, params object[] args)
-    {
-        using (var conn = new SqlConnection(cs))
-        using (var cmd = new SqlCommand(sql, conn))
-        {
-            for (int i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("@p" + i, args[i]);
-            conn.Open();
-            cmd.ExecuteNonQuery();
-        }
-    }
+    void Exec(string sql, params object[] args) => SqlStandIn.Exec(cs, sql, args);
 
-    object Scalar(string sql, params object[] args)
-    {
-        using (var conn = new SqlConnection(cs))
-        using (var cmd = new SqlCommand(sql, conn))
-        {
-            for (int i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("@p" + i, args[i]);
-            conn.Open();
-            return cmd.ExecuteScalar();
-        }
-    }
+    object Scalar(string sql, params object[] args) => SqlStandIn.Scalar(cs, sql, args);
 
     string SysValue(string id, string column = "sys_var_value")
     {
         return Scalar("select " + column + " from t_sys_system where sys_var_id = @p0", id) as string;
     }
 
-    static void WaitFor(Func<bool> done)
-    {
-        for (int i = 0; i < 300 && !done(); i++) Thread.Sleep(100);
-        Assert.True(done(), "the background job did not finish");
-    }
-
     [Fact]
     public void WeChatMerchantCodeIsSavedToTheDatabase()
     {
         new MainLib().WXSaveQRCodeRequest(server, db, "sa", "sa", "true", "G1", "DOG1");
-        WaitFor(() => Scalar("select count(1) from t_wxd_qrcode_image where qrcode_type = '3'") as int? == 1);
+        Wait.Until(() => Scalar("select count(1) from t_wxd_qrcode_image where qrcode_type = '3'") as int? == 1, "the background job did not finish");
         byte[] saved = (byte[])Scalar("select qrcode_image from t_wxd_qrcode_image where qrcode_type = '3'");
         Assert.Equal(File.ReadAllBytes(Path.Combine(http.DataDir, "prolibrary", "Images", "880001_880001.jpg")), saved);
     }
@@ -98,7 +74,7 @@ public class ProLibraryDbTests : IClassFixture<SqlFixture>
         string ini = Path.Combine(appDir, "boss.ini");
         File.WriteAllText(ini, "[app_env]\nboss_u_ver=1\n");
         new MainLib().CheckBossHelpShopUpgrade(server, db, "sa", "sa", "true", "G1", "DOG1", appDir, "boss.ini");
-        WaitFor(() => PubElecApi.SIIniFile.GetLocalSysParam("app_env", "boss_guid", "", ini) == "G1");
+        Wait.Until(() => PubElecApi.SIIniFile.GetLocalSysParam("app_env", "boss_guid", "", ini) == "G1", "the background job did not finish");
 
         Assert.Equal("880001", SysValue("boss3_shopid"));
         Assert.Equal("http://img.example/shopinfo/bosshelper3", SysValue("boss_ad_weburl"));
@@ -115,7 +91,7 @@ public class ProLibraryDbTests : IClassFixture<SqlFixture>
     public void MicroShopCodesAreDownloadedOnce()
     {
         new MainLib().WxShopQRCodeRequest(server, db, "sa", "sa", "880001", "true");
-        WaitFor(() => SysValue("wx_rechargeImageUrl", "memo") != null);
+        Wait.Until(() => SysValue("wx_rechargeImageUrl", "memo") != null, "the background job did not finish");
         Assert.Equal(3, Scalar("select count(1) from t_wxd_qrcode_image"));
         Assert.Equal(http.Server.BaseUrl + "prolibrary/img/shop.jpg", SysValue("wx_qrCodeUrl", "memo"));
     }
@@ -150,7 +126,7 @@ public class ProLibraryDbTests : IClassFixture<SqlFixture>
         Exec("insert into t_im_check_bak2 values('OLD', 'A', 1), ('NEW', 'A', 1)");
         var lib = new MainLib();
         lib.DeleteCheckBakData(server, db, "sa", "sa");
-        WaitFor(() => (int)Scalar("select count(1) from t_im_check_bak2 where sheet_no = 'OLD'") == 0);
+        Wait.Until(() => (int)Scalar("select count(1) from t_im_check_bak2 where sheet_no = 'OLD'") == 0, "the background job did not finish");
         Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), SysValue("delete_checkbak_work"));
         Assert.Equal(0, Scalar("select count(1) from t_im_check_bak where sheet_no = 'OLD'"));
         Assert.Equal(2, Scalar("select count(1) from t_im_check_bak"));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using JALVINO.Mall.Service.Model;
 using JALVINO.Mall.Service.Model.DB;
 using JALVINO.Mall.Service.Service;
@@ -32,21 +31,14 @@ namespace MallServiceTests
             MSConfig.Settings["DBUser"] = "sa";
             MSConfig.Settings["DBPassword"] = "sa";
             _conn = server.Sql.ConnectionString(db);
-            Exec(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", "schema.sql")));
+            SqlStandIn.RunScript(_conn, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", "schema.sql"));
             // rule: item 6901 listed; 50 yuan 1 time, 100 yuan 3 times, for activity 501
             Exec("insert into t_wxsf_pay_reward(reward_id, condition_type, value) values(1, 2, '[{\"no\":\"6901\"}]')");
             Exec("insert into t_wxsf_prize_item(reward_id, lottery_activity_id, order_amount, git_value) values(1, 501, 5000, 1)");
             Exec("insert into t_wxsf_prize_item(reward_id, lottery_activity_id, order_amount, git_value) values(1, 501, 10000, 3)");
         }
 
-        private void Exec(string sql)
-        {
-            using (var c = new SqlConnection(_conn))
-            {
-                c.Open();
-                new SqlCommand(sql, c).ExecuteNonQuery();
-            }
-        }
+        private void Exec(string sql) => SqlStandIn.Exec(_conn, sql);
 
         /// <summary>flow_no:upload_flag:lottery_activity_id:git_value of every retry row, by flow_no.</summary>
         private string LoseRows()

@@ -1,18 +1,13 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
-using System.Windows.Forms;
 using HttpStandIn;
 using JALVINO.Mall.Service.Model;
 using JALVINO.Mall.Service.Model.Web;
 using JALVINO.Mall.Service.Service;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using Shared;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -27,12 +22,8 @@ namespace MallServiceTests
 
         static MallEnv()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
             string data = Path.Combine(Path.GetTempPath(), "malltests-" + Guid.NewGuid().ToString("N"));
-            Server = StandInServer.Start(port, data);
+            Server = StandInServer.Start(Ports.Free(), data);
             ShopDir = Path.Combine(data, "lottery", "S001");
         }
 
@@ -74,54 +65,6 @@ namespace MallServiceTests
                 list.Add(new JObject { ["id"] = (9000 + i).ToString(), ["lotteryActivityId"] = "501", ["prizeItemAgg"] = i % 2 == 1 ? "p1" : "p2",
                     ["userPhone"] = "1380000" + i.ToString("0000"), ["prizeItemName"] = "奖" + i, ["createdTime"] = "1797552000000", ["cashStatus"] = 2 });
             File.WriteAllText(Path.Combine(ShopDir, "winning.json"), list.ToString());
-        }
-
-        private static readonly BlockingCollection<Action> UiQueue = new BlockingCollection<Action>();
-
-        /// <summary>Runs WinForms code on one UI thread kept for all tests (Mono's WinForms posts to the first UI thread).</summary>
-        public static void RunUi(Action action)
-        {
-            lock (UiQueue)
-            {
-                if (UiThread == null)
-                {
-                    UiThread = new Thread(() =>
-                    {
-                        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                        foreach (Action a in UiQueue.GetConsumingEnumerable()) a();
-                    }) { IsBackground = true };
-                    UiThread.SetApartmentState(ApartmentState.STA);
-                    UiThread.Start();
-                }
-            }
-            Exception error = null;
-            var done = new ManualResetEvent(false);
-            UiQueue.Add(() =>
-            {
-                try { action(); }
-                catch (Exception ex) { error = ex; }
-                done.Set();
-            });
-            done.WaitOne();
-            if (error != null) throw new Exception("UI thread failed", error);
-        }
-
-        private static Thread UiThread;
-
-        public static void PumpUntil(Func<bool> done, int ms = 20000)
-        {
-            var sw = Stopwatch.StartNew();
-            while (!done() && sw.ElapsedMilliseconds < ms)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            Assert.True(done(), "timed out");
-        }
-
-        public static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
         }
     }
 

@@ -23,12 +23,8 @@ namespace PubConsoleTests
             _db.ConnectString = _sql.ConnectionString("giftdb");
             SqlStandIn.RunScript(_db.ConnectString, "007_PubConsole/sql/schema.sql", "007_PubConsole/sql/gift_base.sql");
             _db.ExecuteSql("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('pos_check_gwj', '000', '1')");
-            var init = new JObject
-            {
-                ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "giftdb", ["LogId"] = "sa", ["LogPass"] = "",
-                ["ProductId"] = "pos", ["ProductName"] = "pos", ["OperId"] = "1001", ["zbBranchNo"] = "000", ["BranchNo"] = "000",
-                ["StockNo"] = "000", ["AppDir"] = _appDir, ["is_SelfPos"] = true
-            };
+            JObject init = PromManagerTestBase.InitJson(_sql, "giftdb", _appDir);
+            init["is_SelfPos"] = true;
             Assert.Equal("1", Call("Init", init.ToString())["ErrorCode"].ToString());
             _db.ExecuteSql("insert into t_pub_gift_type(gift_type_id, gift_type_name, type_flag, gift_range, Gift_cond, Gift_sum, gift_type) values('01', 'cash', '0', '', '1', 0, '0')");
         }

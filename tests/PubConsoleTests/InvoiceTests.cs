@@ -6,6 +6,7 @@ using PubConsole;
 using PubConsole.Invoice;
 using StandIns;
 using Xunit;
+using Shared;
 
 namespace PubConsoleTests
 {
@@ -22,7 +23,7 @@ namespace PubConsoleTests
         public InvoiceTests()
         {
             Directory.CreateDirectory(Path.Combine(_dir, "invoice"));
-            _http = StandInServer.Start(FreePort(), _dir);
+            _http = StandInServer.Start(Ports.Free(), _dir);
             File.WriteAllText(Path.Combine(_dir, "invoice", "identities.json"), "{\"ID1\":\"abcdefgh12345678\"}");
             File.WriteAllText(Path.Combine(_dir, "invoice", "clients.json"), "{\"KEY1\":\"SECRET1\"}");
             AppSetting("NNOpenSDK.TokenUrl", _http.BaseUrl + "invoice/token");
@@ -44,15 +45,6 @@ namespace PubConsoleTests
             settings[key] = value;
         }
 
-        internal static int FreePort()
-        {
-            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         void Setting(string id, string value)
         {
             _db.ExecuteSql("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values(@id, '000', @v)",
@@ -68,12 +60,7 @@ namespace PubConsoleTests
                     new[] { "invoice_type", kind }, new[] { "APPKey", "KEY1" }, new[] { "APPSecret", "SECRET1" }, new[] { "NNCooperateType", "Merchant" } })
                     Setting(kv[0], kv[1]);
             }
-            var init = new JObject
-            {
-                ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "invdb", ["LogId"] = "sa", ["LogPass"] = "", ["ProductId"] = "pos", ["ProductName"] = "pos",
-                ["OperId"] = "1001", ["zbBranchNo"] = "000", ["BranchNo"] = "000", ["StockNo"] = "000", ["AppDir"] = _dir
-            };
-            Assert.Equal("1", Call("Init", init.ToString())["ErrorCode"].ToString());
+            Assert.Equal("1", Call("Init", PromManagerTestBase.InitJson(_sql, "invdb", _dir).ToString())["ErrorCode"].ToString());
         }
 
         JObject Call(string method, string json)

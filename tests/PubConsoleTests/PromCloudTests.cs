@@ -30,13 +30,10 @@ namespace PubConsoleTests
             _db.ConnectString = _sql.ConnectionString("store");
             SqlStandIn.RunScript(_db.ConnectString, "007_PubConsole/sql/schema.sql");
             _db.ExecuteSql("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('boss3autoreg_guid', '000', 'G1')");
-            string init = new JObject
-            {
-                ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "store", ["LogId"] = "sa", ["LogPass"] = "", ["DogId"] = "D0001",
-                ["ProductId"] = "pos", ["ProductName"] = "pos", ["ProductShortName"] = "pos", ["OperId"] = "1001", ["zbBranchNo"] = "000",
-                ["BranchNo"] = "000", ["StockNo"] = "000", ["AppDir"] = _dir, ["IsConnectServer"] = "1", ["NeedLocalDb"] = "0"
-            }.ToString();
-            Assert.Equal("1", JObject.Parse(_prom.CallProm("Init", Uri.EscapeDataString(init)))["ErrorCode"].ToString());
+            JObject init = PromManagerTestBase.InitJson(_sql, "store", _dir, online: true);
+            init["DogId"] = "D0001";
+            init["ProductShortName"] = "pos";
+            Assert.Equal("1", JObject.Parse(_prom.CallProm("Init", Uri.EscapeDataString(init.ToString())))["ErrorCode"].ToString());
         }
 
         public void Dispose()

@@ -23,12 +23,7 @@ namespace PubConsoleTests
             Directory.CreateDirectory(_appDir);
             _db.ConnectString = _sql.ConnectionString("store");
             SqlStandIn.RunScript(_db.ConnectString, "007_PubConsole/sql/schema.sql");
-            string init = new JObject
-            {
-                ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "store", ["LogId"] = "sa", ["LogPass"] = "",
-                ["ProductId"] = "pos", ["ProductName"] = "pos", ["OperId"] = "1001", ["zbBranchNo"] = "000", ["BranchNo"] = "000",
-                ["StockNo"] = "000", ["AppDir"] = _appDir, ["IsConnectServer"] = "1", ["NeedLocalDb"] = "0"
-            }.ToString();
+            string init = PromManagerTestBase.InitJson(_sql, "store", _appDir, online: true).ToString();
             Assert.Equal("1", JObject.Parse(new PromManager().CallProm("Init", Uri.EscapeDataString(init)))["ErrorCode"].ToString());
         }
 
@@ -155,42 +150,10 @@ namespace PubConsoleTests
         {
             Plan("FI0000001", "FI", "I", "ITEM1", "I1", "T1", "0", "T2", "30", "BARCODE1", "G1", "R1", "1");
             GiftItem("G1");
-            var seen = new List<string>();
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    if (form is FrmPromotion && !seen.Contains("FrmPromotion"))
-                    {
-                        seen.Add("FrmPromotion");
-                        ((Button)form.AcceptButton).PerformClick();
-                    }
-                    else if (form is FrmSend && !seen.Contains("FrmSend"))
-                    {
-                        seen.Add("FrmSend");
-                        if (confirm)
-                            ((Button)form.AcceptButton).PerformClick();
-                        else
-                            form.DialogResult = DialogResult.Cancel;
-                    }
-                }
-            };
-            SpContext.GetMcContext().SParam.is_PopSel = true;
-            timer.Start();
-            try
-            {
-                var sale = new List<t_rm_saleflow> { Line("I1", 10, 4) };
-                new OperBll(new OperState()).FullAmtTOT("000", sale, "");
-                Assert.Equal(new[] { "FrmPromotion", "FrmSend" }, seen);
-                Assert.Equal(confirm, sale.Exists(l => l.is_sale_gift && l.item_no == "G1"));
-                Assert.Equal(40m, sale.Where(l => !l.is_sale_gift).Sum(l => l.sale_money));
-            }
-            finally
-            {
-                timer.Stop();
-                SpContext.GetMcContext().SParam.is_PopSel = false;
-            }
+            var sale = new List<t_rm_saleflow> { Line("I1", 10, 4) };
+            Assert.Equal(new[] { "FrmPromotion", "FrmSend" }, PopSel(() => new OperBll(new OperState()).FullAmtTOT("000", sale, ""), confirm));
+            Assert.Equal(confirm, sale.Exists(l => l.is_sale_gift && l.item_no == "G1"));
+            Assert.Equal(40m, sale.Where(l => !l.is_sale_gift).Sum(l => l.sale_money));
         }
 
         /// <summary>FG (buy to T1, add T2, get the gift) takes part only through the selection window (or at self-checkout):
@@ -261,8 +224,8 @@ namespace PubConsoleTests
             Assert.Equal((decimal)total, sale.Sum(l => l.sale_money));
         }
 
-        /// <summary>Runs the engine with the selection window on, confirming each pop-up once.</summary>
-        List<string> PopSel(Action run)
+        /// <summary>Runs the engine with the selection window on, confirming each pop-up once (the gift dialog FrmSend cancelled unless confirm).</summary>
+        List<string> PopSel(Action run, bool confirm = true)
         {
             var seen = new List<string>();
             var timer = new Timer { Interval = 100 };
@@ -272,7 +235,10 @@ namespace PubConsoleTests
                     if (!seen.Contains(form.GetType().Name) && form.AcceptButton != null)
                     {
                         seen.Add(form.GetType().Name);
-                        ((Button)form.AcceptButton).PerformClick();
+                        if (confirm || !(form is FrmSend))
+                            ((Button)form.AcceptButton).PerformClick();
+                        else
+                            form.DialogResult = DialogResult.Cancel;
                     }
             };
             SpContext.GetMcContext().SParam.is_PopSel = true;

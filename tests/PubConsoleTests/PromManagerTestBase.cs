@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using PubConsole;
+using Shared;
 using StandIns;
 using Xunit;
 
@@ -45,21 +46,42 @@ namespace PubConsoleTests
             return db;
         }
 
-        protected JObject Init(string db, string branch, bool online = true, string productId = "hbposv10") => Call("Init", new JObject
+        protected JObject Init(string db, string branch, bool online = true, string productId = "hbposv10")
         {
-            ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = db, ["LogId"] = "sa", ["LogPass"] = "",
-            ["ProductId"] = productId, ["ProductName"] = "pos", ["OperId"] = "1001", ["zbBranchNo"] = "000", ["BranchNo"] = branch,
-            ["StockNo"] = branch, ["AppDir"] = _appDir, ["IsConnectServer"] = online ? "1" : "0", ["NeedLocalDb"] = online ? "0" : "1"
-        }.ToString());
+            JObject init = InitJson(_sql, db, _appDir, productId, "pos", online);
+            init["BranchNo"] = branch;
+            init["StockNo"] = branch;
+            return Call("Init", init.ToString());
+        }
 
-        /// <summary>Runs the body on an STA thread; every "interval" ms message boxes are closed (answering "answer") with their texts kept in _boxes, and other forms go to Answer.</summary>
+        /// <summary>The Init JSON the managers take: the database on the SQL stand-in as sa, operator 1001 of branch 000,
+        /// the product and AppDir given; online or not (IsConnectServer, NeedLocalDb) only when given.</summary>
+        internal static JObject InitJson(SqlStandIn sql, string db, string appDir, string productId = "pos", string productName = "pos", bool? online = null)
+        {
+            var init = new JObject
+            {
+                ["ServerName"] = "127.0.0.1," + sql.Port, ["Database"] = db, ["LogId"] = "sa", ["LogPass"] = "",
+                ["ProductId"] = productId, ["ProductName"] = productName, ["OperId"] = "1001", ["zbBranchNo"] = "000", ["BranchNo"] = "000",
+                ["StockNo"] = "000", ["AppDir"] = appDir
+            };
+            if (online != null)
+            {
+                init["IsConnectServer"] = online.Value ? "1" : "0";
+                init["NeedLocalDb"] = online.Value ? "0" : "1";
+            }
+            return init;
+        }
+
+        /// <summary>Runs the body on the UI thread; every "interval" ms message boxes are closed (answering "answer") with their texts kept in _boxes, and other forms go to Answer.</summary>
         protected void OnUi(Action body, DialogResult answer = DialogResult.Yes, int interval = 100)
         {
-            Exception error = null;
-            var t = new Thread(() =>
+            try
             {
-                var timer = new System.Windows.Forms.Timer { Interval = interval };
-                timer.Tick += (s, e) =>
+                Ui.Run(() =>
+                {
+                    try { body(); }
+                    finally { foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Dispose(); }
+                }, () =>
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                         if (f.GetType().Name == "MessageBoxForm")
@@ -70,21 +92,12 @@ namespace PubConsoleTests
                         }
                         else
                             Answer(f);
-                };
-                timer.Start();
-                Application.ThreadException += (s, e) => { if (error == null) error = e.Exception; };
-                try { body(); }
-                catch (Exception ex) { error = ex; }
-                finally
-                {
-                    timer.Stop();
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Dispose();
-                }
-            });
-            t.SetApartmentState(ApartmentState.STA);
-            t.Start();
-            Assert.True(t.Join(TimeSpan.FromMinutes(2)), "UI thread hung; boxes: " + string.Join(" / ", _boxes));
-            if (error != null) throw new Exception("boxes: " + string.Join(" / ", _boxes), error);
+                }, interval);
+            }
+            catch (Exception ex)
+            {
+                throw new Exception("boxes: " + string.Join(" / ", _boxes), ex);
+            }
         }
 
         /// <summary>Called by OnUi's timer for each open form that is not a message box.</summary>

@@ -1,14 +1,13 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
-using System.Threading;
 using HttpStandIn;
 using Newtonsoft.Json.Linq;
 using PubConsole;
 using Xunit;
 using Forms = System.Windows.Forms;
+using Shared;
 
 namespace PubConsoleTests
 {
@@ -25,13 +24,10 @@ namespace PubConsoleTests
             InvoiceTests.AppSetting("BossHelpUrl", _http.BaseUrl.TrimEnd('/'));
             InvoiceTests.AppSetting("UpdateCenterUrl", _http.BaseUrl + "files");
             _db = Db("store");
-            string init = new JObject
-            {
-                ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "store", ["LogId"] = "sa", ["LogPass"] = "", ["DogId"] = "D0001",
-                ["ProductId"] = "pos", ["ProductName"] = "pos", ["ProductShortName"] = "pos", ["OperId"] = "1001", ["zbBranchNo"] = "000",
-                ["BranchNo"] = "000", ["StockNo"] = "000", ["AppDir"] = _appDir, ["IsConnectServer"] = "1", ["NeedLocalDb"] = "0"
-            }.ToString();
-            Assert.Equal("1", JObject.Parse(new PromManager().CallProm("Init", Uri.EscapeDataString(init)))["ErrorCode"].ToString());
+            JObject init = InitJson(_sql, "store", _appDir, online: true);
+            init["DogId"] = "D0001";
+            init["ProductShortName"] = "pos";
+            Assert.Equal("1", JObject.Parse(new PromManager().CallProm("Init", Uri.EscapeDataString(init.ToString())))["ErrorCode"].ToString());
         }
 
         public override void Dispose()
@@ -57,9 +53,7 @@ namespace PubConsoleTests
 
             new PromManager().YunkeUpdateRequest();
             GCommonBll gBll = new GCommonBll(_db);
-            for (Stopwatch sw = Stopwatch.StartNew(); gBll.GetSysParm("yunke_db_version") != "20261218" && sw.Elapsed.TotalSeconds < 30; )
-                Thread.Sleep(200);
-            Assert.Equal("20261218", gBll.GetSysParm("yunke_db_version"));
+            Wait.Until(() => gBll.GetSysParm("yunke_db_version") == "20261218", "the package was not installed");
             Assert.Equal("ran", gBll.GetSysParm("yk_script"));
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using PubConsole;
 using Xunit;
+using static Shared.Reflect;
 
 namespace PubConsoleTests
 {

@@ -1,10 +1,11 @@
 using System;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using PubConsole;
+using Shared;
 using StandIns;
+using static Shared.Reflect;
 using Xunit;
 
 namespace PubConsoleTests
@@ -27,13 +28,12 @@ namespace PubConsoleTests
             Assert.True("1" == ret["ErrorCode"].ToString(), ret.ToString());
         }
 
+        /// <summary>Lets the window's messages run for a while.</summary>
         protected static void Pump(int ms = 300)
         {
             DateTime until = DateTime.Now.AddMilliseconds(ms);
-            while (DateTime.Now < until) { Application.DoEvents(); Thread.Sleep(20); }
+            Wait.Until(() => DateTime.Now >= until, "pumping", 5, Application.DoEvents);
         }
-
-        protected static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
         protected static void Call(object o, string name, params object[] args) =>
             o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(o, args);

@@ -31,12 +31,7 @@ namespace PubConsoleTests
                                  new[] { "F4", "A" }, new[] { "F4", "C" }, new[] { "F5", "A" }, new[] { "F5", "C" } };
             for (int i = 0; i < sales.Length; i++)
                 _db.ExecuteSql("insert into t_rm_saleflow(com_no, flow_no, branch_no, item_no, sale_qnty, sale_money, oper_date) values(" + (i + 1) + ", '" + sales[i][0] + "', '000', '" + sales[i][1] + "', 1, 10, getdate())");
-            var init = new JObject
-            {
-                ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "recodb", ["LogId"] = "sa", ["LogPass"] = "", ["ProductId"] = "mall", ["ProductName"] = "mall",
-                ["OperId"] = "1001", ["zbBranchNo"] = "000", ["BranchNo"] = "000", ["StockNo"] = "000", ["AppDir"] = _dir
-            };
-            JObject reply = Call("Init", init.ToString());
+            JObject reply = Call("Init", PromManagerTestBase.InitJson(_sql, "recodb", _dir, "mall", "mall").ToString());
             Assert.True(reply["ErrorCode"].ToString() == "1", reply.ToString());
         }
 

@@ -4,6 +4,7 @@ using HttpStandIn;
 using PubConsole;
 using PubConsole.YunVip;
 using Xunit;
+using Shared;
 
 namespace PubConsoleTests
 {
@@ -27,7 +28,7 @@ namespace PubConsoleTests
   ""finance"": {""cardNo"":""V001"",""branchNo"":""000"",""balance"":10000,""rechargeBalance"":10000,""rebateBalance"":0,""consumeAmount"":0},
   ""scored"": {""cardNo"":""V001"",""surplusScore"":100,""accruedScore"":100,""haveUsedScore"":0}
 }");
-            _http = StandInServer.Start(InvoiceTests.FreePort(), _dir);
+            _http = StandInServer.Start(Ports.Free(), _dir);
             // what PromManager.Init sets up (InitYunParam): the till's branch and operator, the merchant from the system parameters
             SpContext.GetMcContext().YunParam = new YunParm
             {

@@ -4,6 +4,7 @@ using EVMETOR.SH.Trans.Contracts.DTO.Trans;
 using JALVINO.SH.Service;
 using JALVINO.SH.Service.Business.Trans;
 using Xunit;
+using Shared;
 
 namespace SHServiceTests
 {
@@ -81,7 +82,7 @@ namespace SHServiceTests
             EVMETOREngine.Instance.Container.Get<DownloadHandler>().Download(DownloadType.SysParameter);
 
             // No Windows service control here: the job finds no agent service and logs so.
-            SocketTests.WaitFor(() => LogSince(log, from).Contains("IDASSyncAgent未安装"), "the agent job did not run");
+            Wait.Until(() => LogSince(log, from).Contains("IDASSyncAgent未安装"), "the agent job did not run");
         }
 
         private static string LogSince(string log, long from)

@@ -166,7 +166,7 @@ namespace SHServiceTests
         }
 
         /// <summary>A store-database procedure the job calls: it only notes in t_sys_system that it ran.</summary>
-        private static void Procedure(string name, string parameters)
+        internal static void Procedure(string name, string parameters)
         {
             if (!(ShEnv.Scalar($"SELECT OBJECT_ID('{name}')") is DBNull)) return;
             ShEnv.Run($"CREATE PROCEDURE {name} {parameters} AS BEGIN " +

@@ -2,13 +2,13 @@ using System;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using EVMETOR.SH.Trans.Contracts.DTO.Trans;
 using JALVINO.SH.Service;
 using JALVINO.SH.Service.Business.Trans;
 using Newtonsoft.Json.Linq;
 using StandIns;
 using Xunit;
+using Shared;
 
 namespace SHServiceTests
 {
@@ -67,12 +67,8 @@ namespace SHServiceTests
 
             ShEnv.Socket.Push(ShEnv.BranchNo, "DataTrans/" + (int)DownloadType.Branch);
 
-            var until = DateTime.Now.AddSeconds(30);
-            while (Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_bd_branch_info WHERE branch_no = '0003'")) == 0)
-            {
-                Assert.True(DateTime.Now < until, "the pushed download did not arrive");
-                Thread.Sleep(200);
-            }
+            Wait.Until(() => Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_bd_branch_info WHERE branch_no = '0003'")) > 0,
+                "the pushed download did not arrive");
         }
 
         [Fact]

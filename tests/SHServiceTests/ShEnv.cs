@@ -1,9 +1,6 @@
 using System;
 using System.Configuration;
-using System.Data.SqlClient;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using CSock;
 using CSock.Server;
@@ -12,6 +9,7 @@ using JALVINO.SH.Service;
 using JALVINO.SH.Service.Infrastructure;
 using StandIns;
 using Xunit;
+using Shared;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -34,8 +32,8 @@ namespace SHServiceTests
         {
             Sql = new SqlStandIn();
             ConnectionString = Sql.ConnectionString("branch");
-            Run(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "schema.sql")));
-            Web = StandInServer.Start(FreePort(), Path.Combine(Sql.DataDir, "web"));
+            SqlStandIn.RunScript(ConnectionString, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "schema.sql"));
+            Web = StandInServer.Start(Ports.Free(), Path.Combine(Sql.DataDir, "web"));
             SockClient.Serialization = new JsonSerialization();
             Socket = new SockServerStandIn();
 
@@ -62,27 +60,9 @@ namespace SHServiceTests
 
         public static void Init() { }
 
-        public static int Run(string sql)
-        {
-            using (var conn = new SqlConnection(ConnectionString))
-            {
-                conn.Open();
-                var cmd = conn.CreateCommand();
-                cmd.CommandText = sql;
-                return cmd.ExecuteNonQuery();
-            }
-        }
+        public static int Run(string sql) => SqlStandIn.Exec(ConnectionString, sql);
 
-        public static object Scalar(string sql)
-        {
-            using (var conn = new SqlConnection(ConnectionString))
-            {
-                conn.Open();
-                var cmd = conn.CreateCommand();
-                cmd.CommandText = sql;
-                return cmd.ExecuteScalar();
-            }
-        }
+        public static object Scalar(string sql) => SqlStandIn.Scalar(ConnectionString, sql);
 
         /// <summary>Rows head office holds for a download kind, and the rows it deleted (none when null).</summary>
         public static void HeadOffice(int downloadType, string jsonRows, string jsonDeletedRows = null)
@@ -93,15 +73,6 @@ namespace SHServiceTests
             File.Delete(Path.Combine(dir, downloadType + ".deleted.json"));
             if (jsonDeletedRows != null)
                 File.WriteAllText(Path.Combine(dir, downloadType + ".deleted.json"), jsonDeletedRows);
-        }
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
 
         /// <summary>Console input that gives a line only when the tests end.</summary>

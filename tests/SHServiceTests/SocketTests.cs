@@ -1,8 +1,8 @@
 using System;
-using System.Threading;
 using CSock.Message;
 using EVMETOR.SH.Trans.Contracts.DTO.Trans;
 using Xunit;
+using Shared;
 
 namespace SHServiceTests
 {
@@ -14,16 +14,6 @@ namespace SHServiceTests
             ShEnv.Init();
         }
 
-        internal static void WaitFor(Func<bool> done, string what)
-        {
-            var until = DateTime.Now.AddSeconds(30);
-            while (!done())
-            {
-                Assert.True(DateTime.Now < until, what);
-                Thread.Sleep(200);
-            }
-        }
-
         [Fact]
         public void NotificationNewDataDownloadsTheNamedKind()
         {
@@ -32,7 +22,7 @@ namespace SHServiceTests
 
             ShEnv.Socket.Push(ShEnv.BranchNo, "NotificationNewData/Branch");
 
-            WaitFor(() => Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_bd_branch_info WHERE branch_no = '0004'")) == 1,
+            Wait.Until(() => Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_bd_branch_info WHERE branch_no = '0004'")) == 1,
                 "the notified download did not arrive");
         }
 
@@ -40,15 +30,13 @@ namespace SHServiceTests
         public void RecoDaySumCommandRunsOnlyTheFlaggedProcedures()
         {
             foreach (var name in new[] { "pr_gen_item_like", "pr_gen_vip_buy_his" })
-                if (ShEnv.Scalar($"SELECT OBJECT_ID('{name}')") is DBNull)
-                    ShEnv.Run($"CREATE PROCEDURE {name} AS BEGIN DELETE FROM t_sys_system WHERE sys_var_id = 'test_{name}'; " +
-                              $"INSERT INTO t_sys_system (sys_var_id, sys_var_name, sys_var_value) VALUES ('test_{name}', 'test_{name}', '{name}') END");
+                JobsTests.Procedure(name, "");
             ShEnv.Run("DELETE FROM t_sys_system WHERE sys_var_id IN ('test_pr_gen_item_like', 'test_pr_gen_vip_buy_his', 'use_Pub_RecoIF', 'reco_daysum_flag');" +
                       "INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES ('use_Pub_RecoIF', '1')");
 
             ShEnv.Socket.Push(ShEnv.BranchNo, "reco_auto_daysum10");
 
-            WaitFor(() => "0".Equals(ShEnv.Scalar("SELECT sys_var_value FROM t_sys_system WHERE sys_var_id = 'reco_daysum_flag'")),
+            Wait.Until(() => "0".Equals(ShEnv.Scalar("SELECT sys_var_value FROM t_sys_system WHERE sys_var_id = 'reco_daysum_flag'")),
                 "the day-sum did not finish");
             Assert.Equal(1, Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_sys_system WHERE sys_var_id = 'test_pr_gen_item_like'")));
             Assert.Equal(0, Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_sys_system WHERE sys_var_id = 'test_pr_gen_vip_buy_his'")));
@@ -63,7 +51,7 @@ namespace SHServiceTests
 
             ShEnv.Socket.Push(ShEnv.BranchNo, $"vip_deduct_job_execute/{day}/{day}");
 
-            WaitFor(() => JobsTests.Uploaded("UploadVipDeductFlow").Contains("FL-PUSH-1"), "the deduct rows were not sent");
+            Wait.Until(() => JobsTests.Uploaded("UploadVipDeductFlow").Contains("FL-PUSH-1"), "the deduct rows were not sent");
         }
 
         [Fact]

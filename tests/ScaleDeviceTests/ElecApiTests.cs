@@ -1,13 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using HttpStandIn;
 using ICSharpCode.SharpZipLib.Zip;
 using PubElecApi;
 using SmtpStandIn;
 using Xunit;
+using Shared;
 
 namespace ScaleDeviceTests
 {
@@ -21,20 +20,11 @@ namespace ScaleDeviceTests
         private readonly StandInServer http;
         private readonly SmtpServer smtp;
 
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         public ElecApiTests()
         {
             Directory.CreateDirectory(appDir);
-            http = StandInServer.Start(FreePort(), Path.Combine(dir, "http"));
-            smtp = SmtpServer.Start(FreePort(), Path.Combine(dir, "mail"));
+            http = StandInServer.Start(Ports.Free(), Path.Combine(dir, "http"));
+            smtp = SmtpServer.Start(Ports.Free(), Path.Combine(dir, "mail"));
             GParam.SmtpHost = "127.0.0.1";
             GParam.SmtpPort = smtp.Port;
             // the host runs in its own folder: the scale list, the drivers and ElectronicScale.ini are there

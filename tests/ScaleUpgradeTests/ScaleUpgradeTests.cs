@@ -1,14 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading;
 using HttpStandIn;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
+using Shared;
 
 namespace ScaleUpgradeTests
 {
@@ -34,7 +33,7 @@ namespace ScaleUpgradeTests
             // the main program: a script that records the arguments it was started with
             File.WriteAllText(Path.Combine(appDir, "main.sh"), "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$(dirname \"$0\")/args.txt\"\n");
             Process.Start("chmod", "+x \"" + Path.Combine(appDir, "main.sh") + "\"").WaitForExit();
-            server = StandInServer.Start(FreePort(), Path.Combine(root, "http"));
+            server = StandInServer.Start(Ports.Free(), Path.Combine(root, "http"));
         }
 
         public void Dispose()
@@ -140,15 +139,6 @@ namespace ScaleUpgradeTests
                 Thread.Sleep(100);
             Thread.Sleep(200);
             return File.Exists(file) ? File.ReadAllText(file).TrimEnd('\n') : null;
-        }
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
     }
 }

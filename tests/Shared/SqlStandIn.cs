@@ -25,10 +25,7 @@ namespace StandIns
             _ownsDataDir = dataDir == null;
             DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDir);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = Shared.Ports.Free();
             var dll = Path.Combine(RepoRoot(), "stubs", "SqlServerStandIn", "bin", "Debug", "SqlServerStandIn.dll");
             if (!File.Exists(dll)) throw new FileNotFoundException("Build the stand-in first: dotnet build stubs/SqlServerStandIn/SqlServerStandIn.csproj", dll);
             _process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" " + Port + " \"" + DataDir + "\"")
@@ -76,6 +73,25 @@ namespace StandIns
                         if (batch.Trim().Length > 0)
                             using (var cmd = new System.Data.SqlClient.SqlCommand(batch, conn))
                                 cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>Runs the statement on a connection of its own, the args as @p0, @p1, ...; gives the rows it touched.</summary>
+        public static int Exec(string connectionString, string sql, params object[] args) =>
+            Command(connectionString, sql, args, cmd => cmd.ExecuteNonQuery());
+
+        /// <summary>The first column of the first row the query gives, on a connection of its own, the args as @p0, @p1, ...</summary>
+        public static object Scalar(string connectionString, string sql, params object[] args) =>
+            Command(connectionString, sql, args, cmd => cmd.ExecuteScalar());
+
+        static T Command<T>(string connectionString, string sql, object[] args, Func<System.Data.SqlClient.SqlCommand, T> run)
+        {
+            using (var conn = new System.Data.SqlClient.SqlConnection(connectionString))
+            using (var cmd = new System.Data.SqlClient.SqlCommand(sql, conn))
+            {
+                for (int i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("@p" + i, args[i]);
+                conn.Open();
+                return run(cmd);
             }
         }
 
