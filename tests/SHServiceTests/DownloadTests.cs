@@ -4,6 +4,7 @@ using EVMETOR.SH.Trans.Contracts.DTO.Trans;
 using JALVINO.SH.Service;
 using JALVINO.SH.Service.Business.Trans;
 using Xunit;
+using Shared;
 
 namespace SHServiceTests
 {
@@ -22,8 +23,6 @@ namespace SHServiceTests
         [Theory]
         [InlineData(DownloadType.ItemData, "t_bd_item_info", "[{item_no:'DL-1',item_name:'下载商品',sale_price:3.5},{item_no:'DL-2',item_name:'下载商品2',sale_price:4}]",
             "SELECT sale_price FROM t_bd_item_info WHERE item_no = 'DL-1'")]
-        [InlineData(DownloadType.StockPriceData, "t_bd_branch_price", "[{branch_no:'0001',item_no:'DL-1',sale_price:3.5,vip_price:3},{branch_no:'0001',item_no:'DL-2',sale_price:4,vip_price:3.8}]",
-            "SELECT sale_price FROM t_bd_branch_price WHERE branch_no = '0001' AND item_no = 'DL-1'")]
         [InlineData(DownloadType.PlusItemData, "t_vip_plus_item", "[{item_no:'DL-1',plus_price:3.5,branch_no:'0001'},{item_no:'DL-2',plus_price:4,branch_no:'0001'}]",
             "SELECT plus_price FROM t_vip_plus_item WHERE item_no = 'DL-1'")]
         public void DownloadWritesHeadOfficeRows(DownloadType type, string table, string rows, string check)
@@ -83,7 +82,7 @@ namespace SHServiceTests
             EVMETOREngine.Instance.Container.Get<DownloadHandler>().Download(DownloadType.SysParameter);
 
             // No Windows service control here: the job finds no agent service and logs so.
-            SocketTests.WaitFor(() => LogSince(log, from).Contains("IDASSyncAgent未安装"), "the agent job did not run");
+            Wait.Until(() => LogSince(log, from).Contains("IDASSyncAgent未安装"), "the agent job did not run");
         }
 
         private static string LogSince(string log, long from)

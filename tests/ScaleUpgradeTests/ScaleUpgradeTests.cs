@@ -1,14 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading;
 using HttpStandIn;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
+using Shared;
 
 namespace ScaleUpgradeTests
 {
@@ -34,7 +33,7 @@ namespace ScaleUpgradeTests
             // the main program: a script that records the arguments it was started with
             File.WriteAllText(Path.Combine(appDir, "main.sh"), "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$(dirname \"$0\")/args.txt\"\n");
             Process.Start("chmod", "+x \"" + Path.Combine(appDir, "main.sh") + "\"").WaitForExit();
-            server = StandInServer.Start(FreePort(), Path.Combine(root, "http"));
+            server = StandInServer.Start(Ports.Free(), Path.Combine(root, "http"));
         }
 
         public void Dispose()
@@ -87,11 +86,15 @@ namespace ScaleUpgradeTests
         }
 
         [Fact]
-        public void NoArgument_ExitsWithoutWindow()
+        public void NoArgument_ExitsAndLeavesTheFolderAlone()
         {
+            File.WriteAllText(Path.Combine(appDir, "Scale.dll"), "v1");
+            string[] before = Directory.GetFileSystemEntries(appDir);
             Process p = Start("");
             Assert.True(p.WaitForExit(30000));
             Assert.Equal(0, p.ExitCode);
+            Assert.Equal(before, Directory.GetFileSystemEntries(appDir));   // no INI, no backup, main not started
+            Assert.Equal("v1", File.ReadAllText(Path.Combine(appDir, "Scale.dll")));
         }
 
         /// <summary>The argument as the main program makes it: the JSON through the updater's own Gfunc.DESEncrypt and key.</summary>
@@ -136,15 +139,6 @@ namespace ScaleUpgradeTests
                 Thread.Sleep(100);
             Thread.Sleep(200);
             return File.Exists(file) ? File.ReadAllText(file).TrimEnd('\n') : null;
-        }
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
     }
 }
