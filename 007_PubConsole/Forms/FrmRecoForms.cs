@@ -30,8 +30,8 @@ namespace PubConsole.Reco
             Panel plTop = new Panel { Dock = DockStyle.Top, Height = 40 };
             txtItem = new TextBox { Left = 64, Top = 8, Width = 120 };
             txtMemo = new TextBox { Left = 240, Top = 8, Width = 180 };
-            btnAdd = new Button { Text = "增加(&A)", Left = 432, Top = 7, Width = 80, Enabled = _grant.StartsWith("1") };
-            btnDel = new Button { Text = "删除(&D)", Left = 520, Top = 7, Width = 80, Enabled = _grant.StartsWith("1") };
+            btnAdd = new Button { Text = "增加(&A)", Left = 432, Top = 5, Width = 80, Height = 30, Enabled = _grant.StartsWith("1") };
+            btnDel = new Button { Text = "删除(&D)", Left = 520, Top = 5, Width = 80, Height = 30, Enabled = _grant.StartsWith("1") };
             btnAdd.Click += delegate { Run(() => AddItem(txtItem.Text.Trim(), txtMemo.Text.Trim())); };
             btnDel.Click += delegate { Run(DeleteCurrent); };
             plTop.Controls.AddRange(new Control[] { new Label { Text = "商品编码", Left = 4, Top = 12, Width = 58 }, txtItem,
@@ -140,14 +140,28 @@ namespace PubConsole.Reco
 
         protected override bool Save(string item_no, string memo, out string errMsg)
         {
+            List<t_rm_item_hot> list = Others(item_no);
+            list.Add(new t_rm_item_hot { item_no = item_no, memo = memo, order_no = list.Count + 1 });
+            return _bll.SaveRecoHotItem(list, out errMsg);
+        }
+
+        /// <summary>
+        /// 去掉该商品, 其余商品按原顺序重新编号
+        /// </summary>
+        protected override bool Delete(string item_no, out string errMsg)
+        {
+            return _bll.SaveRecoHotItem(Others(item_no), out errMsg);
+        }
+
+        private List<t_rm_item_hot> Others(string item_no)
+        {
             List<t_rm_item_hot> list = new List<t_rm_item_hot>();
             foreach (DataRow dr in Query().Rows)
             {
                 if (SISString.TryStr(dr["item_no"]) != item_no)
                     list.Add(new t_rm_item_hot { item_no = SISString.TryStr(dr["item_no"]), memo = SISString.TryStr(dr["memo"]), order_no = list.Count + 1 });
             }
-            list.Add(new t_rm_item_hot { item_no = item_no, memo = memo, order_no = list.Count + 1 });
-            return _bll.SaveRecoHotItem(list, out errMsg);
+            return list;
         }
     }
 
@@ -176,10 +190,10 @@ namespace PubConsole.Reco
             this.StartPosition = FormStartPosition.CenterScreen;
             chkItem = new CheckBox { Text = "商品关联日结", Left = 16, Top = 16, Width = 160, Checked = true };
             chkVip = new CheckBox { Text = "会员关联日结", Left = 200, Top = 16, Width = 160, Checked = true };
-            btnRun = new Button { Text = "日结(&R)", Left = 16, Top = 48, Width = 90 };
+            btnRun = new Button { Text = "日结(&R)", Left = 16, Top = 48, Width = 90, Height = 30 };
             chkAuto = new CheckBox { Text = "每日自动日结", Left = 16, Top = 88, Width = 110 };
             dtTime = new DateTimePicker { Left = 130, Top = 86, Width = 90, Format = DateTimePickerFormat.Custom, CustomFormat = "HH:mm", ShowUpDown = true };
-            btnJob = new Button { Text = "保存(&S)", Left = 230, Top = 84, Width = 80, Enabled = _grant == "" || _grant.StartsWith("1") };
+            btnJob = new Button { Text = "保存(&S)", Left = 230, Top = 81, Width = 80, Height = 30, Enabled = _grant == "" || _grant.StartsWith("1") };
             lbMsg = new Label { Left = 16, Top = 124, Width = 380, Height = 40 };
             btnRun.Click += btnRun_Click;
             btnJob.Click += btnJob_Click;

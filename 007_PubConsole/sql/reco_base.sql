@@ -1,6 +1,6 @@
--- Back office tables the recommendation procedures (InitSQL_Reco: pr_gen_item_like, pr_get_rela_item,
--- pr_get_hot_reco_item) read but no script of their own creates (only the columns they use; batches
--- separated by GO).
+-- Back office tables the recommendation procedures (InitSQL_Reco: pr_gen_item_like, pr_gen_vip_buy_his,
+-- pr_get_rela_item, pr_get_hot_reco_item) read but no script of their own creates (only the columns they
+-- use; batches separated by GO). Which sale tables the day-sum reads depends on the product id.
 if not exists(select 1 from sysobjects where name='t_bd_item_info' and type='U')
 CREATE TABLE t_bd_item_info (
     item_no     varchar(20)   NOT NULL PRIMARY KEY,
@@ -36,7 +36,30 @@ CREATE TABLE t_rm_saleflow (
     sale_qnty   numeric(16,4) NULL,
     sale_money  numeric(16,4) NULL,
     card_id     varchar(30)   NULL,
+    sell_way    char(1)       NULL,
     oper_date   datetime      NULL
+);
+if not exists(select 1 from sysobjects where name='t_rm_payflow' and type='U')
+CREATE TABLE t_rm_payflow (
+    flow_no   varchar(30) NOT NULL,
+    flow_id   int         NOT NULL,
+    vip_no    varchar(30) NULL,
+    PRIMARY KEY (flow_no, flow_id)
+);
+if not exists(select 1 from sysobjects where name='t_rm_posflow' and type='U')
+CREATE TABLE t_rm_posflow (
+    pos_no    varchar(30) NOT NULL PRIMARY KEY,
+    flow_no   varchar(30) NOT NULL,
+    vip_no    varchar(30) NULL,
+    oper_date datetime    NULL
+);
+if not exists(select 1 from sysobjects where name='t_rm_possale' and type='U')
+CREATE TABLE t_rm_possale (
+    com_no    numeric(18,0) NOT NULL PRIMARY KEY,
+    pos_no    varchar(30)   NOT NULL,
+    item_no   varchar(20)   NOT NULL,
+    sale_qnty numeric(16,4) NULL,
+    sell_way  char(1)       NULL
 );
 if not exists(select 1 from sysobjects where name='t_rm_plan_master' and type='U')
 CREATE TABLE t_rm_plan_master (

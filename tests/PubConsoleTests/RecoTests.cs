@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using PubConsole;
 using PubConsole.Reco;
@@ -42,6 +43,8 @@ namespace PubConsoleTests
 
         public void Dispose()
         {
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                f.Dispose();
             _sql.Dispose();
         }
 
@@ -75,14 +78,45 @@ namespace PubConsoleTests
         }
 
         [Fact]
+        public void DaySum_WithBothBoxes_BuildsThePairsAndTheMembersHistory()
+        {
+            _db.ExecuteSql("insert into t_rm_saleflow(com_no, flow_no, branch_no, item_no, sale_qnty, sale_money, card_id, sell_way, oper_date) values(11, 'F6', '000', 'C', 2, 20, 'V1', 'A', getdate())");
+            Assert.Equal("1", Call("RecoDaySum", "{\"GrantString\":\"1\"}")["ErrorCode"].ToString());
+            Application.OpenForms.OfType<FrmRecoDaysum>().Single().DaySum(true, true);
+            Assert.Equal(new[] { "B", "C" }, Related("A"));
+            Assert.Equal(2m, Convert.ToDecimal(_db.GetSingle("select sum(qty) from t_rm_vip_buy_his where card_id = 'V1' and item_no = 'C'")));
+        }
+
+        List<string> HotItems()
+        {
+            JObject reply = Call("GetHotRecoItemRecord", "{\"BranchNo\":\"000\",\"QtyPerBat\":5,\"Batch\":1}");
+            Assert.True(reply["ErrorCode"].ToString() == "1", reply.ToString());
+            return reply["DataList"].Select(r => r["ItemNo"].ToString()).ToList();
+        }
+
+        [Fact]
         public void HotItems_InTheirOrder()
         {
             string err;
             var hot = new List<t_rm_item_hot> { new t_rm_item_hot { item_no = "C", order_no = 1 }, new t_rm_item_hot { item_no = "A", order_no = 2 } };
             Assert.True(new RecoBll(SpContext.GetMcContext().SRecoParam.dbHelper).SaveRecoHotItem(hot, out err), err);
-            JObject reply = Call("GetHotRecoItemRecord", "{\"BranchNo\":\"000\",\"QtyPerBat\":5,\"Batch\":1}");
-            Assert.True(reply["ErrorCode"].ToString() == "1", reply.ToString());
-            Assert.Equal(new[] { "C", "A" }, reply["DataList"].Select(r => r["ItemNo"].ToString()));
+            Assert.Equal(new[] { "C", "A" }, HotItems());
+        }
+
+        [Fact]
+        public void HotItem_DeletedFromItsWindow()
+        {
+            Assert.Equal("1", Call("RecoHotItem", "{\"GrantString\":\"1\"}")["ErrorCode"].ToString());
+            FrmRecoHotItemMan frm = Application.OpenForms.OfType<FrmRecoHotItemMan>().Single();
+            Assert.True(frm.AddItem("C", "") && frm.AddItem("A", ""));
+            frm.dgvData.CurrentCell = frm.dgvData.Rows[0].Cells[0];
+            // a failing delete shows a message box: close it so that the test fails instead of waiting
+            var boxes = new Timer { Interval = 500 };
+            boxes.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList()) f.DialogResult = DialogResult.OK; };
+            boxes.Start();
+            ((Button)typeof(FrmRecoItemBase).GetField("btnDel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(frm)).PerformClick();
+            boxes.Stop();
+            Assert.Equal(new[] { "A" }, HotItems());
         }
     }
 }
