@@ -8,6 +8,7 @@ using PubConsole;
 using PubConsole.Reco;
 using StandIns;
 using Xunit;
+using static Shared.Reflect;
 
 namespace PubConsoleTests
 {
@@ -109,7 +110,7 @@ namespace PubConsoleTests
             var boxes = new Timer { Interval = 500 };
             boxes.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList()) f.DialogResult = DialogResult.OK; };
             boxes.Start();
-            ((Button)typeof(FrmRecoItemBase).GetField("btnDel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(frm)).PerformClick();
+            Field<Button>(frm, "btnDel").PerformClick();
             boxes.Stop();
             Assert.Equal(new[] { "A" }, HotItems());
         }
