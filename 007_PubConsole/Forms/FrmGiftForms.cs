@@ -207,7 +207,7 @@ namespace PubConsole.Gift
     }
 
     /// <summary>
-    /// 线上券列表收款: 勾选扫到的线上券, 确定后记入 listGift (券号前加 "=", memo 标"线上券")
+    /// 列表收款: 勾选扫到的线上券 (券号前加 "=", memo 标"线上券"), 没有线上券时列出会员可用的门店礼券; 确定后记入 listGift
     /// </summary>
     public class FrmGiftCerfPayList : FrmGiftGrid
     {
@@ -220,7 +220,10 @@ namespace PubConsole.Gift
             _data = data;
             dgvMain.ReadOnly = false;
             dgvMain.MultiSelect = true;
-            dgvMain.DataSource = data.Data;
+            if (data != null)
+                dgvMain.DataSource = data.Data;
+            else
+                dgvMain.DataSource = new GiftBll(_spCon.SGiftParam.dbHelper).GetVipValidGiftList(gift.card_id ?? "", _spCon.SGiftParam.BranchNo, gift.listSaleFlow ?? new List<G_saleflow>(), true, "");
             AddButton("取消", (s, e) => Close());
             AddButton("确定", (s, e) => Confirm());
         }
@@ -231,6 +234,21 @@ namespace PubConsole.Gift
                 _gift.listGift = new List<G_giftInfo>();
             foreach (DataGridViewRow row in dgvMain.SelectedRows)
             {
+                t_rm_gift_certificate cert = row.DataBoundItem as t_rm_gift_certificate;
+                if (cert != null)
+                {
+                    _gift.listGift.Add(new G_giftInfo
+                    {
+                        giftcert_no = cert.giftcert_no,
+                        giftcert_id = cert.giftcert_no,
+                        giftcert_amt = cert.gift_money ?? 0,
+                        itemselected = cert.itemselected,
+                        itembrandnos = cert.itembrandnos,
+                        itemsingletypes = cert.itemsingletypes,
+                        itemtypes = cert.itemtypes
+                    });
+                    _gift.UsedGiftList = _gift.UsedGiftList + cert.giftcert_no + "|";
+                }
                 DVResult dvr = row.DataBoundItem as DVResult;
                 if (dvr == null)
                     continue;

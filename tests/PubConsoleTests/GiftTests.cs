@@ -1,50 +1,107 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using PubConsole;
 using PubConsole.Gift;
+using HttpStandIn;
 using StandIns;
 using Xunit;
 
 namespace PubConsoleTests
 {
-    /// <summary>Gift certificates through AbandonGiftManager on the SQL Server stand-in (self-service till: no dialogs).</summary>
-    public class GiftTests : IDisposable
+    /// <summary>Gift certificates through AbandonGiftManager on the SQL Server stand-in (self-service till: no dialogs; the
+    /// payment tests Init a staffed till and answer its dialogs, with the coupon platform on the HTTP stand-in).</summary>
+    public class GiftTests : PromManagerTestBase
     {
-        readonly SqlStandIn _sql = new SqlStandIn();
         readonly DBHelper _db = new DBHelper();
         readonly AbandonGiftManager _gift = new AbandonGiftManager();
-        readonly string _appDir = Path.Combine(Path.GetTempPath(), "gifttests" + Guid.NewGuid().ToString("N"));
+        StandInServer _http;
+        string _scan, _pick;   // what the cashier types in the payment form, and the row taken in the list form
 
-        public GiftTests()
+        public GiftTests() : base("gifttests")
         {
-            Directory.CreateDirectory(_appDir);
             _db.ConnectString = _sql.ConnectionString("giftdb");
             SqlStandIn.RunScript(_db.ConnectString, "007_PubConsole/sql/schema.sql", "007_PubConsole/sql/gift_base.sql");
             _db.ExecuteSql("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('pos_check_gwj', '000', '1')");
-            var init = new JObject
-            {
-                ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "giftdb", ["LogId"] = "sa", ["LogPass"] = "",
-                ["ProductId"] = "pos", ["ProductName"] = "pos", ["OperId"] = "1001", ["zbBranchNo"] = "000", ["BranchNo"] = "000",
-                ["StockNo"] = "000", ["AppDir"] = _appDir, ["is_SelfPos"] = true
-            };
-            Assert.Equal("1", Call("Init", init.ToString())["ErrorCode"].ToString());
+            Till(true, "pos");
             _db.ExecuteSql("insert into t_pub_gift_type(gift_type_id, gift_type_name, type_flag, gift_range, Gift_cond, Gift_sum, gift_type) values('01', 'cash', '0', '', '1', 0, '0')");
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            _sql.Dispose();
+            _http?.Dispose();
+            base.Dispose();
             try { Directory.Delete(_appDir, true); } catch (IOException) { }
         }
 
-        JObject Call(string method, string json) => JObject.Parse(_gift.CallProm(method, Uri.EscapeDataString(json)));
+        void Till(bool selfPos, string product)
+        {
+            var init = new JObject
+            {
+                ["ServerName"] = "127.0.0.1," + _sql.Port, ["Database"] = "giftdb", ["LogId"] = "sa", ["LogPass"] = "",
+                ["ProductId"] = product, ["ProductName"] = "pos", ["OperId"] = "1001", ["zbBranchNo"] = "000", ["BranchNo"] = "000",
+                ["StockNo"] = "000", ["AppDir"] = _appDir, ["is_SelfPos"] = selfPos
+            };
+            Assert.Equal("1", Call("Init", init.ToString())["ErrorCode"].ToString());
+        }
 
-        string Add(string no, string type = "01") => _gift.GiftCertAdd(new JArray(new JObject
+        /// <summary>A staffed till of the product with these coupons on the platform.</summary>
+        void Platform(string product, params JObject[] coupons)
+        {
+            Directory.CreateDirectory(Path.Combine(_appDir, "http", "coupon"));
+            File.WriteAllText(Coupons, new JArray(coupons).ToString());
+            _http = StandInServer.Start(18093, Path.Combine(_appDir, "http"));   // the port App.config points CouponUrl at
+            InvoiceTests.AppSetting("CouponUrl", _http.BaseUrl.TrimEnd('/'));   // again, in case another test rewrote the settings
+            Till(false, product);
+        }
+
+        string Coupons => Path.Combine(_appDir, "http", "coupon", "coupons.json");
+
+        JToken Coupon(string code) => JArray.Parse(File.ReadAllText(Coupons)).First(c => (string)c["coupon_code"] == code);
+
+        static JObject Online(string code, decimal money, string scan = null) => new JObject
+        {
+            ["coupon_code"] = code, ["scan"] = scan, ["voucherid"] = "V" + code, ["discountmoney"] = money, ["fullmoney"] = 0, ["platform"] = 1,
+            ["itemselected"] = "0", ["starttime"] = DateTime.Today.AddDays(-1), ["endtime"] = DateTime.Today.AddDays(30)
+        };
+
+        /// <summary>Types _scan into the payment form and leaves the box; takes the _pick row in the list form.</summary>
+        protected override void Answer(Form f)
+        {
+            const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+            if (f is FrmGiftPayEx && f.Visible && f.Tag == null)
+            {
+                f.Tag = "typed";
+                ((TextBox)typeof(FrmGiftPayEx).GetField("tbxInput", hidden).GetValue(f)).Text = _scan;
+                f.BeginInvoke(new Action(() => typeof(FrmGiftPayEx).GetMethod("tbxInput_Leave", hidden).Invoke(f, new object[] { null, EventArgs.Empty })));
+            }
+            else if (f is FrmGiftCerfPayList && f.Visible)
+            {
+                DataGridView dgv = (DataGridView)typeof(FrmGiftGrid).GetField("dgvMain", hidden).GetValue(f);
+                dgv.ClearSelection();
+                foreach (DataGridViewRow row in dgv.Rows)
+                    row.Selected = row.Cells.Cast<DataGridViewCell>().Any(c => Equals(c.Value, _pick));
+                typeof(FrmGiftCerfPayList).GetMethod("Confirm", hidden).Invoke(f, null);
+            }
+        }
+
+        JObject Pay(JObject sale)
+        {
+            JObject ret = null;
+            OnUi(() => ret = JObject.Parse(_gift.GiftPay(sale.ToString())));
+            return ret;
+        }
+
+        new JObject Call(string method, string json) => JObject.Parse(_gift.CallProm(method, Uri.EscapeDataString(json)));
+
+        string Add(string no, string type = "01", string card = null) => _gift.GiftCertAdd(new JArray(new JObject
         {
             ["giftcert_no"] = no, ["gift_type"] = type, ["gift_money"] = 50, ["oper_id"] = "1001", ["send_branch"] = "000",
-            ["begin_date"] = DateTime.Today.AddDays(-1), ["end_date"] = DateTime.Today.AddDays(30), ["sale_flow_no"] = "S1"
+            ["begin_date"] = DateTime.Today.AddDays(-1), ["end_date"] = DateTime.Today.AddDays(30), ["sale_flow_no"] = "S1", ["card_id"] = card
         }).ToString());
 
         static JObject Sale(string no) => new JObject
@@ -94,6 +151,79 @@ namespace PubConsoleTests
         {
             Assert.Contains("断网", JObject.Parse(_gift.GiftPay("{\"IsConnectServer\":\"0\",\"needPayAmt\":10}"))["result"]["ErrorMessage"].ToString());
             Assert.Equal("0", Call("GiftPay", "{}")["ErrorCode"].ToString());
+        }
+        [Fact]
+        public void Pay_RedeemsAScannedOnlineCouponOnThePlatform()
+        {
+            Platform("pos", Online("C100", 20), Online("C101", 30));
+            _scan = "C100";
+            JObject paid = Pay(Sale(""));
+            Assert.Equal("1", paid["result"]["ErrorCode"].ToString());
+            Assert.Equal("=C100", paid["listGift"][0]["giftcert_no"].ToString());
+            Assert.Equal(20m, (decimal)paid["use_amt"]);
+            Assert.Equal((string)Coupon("C100")["use_id"], paid["listGift"][0]["coupon_id"].ToString());
+            Assert.Equal("F1", (string)Coupon("C100")["useorderno"]);
+            Assert.Null(Coupon("C101")["used"]);
+        }
+
+        [Fact]
+        public void Pay_SeveralCouponsOpenTheListAndTheOneTakenIsRedeemed()
+        {
+            Platform("isszmv10", Online("C201", 10, "M888"), Online("C202", 15, "M888"));
+            _scan = "M888";
+            _pick = "C202";
+            JObject paid = Pay(Sale(""));
+            Assert.Equal("1", paid["result"]["ErrorCode"].ToString());
+            Assert.Equal("=C202", paid["listGift"].Single()["giftcert_no"].ToString());
+            Assert.True((bool)Coupon("C202")["used"]);
+            Assert.Null(Coupon("C201")["used"]);
+        }
+
+        [Fact]
+        public void Pay_ANumberThePlatformDoesNotKnowIsAStoreCertificate()
+        {
+            Add("G0005");
+            Platform("pos", Online("C100", 20));
+            _scan = "G0005";
+            JObject paid = Pay(Sale(""));
+            Assert.Equal("G0005", paid["listGift"].Single()["giftcert_no"].ToString());
+            Assert.Contains(_boxes, b => b.Contains("[G0005]"));
+            Assert.Equal("2", _db.GetSingle("select status from t_pub_gift_certificate where giftcert_no = 'G0005'").ToString());
+        }
+
+        [Fact]
+        public void StateChange_GivesUsedOnlineCouponsBackOnThePlatform()
+        {
+            JObject used = Online("C301", 10), sold = Online("C302", 10);
+            used["used"] = sold["used"] = true;
+            used["use_id"] = 7;
+            sold["useorderno"] = "F9";
+            Platform("isszmv10", used, sold);
+            string refund = "{\"OptType\":\"2\",\"CoupleType\":1,\"GiftCertNo\":\"=C301\",\"FlowNo\":\"F9\",\"CoupleData\":[{\"Coupon_Id\":\"7\"}]}";
+            Assert.Equal("1", JObject.Parse(_gift.UpdateGiftCertState(refund))["ErrorCode"].ToString());
+            Assert.False((bool)Coupon("C301")["used"]);
+            Assert.Contains("核销记录", JObject.Parse(_gift.UpdateGiftCertState(refund))["ErrorMessage"].ToString());
+
+            string giveBack = "{\"OptType\":\"2\",\"CoupleType\":0,\"GiftCertNo\":\"=C302\",\"FlowNo\":\"F9\"}";
+            Assert.Equal("1", JObject.Parse(_gift.UpdateGiftCertState(giveBack))["ErrorCode"].ToString());
+            Assert.False((bool)Coupon("C302")["used"]);
+        }
+
+        [Fact]
+        public void ListPay_TakesTheMembersStoreCertificatePicked()
+        {
+            Add("G0006", card: "VIP1");
+            Add("G0007", card: "VIP1");
+            _db.ExecuteSql("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('gift_certificate_select', '000', '1')");
+            Till(false, "pos");
+            _pick = "G0007";
+            JObject sale = Sale("");
+            sale["card_id"] = "VIP1";
+            JObject paid = Pay(sale);
+            Assert.Equal("1", paid["result"]["ErrorCode"].ToString());
+            Assert.Equal(50m, (decimal)paid["listGift"].Single()["giftcert_amt"]);
+            Assert.Equal("2", _db.GetSingle("select status from t_pub_gift_certificate where giftcert_no = 'G0007'").ToString());
+            Assert.Equal("1", _db.GetSingle("select status from t_pub_gift_certificate where giftcert_no = 'G0006'").ToString());
         }
     }
 }
