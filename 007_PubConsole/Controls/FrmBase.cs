@@ -23,6 +23,11 @@ namespace PubConsole
             this.Font = new Font("宋体", 9F);
         }
 
+        /// <summary>
+        /// 促销方案单的商品明细(FrmSheetProm)
+        /// </summary>
+        protected UCPromData ucData;
+
         public ITheme ThisTheme { get; set; }
 
         /// <summary>

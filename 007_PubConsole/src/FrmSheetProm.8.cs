@@ -37,20 +37,20 @@ namespace PubConsole
             // so every later row loop sees only rows that have their key columns.
             if (this._rangeFlag == "M")
             {
-                this.ucData.DeleteBadRow("icb_type");
-                this.ucData.DeleteBadRow("icb_no");
+                base.ucData.DeleteBadRow("icb_type");
+                base.ucData.DeleteBadRow("icb_no");
             }
             else if (this._rangeFlag == "C")
             {
-                this.ucData.DeleteBadRow("item_clsno");
+                base.ucData.DeleteBadRow("item_clsno");
             }
             else if (this._rangeFlag == "B")
             {
-                this.ucData.DeleteBadRow("brand_no");
+                base.ucData.DeleteBadRow("brand_no");
             }
             else if (this._rangeFlag == "I")
             {
-                this.ucData.DeleteBadRow("item_no");
+                base.ucData.DeleteBadRow("item_no");
             }
             string planName = SISString.Str2Str(this.txtPlanName.Text);
             if (planName == "")
@@ -141,9 +141,9 @@ namespace PubConsole
             if (this._spCon.SParam.UseSpecPriceDis && (this._ruleNo == "PS"))
             {
                 bool hasRate = false;
-                for (int index = 0; index < this.ucData.DgvData.Rows.Count; index++)
+                for (int index = 0; index < base.ucData.DgvData.Rows.Count; index++)
                 {
-                    if (SISString.TryDec(this.ucData.DgvData.Rows[index].Cells["rate"].Value) > 0M)
+                    if (SISString.TryDec(base.ucData.DgvData.Rows[index].Cells["rate"].Value) > 0M)
                     {
                         hasRate = true;
                         break;
@@ -244,12 +244,12 @@ namespace PubConsole
                 {
                     this._master.vip_type = "无";
                 }
-                for (int index = 0; index < this.ucData.DgvData.Rows.Count; index++)
+                for (int index = 0; index < base.ucData.DgvData.Rows.Count; index++)
                 {
                     // Counts the rows with a per-member or an overall limit above zero. Any such
                     // row requires a member level.
-                    decimal limitVip = SISString.TryDec(this.ucData.DgvData.Rows[index].Cells["limit_vip"].Value.ToString());
-                    decimal limit = SISString.TryDec(this.ucData.DgvData.Rows[index].Cells["limit"].Value.ToString());
+                    decimal limitVip = SISString.TryDec(base.ucData.DgvData.Rows[index].Cells["limit_vip"].Value.ToString());
+                    decimal limit = SISString.TryDec(base.ucData.DgvData.Rows[index].Cells["limit"].Value.ToString());
                     if ((limitVip > 0M) || (limit > 0M))
                     {
                         limitCount += 1M;
@@ -317,25 +317,25 @@ namespace PubConsole
             switch (this._currentRuleNo)
             {
                 case "PTI":
-                    for (int index = 0; index < this.ucData.DgvData.Rows.Count; index++)
+                    for (int index = 0; index < base.ucData.DgvData.Rows.Count; index++)
                     {
-                        itemNo = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["item_no"].Value.ToString());
+                        itemNo = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["item_no"].Value.ToString());
                         if (itemNo == "")
                         {
                             MsgBox.Show("请输入第" + (index + 1) + "行[货号]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["item_no"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["item_no"];
                             return false;
                         }
-                        string beginText = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["begin_time"].Value.ToString());
-                        string endText = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["end_time"].Value.ToString());
+                        string beginText = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["begin_time"].Value.ToString());
+                        string endText = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["end_time"].Value.ToString());
                         if (beginText == "")
                         {
                             MsgBox.Show("请输入第" + (index + 1) + "行[开始时间]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["begin_time"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["begin_time"];
                             return false;
                         }
                         // The time must be exactly 8 characters long. It is parsed onto today's
@@ -345,24 +345,24 @@ namespace PubConsole
                         {
                             MsgBox.Show("第" + (index + 1) + "行[开始时间]非标准时间，请重新输入!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["begin_time"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["begin_time"];
                             return false;
                         }
                         if (endText == "")
                         {
                             MsgBox.Show("请输入第" + (index + 1) + "行[结束时间]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["end_time"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["end_time"];
                             return false;
                         }
                         if (!((endText.Length == 8) && DateTime.TryParse(DateTime.Now.ToString("yyyy-MM-dd") + " " + endText, out endTime)))
                         {
                             MsgBox.Show("第" + (index + 1) + "行[结束时间]非标准时间，请重新输入!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["end_time"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["end_time"];
                             return false;
                         }
                         // The begin time must be strictly earlier than the end time on the same
@@ -371,26 +371,26 @@ namespace PubConsole
                         {
                             MsgBox.Show("第" + (index + 1) + "行[开始时间]不能大于或等于[结束时间]，请重新输入!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["end_time"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["end_time"];
                             return false;
                         }
-                        decimal specPrice = SISString.TryDec(this.ucData.DgvData.Rows[index].Cells["spec_price"].Value.ToString());
+                        decimal specPrice = SISString.TryDec(base.ucData.DgvData.Rows[index].Cells["spec_price"].Value.ToString());
                         if (specPrice < 0M)
                         {
                             MsgBox.Show("第" + (index + 1) + "行[特价]不能小于0!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["spec_price"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["spec_price"];
                             return false;
                         }
-                        if (this.ucData.ExistsCol("dec_rate"))
+                        if (base.ucData.ExistsCol("dec_rate"))
                         {
-                            value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString());
+                            value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString());
                             if (value.Length > 0)
                             {
-                                rate = SISString.TryDec(SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString()));
-                                header = SISString.Str2Str(this.ucData.DgvData.Columns["dec_rate"].HeaderText);
+                                rate = SISString.TryDec(SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString()));
+                                header = SISString.Str2Str(base.ucData.DgvData.Columns["dec_rate"].HeaderText);
                                 // A column headed 联营扣率 allows a rate of 0. Under any other header,
                                 // dec_rate must be greater than 0. The allowed range depends on
                                 // the header text, not on the column name.
@@ -400,8 +400,8 @@ namespace PubConsole
                                     {
                                         MsgBox.Show("第" + (index + 1) + "行[" + header + "值不正确，只能介于0与1之间]!");
                                         this.tcnMain.SelectedIndex = 2;
-                                        this.ucData.DgvData.Focus();
-                                        this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["dec_rate"];
+                                        base.ucData.DgvData.Focus();
+                                        base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["dec_rate"];
                                         return false;
                                     }
                                 }
@@ -409,8 +409,8 @@ namespace PubConsole
                                 {
                                     MsgBox.Show("第" + (index + 1) + "行[" + header + "值不正确，只能介于0与1之间]!");
                                     this.tcnMain.SelectedIndex = 2;
-                                    this.ucData.DgvData.Focus();
-                                    this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["dec_rate"];
+                                    base.ucData.DgvData.Focus();
+                                    base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["dec_rate"];
                                     return false;
                                 }
                             }
@@ -421,15 +421,15 @@ namespace PubConsole
                                 rate = -1M;
                             }
                         }
-                        if (this.ucData.ExistsCol("time_limit"))
+                        if (base.ucData.ExistsCol("time_limit"))
                         {
-                            decimal timeLimit = SISString.TryDec(this.ucData.DgvData.Rows[index].Cells["time_limit"].Value.ToString());
+                            decimal timeLimit = SISString.TryDec(base.ucData.DgvData.Rows[index].Cells["time_limit"].Value.ToString());
                             if (timeLimit < 0M)
                             {
                                 MsgBox.Show("第" + (index + 1) + "行[每单限量]不能小于0!");
                                 this.tcnMain.SelectedIndex = 2;
-                                this.ucData.DgvData.Focus();
-                                this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["time_limit"];
+                                base.ucData.DgvData.Focus();
+                                base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["time_limit"];
                                 return false;
                             }
                         }
@@ -439,41 +439,41 @@ namespace PubConsole
                 case "PSI":
                 case "PEI":
                 case "PMI":
-                    for (int index = 0; index < this.ucData.DgvData.Rows.Count; index++)
+                    for (int index = 0; index < base.ucData.DgvData.Rows.Count; index++)
                     {
-                        itemNo = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["item_no"].Value.ToString());
+                        itemNo = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["item_no"].Value.ToString());
                         if (itemNo == "")
                         {
                             MsgBox.Show("请输入第" + (index + 1) + "行[货号]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["item_no"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["item_no"];
                             return false;
                         }
-                        decimal specPrice = SISString.TryDec(this.ucData.DgvData.Rows[index].Cells["spec_price"].Value.ToString());
+                        decimal specPrice = SISString.TryDec(base.ucData.DgvData.Rows[index].Cells["spec_price"].Value.ToString());
                         if (specPrice < 0M)
                         {
                             MsgBox.Show("第" + (index + 1) + "行[特价]不能小于0!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["spec_price"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["spec_price"];
                             return false;
                         }
-                        if (this.ucData.ExistsCol("dec_rate"))
+                        if (base.ucData.ExistsCol("dec_rate"))
                         {
-                            value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString());
+                            value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString());
                             if (value.Length > 0)
                             {
-                                rate = SISString.TryDec(SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString()));
-                                header = SISString.Str2Str(this.ucData.DgvData.Columns["dec_rate"].HeaderText);
+                                rate = SISString.TryDec(SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString()));
+                                header = SISString.Str2Str(base.ucData.DgvData.Columns["dec_rate"].HeaderText);
                                 if (header == "联营扣率")
                                 {
                                     if ((rate < 0M) || (rate > 1M))
                                     {
                                         MsgBox.Show("第" + (index + 1) + "行[" + header + "值不正确，只能介于0与1之间]!");
                                         this.tcnMain.SelectedIndex = 2;
-                                        this.ucData.DgvData.Focus();
-                                        this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["dec_rate"];
+                                        base.ucData.DgvData.Focus();
+                                        base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["dec_rate"];
                                         return false;
                                     }
                                 }
@@ -481,8 +481,8 @@ namespace PubConsole
                                 {
                                     MsgBox.Show("第" + (index + 1) + "行[" + header + "值不正确，只能介于0与1之间]!");
                                     this.tcnMain.SelectedIndex = 2;
-                                    this.ucData.DgvData.Focus();
-                                    this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["dec_rate"];
+                                    base.ucData.DgvData.Focus();
+                                    base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["dec_rate"];
                                     return false;
                                 }
                             }
@@ -491,9 +491,9 @@ namespace PubConsole
                                 rate = -1M;
                             }
                         }
-                        if (this.ucData.ExistsCol("limit_vip"))
+                        if (base.ucData.ExistsCol("limit_vip"))
                         {
-                            string limitText = SISString.TryStr(this.ucData.DgvData.Rows[index].Cells["limit_vip"].Value);
+                            string limitText = SISString.TryStr(base.ucData.DgvData.Rows[index].Cells["limit_vip"].Value);
                             // A blank limit_vip skips the check. A positive value requires a limit
                             // type other than "0" or empty.
                             if (limitText.Length > 0)
@@ -503,8 +503,8 @@ namespace PubConsole
                                 {
                                     MsgBox.Show("第" + (index + 1) + "行[限量/次数]不能小于0!");
                                     this.tcnMain.SelectedIndex = 2;
-                                    this.ucData.DgvData.Focus();
-                                    this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["limit_vip"];
+                                    base.ucData.DgvData.Focus();
+                                    base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["limit_vip"];
                                     return false;
                                 }
                                 string limitType = SISString.TryStr(this.ucLimit.CombLimit.SelectedValue);
@@ -520,15 +520,15 @@ namespace PubConsole
                                 }
                             }
                         }
-                        if (this.ucData.ExistsCol("from_date"))
+                        if (base.ucData.ExistsCol("from_date"))
                         {
-                            string fromDate = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["from_date"].Value.ToString());
+                            string fromDate = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["from_date"].Value.ToString());
                             if (fromDate == "")
                             {
                                 MsgBox.Show("请输入第" + (index + 1) + "行[开始日期]!");
                                 this.tcnMain.SelectedIndex = 2;
-                                this.ucData.DgvData.Focus();
-                                this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["from_date"];
+                                base.ucData.DgvData.Focus();
+                                base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["from_date"];
                                 return false;
                             }
                             // A from_date that cannot be parsed falls back to now, so it passes
@@ -537,55 +537,55 @@ namespace PubConsole
                             {
                                 MsgBox.Show("第" + (index + 1) + "行[开始日期]必须大于当前日期！");
                                 this.tcnMain.SelectedIndex = 2;
-                                this.ucData.DgvData.Focus();
-                                this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["from_date"];
+                                base.ucData.DgvData.Focus();
+                                base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["from_date"];
                                 return false;
                             }
                         }
-                        if (this.ucData.ExistsCol("to_date"))
+                        if (base.ucData.ExistsCol("to_date"))
                         {
                             // from_date is read here even when only to_date exists. TryDateTime
                             // falls back to now if it is blank.
-                            string fromDate = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["from_date"].Value.ToString());
-                            string toDate = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["to_date"].Value.ToString());
+                            string fromDate = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["from_date"].Value.ToString());
+                            string toDate = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["to_date"].Value.ToString());
                             if (toDate == "")
                             {
                                 MsgBox.Show("请输入第" + (index + 1) + "行[结束日期]!");
                                 this.tcnMain.SelectedIndex = 2;
-                                this.ucData.DgvData.Focus();
-                                this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["to_date"];
+                                base.ucData.DgvData.Focus();
+                                base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["to_date"];
                                 return false;
                             }
                             if (SISString.TryLong(SISString.TryDateTime(fromDate, DateTime.Now).ToString("yyyyMMdd")) > SISString.TryLong(SISString.TryDateTime(toDate, DateTime.Now).ToString("yyyyMMdd")))
                             {
                                 MsgBox.Show("第" + (index + 1) + "行[开始日期]不能大于[结束日期]！");
                                 this.tcnMain.SelectedIndex = 2;
-                                this.ucData.DgvData.Focus();
-                                this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["from_date"];
+                                base.ucData.DgvData.Focus();
+                                base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["from_date"];
                                 return false;
                             }
                         }
-                        if (this.ucData.ExistsCol("from_date") && this.ucData.ExistsCol("to_date"))
+                        if (base.ucData.ExistsCol("from_date") && base.ucData.ExistsCol("to_date"))
                         {
-                            DateTime rowFrom = SISString.TryDateTime(SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["from_date"].Value.ToString()), DateTime.Now);
+                            DateTime rowFrom = SISString.TryDateTime(SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["from_date"].Value.ToString()), DateTime.Now);
                             // Rows with the same item must not overlap. A row fails when its start
                             // date falls within another row's range, and rows are tested in both
                             // directions.
-                            for (int otherIndex = 0; otherIndex < this.ucData.DgvData.Rows.Count; otherIndex++)
+                            for (int otherIndex = 0; otherIndex < base.ucData.DgvData.Rows.Count; otherIndex++)
                             {
                                 if (index != otherIndex)
                                 {
-                                    string otherItemNo = SISString.Str2Str(this.ucData.DgvData.Rows[otherIndex].Cells["item_no"].Value.ToString());
+                                    string otherItemNo = SISString.Str2Str(base.ucData.DgvData.Rows[otherIndex].Cells["item_no"].Value.ToString());
                                     if (itemNo == otherItemNo)
                                     {
-                                        DateTime otherFrom = SISString.TryDateTime(SISString.Str2Str(this.ucData.DgvData.Rows[otherIndex].Cells["from_date"].Value.ToString()), DateTime.Now);
-                                        DateTime otherTo = SISString.TryDateTime(SISString.Str2Str(this.ucData.DgvData.Rows[otherIndex].Cells["to_date"].Value.ToString()), DateTime.Now);
+                                        DateTime otherFrom = SISString.TryDateTime(SISString.Str2Str(base.ucData.DgvData.Rows[otherIndex].Cells["from_date"].Value.ToString()), DateTime.Now);
+                                        DateTime otherTo = SISString.TryDateTime(SISString.Str2Str(base.ucData.DgvData.Rows[otherIndex].Cells["to_date"].Value.ToString()), DateTime.Now);
                                         if ((rowFrom >= otherFrom) && (rowFrom <= otherTo))
                                         {
                                             MsgBox.Show("第" + (index + 1) + "行跟第" + (otherIndex + 1) + "行货号[" + itemNo + "]相同,日期不允许交叉，请核实！");
                                             this.tcnMain.SelectedIndex = 2;
-                                            this.ucData.DgvData.Focus();
-                                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["from_date"];
+                                            base.ucData.DgvData.Focus();
+                                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["from_date"];
                                             return false;
                                         }
                                     }
@@ -596,50 +596,50 @@ namespace PubConsole
                     break;
 
                 case "PQI":
-                    for (int index = 0; index < this.ucData.DgvData.Rows.Count; index++)
+                    for (int index = 0; index < base.ucData.DgvData.Rows.Count; index++)
                     {
-                        itemNo = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["item_no"].Value.ToString());
+                        itemNo = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["item_no"].Value.ToString());
                         if (itemNo == "")
                         {
                             MsgBox.Show("请输入第" + (index + 1) + "行[货号]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["item_no"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["item_no"];
                             return false;
                         }
-                        decimal qty = SISString.TryDec(this.ucData.DgvData.Rows[index].Cells["qty"].Value.ToString());
+                        decimal qty = SISString.TryDec(base.ucData.DgvData.Rows[index].Cells["qty"].Value.ToString());
                         if (qty <= 0M)
                         {
                             MsgBox.Show("第" + (index + 1) + "行[买满数量]必须大于0!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["qty"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["qty"];
                             return false;
                         }
-                        decimal specPrice = SISString.TryDec(this.ucData.DgvData.Rows[index].Cells["spec_price"].Value.ToString());
+                        decimal specPrice = SISString.TryDec(base.ucData.DgvData.Rows[index].Cells["spec_price"].Value.ToString());
                         if (specPrice < 0M)
                         {
                             MsgBox.Show("第" + (index + 1) + "行[特价]不能小于0!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["spec_price"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["spec_price"];
                             return false;
                         }
-                        if (this.ucData.ExistsCol("dec_rate"))
+                        if (base.ucData.ExistsCol("dec_rate"))
                         {
-                            value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString());
+                            value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString());
                             if (value.Length > 0)
                             {
-                                rate = SISString.TryDec(SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString()));
-                                header = SISString.Str2Str(this.ucData.DgvData.Columns["dec_rate"].HeaderText);
+                                rate = SISString.TryDec(SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString()));
+                                header = SISString.Str2Str(base.ucData.DgvData.Columns["dec_rate"].HeaderText);
                                 if (header == "联营扣率")
                                 {
                                     if ((rate < 0M) || (rate > 1M))
                                     {
                                         MsgBox.Show("第" + (index + 1) + "行[" + header + "值不正确，只能介于0与1之间]!");
                                         this.tcnMain.SelectedIndex = 2;
-                                        this.ucData.DgvData.Focus();
-                                        this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["dec_rate"];
+                                        base.ucData.DgvData.Focus();
+                                        base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["dec_rate"];
                                         return false;
                                     }
                                 }
@@ -647,8 +647,8 @@ namespace PubConsole
                                 {
                                     MsgBox.Show("第" + (index + 1) + "行[" + header + "值不正确，只能介于0与1之间]!");
                                     this.tcnMain.SelectedIndex = 2;
-                                    this.ucData.DgvData.Focus();
-                                    this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["dec_rate"];
+                                    base.ucData.DgvData.Focus();
+                                    base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["dec_rate"];
                                     return false;
                                 }
                             }
@@ -667,35 +667,35 @@ namespace PubConsole
                     int groupChanges = 0;
                     // An empty PGI grid passes here. One row fails, because a combination needs at
                     // least two groups.
-                    if (this.ucData.DgvData.Rows.Count == 0)
+                    if (base.ucData.DgvData.Rows.Count == 0)
                     {
                         break;
                     }
-                    if (this.ucData.DgvData.Rows.Count == 1)
+                    if (base.ucData.DgvData.Rows.Count == 1)
                     {
                         MsgBox.Show("条件组合促销必须至少为2组商品！");
                         this.tcnMain.SelectedIndex = 2;
-                        this.ucData.DgvData.Focus();
+                        base.ucData.DgvData.Focus();
                         return false;
                     }
-                    for (int index = 0; index < this.ucData.DgvData.Rows.Count; index++)
+                    for (int index = 0; index < base.ucData.DgvData.Rows.Count; index++)
                     {
-                        itemNo = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["item_no"].Value.ToString());
+                        itemNo = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["item_no"].Value.ToString());
                         if (itemNo == "")
                         {
                             MsgBox.Show("请输入第" + (index + 1) + "行[货号]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["item_no"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["item_no"];
                             return false;
                         }
-                        string groupId = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["group_id"].Value.ToString());
+                        string groupId = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["group_id"].Value.ToString());
                         if (groupId == "")
                         {
                             MsgBox.Show("请输入第" + (index + 1) + "行[组号]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["group_id"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["group_id"];
                             return false;
                         }
                         // groupChanges counts the rows whose group differs from the first row's
@@ -711,13 +711,13 @@ namespace PubConsole
                         {
                             groupChanges++;
                         }
-                        decimal qty = SISString.TryDec(this.ucData.DgvData.Rows[index].Cells["qty"].Value.ToString());
+                        decimal qty = SISString.TryDec(base.ucData.DgvData.Rows[index].Cells["qty"].Value.ToString());
                         if (qty <= 0M)
                         {
                             MsgBox.Show("第" + (index + 1) + "行[数量]必须大于0!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["qty"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["qty"];
                             return false;
                         }
                         // A quantity above 99999 is refused, so 99999 itself is the largest
@@ -726,34 +726,34 @@ namespace PubConsole
                         {
                             MsgBox.Show("第" + (index + 1) + "行[数量]不能大于99999!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["qty"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["qty"];
                             return false;
                         }
-                        decimal specPrice = SISString.TryDec(this.ucData.DgvData.Rows[index].Cells["spec_price"].Value.ToString());
+                        decimal specPrice = SISString.TryDec(base.ucData.DgvData.Rows[index].Cells["spec_price"].Value.ToString());
                         if (specPrice < 0M)
                         {
                             MsgBox.Show("第" + (index + 1) + "行[特价]不能小于0!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["spec_price"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["spec_price"];
                             return false;
                         }
-                        if (this.ucData.ExistsCol("dec_rate"))
+                        if (base.ucData.ExistsCol("dec_rate"))
                         {
-                            value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString());
+                            value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString());
                             if (value.Length > 0)
                             {
-                                rate = SISString.TryDec(SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString()));
-                                header = SISString.Str2Str(this.ucData.DgvData.Columns["dec_rate"].HeaderText);
+                                rate = SISString.TryDec(SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString()));
+                                header = SISString.Str2Str(base.ucData.DgvData.Columns["dec_rate"].HeaderText);
                                 if (header == "联营扣率")
                                 {
                                     if ((rate < 0M) || (rate > 1M))
                                     {
                                         MsgBox.Show("第" + (index + 1) + "行[" + header + "值不正确，只能介于0与1之间]!");
                                         this.tcnMain.SelectedIndex = 2;
-                                        this.ucData.DgvData.Focus();
-                                        this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["dec_rate"];
+                                        base.ucData.DgvData.Focus();
+                                        base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["dec_rate"];
                                         return false;
                                     }
                                 }
@@ -761,8 +761,8 @@ namespace PubConsole
                                 {
                                     MsgBox.Show("第" + (index + 1) + "行[" + header + "值不正确，只能介于0与1之间]!");
                                     this.tcnMain.SelectedIndex = 2;
-                                    this.ucData.DgvData.Focus();
-                                    this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["dec_rate"];
+                                    base.ucData.DgvData.Focus();
+                                    base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["dec_rate"];
                                     return false;
                                 }
                             }
@@ -780,8 +780,8 @@ namespace PubConsole
                     {
                         MsgBox.Show("组号不能相同，请输入不同的组号！");
                         this.tcnMain.SelectedIndex = 2;
-                        this.ucData.DgvData.Focus();
-                        this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[0].Cells["group_id"];
+                        base.ucData.DgvData.Focus();
+                        base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[0].Cells["group_id"];
                         return false;
                     }
                     // groups holds the distinct group ids. For example, rows in groups 1, 2, 1 and
@@ -790,8 +790,8 @@ namespace PubConsole
                     {
                         MsgBox.Show("组数不能超过10组，请重新输入！");
                         this.tcnMain.SelectedIndex = 2;
-                        this.ucData.DgvData.Focus();
-                        this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[0].Cells["group_id"];
+                        base.ucData.DgvData.Focus();
+                        base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[0].Cells["group_id"];
                         return false;
                     }
                     break;
@@ -821,81 +821,81 @@ namespace PubConsole
                         return false;
                     }
                 }
-                for (int index = 0; index < this.ucData.DgvData.Rows.Count; index++)
+                for (int index = 0; index < base.ucData.DgvData.Rows.Count; index++)
                 {
-                    if (this.ucData.ExistsCol("item_clsno"))
+                    if (base.ucData.ExistsCol("item_clsno"))
                     {
-                        string clsNo = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["item_clsno"].Value.ToString());
+                        string clsNo = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["item_clsno"].Value.ToString());
                         if (clsNo == "")
                         {
                             MsgBox.Show("请输入第" + (index + 1) + "行[类别编码]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["item_clsno"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["item_clsno"];
                             return false;
                         }
                     }
-                    if (this.ucData.ExistsCol("brand_no"))
+                    if (base.ucData.ExistsCol("brand_no"))
                     {
-                        string brandNo = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["brand_no"].Value.ToString());
+                        string brandNo = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["brand_no"].Value.ToString());
                         if (brandNo == "")
                         {
                             MsgBox.Show("请输入第" + (index + 1) + "行[品牌编码]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["brand_no"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["brand_no"];
                             return false;
                         }
                     }
-                    if (this.ucData.ExistsCol("item_no"))
+                    if (base.ucData.ExistsCol("item_no"))
                     {
-                        itemNo = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["item_no"].Value.ToString());
+                        itemNo = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["item_no"].Value.ToString());
                         if (itemNo == "")
                         {
                             MsgBox.Show("请输入第" + (index + 1) + "行[货号]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["item_no"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["item_no"];
                             return false;
                         }
                     }
-                    if (this.ucData.ExistsCol("value"))
+                    if (base.ucData.ExistsCol("value"))
                     {
-                        value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["value"].Value.ToString());
+                        value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["value"].Value.ToString());
                         if (value == "")
                         {
-                            header = SISString.Str2Str(this.ucData.DgvData.Columns["value"].HeaderText);
+                            header = SISString.Str2Str(base.ucData.DgvData.Columns["value"].HeaderText);
                             MsgBox.Show("请输入第" + (index + 1) + "行[" + header + "]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["value"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["value"];
                             return false;
                         }
                         amount = SISString.TryDec(value);
                         if (amount < 0M)
                         {
-                            header = SISString.Str2Str(this.ucData.DgvData.Columns["value"].HeaderText);
+                            header = SISString.Str2Str(base.ucData.DgvData.Columns["value"].HeaderText);
                             MsgBox.Show("第" + (index + 1) + "行[" + header + "]不能小于0!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["value"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["value"];
                             return false;
                         }
                     }
-                    if (this.ucData.ExistsCol("rate"))
+                    if (base.ucData.ExistsCol("rate"))
                     {
-                        value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["rate"].Value.ToString());
+                        value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["rate"].Value.ToString());
                         if (value == "")
                         {
-                            header = SISString.Str2Str(this.ucData.DgvData.Columns["rate"].HeaderText);
+                            header = SISString.Str2Str(base.ucData.DgvData.Columns["rate"].HeaderText);
                             MsgBox.Show("请输入第" + (index + 1) + "行[" + header + "]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["rate"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["rate"];
                             return false;
                         }
-                        rate = SISString.TryDec(SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["rate"].Value.ToString()));
-                        header = SISString.Str2Str(this.ucData.DgvData.Columns["rate"].HeaderText);
+                        rate = SISString.TryDec(SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["rate"].Value.ToString()));
+                        header = SISString.Str2Str(base.ucData.DgvData.Columns["rate"].HeaderText);
                         // FP allows a rate of 0 but not 1. A column headed 联营扣率 allows both 0 and
                         // 1. Every other rate must be greater than 0 and at most 1.
                         if (this._ruleNo == "FP")
@@ -904,8 +904,8 @@ namespace PubConsole
                             {
                                 MsgBox.Show("第" + (index + 1) + "行[" + header + "值不正确，只能介于0与1之间(不含1)]!");
                                 this.tcnMain.SelectedIndex = 2;
-                                this.ucData.DgvData.Focus();
-                                this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["rate"];
+                                base.ucData.DgvData.Focus();
+                                base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["rate"];
                                 return false;
                             }
                         }
@@ -915,8 +915,8 @@ namespace PubConsole
                             {
                                 MsgBox.Show("第" + (index + 1) + "行[" + header + "值不正确，只能介于0与1之间]!");
                                 this.tcnMain.SelectedIndex = 2;
-                                this.ucData.DgvData.Focus();
-                                this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["rate"];
+                                base.ucData.DgvData.Focus();
+                                base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["rate"];
                                 return false;
                             }
                         }
@@ -924,112 +924,112 @@ namespace PubConsole
                         {
                             MsgBox.Show("第" + (index + 1) + "行[" + header + "值不正确，只能介于0与1之间]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["rate"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["rate"];
                             return false;
                         }
                     }
-                    if (this.ucData.ExistsCol("dec_rate"))
+                    if (base.ucData.ExistsCol("dec_rate"))
                     {
-                        value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString());
+                        value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString());
                         if (value.Length > 0)
                         {
-                            rate = SISString.TryDec(SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString()));
-                            header = SISString.Str2Str(this.ucData.DgvData.Columns["dec_rate"].HeaderText);
+                            rate = SISString.TryDec(SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["dec_rate"].Value.ToString()));
+                            header = SISString.Str2Str(base.ucData.DgvData.Columns["dec_rate"].HeaderText);
                             if ((rate < 0M) || (rate > 1M))
                             {
                                 MsgBox.Show("第" + (index + 1) + "行[" + header + "值不正确，只能介于0与1之间]!");
                                 this.tcnMain.SelectedIndex = 2;
-                                this.ucData.DgvData.Focus();
-                                this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["dec_rate"];
+                                base.ucData.DgvData.Focus();
+                                base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["dec_rate"];
                                 return false;
                             }
                         }
                     }
                     // je is required and must not be negative, except for FL and FV, and except
                     // when the gift-item panel is shown.
-                    if ((this._ruleNo != "FL") && (this._ruleNo != "FV") && this.ucData.ExistsCol("je") && !this.ucSendItem.Visible)
+                    if ((this._ruleNo != "FL") && (this._ruleNo != "FV") && base.ucData.ExistsCol("je") && !this.ucSendItem.Visible)
                     {
-                        value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["je"].Value.ToString());
+                        value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["je"].Value.ToString());
                         if (value == "")
                         {
-                            header = SISString.Str2Str(this.ucData.DgvData.Columns["je"].HeaderText);
+                            header = SISString.Str2Str(base.ucData.DgvData.Columns["je"].HeaderText);
                             MsgBox.Show("请输入第" + (index + 1) + "行[" + header + "]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["je"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["je"];
                             return false;
                         }
                         decimal je = SISString.TryDec(value);
                         if (je < 0M)
                         {
-                            header = SISString.Str2Str(this.ucData.DgvData.Columns["je"].HeaderText);
+                            header = SISString.Str2Str(base.ucData.DgvData.Columns["je"].HeaderText);
                             MsgBox.Show("第" + (index + 1) + "行[" + header + "]不能小于0!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["je"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["je"];
                             return false;
                         }
                     }
                     // For the rule codes not listed here, je may not exceed value. For example,
                     // value 100 with je 120 fails.
-                    if (("FI/FG/FM/FH/FL/FV".IndexOf(this._ruleNo) < 0) && this.ucData.ExistsCol("value") && this.ucData.ExistsCol("je"))
+                    if (("FI/FG/FM/FH/FL/FV".IndexOf(this._ruleNo) < 0) && base.ucData.ExistsCol("value") && base.ucData.ExistsCol("je"))
                     {
-                        value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["value"].Value.ToString());
+                        value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["value"].Value.ToString());
                         amount = SISString.TryDec(value);
-                        value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["je"].Value.ToString());
+                        value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["je"].Value.ToString());
                         decimal je = SISString.TryDec(value);
                         if (je > amount)
                         {
-                            header = SISString.Str2Str(this.ucData.DgvData.Columns["value"].HeaderText);
-                            string jeHeader = SISString.Str2Str(this.ucData.DgvData.Columns["je"].HeaderText);
+                            header = SISString.Str2Str(base.ucData.DgvData.Columns["value"].HeaderText);
+                            string jeHeader = SISString.Str2Str(base.ucData.DgvData.Columns["je"].HeaderText);
                             MsgBox.Show("第" + (index + 1) + "行[" + jeHeader + "]不能大于[" + header + "]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["je"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["je"];
                             return false;
                         }
                     }
-                    if ((this._spCon.SParam.ProductId == "estore10") && (this._ruleNo == "FI") && this.ucData.ExistsCol("je"))
+                    if ((this._spCon.SParam.ProductId == "estore10") && (this._ruleNo == "FI") && base.ucData.ExistsCol("je"))
                     {
-                        value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["je"].Value.ToString());
+                        value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["je"].Value.ToString());
                         if (value != "")
                         {
                             decimal je = SISString.TryDec(value);
                             if (je < 0M)
                             {
-                                header = SISString.Str2Str(this.ucData.DgvData.Columns["je"].HeaderText);
+                                header = SISString.Str2Str(base.ucData.DgvData.Columns["je"].HeaderText);
                                 MsgBox.Show("第" + (index + 1) + "行[" + header + "]不能小于0!");
                                 this.tcnMain.SelectedIndex = 2;
-                                this.ucData.DgvData.Focus();
-                                this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["je"];
+                                base.ucData.DgvData.Focus();
+                                base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["je"];
                                 return false;
                             }
                         }
                     }
                     // For FP, value must be positive, and limit_qty must be positive and at most
                     // value. For example, value 5 with limit_qty 6 fails.
-                    if ((this._ruleNo == "FP") && this.ucData.ExistsCol("value") && this.ucData.ExistsCol("limit_qty"))
+                    if ((this._ruleNo == "FP") && base.ucData.ExistsCol("value") && base.ucData.ExistsCol("limit_qty"))
                     {
-                        value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["value"].Value.ToString());
-                        header = SISString.Str2Str(this.ucData.DgvData.Columns["value"].HeaderText);
+                        value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["value"].Value.ToString());
+                        header = SISString.Str2Str(base.ucData.DgvData.Columns["value"].HeaderText);
                         amount = SISString.TryDec(value);
                         if (amount <= 0M)
                         {
                             MsgBox.Show("第" + (index + 1) + "行[" + header + "]必须大于0!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["value"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["value"];
                             return false;
                         }
-                        value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["limit_qty"].Value.ToString());
-                        string limitHeader = SISString.Str2Str(this.ucData.DgvData.Columns["limit_qty"].HeaderText);
+                        value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["limit_qty"].Value.ToString());
+                        string limitHeader = SISString.Str2Str(base.ucData.DgvData.Columns["limit_qty"].HeaderText);
                         if (value == "")
                         {
                             MsgBox.Show("请输入第" + (index + 1) + "行[" + limitHeader + "]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["limit_qty"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["limit_qty"];
                             return false;
                         }
                         decimal limitQty = SISString.TryDec(value);
@@ -1037,65 +1037,65 @@ namespace PubConsole
                         {
                             MsgBox.Show("第" + (index + 1) + "行[" + limitHeader + "]必须大于0!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["limit_qty"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["limit_qty"];
                             return false;
                         }
                         if (limitQty > amount)
                         {
                             MsgBox.Show("第" + (index + 1) + "行[" + limitHeader + "]不能大于[" + header + "]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["limit_qty"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["limit_qty"];
                             return false;
                         }
                     }
-                    if (this.ucData.ExistsCol("num_start"))
+                    if (base.ucData.ExistsCol("num_start"))
                     {
-                        value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["num_start"].Value.ToString());
+                        value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["num_start"].Value.ToString());
                         if (value == "")
                         {
-                            header = SISString.Str2Str(this.ucData.DgvData.Columns["num_start"].HeaderText);
+                            header = SISString.Str2Str(base.ucData.DgvData.Columns["num_start"].HeaderText);
                             MsgBox.Show("请输入第" + (index + 1) + "行[" + header + "]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["num_start"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["num_start"];
                             return false;
                         }
                         amount = SISString.TryDec(value);
                         if (amount < 0M)
                         {
-                            header = SISString.Str2Str(this.ucData.DgvData.Columns["num_start"].HeaderText);
+                            header = SISString.Str2Str(base.ucData.DgvData.Columns["num_start"].HeaderText);
                             MsgBox.Show("第" + (index + 1) + "行[" + header + "]不能小于0!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["num_start"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["num_start"];
                             return false;
                         }
                     }
-                    if (this.ucData.ExistsCol("num_end"))
+                    if (base.ucData.ExistsCol("num_end"))
                     {
-                        value = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["num_end"].Value.ToString());
+                        value = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["num_end"].Value.ToString());
                         if (value == "")
                         {
-                            header = SISString.Str2Str(this.ucData.DgvData.Columns["num_end"].HeaderText);
+                            header = SISString.Str2Str(base.ucData.DgvData.Columns["num_end"].HeaderText);
                             MsgBox.Show("请输入第" + (index + 1) + "行[" + header + "]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["num_end"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["num_end"];
                             return false;
                         }
                         // num_end may equal num_start but not be less. An empty num_start reads as
                         // whatever TryDec returns for it.
-                        decimal numStart = SISString.TryDec(this.ucData.DgvData.Rows[index].Cells["num_start"].Value.ToString());
+                        decimal numStart = SISString.TryDec(base.ucData.DgvData.Rows[index].Cells["num_start"].Value.ToString());
                         decimal numEnd = SISString.TryDec(value);
                         if (numEnd < numStart)
                         {
-                            header = SISString.Str2Str(this.ucData.DgvData.Columns["num_end"].HeaderText);
+                            header = SISString.Str2Str(base.ucData.DgvData.Columns["num_end"].HeaderText);
                             MsgBox.Show("第" + (index + 1) + "行[" + header + "]不能小于[立减金额起]!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells["num_end"];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells["num_end"];
                             return false;
                         }
                     }
@@ -1103,14 +1103,14 @@ namespace PubConsole
             }
             // For a mixed range with the cross flag "1", the rows must not all share one icb_type.
             // The loop stops at the first row whose type differs from the first non-empty type.
-            if ((this._rangeFlag == "M") && (this._crossFlag == "1") && this.ucData.ExistsCol("icb_type"))
+            if ((this._rangeFlag == "M") && (this._crossFlag == "1") && base.ucData.ExistsCol("icb_type"))
             {
                 string firstType = "";
                 string icbType = string.Empty;
                 bool mixed = false;
-                for (int index = 0; index < this.ucData.DgvData.Rows.Count; index++)
+                for (int index = 0; index < base.ucData.DgvData.Rows.Count; index++)
                 {
-                    icbType = SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["icb_type"].Value.ToString());
+                    icbType = SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["icb_type"].Value.ToString());
                     // A blank icb_type on the first rows leaves firstType empty, so the next row
                     // becomes the reference instead. A grid whose only value is blank, or that has
                     // no rows, never counts as mixed and fails.
@@ -1128,7 +1128,7 @@ namespace PubConsole
                 {
                     MsgBox.Show("必须同时录入类别及品牌信息！");
                     this.tcnMain.SelectedIndex = 2;
-                    this.ucData.DgvData.Focus();
+                    base.ucData.DgvData.Focus();
                     return false;
                 }
             }
@@ -1205,7 +1205,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendItem.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     // The row number is looked up in the view by column and a
                                     // check code. The row index and the cell to focus both come
                                     // from that view lookup, not from the DataTable index.
@@ -1228,7 +1228,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendItem.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendItem.GetDefautViewRowIndex("qty", "", "0");
                                 }
                                 MsgBox.Show("请输入第" + (rowIndex + 1) + "行[" + header + "]!");
@@ -1244,7 +1244,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendItem.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendItem.GetDefautViewRowIndex("qty", "", "1");
                                 }
                                 MsgBox.Show("第" + (rowIndex + 1) + "行[" + header + "]必须大于0!");
@@ -1264,7 +1264,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendItem.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendItem.GetDefautViewRowIndex("value", "", "0");
                                 }
                                 MsgBox.Show("请输入第" + (rowIndex + 1) + "行[" + header + "]!");
@@ -1280,7 +1280,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendItem.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendItem.GetDefautViewRowIndex("value", "", "2");
                                 }
                                 MsgBox.Show("第" + (rowIndex + 1) + "行[" + header + "]必须大于0!");
@@ -1300,7 +1300,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendItem.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendItem.GetDefautViewRowIndex("rate", "", "0");
                                 }
                                 MsgBox.Show("请输入第" + (rowIndex + 1) + "行[" + header + "]!");
@@ -1318,7 +1318,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendItem.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendItem.GetDefautViewRowIndex("rate", "", "3");
                                 }
                                 MsgBox.Show("第" + (rowIndex + 1) + "行[" + header + "]只能介于0和1之间!");
@@ -1354,7 +1354,7 @@ namespace PubConsole
                             if (byRowId)
                             {
                                 rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                this.ucData.SetCurentCellByRowID(rowId);
+                                base.ucData.SetCurentCellByRowID(rowId);
                                 rowIndex = this.ucSendGift.GetDefautViewRowIndex("gift_type", "", "0");
                             }
                             MsgBox.Show("请输入赠送礼券第" + (rowIndex + 1) + "行[礼券类型]!");
@@ -1377,7 +1377,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendGift.GetDefautViewRowIndex("send_flag", "", "0");
                                 }
                                 MsgBox.Show("请输入赠送储值第" + (rowIndex + 1) + "行[赠送方式]!");
@@ -1432,7 +1432,7 @@ namespace PubConsole
                             if (byRowId)
                             {
                                 rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                this.ucData.SetCurentCellByRowID(rowId);
+                                base.ucData.SetCurentCellByRowID(rowId);
                                 rowIndex = this.ucSendGift.GetDefautViewRowIndex("valid_day_mode", "", "0");
                             }
                             if ((this._ruleNo == "FV") || (this._ruleNo == "MV"))
@@ -1460,7 +1460,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendGift.GetDefautViewRowIndex("valid_day", "", "0");
                                 }
                                 if ((this._ruleNo == "FV") || (this._ruleNo == "MV"))
@@ -1482,7 +1482,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendGift.GetDefautViewRowIndex("valid_day", "", "1");
                                 }
                                 MsgBox.Show("第" + (rowIndex + 1) + "行[有效天数]必须大于0!");
@@ -1502,7 +1502,7 @@ namespace PubConsole
                                     if (byRowId)
                                     {
                                         rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                        this.ucData.SetCurentCellByRowID(rowId);
+                                        base.ucData.SetCurentCellByRowID(rowId);
                                         rowIndex = this.ucSendGift.GetDefautViewRowIndex("start_day", "", "1");
                                     }
                                     MsgBox.Show("第" + (rowIndex + 1) + "行[几天后可使用]不能小于0!");
@@ -1522,7 +1522,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendGift.GetDefautViewRowIndex("valid_begin_date", "", "0");
                                 }
                                 if ((this._ruleNo == "FV") || (this._ruleNo == "MV"))
@@ -1544,7 +1544,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendGift.GetDefautViewRowIndex("valid_begin_date", "", "0");
                                 }
                                 if ((this._ruleNo == "FV") || (this._ruleNo == "MV"))
@@ -1567,7 +1567,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendGift.GetDefautViewRowIndex("valid_end_date", "", "0");
                                 }
                                 if ((this._ruleNo == "FV") || (this._ruleNo == "MV"))
@@ -1589,7 +1589,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendGift.GetDefautViewRowIndex("valid_end_date", "", "0");
                                 }
                                 if ((this._ruleNo == "FV") || (this._ruleNo == "MV"))
@@ -1613,7 +1613,7 @@ namespace PubConsole
                                 if (byRowId)
                                 {
                                     rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                    this.ucData.SetCurentCellByRowID(rowId);
+                                    base.ucData.SetCurentCellByRowID(rowId);
                                     rowIndex = this.ucSendGift.GetDefautViewRowIndex("valid_begin_date", "", "0");
                                 }
                                 if ((this._ruleNo == "FV") || (this._ruleNo == "MV"))
@@ -1641,7 +1641,7 @@ namespace PubConsole
                             if (byRowId)
                             {
                                 rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                this.ucData.SetCurentCellByRowID(rowId);
+                                base.ucData.SetCurentCellByRowID(rowId);
                                 rowIndex = this.ucSendGift.GetDefautViewRowIndex("qty", "", "0");
                             }
                             MsgBox.Show("请输入第" + (rowIndex + 1) + "行[" + header + "]!");
@@ -1661,7 +1661,7 @@ namespace PubConsole
                             if (byRowId)
                             {
                                 rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                this.ucData.SetCurentCellByRowID(rowId);
+                                base.ucData.SetCurentCellByRowID(rowId);
                                 rowIndex = this.ucSendGift.GetDefautViewRowIndex("qty", "", "4");
                             }
                             MsgBox.Show("第" + (rowIndex + 1) + "行[" + header + "]必须为正整数值!");
@@ -1681,7 +1681,7 @@ namespace PubConsole
                             if (byRowId)
                             {
                                 rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                this.ucData.SetCurentCellByRowID(rowId);
+                                base.ucData.SetCurentCellByRowID(rowId);
                                 rowIndex = this.ucSendGift.GetDefautViewRowIndex("sale_price", "", "0");
                             }
                             MsgBox.Show("请输入第" + (rowIndex + 1) + "行[" + header + "]!");
@@ -1697,7 +1697,7 @@ namespace PubConsole
                             if (byRowId)
                             {
                                 rowId = SISString.TryInt(SISString.Str2Str(this.ucSendGift.DgvData.DtSource.Rows[index]["row_id"].ToString()));
-                                this.ucData.SetCurentCellByRowID(rowId);
+                                base.ucData.SetCurentCellByRowID(rowId);
                                 rowIndex = this.ucSendGift.GetDefautViewRowIndex("sale_price", "", "2");
                             }
                             MsgBox.Show("第" + (rowIndex + 1) + "行[" + header + "]必须大于0!");
@@ -1711,20 +1711,20 @@ namespace PubConsole
             }
             // Each promoted row must be linked by row_id to at least one gift item or gift
             // voucher. Which side is required depends on which panels are visible.
-            if (this.ucData.ExistsCol("row_id"))
+            if (base.ucData.ExistsCol("row_id"))
             {
                 bool hasSendItem = true;
                 bool hasSendGift = true;
-                int editCol = this.ucData.GetFirstEditColIndex();
+                int editCol = base.ucData.GetFirstEditColIndex();
                 // If no editable column is found, focus falls back to column 1 here. The
                 // extra-item block further down falls back to column 0 instead.
                 if (editCol < 0)
                 {
                     editCol = 1;
                 }
-                for (int index = 0; index < this.ucData.DgvData.Rows.Count; index++)
+                for (int index = 0; index < base.ucData.DgvData.Rows.Count; index++)
                 {
-                    rowId = SISString.TryInt(SISString.Str2Str(this.ucData.DgvData.Rows[index].Cells["row_id"].Value.ToString()));
+                    rowId = SISString.TryInt(SISString.Str2Str(base.ucData.DgvData.Rows[index].Cells["row_id"].Value.ToString()));
                     if (this.ucSendItem.Visible && this.ucSendItem.ExistsCol("row_id"))
                     {
                         // These flags are reset for every row, so one row's missing link never
@@ -1741,8 +1741,8 @@ namespace PubConsole
                             {
                                 MsgBox.Show("第" + (index + 1) + "行未设置对应赠品信息!");
                                 this.tcnMain.SelectedIndex = 2;
-                                this.ucData.DgvData.Focus();
-                                this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells[editCol];
+                                base.ucData.DgvData.Focus();
+                                base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells[editCol];
                                 return false;
                             }
                         }
@@ -1764,8 +1764,8 @@ namespace PubConsole
                                     MsgBox.Show("第" + (index + 1) + "行未设置对应赠送礼券信息!");
                                 }
                                 this.tcnMain.SelectedIndex = 2;
-                                this.ucData.DgvData.Focus();
-                                this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells[editCol];
+                                base.ucData.DgvData.Focus();
+                                base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells[editCol];
                                 return false;
                             }
                         }
@@ -1778,16 +1778,16 @@ namespace PubConsole
                         {
                             MsgBox.Show("第" + (index + 1) + "行未设置对应赠品信息!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells[editCol];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells[editCol];
                             return false;
                         }
                         if (!hasSendItem && !hasSendGift)
                         {
                             MsgBox.Show("第" + (index + 1) + "行，请设置对应赠品或赠送礼券信息!");
                             this.tcnMain.SelectedIndex = 2;
-                            this.ucData.DgvData.Focus();
-                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[index].Cells[editCol];
+                            base.ucData.DgvData.Focus();
+                            base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[index].Cells[editCol];
                             return false;
                         }
                     }
@@ -1803,7 +1803,7 @@ namespace PubConsole
                     // This collects the row_id of every promoted row. Extra-item rows are then
                     // kept only when their row_id appears in this list.
                     List<int> rowIds = new List<int>();
-                    foreach (DataGridViewRow gridRow in this.ucData.DgvData.Rows)
+                    foreach (DataGridViewRow gridRow in base.ucData.DgvData.Rows)
                     {
                         rowIds.Add(SISString.TryInt(SISString.Str2Str(SISString.TryStr(gridRow.Cells["row_id"].Value))));
                     }
@@ -1863,22 +1863,22 @@ namespace PubConsole
             }
             if (this.ucExtItem.Visible)
             {
-                if (this.ucData.ExistsCol("row_id") && this.ucExtItem.ExistsCol("row_id"))
+                if (base.ucData.ExistsCol("row_id") && this.ucExtItem.ExistsCol("row_id"))
                 {
                     // The current row and first editable column are saved here because changing
                     // the view filter can move the grid's selection. Both are restored after the
                     // loop, and on the failure path as well.
-                    int currentIndex = this.ucData.DgvData.CurrentRow.Index;
+                    int currentIndex = base.ucData.DgvData.CurrentRow.Index;
                     if (currentIndex < 0)
                     {
                         currentIndex = 0;
                     }
-                    int editCol = this.ucData.GetFirstEditColIndex();
+                    int editCol = base.ucData.GetFirstEditColIndex();
                     if (editCol < 0)
                     {
                         editCol = 0;
                     }
-                    foreach (DataGridViewRow row in this.ucData.DgvData.Rows)
+                    foreach (DataGridViewRow row in base.ucData.DgvData.Rows)
                     {
                         rowId = -1;
                         rowId = SISString.TryInt(SISString.Str2Str(SISString.TryStr(row.Cells["row_id"].Value)));
@@ -1896,20 +1896,20 @@ namespace PubConsole
                             if ((this.ucExtItem.DgvData.RowCount > 500) && !this._noCheckExtCnt)
                             {
                                 MsgBox.Show("保存失败：参与或不参与商品记录数超过500行，为保证前台促销计算性能，请缩小商品范围或使用商品类促销变通实现！！!");
-                                if (!this.ucData.DgvData.Focused)
+                                if (!base.ucData.DgvData.Focused)
                                 {
-                                    this.ucData.DgvData.Focus();
+                                    base.ucData.DgvData.Focus();
                                 }
-                                this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[currentIndex].Cells[editCol];
+                                base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[currentIndex].Cells[editCol];
                                 return false;
                             }
                         }
                     }
-                    if (!this.ucData.DgvData.Focused)
+                    if (!base.ucData.DgvData.Focused)
                     {
-                        this.ucData.DgvData.Focus();
+                        base.ucData.DgvData.Focus();
                     }
-                    this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[currentIndex].Cells[editCol];
+                    base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[currentIndex].Cells[editCol];
                 }
                 else if (this.ucExtItem.DgvData.RowCount > 2000)
                 {

@@ -145,7 +145,6 @@ namespace PubConsole
         private LabelEx labelEx12;
         private DateTimePicker tEnd;
         private DateTimePicker tBegin;
-        private UCPromData ucData;
         private UCPromData ucSendGift;
         private UCPromData ucSendItem;
         private UCPromData ucExtItem;
