@@ -190,18 +190,16 @@ namespace PubConsole
             this.Controls.Add(pnlBtn);
         }
 
+        /// <summary>
+        /// 按关键字查促销单(PS)的商品: 售价、进价取门店价, 带库存 (回调读这些列)
+        /// </summary>
         private void QueryItems()
         {
             SpContext spCon = SpContext.GetMcContext();
-            GCommonBll bll = new GCommonBll(spCon.SParam.dbHelper);
-            ListParams lp = new ListParams();
-            string key = txtFind.Text.Trim();
-            if (key.Length > 0)
-            {
-                lp.Add("item_no", ComparOperators.Like, ParamDataType.String, "%" + key + "%", LogicalOperator.Or, BracketPart.Begin);
-                lp.Add("item_name", ComparOperators.Like, ParamDataType.String, "%" + key + "%", LogicalOperator.Or, BracketPart.End);
-            }
-            dgvItem.DataSource = bll.GetItemSearchFormData(lp, _branchNo, "100");
+            BDItemInfoBll bll = new BDItemInfoBll(spCon.SParam.dbHelper);
+            t_bd_item_info_select select = new t_bd_item_info_select { IsSelectWhere = true, StrWhere = txtFind.Text.Trim(), StrSelect = "",
+                DataGrantType = "", ItemStatusSQL = spCon.SParam.ItemStatusSQL ?? "" };
+            dgvItem.DataSource = bll.GetItemInfoByPS(_branchNo, "", select, spCon.SParam.zbBranchNo.Length, spCon.SParam.ProductId);
         }
 
         /// <summary>

@@ -1,16 +1,28 @@
 -- Back office tables the recommendation procedures (InitSQL_Reco: pr_gen_item_like, pr_get_rela_item,
 -- pr_get_hot_reco_item) read but no script of their own creates (only the columns they use; batches
--- separated by GO).
+-- separated by GO). t_bd_item_info, t_pc_branch_price and t_bd_base_code have the same columns in
+-- prom_base.sql (the promotion sheet's too), so either script may run first.
 if not exists(select 1 from sysobjects where name='t_bd_item_info' and type='U')
 CREATE TABLE t_bd_item_info (
     item_no     varchar(20)   NOT NULL PRIMARY KEY,
     item_subno  varchar(20)   NULL,
     item_name   varchar(100)  NULL,
+    item_subname varchar(100) NULL,
     item_size   varchar(50)   NULL,
     unit_no     varchar(20)   NULL,
     item_clsno  varchar(20)   NULL,
     item_brand  varchar(20)   NULL,
+    main_supcust varchar(20)  NULL,
+    item_supcust varchar(20)  NULL,
+    item_rem    varchar(40)   NULL,
+    purchase_spec numeric(16,4) NULL,
     sale_price  numeric(16,4) NULL,
+    price       numeric(16,4) NULL,
+    base_price  numeric(16,4) NULL,
+    vip_price   numeric(16,4) NULL,
+    change_price char(1)      NULL,
+    en_dis      char(1)       NULL,
+    branch_sale char(1)       NULL,
     status      varchar(2)    NULL
 );
 if not exists(select 1 from sysobjects where name='t_bd_base_code' and type='U')
@@ -25,6 +37,10 @@ CREATE TABLE t_pc_branch_price (
     branch_no  varchar(20)   NOT NULL,
     item_no    varchar(20)   NOT NULL,
     sale_price numeric(16,4) NULL,
+    price      numeric(16,4) NULL,
+    base_price numeric(16,4) NULL,
+    vip_price  numeric(16,4) NULL,
+    branch_sale char(1)      NULL,
     PRIMARY KEY (branch_no, item_no)
 );
 if not exists(select 1 from sysobjects where name='t_rm_saleflow' and type='U')

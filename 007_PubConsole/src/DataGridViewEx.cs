@@ -165,6 +165,18 @@ namespace PubConsole
         }
 
         /// <summary>
+        /// 改变当前单元格: 先结束编辑
+        /// </summary>
+        // Mono takes the new cell before it ends the edit. A CellEndEdit that resets the list (AcceptChanges, DataBind)
+        // rebuilds the rows, and that cell is then no longer in the grid, so the edit is ended first.
+        protected override bool SetCurrentCellAddressCore(int columnIndex, int rowIndex, bool setAnchorCellAddress, bool validateCurrentCell, bool throughMouseClick)
+        {
+            if (this.IsCurrentCellInEditMode && !this.EndEdit())
+                return false;
+            return base.SetCurrentCellAddressCore(columnIndex, rowIndex, setAnchorCellAddress, validateCurrentCell, throughMouseClick);
+        }
+
+        /// <summary>
         /// 命令Keys事件
         /// </summary>
         /// <param name="msg"></param>

@@ -288,7 +288,7 @@ namespace PubConsole
             ItemRelaSaleQueryCond cond = new ItemRelaSaleQueryCond();
             cond.ItemNo = itemNo;
             cond.BranchList = BranchList ?? "";
-            cond.SaleBranch = _spCon.SParam.BranchNo;
+            cond.SaleBranch = FrmProm == null ? "" : FrmProm.StockQtyBranch;
             cond.BranchLen = _spCon.SParam.BranchNo.Length;
             cond.ProductId = _spCon.SParam.ProductId;
             cond.Dt4WeekStart = DateTime.Today.AddDays(-28);

@@ -20,7 +20,7 @@ namespace PubConsoleTests
         }
 
         /// <summary>A new plan on the new-style sheet (special price, PS, unless another rule is given), filled in as a user would:
-        /// by item, one line for I1 with the cells given as "column=value;...".</summary>
+        /// by item, one line for I1 with the cells given as "column=value;..." (no line when itemNo is null).</summary>
         FrmSheetProm NewPlan(string name = "Weekend", string itemNo = "I1", string rule = "PS", string cells = "sale_price=3;spec_price=2.5")
         {
             var frm = new FrmSheetProm(new PromInfo(rule, rule == "PS" ? "特价" : rule), new FuncMode { GrantEdit = true, GrantApprove = true });
@@ -30,6 +30,8 @@ namespace PubConsoleTests
             Field<TextBoxEx>(frm, "txtPlanMemo").Text = "memo";
             Field<RadioButtonEx>(frm, "rbItem").Checked = true;
             Call(frm, "rbRange_CheckedChanged", Field<RadioButtonEx>(frm, "rbItem"), EventArgs.Empty);
+            if (itemNo == null)
+                return frm;
             DataTable dt = Field<UCPromData>(frm, "ucData").DgvData.DtSource;
             DataRow row = dt.NewRow();
             row["row_id"] = 1; row["item_no"] = itemNo; row["item_name"] = "Cola";
@@ -60,6 +62,66 @@ namespace PubConsoleTests
             DataTable b = _db.GetData("select range_flag, item_no from t_pub_plan_detail_b where plan_no = '" + planNo + "'");
             Assert.Equal("I|I1", b.Rows[0][0] + "|" + b.Rows[0][1]);
             Assert.Equal(2, Convert.ToInt32(_db.GetSingle("select count(*) from t_pub_plan_branch where plan_no = '" + planNo + "'")));
+        }
+
+        /// <summary>Item codes typed into the grid as a user does (a code, then Enter) on the tables of prom_base.sql: a code is
+        /// looked up with its branch's price, a barcode finds its item, and Enter on the last line adds the next one.</summary>
+        [Fact]
+        public void TypedItemCodes_AreLookedUp()
+        {
+            _db.ExecuteSql("insert into t_bd_item_info(item_no, item_name, sale_price) values('I2', 'Juice', 8)");
+            _db.ExecuteSql("insert into t_pc_branch_price(branch_no, item_no, sale_price) values('000', 'I1', 2.8)");
+            _db.ExecuteSql("insert into t_bd_item_barcode(item_barcode, item_no) values('690002', 'I2')");
+            var seen = new List<string>();
+            OnUi(() =>
+            {
+                UCPromData uc = Field<UCPromData>(NewPlan(itemNo: null), "ucData");
+                uc.BtnAdd.PerformClick();
+                DataGridViewEx dgv = uc.DgvData;
+                foreach (string code in new[] { "I1", "X9", "690002" })
+                {
+                    dgv.CurrentCell = dgv.Rows[dgv.RowCount - 1].Cells["item_no"];
+                    dgv.BeginEdit(true);
+                    dgv.EditingControl.Text = code;
+                    Call(dgv, "ProcessCmdKey", new Message(), Keys.Enter);
+                    Pump();
+                }
+                foreach (DataRow r in dgv.DtSource.Rows)
+                    seen.Add(r["item_no"] + "|" + r["item_name"] + "|" + r["sale_price"]);
+            });
+            Assert.Equal(new[] { "I1|Cola|2.8000", "I2|Juice|8.0000", "||" }, seen);
+            Assert.Equal(new[] { "商品[X9]，不存在或非正常状态，请重新输入！" }, _boxes);
+        }
+
+        /// <summary>The pick window (选择) finds items by a word and puts the one chosen on the grid with its branch's price.</summary>
+        [Fact]
+        public void PickWindow_AddsTheChosenItem()
+        {
+            _db.ExecuteSql("insert into t_pc_branch_price(branch_no, item_no, sale_price) values('000', 'I1', 2.8)");
+            DataTable dt = null;
+            OnUi(() =>
+            {
+                UCPromData uc = Field<UCPromData>(NewPlan(itemNo: null), "ucData");
+                Call(uc, "btnChoose_Click", null, EventArgs.Empty);
+                dt = uc.DgvData.DtSource;
+            });
+            Assert.Equal("I1|Cola|2.8000", dt.Rows[0]["item_no"] + "|" + dt.Rows[0]["item_name"] + "|" + dt.Rows[0]["sale_price"]);
+        }
+
+        /// <summary>The related-sales pane (关联) sums the item's day sums at the plan's branches only.</summary>
+        [Fact]
+        public void RelaPane_SumsTheSalesAtThePlansBranches()
+        {
+            _db.ExecuteSql("insert into t_da_jxc_daysum(branch_no, item_no, oper_date, so_qty, pos_qty) values('001', 'I1', dateadd(day, -2, getdate()), 0, 14), ('009', 'I1', dateadd(day, -2, getdate()), 0, 50)");
+            object qty = null;
+            OnUi(() =>
+            {
+                UCPromData uc = Field<UCPromData>(NewPlan(), "ucData");
+                uc.DgvData.CurrentCell = uc.DgvData.Rows[0].Cells["item_no"];
+                Call(uc, "btnRela_Click", null, EventArgs.Empty);
+                qty = ((DataTable)Field<UCItemRela>(uc, "ucItemRela").dgvRela.DataSource).Rows[0]["decLastWeekQty"];
+            });
+            Assert.Equal(14m, Convert.ToDecimal(qty));
         }
 
         /// <summary>Each rule panel saved with its rule and read back from the detail tables, by item: a discount (DD, UCPromZK),
@@ -171,7 +233,14 @@ namespace PubConsoleTests
 
         protected override void Answer(Form f)
         {
-            if (!AnswerSearchCode(f, "001"))
+            if (f is FrmItemSelect && f.Visible)
+            {
+                Field<TextBox>(f, "txtFind").Text = "Col";
+                Call(f, "QueryItems");
+                ((FrmItemSelect)f).SendSelected();
+                f.Close();
+            }
+            else if (!AnswerSearchCode(f, "001"))
                 AnswerFileDialog(f, _exportTo);
         }
 
