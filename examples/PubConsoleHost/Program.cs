@@ -3,14 +3,16 @@
 // Usage: PubConsoleHost <Manager> <method> [json | @file] [<method> json | @file ...]   e.g. PubConsoleHost HttpReq GetURL http://127.0.0.1:8080/files/a.txt
 //        PubConsoleHost PromManager Init @init.json
 //        PubConsoleHost PubConsole.Gift.AbandonGiftManager Init @init.json GiftCertAdd @add.json   (one process: Init first)
-// A job CallProm does not dispatch (the gift manager's GiftPay, GiftCertUse, GiftCertAdd, UpdateGiftCertState, ...)
-// is called by its public method with the plain JSON, as the POS calls it.
+// A job CallProm does not dispatch is called by its public method, as a COM host calls it: one that takes a string with the
+// plain JSON (the gift manager's GiftPay, GiftCertUse, ...), any with its arguments as a JSON array (none: '[]' or nothing),
+// e.g. PromManager Init @init.json CreateDogQr '["doginfo.jpg","D0001","pos.ini"]' YunkeUpdateRequest
 // After PromManager Init the till's own calls: "OperBll @sale.json" prices a sale ({"StockNo":..,"Lines":[t_rm_saleflow, ..]})
-// through the promotion engine, "YunVipBll.<method> '[args]'" calls the cloud membership with its arguments as a JSON array.
+// through the promotion engine, "YunVipBll.<method> '[args]'" calls the cloud membership the same way.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PubConsole;
@@ -36,20 +38,25 @@ namespace PubConsoleHost
                 string json = i + 1 < args.Length ? args[i + 1] : "";
                 if (json.StartsWith("@"))
                     json = File.ReadAllText(json.Substring(1));
-                if (args[i] == "OperBll" || args[i].StartsWith("YunVipBll."))
+                if (args[i] == "OperBll")
                 {
-                    Console.WriteLine(args[i] == "OperBll" ? Sale(json) : YunVip(args[i].Substring(10), json));
+                    Console.WriteLine(Sale(json));
                     continue;
                 }
-                object reply = type.GetMethod("CallProm").Invoke(manager, new object[] { args[i], Uri.EscapeDataString(json) });
-                var direct = type.GetMethod(args[i], new[] { typeof(string) });
-                if (reply.ToString().Contains("无效的函数名称") && direct != null)
-                    reply = direct.Invoke(manager, new object[] { json });
-                Console.WriteLine(reply);
+                bool yun = args[i].StartsWith("YunVipBll.");
+                object target = yun ? new YunVipBll() : manager;
+                string name = yun ? args[i].Substring(10) : args[i];
+                object reply = yun ? null : type.GetMethod("CallProm").Invoke(manager, new object[] { name, Uri.EscapeDataString(json) });
+                if ((yun || reply.ToString().Contains("无效的函数名称")) && target.GetType().GetMethod(name) != null)
+                    reply = Call(target, name, json);
+                Console.WriteLine(reply as string ?? JsonConvert.SerializeObject(reply));
             }
             // The windows a call opens are non-modal: pump their messages while the first one is open, as the POS does.
             if (System.Windows.Forms.Application.OpenForms.Count > 0)
                 System.Windows.Forms.Application.Run(System.Windows.Forms.Application.OpenForms[0]);
+            // Work a call leaves on the thread pool (YunkeUpdateRequest's task) ends before the host does, as the POS outlives it.
+            int max, free, io;
+            do { Thread.Sleep(100); ThreadPool.GetMaxThreads(out max, out io); ThreadPool.GetAvailableThreads(out free, out io); } while (free < max);
             return 0;
         }
 
@@ -70,12 +77,14 @@ namespace PubConsoleHost
             return JsonConvert.SerializeObject(new { lines, total = state.ListSaleFlow.Sum(l => l.sale_money) });
         }
 
-        static string YunVip(string method, string json)
+        /// <summary>Calls the public method by name with the JSON array's values in order (a left-out optional parameter
+        /// takes its default); text that isn't an array is the one argument.</summary>
+        static object Call(object target, string name, string json)
         {
-            var m = typeof(YunVipBll).GetMethod(method);
-            JArray values = JArray.Parse(json);
-            object[] parameters = m.GetParameters().Select((p, k) => values[k].ToObject(p.ParameterType)).ToArray();
-            return JsonConvert.SerializeObject(m.Invoke(new YunVipBll(), parameters));
+            var m = target.GetType().GetMethod(name);
+            JArray values = json.Trim() == "" ? new JArray() : json.TrimStart().StartsWith("[") ? JArray.Parse(json) : new JArray(json);
+            object[] parameters = m.GetParameters().Select((p, k) => k < values.Count ? values[k].ToObject(p.ParameterType) : p.DefaultValue).ToArray();
+            return m.Invoke(target, parameters);
         }
     }
 }
