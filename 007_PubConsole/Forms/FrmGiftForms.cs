@@ -113,7 +113,7 @@ namespace PubConsole.Gift
 
         private void LoadData()
         {
-            dgvMain.DataSource = new GiftBll(_spCon.SGiftParam.dbHelper).GetGiftType(new SheetQueryParamsEntity());
+            dgvMain.DataSource = new GiftBll(_spCon.SGiftParam.dbHelper).GetGiftType(new SheetQueryParamsEntity { Gift_class_id = "", Gift_type_cond = "" });
         }
 
         private void Delete()
@@ -143,7 +143,7 @@ namespace PubConsole.Gift
 
         private void LoadData()
         {
-            dgvMain.DataSource = new GiftBll(_spCon.SGiftParam.dbHelper).GetGiftCert(new SheetQueryParamsEntity());
+            dgvMain.DataSource = new GiftBll(_spCon.SGiftParam.dbHelper).GetGiftCert(new SheetQueryParamsEntity { Gift_class_id = "", Gift_type_cond = "" });
         }
 
         private void Cancel()

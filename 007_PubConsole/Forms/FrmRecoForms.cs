@@ -117,7 +117,14 @@ namespace PubConsole.Reco
 
         protected override bool Save(string item_no, string memo, out string errMsg)
         {
-            return _bll.SaveLikeExtItem(new List<t_rm_like_ext> { new t_rm_like_ext { item_no = item_no, memo = memo } }, out errMsg);
+            List<t_rm_like_ext> list = new List<t_rm_like_ext>();
+            foreach (DataRow dr in Query().Rows)
+            {
+                if (SISString.TryStr(dr["item_no"]) != item_no)
+                    list.Add(new t_rm_like_ext { item_no = SISString.TryStr(dr["item_no"]), memo = SISString.TryStr(dr["memo"]) });
+            }
+            list.Add(new t_rm_like_ext { item_no = item_no, memo = memo });
+            return _bll.SaveLikeExtItem(list, out errMsg);
         }
 
         protected override bool Delete(string item_no, out string errMsg)

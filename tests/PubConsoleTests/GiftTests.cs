@@ -10,6 +10,7 @@ using PubConsole.Gift;
 using HttpStandIn;
 using StandIns;
 using Xunit;
+using static Shared.Reflect;
 
 namespace PubConsoleTests
 {
@@ -105,6 +106,35 @@ namespace PubConsoleTests
             ["giftcert_no"] = no, ["IsConnectServer"] = "1", ["bsFlag"] = "0", ["needPayAmt"] = 100, ["flowNo"] = "F1", ["UsedGiftList"] = "",
             ["listPay"] = new JArray(), ["listSaleFlow"] = new JArray(new JObject { ["item_no"] = "I1", ["item_clsno"] = "01", ["sale_qnty"] = 1, ["sale_price"] = 100, ["sale_money"] = 100, ["spec_flag"] = "" })
         };
+
+        /// <summary>Opens the setup window as the back office does and gives the rows its grid shows.</summary>
+        DataTable Window<T>(string method) where T : FrmGiftGrid
+        {
+            DataTable rows = null;
+            OnUi(() =>
+            {
+                JObject reply = Call(method, "{\"GrantString\":\"1\"}");
+                Assert.True(reply["ErrorCode"].ToString() == "1", reply.ToString());
+                rows = (DataTable)Field<DataGridView>(Application.OpenForms.OfType<T>().Single(), "dgvMain").DataSource;
+            });
+            return rows;
+        }
+
+        [Fact]
+        public void TypeWindow_ListsTheTypes()
+        {
+            _db.ExecuteSql("insert into t_pub_gift_type(gift_type_id, gift_type_name, type_flag, gift_range, Gift_cond, Gift_sum, gift_type) values('02', 'full', '0', '', '1', 0, '0')");
+            Assert.Equal(new[] { "01", "02" }, Window<FrmGiftTypeMan>("GiftTypeMan").Rows.Cast<DataRow>().Select(r => r["gift_type_id"].ToString()));
+        }
+
+        [Fact]
+        public void CertificateWindow_ListsTheValidAndTheExpired()
+        {
+            Add("G0008");
+            Add("G0009");
+            _db.ExecuteSql("update t_pub_gift_certificate set end_date = '2020-01-01' where giftcert_no = 'G0009'");
+            Assert.Equal(new[] { "G0008 1", "G0009 5" }, Window<FrmGiftCertMan>("GiftCertMan").Rows.Cast<DataRow>().Select(r => r["giftcert_no"] + " " + r["status"]));
+        }
 
         [Fact]
         public void Certificate_IsIssuedUsedAndRefusedWhenSpent()

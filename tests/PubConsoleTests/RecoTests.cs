@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -66,11 +67,13 @@ namespace PubConsoleTests
         }
 
         [Fact]
-        public void NotRecommendedItems_AreLeftOut()
+        public void NotRecommendedItems_KeptFromTheirWindowAreLeftOut()
         {
-            string err;
-            Assert.True(new RecoBll(SpContext.GetMcContext().SRecoParam.dbHelper).SaveLikeExtItem(new List<t_rm_like_ext> { new t_rm_like_ext { item_no = "B" } }, out err), err);
-            Assert.Equal(new[] { "C" }, Related("A"));
+            Assert.Equal("1", Call("NotRecoItem", "{\"GrantString\":\"1\"}")["ErrorCode"].ToString());
+            FrmNotRecoItemMan frm = Application.OpenForms.OfType<FrmNotRecoItemMan>().Single();
+            Assert.True(frm.AddItem("B", "") && frm.AddItem("C", ""));
+            Assert.Equal(new[] { "B", "C" }, frm.LoadData().Rows.Cast<DataRow>().Select(r => r["item_no"].ToString()));
+            Assert.Empty(Related("A"));
         }
 
         [Fact]
