@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace Jalvino.SQ10.Core
@@ -28,20 +29,27 @@ namespace Jalvino.SQ10.Core
 
         public static int TryInt(this object obj, int def = 0)
         {
-            int value;
-            return int.TryParse(Str2Str(obj), out value) ? value : def;
+            decimal value;
+            return TryWhole(obj, int.MinValue, int.MaxValue, out value) ? (int)value : def;
         }
 
         public static long TryLong(this object obj, long def = 0)
         {
-            long value;
-            return long.TryParse(Str2Str(obj), out value) ? value : def;
+            decimal value;
+            return TryWhole(obj, long.MinValue, long.MaxValue, out value) ? (long)value : def;
         }
 
         public static short TryShort(this object obj, short def = 0)
         {
-            short value;
-            return short.TryParse(Str2Str(obj), out value) ? value : def;
+            decimal value;
+            return TryWhole(obj, short.MinValue, short.MaxValue, out value) ? (short)value : def;
+        }
+
+        /// <summary>数值文本按 decimal 读 (如金额*100 得到的 "1234.00"), 在范围内才转; 转换时舍去小数部分</summary>
+        private static bool TryWhole(object obj, decimal min, decimal max, out decimal value)
+        {
+            return decimal.TryParse(Str2Str(obj), NumberStyles.Integer | NumberStyles.AllowDecimalPoint, CultureInfo.CurrentCulture, out value)
+                && value >= min && value <= max;
         }
 
         public static DateTime? TryDateTime(this object obj)

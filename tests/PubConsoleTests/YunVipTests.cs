@@ -69,12 +69,12 @@ namespace PubConsoleTests
         }
 
         [Fact]
-        public void FinanceOrder_SignatureIsChecked()
+        public void FinanceOrder_PaysInCentsAndTheSignatureIsChecked()
         {
             YunVipBll bll = new YunVipBll();
-            ReVipInfoDTO paid = bll.CardSmallAmtByRMB("V001", "O1", 5m, CardSmallAmtType.Pay, "1001", "oper");
+            ReVipItfcResult<string> paid = bll.SavVipPOSPay("V001", "000", "O1", 12.34m, 12.34m, "1001", null);
             Assert.True(paid.returnCode == 1000, paid.message);
-            Assert.Equal(95m, bll.GetVipInfoMod("V001").residual_amt);
+            Assert.Equal(87.66m, bll.GetVipInfoMod("V001").residual_amt);
 
             // the service answers a repeated order with its own code, passed on unchanged
             Assert.Equal(2003, bll.CardSmallAmtByRMB("V001", "O1", 5m, CardSmallAmtType.Pay, "1001", "oper").returnCode);
