@@ -57,7 +57,7 @@ namespace PubConsole
                     System.Drawing.Imaging.EncoderParameter encoderParam = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 85L);
                     encoderParams.Param[0] = encoderParam;
                     System.Drawing.Imaging.ImageCodecInfo imageCodeInfo = GetEncoder(System.Drawing.Imaging.ImageFormat.Jpeg);
-                    string filePath = Application.StartupPath + "\\" + fileName;
+                    string filePath = System.IO.Path.Combine(Application.StartupPath, fileName);
                     code.Save(filePath, imageCodeInfo, encoderParams); //生成对应二维码图片
                     code.Dispose();
                     encoderParam.Dispose();

@@ -4,7 +4,8 @@
 //        PubConsoleHost PromManager Init @init.json
 //        PubConsoleHost PubConsole.Gift.AbandonGiftManager Init @init.json GiftCertAdd @add.json   (one process: Init first)
 // A job CallProm does not dispatch (the gift manager's GiftPay, GiftCertUse, GiftCertAdd, UpdateGiftCertState, ...)
-// is called by its public method with the plain JSON, as the POS calls it.
+// is called by its public method with the plain JSON, as the POS calls it; one of several arguments takes them as a JSON array
+// (e.g. PromManager CreateDogQr '["doginfo.jpg","D0001","pubProm.ini"]').
 // After PromManager Init the till's own calls: "OperBll @sale.json" prices a sale ({"StockNo":..,"Lines":[t_rm_saleflow, ..]})
 // through the promotion engine, "YunVipBll.<method> '[args]'" calls the cloud membership with its arguments as a JSON array.
 using System;
@@ -38,13 +39,15 @@ namespace PubConsoleHost
                     json = File.ReadAllText(json.Substring(1));
                 if (args[i] == "OperBll" || args[i].StartsWith("YunVipBll."))
                 {
-                    Console.WriteLine(args[i] == "OperBll" ? Sale(json) : YunVip(args[i].Substring(10), json));
+                    Console.WriteLine(args[i] == "OperBll" ? Sale(json) : Invoke(new YunVipBll(), args[i].Substring(10), json));
                     continue;
                 }
                 object reply = type.GetMethod("CallProm").Invoke(manager, new object[] { args[i], Uri.EscapeDataString(json) });
                 var direct = type.GetMethod(args[i], new[] { typeof(string) });
                 if (reply.ToString().Contains("无效的函数名称") && direct != null)
                     reply = direct.Invoke(manager, new object[] { json });
+                else if (reply.ToString().Contains("无效的函数名称") && json.StartsWith("["))
+                    reply = Invoke(manager, args[i], json);
                 Console.WriteLine(reply);
             }
             // The windows a call opens are non-modal: pump their messages while the first one is open, as the POS does.
@@ -70,12 +73,12 @@ namespace PubConsoleHost
             return JsonConvert.SerializeObject(new { lines, total = state.ListSaleFlow.Sum(l => l.sale_money) });
         }
 
-        static string YunVip(string method, string json)
+        static string Invoke(object target, string method, string json)
         {
-            var m = typeof(YunVipBll).GetMethod(method);
+            var m = target.GetType().GetMethod(method);
             JArray values = JArray.Parse(json);
             object[] parameters = m.GetParameters().Select((p, k) => values[k].ToObject(p.ParameterType)).ToArray();
-            return JsonConvert.SerializeObject(m.Invoke(new YunVipBll(), parameters));
+            return JsonConvert.SerializeObject(m.Invoke(target, parameters));
         }
     }
 }

@@ -1,6 +1,4 @@
-using System.Linq;
 using System;
-using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using PubConsole;
@@ -16,15 +14,12 @@ namespace PubConsoleTests
         {
             string name = "dogqr" + Guid.NewGuid().ToString("N");
             string ini = Path.Combine(Application.StartupPath, name + ".ini");
-            // The code joins with '\\': Mono's Bitmap.Save keeps that as a literal name, the kernel32 stand-in maps it to '/'.
-            string jpg = Application.StartupPath + "\\" + name + ".jpg";
+            // in the program folder itself, with or without MONO_IOMAP (a name of its own: 006's test writes doginfo.jpg there)
+            string jpg = Path.Combine(Application.StartupPath, name + ".jpg");
             try
             {
                 Assert.Equal("", new PromManager().CreateDogQr(name + ".jpg", "D0001", name + ".ini"));
-                // found by listing: MONO_IOMAP maps the '\\' of a path it is asked to open, not the saved name
-                var saved = Directory.GetFiles(Path.GetDirectoryName(Application.StartupPath), "*" + name + ".jpg")
-                    .Concat(Directory.GetFiles(Application.StartupPath, name + ".jpg"));
-                Assert.NotEmpty(saved);
+                Assert.True(File.Exists(jpg));
                 Assert.Contains("doginfo=D0001", File.ReadAllText(ini));
             }
             finally
