@@ -60,8 +60,22 @@ namespace PubConsole
                     this.ThisTheme = Theme.CurrentTheme;
                     ResetTheme();
                 }
+                FitButtons(this);
             }
             base.OnLoad(e);
+        }
+
+        /// <summary>
+        /// 按钮加高到 30 像素 (中线不变): Mono 下 23 像素高的按钮画不出中文标题. 只改代码里建的 Button (设计器窗体的 ButtonEx 保持原尺寸)
+        /// </summary>
+        private static void FitButtons(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c.GetType() == typeof(Button) && c.Height < 30)
+                    c.SetBounds(c.Left, c.Top - (30 - c.Height) / 2, c.Width, 30);
+                FitButtons(c);
+            }
         }
     }
 
