@@ -35,6 +35,29 @@ CREATE TABLE t_rm_vip_info (
     card_id  varchar(50)  NOT NULL PRIMARY KEY,
     vip_name varchar(100) NULL
 );
+-- The store's old-style certificates that 礼券转换 (ConvetPubGiftCert) copies into t_pub_gift_certificate.
+if not exists(select 1 from sysobjects where name='t_rm_gift_certificate' and type='U')
+CREATE TABLE t_rm_gift_certificate (
+    giftcert_no     varchar(20)    NOT NULL PRIMARY KEY,
+    gift_money      numeric(18, 2) NULL,
+    oper_id         varchar(6)     NULL,
+    oper_date       datetime       NULL,
+    status          char(1)        NULL,
+    begin_date      datetime       NULL,
+    end_date        datetime       NULL,
+    send_branch     varchar(6)     NULL,
+    flow_no         varchar(30)    NULL,
+    pay_oper        varchar(6)     NULL,
+    pay_date        datetime       NULL,
+    pay_branch      varchar(6)     NULL,
+    card_id         varchar(20)    NULL,
+    vmplan_no       varchar(20)    NULL,
+    sale_flow_no    varchar(30)    NULL,
+    bag_no          varchar(20)    NULL,
+    savelist_flowno varchar(20)    NULL,
+    memo            varchar(255)   NULL,
+    memo1           varchar(255)   NULL
+);
 GO
 CREATE FUNCTION dbo.fn_sxstr_tab(@str varchar(8000))
 RETURNS @t TABLE (rangeno varchar(100))

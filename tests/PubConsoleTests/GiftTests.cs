@@ -137,6 +137,22 @@ namespace PubConsoleTests
         }
 
         [Fact]
+        public void ConvertWindow_CopiesTheValidOldCertificates()
+        {
+            _db.ExecuteSql("insert into t_rm_gift_certificate(giftcert_no, gift_money, status, end_date) values('R001', 50, '1', '2099-01-01')");
+            _db.ExecuteSql("insert into t_rm_gift_certificate(giftcert_no, gift_money, status, end_date) values('R002', 30, '1', '2020-01-01')");
+            OnUi(() =>
+            {
+                Assert.Equal("1", JObject.Parse(_gift.GiftCertConvertToNew("{\"grantString\":\"1\"}"))["ErrorCode"].ToString());
+                Form f = Application.OpenForms.OfType<FrmGiftCertConvet>().Single();
+                f.GetType().GetMethod("Convert", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, null);
+            });
+            Assert.Contains("转换完成，共1张！", _boxes);
+            Assert.Equal("999", _db.GetSingle("select gift_type from t_pub_gift_certificate where giftcert_no = 'R001'").ToString().Trim());
+            Assert.Null(_db.GetSingle("select gift_type from t_pub_gift_certificate where giftcert_no = 'R002'"));
+        }
+
+        [Fact]
         public void Certificate_IsIssuedUsedAndRefusedWhenSpent()
         {
             Assert.Equal("1", JObject.Parse(Add("G0001"))["ErrorCode"].ToString());
