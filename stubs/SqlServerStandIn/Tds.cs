@@ -159,7 +159,13 @@ namespace SqlServerStandIn
     class TdsType
     {
         public byte Type; public int Len; public byte Prec, Scale; public byte[] Collation;
-        public static readonly byte[] DefaultCollation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+        /// <summary>Chinese_PRC_CI_AS (LCID 0x0804, code page 936), as a store's server for this suite has.</summary>
+        public static readonly byte[] DefaultCollation = { 0x04, 0x08, 0xD0, 0x00, 0x00 };
+
+        static TdsType() { Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); }
+
+        /// <summary>The code page of a collation: that of its LCID's culture.</summary>
+        Encoding CodePage() { var c = Collation ?? DefaultCollation; return Encoding.GetEncoding(new System.Globalization.CultureInfo(c[0] | c[1] << 8 | (c[2] & 0x0F) << 16).TextInfo.ANSICodePage); }
 
         public static TdsType For(SqlType t)
         {
@@ -290,7 +296,7 @@ namespace SqlServerStandIn
         object BytesToValue(byte[] b)
         {
             if (Type == 0xE7 || Type == 0xEF || Type == 0x63) return Encoding.Unicode.GetString(b);
-            if (Type == 0xA7 || Type == 0xAF || Type == 0x23) return Encoding.GetEncoding(28591).GetString(b);
+            if (Type == 0xA7 || Type == 0xAF || Type == 0x23) return CodePage().GetString(b);
             return b;
         }
 
@@ -327,7 +333,7 @@ namespace SqlServerStandIn
             if (Plp)
             {
                 if (v == null) { w.I64(-1); return; }
-                byte[] b = v as byte[] ?? (Type == 0xA7 || Type == 0xAF ? Encoding.GetEncoding(28591).GetBytes(v.ToString()) : Encoding.Unicode.GetBytes(v.ToString()));
+                byte[] b = v as byte[] ?? (Type == 0xA7 || Type == 0xAF ? CodePage().GetBytes(v.ToString()) : Encoding.Unicode.GetBytes(v.ToString()));
                 w.I64(b.Length);
                 if (b.Length > 0) { w.I32(b.Length); w.Raw(b); }
                 w.I32(0);
@@ -336,7 +342,7 @@ namespace SqlServerStandIn
             if (UShortLen)
             {
                 if (v == null) { w.U16(0xFFFF); return; }
-                byte[] b = v as byte[] ?? (Type == 0xA7 || Type == 0xAF ? Encoding.GetEncoding(28591).GetBytes(v.ToString()) : Encoding.Unicode.GetBytes(v.ToString()));
+                byte[] b = v as byte[] ?? (Type == 0xA7 || Type == 0xAF ? CodePage().GetBytes(v.ToString()) : Encoding.Unicode.GetBytes(v.ToString()));
                 if (b.Length > Len) Array.Resize(ref b, Len);
                 w.U16(b.Length); w.Raw(b);
                 return;

@@ -292,7 +292,7 @@ namespace PubConsoleTests
                 TabControl tabs = Field<TabControl>(frm, "tcnMain");
                 ButtonEx next = Field<ButtonEx>(frm, "btnNext"), pre = Field<ButtonEx>(frm, "btnPre");
                 Action page = () => seen.Add(tabs.SelectedTab.Text + "|" + next.Text + "|" + pre.Enabled);
-                Field<TextBoxEx>(frm, "txtPlanName").Text = "Wizard";
+                Field<TextBoxEx>(frm, "txtPlanName").Text = "周末特价";
                 Field<TextBoxEx>(frm, "txtPlanMemo").Text = "memo";
                 Field<CheckBoxEx>(frm, "chkW7").Checked = false;
                 Field<CheckBoxEx>(frm, "chkIsTime").Checked = true;
@@ -320,8 +320,8 @@ namespace PubConsoleTests
             });
             Assert.Equal(new[] { "促销模式|下一步(&N)|True", "促销明细|保存(&S)|True", "促销模式|下一步(&N)|True", "True|1" }, seen);
             Assert.Contains("促销方案保存成功！", _boxes);
-            DataTable m = _db.GetData("select rule_no, range_flag, week, is_time, time_begin, time_end, oper_branch from t_pub_plan_master where plan_no = '" + planNo + "'");
-            Assert.Equal("PS|I|1111110|1|09:00:00|18:00:00|001", string.Join("|", m.Rows[0].ItemArray.Select(v => v.ToString().Trim())));
+            DataTable m = _db.GetData("select plan_name, rule_no, range_flag, week, is_time, time_begin, time_end, oper_branch from t_pub_plan_master where plan_no = '" + planNo + "'");
+            Assert.Equal("周末特价|PS|I|1111110|1|09:00:00|18:00:00|001", string.Join("|", m.Rows[0].ItemArray.Select(v => v.ToString().Trim())));
             Assert.Equal("I1", _db.GetSingle("select item_no from t_pub_plan_detail_b where plan_no = '" + planNo + "'").ToString());
             Assert.Equal("001", _db.GetSingle("select branch_no from t_pub_plan_branch where plan_no = '" + planNo + "'").ToString());
         }
