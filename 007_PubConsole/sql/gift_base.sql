@@ -32,8 +32,9 @@ CREATE TABLE t_sys_operator (
 );
 if not exists(select 1 from sysobjects where name='t_rm_vip_info' and type='U')
 CREATE TABLE t_rm_vip_info (
-    card_id  varchar(50)  NOT NULL PRIMARY KEY,
-    vip_name varchar(100) NULL
+    card_id   varchar(50)  NOT NULL PRIMARY KEY,
+    vip_name  varchar(100) NULL,
+    card_type varchar(10)  NULL
 );
 -- The store's old-style certificates that 礼券转换 (ConvetPubGiftCert) copies into t_pub_gift_certificate.
 if not exists(select 1 from sysobjects where name='t_rm_gift_certificate' and type='U')

@@ -1,8 +1,8 @@
 -- Back office tables the recommendation procedures (InitSQL_Reco: pr_gen_item_like, pr_gen_vip_buy_his,
--- pr_get_rela_item, pr_get_hot_reco_item) read but no script of their own creates (only the columns they
+-- pr_get_rela_item, pr_get_hot_reco_item, pr_get_vip_rela_item) read but no script of their own creates (only the columns they
 -- use; batches separated by GO). Which sale tables the day-sum reads depends on the product id.
 -- t_bd_item_info, t_pc_branch_price and t_bd_base_code have the same columns in prom_base.sql (the
--- promotion sheet's too), so either script may run first.
+-- promotion sheet's too), t_rm_vip_info those of gift_base.sql, so either script may run first.
 if not exists(select 1 from sysobjects where name='t_bd_item_info' and type='U')
 CREATE TABLE t_bd_item_info (
     item_no     varchar(20)   NOT NULL PRIMARY KEY,
@@ -43,6 +43,12 @@ CREATE TABLE t_pc_branch_price (
     vip_price  numeric(16,4) NULL,
     branch_sale char(1)      NULL,
     PRIMARY KEY (branch_no, item_no)
+);
+if not exists(select 1 from sysobjects where name='t_rm_vip_info' and type='U')
+CREATE TABLE t_rm_vip_info (
+    card_id   varchar(50)  NOT NULL PRIMARY KEY,
+    vip_name  varchar(100) NULL,
+    card_type varchar(10)  NULL
 );
 if not exists(select 1 from sysobjects where name='t_rm_saleflow' and type='U')
 CREATE TABLE t_rm_saleflow (

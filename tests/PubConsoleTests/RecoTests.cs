@@ -84,6 +84,12 @@ namespace PubConsoleTests
             Application.OpenForms.OfType<FrmRecoDaysum>().Single().DaySum(true, true);
             Assert.Equal(new[] { "B", "C" }, Related("A"));
             Assert.Equal(2m, Convert.ToDecimal(_db.GetSingle("select sum(qty) from t_rm_vip_buy_his where card_id = 'V1' and item_no = 'C'")));
+            // the member bought C: items of its class at a price within 20% are offered
+            _db.ExecuteSql("update t_bd_item_info set item_clsno = '01', price = 6 where item_no in ('A', 'B', 'C')");
+            _db.ExecuteSql("update t_bd_item_info set sale_price = 13 where item_no = 'B'");
+            JObject vip = Call("GetVipRelaItemRecord", "{\"CardId\":\"V1\",\"BranchNo\":\"000\",\"QtyPerBat\":5,\"Batch\":1}");
+            Assert.True(vip["ErrorCode"].ToString() == "1", vip.ToString());
+            Assert.Equal(new[] { "A" }, vip["DataList"].Select(r => r["RelaItemNo"].ToString()));
         }
 
         List<string> HotItems()
