@@ -652,8 +652,9 @@ namespace SqlServerStandIn
                 if (!qs.SelectElements.All(e => e is SelectSetVariable)) throw new SqlError(141, "A SELECT statement that assigns a value to a variable must not be combined with data-retrieval operations.");
                 var rows = ReadRows(sql, tr, f, out _, out _);
                 var targets = qs.SelectElements.Cast<SelectSetVariable>().Select(e => f.Lookup(e.Variable.Name) ?? throw new SqlError(137, "Must declare the scalar variable \"" + e.Variable.Name + "\".")).ToList();
-                foreach (var row in rows)
-                    for (int i = 0; i < targets.Count; i++) targets[i].Value = targets[i].Type.ToStore(row[i]);
+                bool reads = tr.Vars.Any(n => targets.Contains(f.Lookup(n))); // @c = @c + col: each assignment, row by row in order, sees those before it
+                for (int r = 0; r < rows.Count; r++)
+                    for (int i = 0; i < targets.Count; i++) targets[i].Value = targets[i].Type.ToStore((reads && r + i > 0 ? ReadRows(sql, tr, f, out _, out _)[r] : rows[r])[i]);
                 _rowCount = rows.Count;
                 return;
             }

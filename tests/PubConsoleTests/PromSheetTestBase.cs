@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
@@ -38,15 +39,15 @@ namespace PubConsoleTests
         protected static void Call(object o, string name, params object[] args) =>
             o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(o, args);
 
-        /// <summary>Picks the row whose code is "code" in a shown FrmSearchCode and presses OK; false for other forms.</summary>
-        internal static bool AnswerSearchCode(Form f, string code)
+        /// <summary>Picks the rows whose codes are in "codes" (comma-separated) in a shown FrmSearchCode and presses OK; false for other forms.</summary>
+        internal static bool AnswerSearchCode(Form f, string codes)
         {
             if (!(f is FrmSearchCode) || !f.Visible)
                 return false;
             DataGridView dgv = Field<DataGridView>(f, "dgvCode");
             dgv.ClearSelection();
             foreach (DataGridViewRow row in dgv.Rows)
-                row.Selected = row.Cells[0].Value.ToString().Trim() == code;
+                row.Selected = codes.Split(',').Contains(row.Cells[0].Value.ToString().Trim());
             Call(f, "btnOk_Click", null, EventArgs.Empty);
             return true;
         }

@@ -209,7 +209,7 @@ namespace PubConsoleTests
             Assert.Contains("导出货号成功！", _boxes);
         }
 
-        string _exportTo;
+        string _exportTo, _branches = "001";
 
         protected override void Answer(Form f)
         {
@@ -220,7 +220,7 @@ namespace PubConsoleTests
                 ((FrmItemSelect)f).SendSelected();
                 f.Close();
             }
-            else if (!AnswerSearchCode(f, "001"))
+            else if (!AnswerSearchCode(f, _branches))
                 AnswerFileDialog(f, _exportTo);
         }
 
@@ -271,6 +271,27 @@ namespace PubConsoleTests
                     opened.Add(tool + ":" + Field<TextBoxEx>(sheet, "txtPlanNo").Text + ":" + (tl == null ? "old" : tl.Items["tliSave"].Enabled ? "save" : "nosave"));
                 });
             Assert.Equal(new[] { "tliNew::old", "tliEdit:PS0000001:save", "tliCopy::save", "tliView:PS0000001:nosave" }, opened);
+        }
+
+        /// <summary>A plan saved for the two branches picked (多门店) shows the names of both in the list's 门店 column (fn_getplanbranch).</summary>
+        [Fact]
+        public void List_NamesEachBranchOfAPlanForTwo()
+        {
+            string planNo = null, branches = null;
+            OnUi(() =>
+            {
+                FrmSheetProm frm = NewPlan();
+                _branches = "000,001";
+                Field<Button>(Field<UCSearchCode>(frm, "ucBranch"), "btnSearch").PerformClick();
+                Save(frm);
+                planNo = Field<TextBoxEx>(frm, "txtPlanNo").Text;
+                var list = new FrmSheetListProm("11");
+                list.Show();
+                Pump();
+                branches = Field<DataGridViewEx>(list, "dgvList").DtSource.Select("sheet_no = '" + planNo + "'")[0]["branch_no_str"].ToString();
+            }, DialogResult.No);
+            Assert.Equal("多门店", _db.GetSingle("select oper_branch from t_pub_plan_master where plan_no = '" + planNo + "'").ToString());
+            Assert.Equal(new[] { "", "HQ", "Shop 1" }, branches.Split('|').OrderBy(b => b));
         }
 
         /// <summary>The list's New opens the old-style wizard: the first page takes the name, weekdays, a time window and one branch
