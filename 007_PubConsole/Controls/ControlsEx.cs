@@ -12,8 +12,12 @@ namespace PubConsole
         private Color _buttonColor = SystemColors.Control;
         private bool _noBorderFrame;
 
+        /// <summary>
+        /// 图文并排布局 (无图时同样居中): Mono 的叠放布局把标题区四边各缩 4 像素, 22 像素高的按钮放不下一行中文
+        /// </summary>
         public ButtonEx()
         {
+            TextImageRelation = TextImageRelation.ImageBeforeText;
         }
 
         public ButtonEx(IContainer container) : this()
@@ -28,6 +32,15 @@ namespace PubConsole
         }
 
         public Size ImageSize { get; set; } = new Size(16, 16);
+
+        /// <summary>
+        /// 透明前景色 (设计器给的 Color.Transparent) 画不出标题: 取父控件的前景色
+        /// </summary>
+        public override Color ForeColor
+        {
+            get { return base.ForeColor; }
+            set { base.ForeColor = value.A == 0 ? Color.Empty : value; }
+        }
 
         public bool NoBorderFrame
         {

@@ -291,6 +291,7 @@ namespace PubConsoleTests
                 FrmSheetProm frm = Application.OpenForms.OfType<FrmSheetProm>().Last();
                 TabControl tabs = Field<TabControl>(frm, "tcnMain");
                 ButtonEx next = Field<ButtonEx>(frm, "btnNext"), pre = Field<ButtonEx>(frm, "btnPre");
+                Assert.Equal(255, next.ForeColor.A);   // the designer's Transparent caption colour draws no caption
                 Action page = () => seen.Add(tabs.SelectedTab.Text + "|" + next.Text + "|" + pre.Enabled);
                 Field<TextBoxEx>(frm, "txtPlanName").Text = "周末特价";
                 Field<TextBoxEx>(frm, "txtPlanMemo").Text = "memo";
