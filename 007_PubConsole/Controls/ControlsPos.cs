@@ -37,7 +37,7 @@ namespace PubConsole
             }
             for (int i = 0; i < keys.Length; i++)
             {
-                Button btn = new Button { Dock = DockStyle.Fill, Text = texts[i], Tag = keys[i], FlatStyle = FlatStyle.Flat, Margin = new Padding(1) };
+                Button btn = new KeyButton { Dock = DockStyle.Fill, Text = texts[i], Tag = keys[i], FlatStyle = FlatStyle.Flat, Margin = new Padding(1) };
                 btn.Click += (s, e) =>
                 {
                     string value = (string)((Button)s).Tag;
@@ -49,6 +49,17 @@ namespace PubConsole
             btnOk = (Button)table.GetControlFromPosition(3, 3);
             btnOk.ForeColor = Color.White;
             this.Controls.Add(table);
+        }
+
+        /// <summary>
+        /// 键盘按键不取焦点: 焦点留在输入框, 按键值才有去处
+        /// </summary>
+        private class KeyButton : Button
+        {
+            public KeyButton()
+            {
+                SetStyle(ControlStyles.Selectable, false);
+            }
         }
     }
 

@@ -96,7 +96,7 @@ namespace PubConsole
             plMain = new Panel { Dock = DockStyle.Fill };
             plBottom = new Panel { Dock = DockStyle.Bottom, Height = 40 };
             plTitle = new Panel { Dock = DockStyle.Top, Height = 36, BackColor = Color.FromArgb(0, 160, 233) };
-            lbTitle = new Label { Dock = DockStyle.Fill, ForeColor = Color.White, TextAlign = ContentAlignment.MiddleLeft };
+            lbTitle = new Label { Dock = DockStyle.Fill, ForeColor = Color.White, TextAlign = ContentAlignment.MiddleCenter };
             plTitle.Controls.Add(lbTitle);
             this.Controls.Add(plMain);
             this.Controls.Add(plBottom);
