@@ -66,14 +66,14 @@ namespace PubConsole
         }
 
         /// <summary>
-        /// 按钮加高到 30 像素 (中线不变): Mono 下 23 像素高的按钮画不出中文标题. 只改代码里建的 Button (设计器窗体的 ButtonEx 保持原尺寸)
+        /// 按钮用图文并排布局, 与 ButtonEx 相同: Mono 的叠放布局把标题区四边各缩 4 像素, 23 像素高的按钮画不出中文标题
         /// </summary>
         private static void FitButtons(Control parent)
         {
             foreach (Control c in parent.Controls)
             {
-                if (c.GetType() == typeof(Button) && c.Height < 30)
-                    c.SetBounds(c.Left, c.Top - (30 - c.Height) / 2, c.Width, 30);
+                if (c is Button && c.Height < 30)
+                    ((Button)c).TextImageRelation = TextImageRelation.ImageBeforeText;
                 FitButtons(c);
             }
         }
