@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace PubConsole.Reco
@@ -45,6 +46,14 @@ namespace PubConsole.Reco
         protected abstract DataTable Query();
 
         protected abstract bool Save(string item_no, string memo, out string errMsg);
+
+        /// <summary>
+        /// 表中其余商品的行 (保存整表时保留它们)
+        /// </summary>
+        protected IEnumerable<DataRow> OtherRows(string item_no)
+        {
+            return Query().Rows.Cast<DataRow>().Where(dr => SISString.TryStr(dr["item_no"]) != item_no);
+        }
 
         protected virtual bool Delete(string item_no, out string errMsg)
         {
@@ -117,12 +126,7 @@ namespace PubConsole.Reco
 
         protected override bool Save(string item_no, string memo, out string errMsg)
         {
-            List<t_rm_like_ext> list = new List<t_rm_like_ext>();
-            foreach (DataRow dr in Query().Rows)
-            {
-                if (SISString.TryStr(dr["item_no"]) != item_no)
-                    list.Add(new t_rm_like_ext { item_no = SISString.TryStr(dr["item_no"]), memo = SISString.TryStr(dr["memo"]) });
-            }
+            List<t_rm_like_ext> list = OtherRows(item_no).Select(dr => new t_rm_like_ext { item_no = SISString.TryStr(dr["item_no"]), memo = SISString.TryStr(dr["memo"]) }).ToList();
             list.Add(new t_rm_like_ext { item_no = item_no, memo = memo });
             return _bll.SaveLikeExtItem(list, out errMsg);
         }
@@ -163,11 +167,8 @@ namespace PubConsole.Reco
         private List<t_rm_item_hot> Others(string item_no)
         {
             List<t_rm_item_hot> list = new List<t_rm_item_hot>();
-            foreach (DataRow dr in Query().Rows)
-            {
-                if (SISString.TryStr(dr["item_no"]) != item_no)
-                    list.Add(new t_rm_item_hot { item_no = SISString.TryStr(dr["item_no"]), memo = SISString.TryStr(dr["memo"]), order_no = list.Count + 1 });
-            }
+            foreach (DataRow dr in OtherRows(item_no))
+                list.Add(new t_rm_item_hot { item_no = SISString.TryStr(dr["item_no"]), memo = SISString.TryStr(dr["memo"]), order_no = list.Count + 1 });
             return list;
         }
     }
