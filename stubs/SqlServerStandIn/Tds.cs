@@ -164,8 +164,8 @@ namespace SqlServerStandIn
 
         static TdsType() { Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); }
 
-        /// <summary>The code page of a collation: that of its LCID's culture.</summary>
-        Encoding CodePage() { var c = Collation ?? DefaultCollation; return Encoding.GetEncoding(new System.Globalization.CultureInfo(c[0] | c[1] << 8 | (c[2] & 0x0F) << 16).TextInfo.ANSICodePage); }
+        /// <summary>The code page of a collation: that of its LCID's culture (cultures and encodings are cached by the framework).</summary>
+        Encoding CodePage() { var c = Collation ?? DefaultCollation; return Encoding.GetEncoding(System.Globalization.CultureInfo.GetCultureInfo(c[0] | c[1] << 8 | (c[2] & 0x0F) << 16).TextInfo.ANSICodePage); }
 
         public static TdsType For(SqlType t)
         {
