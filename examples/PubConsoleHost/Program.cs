@@ -78,11 +78,13 @@ namespace PubConsoleHost
         }
 
         /// <summary>Calls the public method by name with the JSON array's values in order (a left-out optional parameter
-        /// takes its default); text that isn't an array is the one argument.</summary>
+        /// takes its default); text that isn't an array, or a one-string method's array of objects, is the one argument.</summary>
         static object Call(object target, string name, string json)
         {
             var m = target.GetType().GetMethod(name);
             JArray values = json.Trim() == "" ? new JArray() : json.TrimStart().StartsWith("[") ? JArray.Parse(json) : new JArray(json);
+            if (m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(string) && values.Any(v => v is JContainer))
+                values = new JArray(json);
             object[] parameters = m.GetParameters().Select((p, k) => k < values.Count ? values[k].ToObject(p.ParameterType) : p.DefaultValue).ToArray();
             return m.Invoke(target, parameters);
         }
