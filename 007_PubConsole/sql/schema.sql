@@ -24,6 +24,63 @@ CREATE TABLE t_bd_branch_info (
     branch_name   varchar(100) NULL
 );
 GO
+-- Items, classes, branch prices, base codes and members, as the promotion sheet, the gift queries and the
+-- recommendation procedures read them.
+CREATE TABLE t_bd_item_info (
+    item_no     varchar(20)   NOT NULL PRIMARY KEY,
+    item_subno  varchar(20)   NULL,
+    item_name   varchar(100)  NULL,
+    item_subname varchar(100) NULL,
+    item_size   varchar(50)   NULL,
+    unit_no     varchar(20)   NULL,
+    item_clsno  varchar(20)   NULL,
+    item_brand  varchar(20)   NULL,
+    main_supcust varchar(20)  NULL,
+    item_supcust varchar(20)  NULL,
+    item_rem    varchar(40)   NULL,
+    purchase_spec numeric(16,4) NULL,
+    sale_price  numeric(16,4) NULL,
+    price       numeric(16,4) NULL,
+    base_price  numeric(16,4) NULL,
+    vip_price   numeric(16,4) NULL,
+    change_price char(1)      NULL,
+    en_dis      char(1)       NULL,
+    branch_sale char(1)       NULL,
+    status      varchar(2)    NULL
+);
+GO
+CREATE TABLE t_bd_item_cls (
+    item_clsno   varchar(20)  NOT NULL PRIMARY KEY,
+    item_clsname varchar(100) NULL,
+    cls_parent   varchar(20)  NULL
+);
+GO
+-- Prices of an item at a branch (an empty one falls back to t_bd_item_info's).
+CREATE TABLE t_pc_branch_price (
+    branch_no   varchar(20)   NOT NULL,
+    item_no     varchar(20)   NOT NULL,
+    sale_price  numeric(16,4) NULL,
+    price       numeric(16,4) NULL,
+    base_price  numeric(16,4) NULL,
+    vip_price   numeric(16,4) NULL,
+    branch_sale char(1)       NULL,
+    PRIMARY KEY (branch_no, item_no)
+);
+GO
+-- Brands are base codes of type 'PP' (where no t_bd_item_brand exists).
+CREATE TABLE t_bd_base_code (
+    type_no   varchar(10)  NOT NULL,
+    code_id   varchar(20)  NOT NULL,
+    code_name varchar(100) NULL,
+    PRIMARY KEY (type_no, code_id)
+);
+GO
+CREATE TABLE t_rm_vip_info (
+    card_id   varchar(50)  NOT NULL PRIMARY KEY,
+    vip_name  varchar(100) NULL,
+    card_type varchar(10)  NULL
+);
+GO
 -- WeChat QR pictures the back office keeps (one current picture per qrcode_type); PromManager/Reco save and read them.
 CREATE TABLE t_wxd_qrcode_image (
     qrcode_type     char(1)        NOT NULL PRIMARY KEY,

@@ -42,12 +42,10 @@ namespace PubConsoleTests
                 _db.ExecuteSql("insert into t_pub_plan_detail(plan_no, row_id, rule_para, rule_val) values('" + planNo + "', 1, '" + paras[i] + "', '" + paras[i + 1] + "')");
         }
 
-        /// <summary>The store's item master (and branch prices), which the gift list joins and ItemBll.GetItemInfo reads.</summary>
+        /// <summary>An item of the store's item master, which the gift list joins and ItemBll.GetItemInfo reads.</summary>
         void GiftItem(string item)
         {
-            _db.ExecuteSql("create table t_bd_item_info(item_no varchar(20), item_name varchar(60), item_rem varchar(20), item_subno varchar(20), unit_no varchar(10), sale_price numeric(16,4), item_clsno varchar(20), item_brand varchar(20), item_size varchar(20))");
-            _db.ExecuteSql("create table t_pc_branch_price(branch_no varchar(10), item_no varchar(20), sale_price numeric(16,4))");
-            _db.ExecuteSql("insert into t_bd_item_info values('" + item + "', 'gift', '', '" + item + "', 'pc', 3, '09', 'B9', '')");
+            _db.ExecuteSql("insert into t_bd_item_info(item_no, item_name, item_rem, item_subno, unit_no, sale_price, item_clsno, item_brand, item_size) values('" + item + "', 'gift', '', '" + item + "', 'pc', 3, '09', 'B9', '')");
         }
 
         static t_rm_saleflow Line(string item, decimal price, decimal qty) => new t_rm_saleflow
