@@ -231,7 +231,7 @@ namespace BizScaleLib.NORMELOR
             {
                 if (_price > 0)
                     return _price;
-                else if (_unitPrice > 0)
+                else if (_unitPrice > 0 && _weight >= 0)
                     return Math.Round(_unitPrice * _weight, 2);
                 else if(_unitPriceUnit.UnitPrice > 0)
                     return Math.Round(_unitPriceUnit.UnitPrice / _unitPriceUnit.Unit * 1000, 2);
