@@ -82,6 +82,19 @@ namespace ScaleDeviceTests
             Assert.Equal(Scale.UNDERLOAD, state);
         }
 
+        [Fact]
+        public void ScaleThatFailsToReadReportsIt()
+        {
+            int state; double weight; decimal tare;
+            UseOpos();
+            File.WriteAllText(Path.Combine(dir, "opos", "BizerbaScale1.txt"), "1.250");
+            ReadWeight(out state, out weight);
+            // the scale is closed now: its status read comes back empty
+            Scale scale = DevicesControler.GetScale(1);
+            Assert.NotEqual(0, scale.GetStateWeightTare(out state, out weight, out tare));
+            Assert.NotEqual(0, scale.GetTare(out tare));
+        }
+
         private static void PrintReceiptAndOpenDrawer()
         {
             Printer printer = DevicesControler.GetPrinter(1);

@@ -110,6 +110,11 @@ namespace BizScaleLib.Scales
                 state = OVERLOAD;
                 weight = 999;
             }
+            else if (strs.Length < 4)
+            {
+                state = 4;
+                weight = _weight;
+            }
             else
             {
                 weight = Convert.ToDouble(strs[3]);
@@ -151,7 +156,7 @@ namespace BizScaleLib.Scales
             decimal result = 0.00M;
             string[] arr = status.Split('|');
             int i = (int)idx;
-            if (i + 1 <= arr.Length)
+            if (i + 1 <= arr.Length && arr[i].Length > 0)
             {
                 result = Convert.ToDecimal(arr[i]);
             }
