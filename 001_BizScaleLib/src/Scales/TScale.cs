@@ -91,7 +91,8 @@ namespace BizScaleLib.Scales
         void _scalePort_DataReceived(object sender, SerialDataReceivedEventArgs e)    
         {    
             byte[] rawData = new byte[RECV_BUFFER_SIZE];    
-            _scalePort.Read(rawData, 0, RECV_BUFFER_SIZE);    
+            int readCount = _scalePort.Read(rawData, 0, RECV_BUFFER_SIZE);    
+            Array.Resize(ref rawData, readCount);    
             ProcessScalePortData(rawData);    
         }    
     
@@ -236,7 +237,7 @@ namespace BizScaleLib.Scales
                 if (_tareRespoines == 0)
                 {
                     string tareString = Encoding.Default.GetString(data);
-                    _tare = (0.00M == _tare) ? Decimal.Parse(tareString.Substring(0, 7)) : 0.00M;
+                    _tare = Decimal.Parse(tareString.Substring(0, 7));
                 }
             }
 
