@@ -68,11 +68,11 @@ namespace JALVINO.NorraNix
                     // Connect Timeout=5 limits the open to five seconds; Workstation ID carries
                     // the local host name and Application Name carries AppId. The string is stored
                     // before the test open, so it is kept even when the open fails.
-                    ConnectionString = "Data Source=" + ServerName.Trim() + ";Initial Catalog=" + DbName.Trim() + ";User ID=" + DbUser.Trim() + @";Password=" + DbPass.Trim() + ";Connect Timeout=5;Workstation ID= " + System.Net.Dns.GetHostName().Trim() + ";Application Name=" + AppId;
+                    ConnectionString = new SqlConnectionStringBuilder { DataSource = ServerName.Trim(), InitialCatalog = DbName.Trim(), UserID = DbUser.Trim(), Password = DbPass.Trim(), ConnectTimeout = 5, WorkstationID = System.Net.Dns.GetHostName().Trim(), ApplicationName = AppId ?? string.Empty }.ConnectionString;
                 }
                 else
                 {
-                    ConnectionString = "Data Source=" + ServerName.Trim() + "," + ServerPort.Trim() + ";Initial Catalog=" + DbName.Trim() + ";User ID=" + DbUser.Trim() + @";Password=" + DbPass.Trim() + ";Connect Timeout=5;Workstation ID= " + System.Net.Dns.GetHostName().Trim() + ";Application Name=" + AppId;
+                    ConnectionString = new SqlConnectionStringBuilder { DataSource = ServerName.Trim() + "," + ServerPort.Trim(), InitialCatalog = DbName.Trim(), UserID = DbUser.Trim(), Password = DbPass.Trim(), ConnectTimeout = 5, WorkstationID = System.Net.Dns.GetHostName().Trim(), ApplicationName = AppId ?? string.Empty }.ConnectionString;
                 }
 
                 using (SqlConnection Dbconn = new SqlConnection(ConnectionString))
@@ -254,6 +254,7 @@ namespace JALVINO.NorraNix
                 catch (System.Exception e)
                 {
                     Logger.Error(querySql, e);
+                    connection.Dispose();
                     // Callers must check for null before reading.
                     return null;
                 }
@@ -783,9 +784,9 @@ namespace JALVINO.NorraNix
                 "',N'U') is not null " );
             strSqlTemp.Append(" drop table #tmpPagingDataTable" + strGuid);
 
-            // identity(int,1,1) numbers the copied rows from 1. Because sqlStr becomes a derived
+            // row_number() numbers the copied rows from 1 in orderStr order. Because sqlStr becomes a derived
             // table, each of its columns needs a unique name and none may be called rownum.
-            strSqlTemp.Append(" select identity(int ,1,1) as rownum,t.* into #tmpPagingDataTable" + strGuid );
+            strSqlTemp.Append(" select cast(row_number() over(order by " + (string.IsNullOrEmpty(orderStr) ? "(select null)" : orderStr) + ") as int) as rownum,t.* into #tmpPagingDataTable" + strGuid );
             strSqlTemp.Append(" from(");
             strSqlTemp.Append(sqlStr);
             strSqlTemp.Append(" ) t ");

@@ -63,7 +63,7 @@ namespace ProLibrary
         {
             string _conStr = string.Empty;
 
-            _conStr = "Data Source=" + ServerName.Trim() + ";Initial Catalog=" + DbName.Trim() + ";User ID=" + DbUser.Trim() + ";Password=" + DbPass.Trim() + ";Connect Timeout=30;Workstation ID= " + System.Net.Dns.GetHostName().Trim() + ";MultipleActiveResultSets=True;Application Name=" + AppId;
+            _conStr = new SqlConnectionStringBuilder { DataSource = ServerName.Trim(), InitialCatalog = DbName.Trim(), UserID = DbUser.Trim(), Password = DbPass.Trim(), ConnectTimeout = 30, WorkstationID = System.Net.Dns.GetHostName().Trim(), MultipleActiveResultSets = true, ApplicationName = AppId ?? string.Empty }.ConnectionString;
 
             return _conStr;
         }

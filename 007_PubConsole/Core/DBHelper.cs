@@ -43,7 +43,7 @@ namespace PubConsole
             if (port.Length > 0 && port != "1433")
                 server = server + "," + port;
             StringBuilder sb = new StringBuilder();
-            sb.Append("Data Source=" + server + ";Initial Catalog=" + SISString.Str2Str(dbName) + ";User ID=" + SISString.Str2Str(dbUser) + ";Password=" + SISString.TryStr(dbPass) + ";Connect Timeout=15;Application Name=" + appId);
+            sb.Append(new SqlConnectionStringBuilder { DataSource = server, InitialCatalog = SISString.Str2Str(dbName), UserID = SISString.Str2Str(dbUser), Password = SISString.TryStr(dbPass), ConnectTimeout = 15, ApplicationName = appId ?? string.Empty }.ConnectionString);
             if (SISString.TryInt(packetSize) > 0)
                 sb.Append(";Packet Size=" + SISString.TryInt(packetSize));
             return sb.ToString();
@@ -210,8 +210,16 @@ namespace PubConsole
         {
             SqlConnection conn = new SqlConnection(ConnectString);
             SqlCommand cmd = new SqlCommand();
-            PrepareCommand(cmd, conn, null, strSql, null, false);
-            return cmd.ExecuteReader(CommandBehavior.SequentialAccess | CommandBehavior.CloseConnection);
+            try
+            {
+                PrepareCommand(cmd, conn, null, strSql, null, false);
+                return cmd.ExecuteReader(CommandBehavior.SequentialAccess | CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                conn.Dispose();
+                throw;
+            }
         }
 
         /// <summary>

@@ -20,8 +20,8 @@ namespace JALVINO.Mall.Service.Business
         {
             get
             {
-                return "Data Source=" + MSConfig.Settings["DBServer"] + ";Initial Catalog=" + MSConfig.Settings["DBName"]
-                    + ";User ID=" + MSConfig.Settings["DBUser"] + ";Password=" + MSConfig.Settings["DBPassword"];
+                return new SqlConnectionStringBuilder { DataSource = MSConfig.Settings["DBServer"] ?? "", InitialCatalog = MSConfig.Settings["DBName"] ?? "",
+                    UserID = MSConfig.Settings["DBUser"] ?? "", Password = MSConfig.Settings["DBPassword"] ?? "" }.ConnectionString;
             }
         }
 
