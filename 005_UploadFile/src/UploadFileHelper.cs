@@ -93,7 +93,7 @@ namespace UploadFile
                        if (tempRetdic.ContainsKey("code"))
                        {
                            errcode = tempRetdic["code"].ToString();
-                           errMsg = tempRetdic["message"].ToString();
+                           errMsg = tempRetdic.ContainsKey("message") && tempRetdic["message"] != null ? tempRetdic["message"].ToString() : "";
                        }
                        else
                        {

@@ -50,4 +50,15 @@ public class UploadFileTests : IDisposable
         Assert.Equal("4000001", (string)result["ErrorCode"]);
         Assert.Equal("sign check failed", (string)result["ErrorMessage"]);
     }
+
+    [Fact]
+    public void HttpPostKeepsTheReplysCodeWhenItHasNoMessage()
+    {
+        string json = "{\"url\":\"" + server.BaseUrl + "invoice/open\",\"data\":{\"orderNo\":\"1\"}}";
+
+        var result = JObject.Parse(new UploadFileHelper().HttpPost(json));
+
+        Assert.Equal("E9100", (string)result["ErrorCode"]);
+        Assert.Equal("", (string)result["ErrorMessage"]);
+    }
 }
