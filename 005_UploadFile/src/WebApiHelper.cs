@@ -15,12 +15,14 @@ namespace UploadFile
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url);
                 request.Method = "GET";
                 request.ContentType = "text/html;charset=UTF-8";
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                Stream myResponseStream = response.GetResponseStream();
-                StreamReader myStreamReader = new StreamReader(myResponseStream);
-                result = myStreamReader.ReadToEnd();
-                myStreamReader.Close();
-                myResponseStream.Close();
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (Stream myResponseStream = response.GetResponseStream())
+                using (StreamReader myStreamReader = new StreamReader(myResponseStream))
+                {
+                    result = myStreamReader.ReadToEnd();
+                    myStreamReader.Close();
+                    myResponseStream.Close();
+                }
 
                 return result;
             }
@@ -46,13 +48,14 @@ namespace UploadFile
                 myStreamWriter.Write(postDataStr);
                 myStreamWriter.Close();
 
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
                 Stream myResponseStream = response.GetResponseStream();
                 StreamReader myStreamReader = new StreamReader(myResponseStream);
                 result = myStreamReader.ReadToEnd();
                 myStreamReader.Close();
                 myResponseStream.Close();
+                }
             }
             catch(Exception ex)
             {
