@@ -86,11 +86,15 @@ namespace ProLibrary
                             imgUrl = ServiceUrl.Of("https://qr.example/Images/") + resultJson.data.qrFileName.Value;
                         }
                          
-                        WebClient client = new WebClient();
-                        byte[] bytes = client.DownloadData(imgUrl);
+                        byte[] bytes;
+                        using (WebClient client = new WebClient())
+                        {
+                            bytes = client.DownloadData(imgUrl);
+                        }
 
-                        MemoryStream stream = new MemoryStream(bytes);
-                        Image outputImg = Image.FromStream(stream);
+                        using (MemoryStream stream = new MemoryStream(bytes))
+                        using (Image outputImg = Image.FromStream(stream))
+                        {
 
                         if (guid == "")
                         {
@@ -103,6 +107,7 @@ namespace ProLibrary
                             File.Delete(fileName);
                         }
                         outputImg.Save(fileName);
+                        }
 
                         dbHelper dbh = new dbHelper();
                         dbh.connectstring = dbh.GetConnectString(servername, database, logid, logpass);
