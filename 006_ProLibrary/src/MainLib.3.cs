@@ -163,6 +163,7 @@ namespace ProLibrary
                             if (System.IO.File.Exists(wxCodeImage))
                                 System.IO.File.Delete(wxCodeImage);
                             wximg.Save(wxCodeImage);
+                            wximg.Dispose();
                         }
                     }
 
@@ -184,6 +185,7 @@ namespace ProLibrary
                             if (System.IO.File.Exists(syswxCodeImage))
                                 System.IO.File.Delete(syswxCodeImage);
                             syswximg.Save(syswxCodeImage);
+                            syswximg.Dispose();
                         }
                     }
 
@@ -204,6 +206,7 @@ namespace ProLibrary
                             if (System.IO.File.Exists(image1JPG))
                                 System.IO.File.Delete(image1JPG);
                             img.Save(image1JPG);
+                            img.Dispose();
                         }
                     }
 
@@ -224,6 +227,7 @@ namespace ProLibrary
                             if (System.IO.File.Exists(image2JPG))
                                 System.IO.File.Delete(image2JPG);
                             img.Save(image2JPG);
+                            img.Dispose();
                         }
                     }
 
@@ -244,6 +248,7 @@ namespace ProLibrary
                             if (System.IO.File.Exists(image3JPG))
                                 System.IO.File.Delete(image3JPG);
                             img.Save(image3JPG);
+                            img.Dispose();
                         }
                     }
 
@@ -264,6 +269,7 @@ namespace ProLibrary
                             if (System.IO.File.Exists(image4JPG))
                                 System.IO.File.Delete(image4JPG);
                             img.Save(image4JPG);
+                            img.Dispose();
                         }
                     }
 
@@ -284,8 +290,10 @@ namespace ProLibrary
                             if (System.IO.File.Exists(image5JPG))
                                 System.IO.File.Delete(image5JPG);
                             img.Save(image5JPG);
+                            img.Dispose();
                         }
                     }
+                    mywebClient.Dispose();
                     SIIniFile.SetLocalSysParam("app_env", "boss_u_ver", newVer.ToString(), initFile);
                     SIIniFile.SetLocalSysParam("app_env", "boss_guid", guid.Trim(), initFile);
                 }
