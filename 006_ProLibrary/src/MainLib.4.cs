@@ -101,7 +101,7 @@ namespace ProLibrary
                         result001 = SISString.TryInt(db.GetSingle("select 1 from t_wxd_qrcode_image where qrcode_type='0'"), 0) == 1;
 
                         //比较源图片地址和返回的图片地址
-                        if (!result001 || (qrCodeUrl.Length > 0 && (wx_qrCodeUrl.Length == 0 || wx_qrCodeUrl.Equals("0") || wx_qrCodeUrl.ToLower() != qrCodeUrl.ToLower())))
+                        if (qrCodeUrl.Length > 0 && (!result001 || wx_qrCodeUrl.Length == 0 || wx_qrCodeUrl.Equals("0") || wx_qrCodeUrl.ToLower() != qrCodeUrl.ToLower()))
                         {
                             //wx_qrCodeUrl信息更新
                             LogWriter.WriteLog("开始下载店铺二维码");
@@ -117,7 +117,7 @@ namespace ProLibrary
                         //比较源图片地址和返回的图片地址
                         result001 = false;
                         result001 = SISString.TryInt(db.GetSingle("select 1 from t_wxd_qrcode_image where qrcode_type='1'"), 0) == 1;
-                        if (!result001 || (vipImageUrl.Length > 0 && (wx_vipImageUrl.Length == 0 || wx_vipImageUrl.Equals("0") || wx_vipImageUrl.ToLower() != vipImageUrl.ToLower())))
+                        if (vipImageUrl.Length > 0 && (!result001 || wx_vipImageUrl.Length == 0 || wx_vipImageUrl.Equals("0") || wx_vipImageUrl.ToLower() != vipImageUrl.ToLower()))
                         {
                             //wx_vipImageUrl更新
                             LogWriter.WriteLog("开始下载会员绑定二维码");
@@ -133,7 +133,7 @@ namespace ProLibrary
                         //比较源图片地址和返回的图片地址
                         result001 = false;
                         result001 = SISString.TryInt(db.GetSingle("select 1 from t_wxd_qrcode_image where qrcode_type='2'"), 0) == 1;
-                        if (!result001 || (rechargeImageUrl.Length > 0 && (wx_rechargeImageUrl.Length == 0 || wx_rechargeImageUrl.Equals("0") || wx_rechargeImageUrl.ToLower() != rechargeImageUrl.ToLower())))
+                        if (rechargeImageUrl.Length > 0 && (!result001 || wx_rechargeImageUrl.Length == 0 || wx_rechargeImageUrl.Equals("0") || wx_rechargeImageUrl.ToLower() != rechargeImageUrl.ToLower()))
                         {
                             //wx_rechargeImageUrl更新
                             LogWriter.WriteLog("开始下载会员充值定二维码");

@@ -97,6 +97,21 @@ public class ProLibraryDbTests : IClassFixture<SqlFixture>
     }
 
     [Fact]
+    public void MicroShopCodesWithoutALinkAreSkipped()
+    {
+        string shops = Path.Combine(http.DataDir, "prolibrary", "shops.json");
+        JArray list = JArray.Parse(File.ReadAllText(shops));
+        list[0]["microshop"]["qrCodeUrl"] = "";
+        list[0]["microshop"]["vipImageUrl"] = "";
+        File.WriteAllText(shops, list.ToString());
+
+        new MainLib().WxShopQRCodeRequest(server, db, "sa", "sa", "880001", "true");
+        Wait.Until(() => SysValue("wx_rechargeImageUrl", "memo") != null, "the background job did not finish");
+        Assert.Equal(1, Scalar("select count(1) from t_wxd_qrcode_image"));
+        Assert.Equal(1, Scalar("select count(1) from t_wxd_qrcode_image where qrcode_type = '2'"));
+    }
+
+    [Fact]
     public void AppidsComeWithATokenThatIsCached()
     {
         Exec("insert into t_sys_system(sys_var_id, sys_var_value) values('wxsf_privateSecretKey', @p0), ('wxsf_privateSecretOffset', @p1)", "0123456789abcdef", "abcdef0123456789");
