@@ -64,16 +64,15 @@ namespace ProLibrary
                     qrcodeEncoder.QRCodeBackgroundColor = Color.White;
                     qrcodeEncoder.QRCodeForegroundColor = Color.FromArgb(60, 47, 138);
                     string obj = dogId;
-                    Bitmap bitmap = qrcodeEncoder.Encode(obj.ToString());
-                    EncoderParameters encoderParameters = new EncoderParameters(1);
-                    EncoderParameter encoderParameter = new EncoderParameter(Encoder.Quality, 85L);
+                    using (Bitmap bitmap = qrcodeEncoder.Encode(obj.ToString()))
+                    using (EncoderParameters encoderParameters = new EncoderParameters(1))
+                    using (EncoderParameter encoderParameter = new EncoderParameter(Encoder.Quality, 85L))
+                    {
                     encoderParameters.Param[0] = encoderParameter;
                     ImageCodecInfo encoder = this.GetEncoder(ImageFormat.Jpeg);
                     // Saved as JPEG at quality 85 through the codec found by GetEncoder.
                     bitmap.Save(text2, encoder, encoderParameters);
-                    bitmap.Dispose();
-                    encoderParameter.Dispose();
-                    encoderParameters.Dispose();
+                    }
                     // Stored only after the save succeeds, so a failed save leaves the old ID and
                     // the next call retries.
                     SIIniFile.SetLocalSysParam("app_env", "doginfo", obj, Application.StartupPath + "\\" + initFile);
