@@ -143,7 +143,14 @@ namespace ProLibrary
                 {
                     File.Delete(qrFileName);
                 }
-                qrImg.Save(qrFileName, ImageFormat.Jpeg);
+                try
+                {
+                    qrImg.Save(qrFileName, ImageFormat.Jpeg);
+                }
+                finally
+                {
+                    qrImg.Dispose();
+                }
                 qrInfo = new qrCodeInfo();
                 qrInfo.err = err;
 
