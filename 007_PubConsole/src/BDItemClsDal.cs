@@ -25,7 +25,7 @@ namespace PubConsole
             for (int row = 0; row < data.Length; row++)
             {
                 string val = SISString.TryStr(data[row]);
-                // Blank entries are skipped, so all-blank input leaves the SQL empty.
+                // Blank entries are skipped; all-blank input gets an empty query below.
                 if (val == string.Empty) continue;
                 if (sql.Length > 0) sql.Append(" union ");
                 // UNION removes duplicate rows, but a class matched by two different prefixes
@@ -34,6 +34,7 @@ namespace PubConsole
                 parameters.Add(new SqlParameter("@cls" + row.ToString(), val));
 
             }
+            if (sql.Length == 0) sql.Append(" select 0 as cls_row_id, item_clsno,item_clsname FROM t_bd_item_cls where 1=0");
             return _helper.GetData(sql.ToString(), parameters.ToArray());
         
         }
