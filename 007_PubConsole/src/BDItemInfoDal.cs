@@ -250,7 +250,7 @@ namespace PubConsole
             if (itemStatusSQL.Length > 0)
             {
                 //status有可能是backgroud而不是t_bd_item_info.status
-                if (itemStatusSQL.IndexOf("t_bd_item_info.") <= 0)
+                if (itemStatusSQL.IndexOf("t_bd_item_info.") < 0)
                 {
                     itemStatusSQL = "t_bd_item_info." + itemStatusSQL;
                 }
@@ -374,7 +374,7 @@ namespace PubConsole
             if (itemStatusSQL.Length > 0)
             {
                 //status有可能是backgroud而不是t_bd_item_info.status
-                if (itemStatusSQL.IndexOf("t_bd_item_info.") <= 0)
+                if (itemStatusSQL.IndexOf("t_bd_item_info.") < 0)
                 {
                     itemStatusSQL = "t_bd_item_info." + itemStatusSQL;
                 }
@@ -1038,6 +1038,7 @@ Order By bi.item_clsno ASC, bi.item_no ASC";
                                      ( daysum.oper_date between @as_start and @as_to ) and
 			                            ( bi.item_no = daysum.item_no) and
                                         pb.item_no = bi.item_no and 
+                                        pb.branch_no like @branch_no and
                                         bi.item_brand like @brand_no AND
 			                            --20160603 devuser N160601-382465 查询逻辑商品状态判断和总部保持一致
 		                                --( bi.status ='1' ) 
@@ -1078,7 +1079,7 @@ Order By bi.item_clsno ASC, bi.item_no ASC";
 
             sqlParams[0].Value = branchNo;
             sqlParams[1].Value = cls +"%";
-            sqlParams[2].Value = DateTime.Now.Date.AddDays(-29);
+            sqlParams[2].Value = DateTime.Now.Date.AddDays(-27);
             sqlParams[3].Value = DateTime.Now;
             sqlParams[4].Value = brand + "%";
             sqlParams[5].Value = supNo;
@@ -1418,7 +1419,7 @@ and t_im_check_bak.item_no=t_bd_item_info.item_no
 
             if (statusSql.Length > 0)
             {
-                if (statusSql.ToLower().IndexOf("t_bd_item_info.") > 0)
+                if (statusSql.ToLower().IndexOf("t_bd_item_info.") >= 0)
                 {
                     statusSql = statusSql.Replace("t_bd_item_info.", "");
                 }
@@ -1490,7 +1491,7 @@ and t_im_check_bak.item_no=t_bd_item_info.item_no
 
             if (statusSql.Length > 0)
             {
-                if (statusSql.ToLower().IndexOf("t_bd_item_info.") > 0)
+                if (statusSql.ToLower().IndexOf("t_bd_item_info.") >= 0)
                 {
                     statusSql = statusSql.Replace("t_bd_item_info.", "");
                 }
@@ -1544,7 +1545,7 @@ and t_im_check_bak.item_no=t_bd_item_info.item_no
 
             if (statusSql.Length > 0)
             {
-                if (statusSql.ToLower().IndexOf("t_bd_item_info.") > 0)
+                if (statusSql.ToLower().IndexOf("t_bd_item_info.") >= 0)
                 {
                     statusSql = statusSql.Replace("t_bd_item_info.", "");
                 }
@@ -1796,7 +1797,7 @@ OR RTRIM(LTRIM(b.item_barcode)) IN ({0})", whereIn);
                                      new SqlParameter("@branch_no",branchNo),
                                      new SqlParameter("@item_no",itemNo) };
             DataTable dt = this._helper.GetData(strSql, para);
-            if (dt.Rows.Count == 1 && dt.Rows[0]["sale_price"] != null)
+            if (dt.Rows.Count == 1 && dt.Rows[0]["sale_price"] != DBNull.Value)
             {
                 return dt.Rows[0]["sale_price"].ToString();
             }
