@@ -400,8 +400,8 @@ namespace PubConsole.BLL
                 }
 
                 List<t_rm_plan_gift> lstSelGift = new List<t_rm_plan_gift>();
-                // Gift totals: the scaled Qty is summed for every selected gift, and Base_Qty only
-                // when Pos_cx_num_modify is off.
+                // Gift totals: the scaled Qty is summed for every selected gift, and Base_Qty over
+                // selected gifts normally, or over every gift when Pos_cx_num_modify is on.
                 for (int i = 0; i < lstGift.Count; i++)
                 {
                     string select_flag = lstGift[i].select_flag;
@@ -415,6 +415,9 @@ namespace PubConsole.BLL
 
                         isSelect = true;
                     }
+
+                    if (spCont.SParam.Pos_cx_num_modify)
+                    { tempBaseQty += lstGift[i].Base_Qty; }
                 }
 
                 if (lstSelGift.Count > 0)
