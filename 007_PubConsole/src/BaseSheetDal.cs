@@ -262,7 +262,7 @@ namespace PubConsole
             parameters[1].Value = model.ApproveFlag;
             // Assigning null leaves the value unset rather than DBNull; this only holds up because
             // unset dates are not referenced in the filter text.
-            if (model.BeginDate == null)
+            if (string.IsNullOrEmpty(model.BeginDate))
             {
                 parameters[2].Value = null;
             }
@@ -270,7 +270,7 @@ namespace PubConsole
             {
                 parameters[2].Value = model.BeginDate;
             }
-            if (model.EndDate == null)
+            if (string.IsNullOrEmpty(model.EndDate))
             {
                 parameters[3].Value = null;
             }
@@ -529,22 +529,22 @@ namespace PubConsole
                 // The details are deleted before the header, and everything goes in one batch
                 // under one transaction.
                 deleteSql.AppendFormat("delete from {0} where sheet_no=@sheet_no ", detailName);
-                deleteSql.AppendFormat("delete from {0} where sheet_no=@sheet_no", masterName);
+                deleteSql.AppendFormat("delete from {0} where sheet_no=@sheet_no ", masterName);
                 foreach (string otherItem in otherList)
                 {
                     if (otherItem == "t_im_check_detail")
                     {
                         // Count sheets are linked through check_no, so their detail rows go before
                         // their master rows, which are deleted by the next branch.
-                        deleteSql.AppendFormat("delete from {0} where sheet_no in(select sheet_no from t_im_check_master where trans_no = 'CR' and check_no = @sheet_no)", otherItem);
+                        deleteSql.AppendFormat("delete from {0} where sheet_no in(select sheet_no from t_im_check_master where trans_no = 'CR' and check_no = @sheet_no) ", otherItem);
                     }
                     else if (otherItem == "t_im_check_master")
                     {
-                        deleteSql.AppendFormat("delete from {0} where check_no = @sheet_no", otherItem);
+                        deleteSql.AppendFormat("delete from {0} where check_no = @sheet_no ", otherItem);
                     }
                     else
                     {
-                        deleteSql.AppendFormat("delete from {0} where sheet_no = @sheet_no", otherItem);
+                        deleteSql.AppendFormat("delete from {0} where sheet_no = @sheet_no ", otherItem);
                     }
                 }
                 // This is the row count SQL Server reports for the batch, so true only means some
