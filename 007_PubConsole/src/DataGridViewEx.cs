@@ -148,7 +148,7 @@ namespace PubConsole
         /// 是否用户自定义keydown事件
         /// </summary>
         [Description("是否用户自定义keydown事件")]
-        [DefaultValue(true)]
+        [DefaultValue(false)]
         public virtual bool UserKeyDowns
         {
 
@@ -1063,9 +1063,10 @@ namespace PubConsole
                     // SumDec keeps whatever value it had.
                     if (model.IsSum && !this.AllowPaging)
                     {
-                        // Compute runs on the underlying table, so a RowFilter on sourceDV does
-                        // not narrow the sum. An empty view resets the totals to 0 instead.
-                        object obj = sourceDV.Table.Compute("Sum(" + model.ColumnName + ")", "");
+                        // Compute runs on the underlying table with the RowFilter of sourceDV, so
+                        // the sum covers the rows the view shows. An empty view resets the totals
+                        // to 0 instead.
+                        object obj = sourceDV.Table.Compute("Sum(" + model.ColumnName + ")", sourceDV.RowFilter);
                         if (obj is DBNull)
                         {
                             model.SumDec = 0;
@@ -1214,6 +1215,10 @@ namespace PubConsole
             {
                 this.PagingPanel.Width = this.Width;
                 this.PagingPanel.Height = FooterHeight + 2;
+            }
+            for (int i = PagingPanel.Controls.Count - 1; i >= 0; i--)
+            {
+                PagingPanel.Controls[i].Dispose();
             }
             PagingPanel.Controls.Clear();
             DrawPaingPanelTopLine();
@@ -1511,6 +1516,7 @@ namespace PubConsole
                 g.DrawLine(linePen, new Point(rect.X + rect.Width - 1, 2), new Point(rect.X + rect.Width - 1, rect.Height - 2));
                 g.DrawString(strText, this.Font, txtBrush, rect, txtAlignment);
             }
+            txtAlignment.Dispose();
         }
 
         #region 表格或合计Panel
@@ -1540,8 +1546,9 @@ namespace PubConsole
             if (this.IsDataLoading)
             {
                 using (SolidBrush brush = new SolidBrush(Color.Blue))
+                using (Font font = new Font("宋体", 13.6f, FontStyle.Regular))
                 {
-                    e.Graphics.DrawString("正在加载数据，请稍等.....", new Font("宋体", 13.6f, FontStyle.Regular), brush, new Point((this.Width - 100) / 2, (this.Height - 100) / 2));
+                    e.Graphics.DrawString("正在加载数据，请稍等.....", font, brush, new Point((this.Width - 100) / 2, (this.Height - 100) / 2));
 
                 }
                 return;
