@@ -72,7 +72,9 @@ namespace PubConsole
              }).ToList().ForEach(m =>
              {
                  DataRow newRow = table.NewRow();
-                 newRow[groupColumn] = "小计:";
+                 Type groupType = table.Columns[groupColumn].DataType;
+                 if (groupType == typeof(string) || groupType == typeof(object))
+                     newRow[groupColumn] = "小计:";
                  newRow[DGV_SUMMARY_COLUMN_NAME] = true;
                  foreach (string name in summaryColumns)
                  {
@@ -88,9 +90,10 @@ namespace PubConsole
                  // earlier subtotal rows were inserted, which shift later rows down.
                  int index = table.Rows.IndexOf(m.data.LastOrDefault()) + 1;
                  table.Rows.InsertAt(newRow, index);
-                 // The flag is reset first, then set on all but the first row of the group. The
+                 // For a merge column the flag is reset first, then set on all but the first row of the group. The
                  // first row keeps its values and the rest are blanked later, so cells can merge.
-                 m.data.ToList().ForEach(r => { r[DGV_MERGE_COLUMN_NAME] = false; });
+                 if (mergeColumns.Contains(groupColumn))
+                     m.data.ToList().ForEach(r => { r[DGV_MERGE_COLUMN_NAME] = false; });
                  if (mergeColumns.Length > 0 && mergeColumns.Contains(groupColumn))
                      m.data.Skip(1).ToList().ForEach(r => { r[DGV_MERGE_COLUMN_NAME] = true; });
                  MakeGroup(m.data.ToArray(), groupColumns, summaryColumns, mergeColumns, seed += 1);
@@ -200,7 +203,7 @@ namespace PubConsole
             foreach (T item in list)
             {
                 DataRow row = item.ToDataRow();
-                table.Rows.Add(row);
+                table.Rows.Add(row.ItemArray);
             }
             return table;
         }
@@ -230,7 +233,7 @@ namespace PubConsole
                 if (columns.Count > 0)
                 {
                     foreach (var c in columns)
-                        schema.Columns.Add(c.Name, c.PropertyType);
+                        schema.Columns.Add(c.Name, Nullable.GetUnderlyingType(c.PropertyType) ?? c.PropertyType);
                     _allModelTableSchema.Remove(modelType.FullName);
                     _allModelTableSchema.Add(modelType.FullName, schema);
                 }
@@ -242,7 +245,7 @@ namespace PubConsole
                 schema = new DataTable(modelType.Name);
                 foreach (var p in props)
                 {
-                    schema.Columns.Add(p.Name, p.PropertyType);
+                    schema.Columns.Add(p.Name, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType);
                 }
             }
             // A row-less copy is returned so callers never touch the cached schema.
