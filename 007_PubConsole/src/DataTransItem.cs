@@ -257,6 +257,10 @@ namespace PubConsole
                         }
                     }
                 }
+                if (firstKey)
+                {
+                    sb.Append("NULL");
+                }
                 sb.Append(") ");
             }
             // As with TopSelect, only the first OrderBy column sorts the result; with none, row
