@@ -544,7 +544,7 @@ namespace PubConsole
             }
             else if (tmpBranch.IndexOf("|") >= 0)
             {
-                branchNo = tmpBranch.Substring(0, tmpBranch.IndexOf("|") - 1);
+                branchNo = tmpBranch.Substring(0, tmpBranch.IndexOf("|"));
             }
             else
             {
