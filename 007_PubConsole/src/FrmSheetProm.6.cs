@@ -780,7 +780,7 @@ namespace PubConsole
                     if (("MA/MQ".IndexOf(_ruleNo) >= 0))
                     {
                         v_txt = SISString.Str2Str(ucMix.TxtPrice.Text);
-                        AddDetail(-1, plan_no, 1, "P", v_val);
+                        AddDetail(-1, plan_no, 1, "P", v_txt);
                         //插入换购商品扩展表数据
                         for (i = 0; i <= ucSendItem.DgvData.DtSource.Rows.Count - 1; i++)
                         {
@@ -865,8 +865,8 @@ namespace PubConsole
                             {
                                 AddDetail(-1, plan_no, v_row_id, "T", v_val);
                                 AddDetail(-1, plan_no, v_row_id, "R", v_txt);
-                                v_txt = SISString.Str2Str(ucMix.TxtPrice.Text);
-                                AddDetail(-1, plan_no, v_row_id, "R1", v_txt);
+                                v_key = SISString.Str2Str(ucMix.TxtPrice.Text);
+                                AddDetail(-1, plan_no, v_row_id, "R1", v_key);
                             }
 
                         }

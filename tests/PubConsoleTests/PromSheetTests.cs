@@ -132,6 +132,36 @@ namespace PubConsoleTests
             Assert.Contains(para, d);
         }
 
+        /// <summary>A merged special price (MA) by brand keeps the price box (价格) under P.</summary>
+        [Fact]
+        public void MergedPricePlan_KeepsItsPrice()
+        {
+            string planNo = null;
+            OnUi(() =>
+            {
+                var frm = new FrmSheetProm(new PromInfo("MA", "合并特价"), new FuncMode { GrantEdit = true, GrantApprove = true });
+                frm.Show();
+                Pump();
+                Field<TextBoxEx>(frm, "txtPlanName").Text = "Merged";
+                Field<TextBoxEx>(frm, "txtPlanMemo").Text = "memo";
+                RadioButtonEx rb = Field<RadioButtonEx>(frm, "rbPP");
+                rb.Checked = true;
+                Call(frm, "rbRange_CheckedChanged", rb, EventArgs.Empty);
+                UCPromSleMix mix = Field<UCPromSleMix>(frm, "ucMix");
+                mix.TxtJe.Text = "2";
+                mix.TxtValue.Text = "3";
+                mix.TxtPrice.Text = "9.9";
+                DataTable dt = Field<UCPromData>(frm, "ucData").DgvData.DtSource;
+                DataRow row = dt.NewRow();
+                row["brand_no"] = "B1"; row["value"] = 3m; row["je"] = 2m;
+                dt.Rows.Add(row);
+                Save(frm);
+                planNo = Field<TextBoxEx>(frm, "txtPlanNo").Text;
+            }, DialogResult.No);
+            Assert.True(planNo.Length > 0, string.Join(" / ", _boxes));
+            Assert.Equal(9.9m, Convert.ToDecimal(_db.GetSingle("select rule_val from t_pub_plan_detail where plan_no = '" + planNo + "' and rule_para = 'P'")));
+        }
+
         [Fact]
         public void SavedPlan_IsApproved()
         {
