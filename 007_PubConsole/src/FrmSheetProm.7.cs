@@ -399,10 +399,10 @@ namespace PubConsole
                     // After the +1, iStartB equals the number of brand rows plus one, or 0 when no
                     // "C" row exists.
                     iStartB = iStartB + 1;
-                    // This branch runs only when there is no "C" row and _crossFlag is "0". Every
+                    // This branch runs only when there is no "C" row. Every
                     // row is then a brand and iCountC is 0. Otherwise the brand count is iStartB -
                     // 1 and the class count is the rest.
-                    if (_crossFlag == "0" && iStartB <= 0)
+                    if (iStartB <= 0)
                     {
                         iCountB = dt.Rows.Count;
                         iCountC = iStartB;
