@@ -1810,7 +1810,7 @@ namespace PubConsole
                     // Each extra-item row whose row_id matches no promoted row is marked deleted.
                     // AcceptChanges below then removes these rows for good, so orphaned included
                     // or excluded items are dropped before they are counted or saved.
-                    foreach (DataRow extRow in this.ucExtItem.DgvData.DtSource.Rows)
+                    foreach (DataRow extRow in this.ucExtItem.DgvData.DtSource.Select())
                     {
                         // The reset to -1 is overwritten at once by the parse. The value the
                         // predicate sees comes from the following line.
@@ -1868,7 +1868,7 @@ namespace PubConsole
                     // The current row and first editable column are saved here because changing
                     // the view filter can move the grid's selection. Both are restored after the
                     // loop, and on the failure path as well.
-                    int currentIndex = base.ucData.DgvData.CurrentRow.Index;
+                    int currentIndex = (base.ucData.DgvData.CurrentRow != null) ? base.ucData.DgvData.CurrentRow.Index : 0;
                     if (currentIndex < 0)
                     {
                         currentIndex = 0;
@@ -1909,7 +1909,10 @@ namespace PubConsole
                     {
                         base.ucData.DgvData.Focus();
                     }
-                    base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[currentIndex].Cells[editCol];
+                    if (currentIndex < base.ucData.DgvData.Rows.Count)
+                    {
+                        base.ucData.DgvData.CurrentCell = base.ucData.DgvData.Rows[currentIndex].Cells[editCol];
+                    }
                 }
                 else if (this.ucExtItem.DgvData.RowCount > 2000)
                 {
