@@ -647,6 +647,7 @@ namespace PubConsole
             {
                 string itemNo = SISString.Str2Str(this.ucExtItem.DgvData.Rows[j].Cells["item_no"].Value.ToString());
                 string clsNo1 = "", brandNo1 = "";
+                classNo1 = "";
                 DataTable dtItem = this._bll.GetItemInfo(itemNo, _spCon.SParam.StockNo, _spCon.SParam.ItemStatusSQL);
                 if (dtItem != null && dtItem.Rows.Count > 0)
                 {
@@ -734,11 +735,12 @@ namespace PubConsole
 
         private void FrmSheetProm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // A running operation cancels the close, but CheckChanged is still called after it.
+            // A running operation cancels the close, and nothing else is done then.
             if (this._strWorkingInfo.Length > 0)
             {
                 MsgBox.Show("正在" + this._strWorkingInfo + "，请稍后再退出！");
                 e.Cancel = true;
+                return;
             }
             // The hook is released and the main list refreshed only when the close is allowed to
             // go on.
@@ -880,7 +882,7 @@ namespace PubConsole
                                                 sBranchNo = sBranchNo1;
                                                 sBranchName = _comBll.GetBranchName(sBranchNo1);
                                             }
-                                            else if (sBranchNo.IndexOf(sBranchNo1) < 0)
+                                            else if (("|" + sBranchNo + "|").IndexOf("|" + sBranchNo1 + "|") < 0)
                                             {
                                                 // Stores are joined with "|" here and turned into
                                                 // commas for OrgiValue below, while txtBranchList
