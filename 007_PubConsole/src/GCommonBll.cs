@@ -1355,7 +1355,7 @@ WHERE stored_flag = '0' AND stop_flag = '0' AND sale_way = '0' ");
             }
             else
             {
-                strWhere = string.Empty;
+                strWhere = String.IsNullOrEmpty(branchNo) ? string.Empty : " WHERE branch_no = @branch_no";
             }
 
             strsql += strWhere;
