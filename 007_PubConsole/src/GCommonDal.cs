@@ -1749,7 +1749,7 @@ OR b.vip_rem LIKE @filter)");
                 string strSql = @" if not exists(SELECT sys_var_id FROM t_sys_system where branch_no = @branch_no and sys_var_id =@sys_var_id) 
                                         Insert into t_sys_system (sys_var_id, sys_var_value,sys_var_name,branch_no) values (@sys_var_id, @sys_var_value,@sys_var_id,@branch_no) 
                                    else
-                                        Update t_sys_system set sys_var_value = @sys_var_value where sys_var_id = @sys_var_id ";
+                                        Update t_sys_system set sys_var_value = @sys_var_value where branch_no = @branch_no and sys_var_id = @sys_var_id ";
 
                 return _dbHelper.ExecuteSql(strSql, param) > 0;
             }
@@ -2463,7 +2463,7 @@ inner join t_bd_item_info B on A.item_no=B.item_no AND B.sale_flag='0' ", DateTi
             }
             sqlStr = string.Format(sqlStr, whereSql);
             object obj = _dbHelper.GetSingle(sqlStr, new SqlParameter[] { NewParm("@write_no", writeNo) });
-            if (obj != null && SISString.TryInt(obj) > 1)
+            if (obj != null && SISString.TryInt(obj) > 0 && writeNo != prefixStr)
             {
                 writeNo = AutoItemNo(strParamSet, supNo, clsNo, itemNo, autoFlg);
             }
@@ -2474,7 +2474,7 @@ inner join t_bd_item_info B on A.item_no=B.item_no AND B.sale_flag='0' ", DateTi
             {
                 sqlStr = "select top 1 1 from t_bd_item_barcode where item_barcode=@write_no ";
                 obj = _dbHelper.GetSingle(sqlStr.ToString(), new SqlParameter[] { NewParm("@write_no", writeNo) });
-                if (obj != null && SISString.TryInt(obj) > 1)
+                if (obj != null && SISString.TryInt(obj) > 0 && writeNo != prefixStr)
                 {
                     writeNo = AutoItemNo(strParamSet, supNo, clsNo, itemNo, autoFlg);
                 }
@@ -3184,6 +3184,7 @@ FROM t_im_checkrecord_master
                     len = item_no.IndexOf(",");
                     if (len >= 0)
                     {
+                        if (!item_no.EndsWith(",")) item_no += ",";
                         while (len >= 0)
                         {
                             itemlist = item_no.Substring(0, len);

@@ -65,6 +65,19 @@ namespace PubConsoleTests
         }
 
         [Fact]
+        public void PromSetting_ChangesOnlyItsOwnBranchsParameter()
+        {
+            DBHelper db = Db("store");
+            Init("store", "000");
+            GCommonBll bll = new GCommonBll(db);
+            bll.SetSysParm("001", "pos_return_tj", "0");
+            bll.SetSysParm("000", "pos_return_tj", "0");
+            bll.SetSysParm("000", "pos_return_tj", "1");
+            Assert.Equal("1", bll.GetSysParm("000", "pos_return_tj", "0"));
+            Assert.Equal("0", bll.GetSysParm("001", "pos_return_tj", "0"));
+        }
+
+        [Fact]
         public void PromTrans_DownloadsHeadOfficePlansForTheStoreOnly()
         {
             DBHelper hq = Db("hq");
