@@ -562,9 +562,14 @@ namespace PubConsole
                 return false;
             }
 
-            Microsoft.Office.Interop.Excel.Workbooks workbooks = excelApp.Workbooks;
-            Microsoft.Office.Interop.Excel.Workbook workbook1 = workbooks.Add(Microsoft.Office.Interop.Excel.XlWBATemplate.xlWBATWorksheet);
-            Microsoft.Office.Interop.Excel.Worksheet worksheet1 = (Microsoft.Office.Interop.Excel.Worksheet)workbook1.Worksheets[1];//取得sheet1
+            Microsoft.Office.Interop.Excel.Workbooks workbooks = null;
+            Microsoft.Office.Interop.Excel.Workbook workbook1 = null;
+            Microsoft.Office.Interop.Excel.Worksheet worksheet1 = null;
+            try
+            {
+            workbooks = excelApp.Workbooks;
+            workbook1 = workbooks.Add(Microsoft.Office.Interop.Excel.XlWBATemplate.xlWBATWorksheet);
+            worksheet1 = (Microsoft.Office.Interop.Excel.Worksheet)workbook1.Worksheets[1];//取得sheet1
 
 
             //写入标题
@@ -610,10 +615,19 @@ namespace PubConsole
                     MessageBox.Show("导出文件时出错,文件可能正被打开！\n" + ex.Message);
                 }
             }
-            //关闭此流程
-            excelApp.Quit();
-            // Forces a collection after Quit so that released COM wrappers are freed promptly.
-            System.GC.Collect();//垃圾回收
+            }
+            finally
+            {
+                if (workbook1 != null) workbook1.Saved = true;
+                //关闭此流程
+                excelApp.Quit();
+                if (worksheet1 != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(worksheet1);
+                if (workbook1 != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(workbook1);
+                if (workbooks != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(workbooks);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(excelApp);
+                // Forces a collection after Quit so that released COM wrappers are freed promptly.
+                System.GC.Collect();//垃圾回收
+            }
             return true;
         }
 
@@ -670,8 +684,9 @@ namespace PubConsole
 
         public static DataTable GetTextData(DataTable importDt, string fileName)
         {
-            FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-            StreamReader sWriter = new StreamReader(fs);
+            using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+            using (StreamReader sWriter = new StreamReader(fs))
+            {
             string strData = string.Empty;
             while ((strData = sWriter.ReadLine()) != null)
             {
@@ -722,6 +737,7 @@ namespace PubConsole
             }
             sWriter.Close();
             fs.Close();
+            }
             return importDt;
         }
 
@@ -733,10 +749,16 @@ namespace PubConsole
             OleDbConnection objConn = new OleDbConnection(strConn);
             string strCmd = "SELECT * FROM [Sheet1$]";
             objConn.Open();
-            OleDbDataAdapter myCommand = new OleDbDataAdapter(strCmd, objConn);
             DataSet myDataSet = new DataSet();
-            myCommand.Fill(myDataSet, "[Sheet1$]");
-            objConn.Close();
+            try
+            {
+                OleDbDataAdapter myCommand = new OleDbDataAdapter(strCmd, objConn);
+                myCommand.Fill(myDataSet, "[Sheet1$]");
+            }
+            finally
+            {
+                objConn.Close();
+            }
             // The DataSet holds only the one filled table, so index 0 is that sheet.
             return myDataSet.Tables[0];
         }
