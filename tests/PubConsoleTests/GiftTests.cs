@@ -22,6 +22,7 @@ namespace PubConsoleTests
         readonly AbandonGiftManager _gift = new AbandonGiftManager();
         StandInServer _http;
         string _scan, _pick;   // what the cashier types in the payment form, and the row taken in the list form
+        bool _takenMeanwhile;   // the row taken is used elsewhere while the list form is open
 
         public GiftTests() : base("gifttests")
         {
@@ -78,6 +79,12 @@ namespace PubConsoleTests
             }
             else if (f is FrmGiftCerfPayList && f.Visible)
             {
+                if (_takenMeanwhile)
+                {
+                    JArray all = JArray.Parse(File.ReadAllText(Coupons));
+                    all.First(c => (string)c["coupon_code"] == _pick)["used"] = true;
+                    File.WriteAllText(Coupons, all.ToString());
+                }
                 DataGridView dgv = (DataGridView)typeof(FrmGiftGrid).GetField("dgvMain", hidden).GetValue(f);
                 dgv.ClearSelection();
                 foreach (DataGridViewRow row in dgv.Rows)
@@ -86,10 +93,10 @@ namespace PubConsoleTests
             }
         }
 
-        JObject Pay(JObject sale)
+        JObject Pay(JObject sale, DialogResult answer = DialogResult.Yes)
         {
             JObject ret = null;
-            OnUi(() => ret = JObject.Parse(_gift.GiftPay(sale.ToString())));
+            OnUi(() => ret = JObject.Parse(_gift.GiftPay(sale.ToString())), answer);
             return ret;
         }
 
@@ -219,6 +226,17 @@ namespace PubConsoleTests
             Assert.Equal("=C202", paid["listGift"].Single()["giftcert_no"].ToString());
             Assert.True((bool)Coupon("C202")["used"]);
             Assert.Null(Coupon("C201")["used"]);
+        }
+
+        [Fact]
+        public void Pay_ACouponThePlatformRefusesIsNotPaidWhenTheCashierGivesUp()
+        {
+            Platform("isszmv10", Online("C203", 10, "M889"), Online("C204", 15, "M889"));
+            _scan = "M889";
+            _pick = "C204";
+            _takenMeanwhile = true;
+            JObject paid = Pay(Sale(""), DialogResult.No);
+            Assert.Equal("0", paid["result"]["ErrorCode"].ToString());
         }
 
         [Fact]

@@ -167,7 +167,7 @@ namespace PubConsole.Gift
                 // write into.
                 if (!System.IO.File.Exists(iniPath))
                 {
-                    System.IO.File.Create(iniPath);
+                    System.IO.File.Create(iniPath).Dispose();
                 }
                 // The stored value joins server, database, login and password with '|', in that
                 // order. Readers of GI_ServerConnStr split on the same separator.
@@ -633,8 +633,8 @@ namespace PubConsole.Gift
                     spCont.SGiftParam.Sale_Use_OneCoupons,
                     spCont.SGiftParam.PosVipGiftInvisible,
                     spCont.SGiftParam.PubGiftAutoUse,
-                    spCont.SGiftParam.wx_secretkey,
-                    spCont.SGiftParam.wx_iv,
+                    wx_secretkey = string.IsNullOrEmpty(spCont.SGiftParam.wx_secretkey) ? "" : "***",
+                    wx_iv = string.IsNullOrEmpty(spCont.SGiftParam.wx_iv) ? "" : "***",
                     spCont.SGiftParam.PosVipGiftNormalPrice,
                     useProxyPrms
                 };
@@ -1321,14 +1321,16 @@ namespace PubConsole.Gift
                             // the dialog's gift object replaces giftInfo.
                             if (giftInfo.IsChangeToPayListForm)
                             {
+                                giftInfo.result.ErrorCode = "1";
+                                giftInfo.result.ErrorMessage = "";
                                 WriteoffOnlineGiftData(paramJson, giftInfo, mCtx);
                             }
                             else
                             {
                                 giftInfo = frm.gift;
+                                giftInfo.result.ErrorCode = "1";
+                                giftInfo.result.ErrorMessage = "";
                             }
-                            giftInfo.result.ErrorCode = "1";
-                            giftInfo.result.ErrorMessage = "";
                         }
                         else
                         {
