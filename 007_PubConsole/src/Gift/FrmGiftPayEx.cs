@@ -232,8 +232,8 @@ namespace PubConsole.Gift
                 }
             }
 
-            // gt is read here without a null check, unlike the switch above.
-            if (gt.gift_type == "1")
+            // gt is null-checked here, as in the switch above.
+            if (gt != null && gt.gift_type == "1")
             {
                 _gift.bsFlag = "1";
             }
@@ -361,6 +361,7 @@ namespace PubConsole.Gift
                 var dvr = new TempGiftData { Code = 1, Data = rep.Data };
                 var NePay = new FrmGiftCerfPayList(_gift, dvr);
                 var result = NePay.ShowDialog();
+                NePay.Dispose();
                 if (result == DialogResult.OK)
                 {
                     DialogResult = DialogResult.OK;
@@ -754,9 +755,12 @@ namespace PubConsole.Gift
                 tbxInput.SelectAll();
                 ibBegin = false;
 
-                // The failure log holds the message from the earlier GiftCertUse result, not the
-                // reason returned by this update.
-                LogWriter.WriteLog(string.Format("券号[{0}]，更新状态失败！失败原因：" + retGift.result.ErrorMessage, retGift.giftcert_no), false);
+                // The failure log holds the reason returned by this update.
+                if (!_spCon.SGiftParam.is_SelfPos)
+                {
+                    MsgBox.Show(string.Format("券号[{0}]，更新状态失败！失败原因：" + result.ErrorMessage, retGift.giftcert_no));
+                }
+                LogWriter.WriteLog(string.Format("券号[{0}]，更新状态失败！失败原因：" + result.ErrorMessage, retGift.giftcert_no), false);
                 return false;
             }
             DialogResult = DialogResult.OK;
