@@ -285,5 +285,23 @@ namespace PubConsoleTests
             Assert.Equal("2", _db.GetSingle("select status from t_pub_gift_certificate where giftcert_no = 'G0007'").ToString());
             Assert.Equal("1", _db.GetSingle("select status from t_pub_gift_certificate where giftcert_no = 'G0006'").ToString());
         }
+
+        [Fact]
+        public void OnlineUseCheck_ReadsEachSaleLineWholeAndWithItsOwnClass()
+        {
+            _db.ExecuteSql("create table t_bd_item_multi_unit(item_no varchar(20), unit_id varchar(20))");
+            _db.ExecuteSql("insert into t_bd_item_info(item_no, item_clsno) values('I1', '01')");
+            _db.ExecuteSql("insert into t_pub_gift_type(gift_type_id, gift_type_name, type_flag, gift_range, Gift_cond, Gift_sum, gift_type) values('04', 'over 100', '0', '', '1', 100, '0')");
+            _db.ExecuteSql("insert into t_pub_gift_type(gift_type_id, gift_type_name, type_flag, gift_range, Gift_cond, Gift_sum, gift_type) values('05', 'class 01 over 100', '1', '01', '1', 100, '0')");
+            Add("G0015", "04", "VIP1");
+            Add("G0016", "05", "VIP1");
+            Func<string, string, DataRow> check = (no, lines) => _db.GetData(string.Format("exec pr_pub_wxsf_use_certificate_query '{0}', 'F1', 'VIP1', '1001', '000', '{1}'", no, lines)).Rows[0];
+
+            Assert.Equal("1", check("G0015", "6901234567890,2.00,150.00|")["n_status"].ToString());
+
+            // X9 is no known item, so it does not count for class 01
+            Assert.Equal("不满足礼券使用条件", check("G0016", "I1,1.00,60.00|X9,1.00,50.00|")["error"].ToString());
+            Assert.Equal("1", _db.GetSingle("select status from t_pub_gift_certificate where giftcert_no = 'G0016'").ToString());
+        }
     }
 }

@@ -221,7 +221,7 @@ namespace PubConsole.Gift
 		               (@giftcert_no,@gift_type,@gift_money,@oper_id,getdate(),
 		               '1',@begin_date,@end_date,@send_branch,NULL,
 		               NULL,NULL,NULL,@card_id,@vmplan_no,
-		               @sale_flow_no,@bag_no,NULL,@memo,NULL)
+		               @sale_flow_no,@bag_no,@Savelist_flowno,@memo,NULL)
 	            if @@error<>0 
 		            begin 
 			            rollback tran 
@@ -393,7 +393,7 @@ namespace PubConsole.Gift
 		                @n_gift_cond	char(1),	--使用条件
 		                @n_gift_sum		numeric(16,2),--买满数量/金额		
 
-		                @para			varchar(20),		--拆分单条记录
+		                @para			varchar(255),		--拆分单条记录
 		                @pos			int,
 		                @pos_old		int,
 		                @pos1			int,
@@ -423,7 +423,7 @@ namespace PubConsole.Gift
 	            if @giftcert_no is null set @giftcert_no = ''
 	            if @card_id is null set @card_id = ''
 	            if @flow_no is null set @flow_no = ''
-	            if @sale_flow is null set @flow_no = ''
+	            if @sale_flow is null set @sale_flow = ''
 
 	            set @n_pay_date = GETDATE()	--当前系统时间
 	            set @n_status = ''	--券使用状态返回值		
@@ -495,6 +495,7 @@ namespace PubConsole.Gift
 								            set @item_qty = cast(SUBSTRING(@para,@pos1 + 1 ,@pos2 - @pos1 - 1) as numeric(16,2))
 								            set @item_money = cast(SUBSTRING(@para,@pos2 + 1,datalength(@para) - @pos2) as numeric(16,2))
 								
+								            select @item_clsno = null,@item_brand = null
 								            if len(@item_no)>0
 								            begin
 									            SELECT @item_clsno = item_clsno,@item_brand = item_brand FROM t_bd_item_info with(nolock) 
@@ -585,7 +586,14 @@ namespace PubConsole.Gift
 				            --礼券使用后更新表 
 				            update t_pub_gift_certificate 
 				            set status ='2',flow_no = @flow_no,pay_date = @n_pay_date,pay_oper = @pay_oper,pay_branch = @pay_branch
-				            where card_id = @card_id and giftcert_no = @giftcert_no 
+				            where card_id = @card_id and giftcert_no = @giftcert_no and status ='1'
+				            if @@rowcount = 0
+				            begin
+					            set @error = '礼券已使用'
+					            set @n_status = '2'
+					            select @n_status as n_status,@error as error
+					            return
+				            end
 				
 				            set @n_status = '1'
 				            select @n_status as n_status,'礼券使用成功' as error
@@ -668,12 +676,12 @@ namespace PubConsole.Gift
 	            if @oper_type = 'C'		--C.礼券使用情况
 	            begin
 		            select @li_use = isnull(count(1),0) from t_pub_gift_certificate g with(nolock),t_rm_vip_info v with(nolock),t_pub_gift_type t with(nolock) 
-			            where g.card_id = v.card_id and g.gift_type = t.gift_type_id and status= '2' and g.card_id=@card_id and v.oper_id = @oper_id and t.gift_type <> '1'
+			            where g.card_id = v.card_id and g.gift_type = t.gift_type_id and status= '2' and g.card_id=@card_id and isnull(v.oper_id,'') like @oper_id and t.gift_type <> '1'
 		            select @li_notuse = isnull(count(1),0) from t_pub_gift_certificate g with(nolock),t_rm_vip_info v with(nolock),t_pub_gift_type t with(nolock)  
 			            where g.card_id = v.card_id and g.gift_type = t.gift_type_id and status= '1' and end_date > getdate() and 
 				              g.card_id=@card_id and isnull(v.oper_id,'') like @oper_id and t.gift_type <> '1'
 		            select @li_past = isnull(count(1),0) from t_pub_gift_certificate g with(nolock),t_rm_vip_info v with(nolock),t_pub_gift_type t with(nolock) 
-			            where g.card_id = v.card_id and g.gift_type = t.gift_type_id and status= '1' and end_date < getdate() and g.card_id=@card_id and v.oper_id = @oper_id and t.gift_type <> '1'
+			            where g.card_id = v.card_id and g.gift_type = t.gift_type_id and status= '1' and end_date < getdate() and g.card_id=@card_id and isnull(v.oper_id,'') like @oper_id and t.gift_type <> '1'
 
 		            select @li_use as use_num,		--已使用张数
 			               @li_notuse as not_usenum,--未使用张数
@@ -712,10 +720,9 @@ namespace PubConsole.Gift
 	            set nocount off --
             end
             ";
-            // In 'C', the unused count matches isnull(v.oper_id,'') LIKE @oper_id, while the used
-            // and expired counts require v.oper_id = @oper_id exactly. So with @oper_id '%', the
-            // first matches every operator and the other two match only an id that is literally
-            // '%'. In 'G', the card is also matched with LIKE. With Gift_sum 100 and Gift_cond
+            // In 'C', all three counts match isnull(v.oper_id,'') LIKE @oper_id, so with @oper_id
+            // '%' each of them matches every operator.
+            // In 'G', the card is also matched with LIKE. With Gift_sum 100 and Gift_cond
             // '1', a detail row's condition reads '买满100.00元'; any other Gift_cond gives '件'. Type
             // flags 1 to 3 get a range label from fn_sxstr_cls, and all others get '全场'. Rows are
             // sorted by the status label text.
@@ -908,7 +915,7 @@ namespace PubConsole.Gift
 					            --20200520 设置券可用类别为0101(二级类别)，如商品所属类别为010101（三级类别），券不可用，需优化
 					            select @count = count(1),@sum_qty = sum(qty),@sum_amt = sum(amount) from #sale_item 
             --					where left(#sale_item.item_clsno,2) in(select rangeno from dbo.fn_sxstr_tab(@gift_range))
-					            where charindex( (select rangeno from dbo.fn_sxstr_tab(@gift_range_temp)),#sale_item.item_clsno) = 1
+					            where exists(select 1 from dbo.fn_sxstr_tab(@gift_range_temp) r where charindex(r.rangeno,#sale_item.item_clsno) = 1)
 
 					            if len(@gift_range) > 0
 						            set @gift_ranname = dbo.fn_sxstr_cls(@gift_range,'1') 
@@ -923,7 +930,7 @@ namespace PubConsole.Gift
 									end
 					            select @count = count(1),@sum_qty = sum(qty),@sum_amt = sum(amount) from #sale_item 
             --					where left(#sale_item.item_brand,2) in(select rangeno from dbo.fn_sxstr_tab(@gift_range))
-					            where charindex( (select rangeno from dbo.fn_sxstr_tab(@gift_range_temp)),#sale_item.item_brand) = 1
+					            where exists(select 1 from dbo.fn_sxstr_tab(@gift_range_temp) r where charindex(r.rangeno,#sale_item.item_brand) = 1)
 					            if len(@gift_range) > 0
 						            set @gift_ranname = dbo.fn_sxstr_brand(@gift_range,'2') 
 						            set @condstr1 = '购买品牌('+@gift_ranname+')下商品'
@@ -1059,7 +1066,7 @@ namespace PubConsole.Gift
             // the same voucher forever. Branch checks run only when @pay_branch is non-empty and
             // pass on a matching branch or 'ALL', first against the voucher's own list, then the
             // type's. For class and brand types, the range gets a trailing '|', and a line matches
-            // when its code starts with the returned rangeno, so 0101 matches class 010101. For
+            // when its code starts with a returned rangeno, so 0101 matches class 010101. For
             // item types, a leading '|' moves to the end: '|01001|02002' becomes '01001|02002|'.
             // TRUNCATE restarts the #gift_usebranch identity at 1, which the 1-to-count loop
             // relies on.
