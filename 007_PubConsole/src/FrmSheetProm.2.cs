@@ -46,9 +46,9 @@ namespace PubConsole
                     // not forced on them.
                     if (_spCon.SParam.zbBranchNo == _spCon.SParam.BranchNo && _spCon.SParam.IsDefaultHeadquarters)
                     {
-                        // IndexOf on the grant string is a substring test, so a branch number that
-                        // is part of a longer granted number also counts as found.
-                        if (_spCon.SParam.Oper_GrantBranch.Length > 0 && _spCon.SParam.Oper_GrantBranch.IndexOf(_spCon.SParam.BranchNo) == -1)
+                        // The quoted number is looked for in the grant string, so a branch number
+                        // that is part of a longer granted number does not count as found.
+                        if (_spCon.SParam.Oper_GrantBranch.Length > 0 && _spCon.SParam.Oper_GrantBranch.IndexOf("'" + _spCon.SParam.BranchNo + "'") == -1)
                         {
                             ucBranch.Value = string.Empty;
                             ucBranch.OrgiValue = string.Empty;

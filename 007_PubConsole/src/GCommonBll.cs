@@ -769,7 +769,7 @@ namespace PubConsole
                 for (int i = dtPromBranchInfo.Rows.Count - 1; i >= 0; i--)
                 {
                     string sTmpBranch = dtPromBranchInfo.Rows[i]["branch_no"].ToString().Trim();
-                    if (operGrantBranch.IndexOf(sTmpBranch) == -1)
+                    if (operGrantBranch.IndexOf("'" + sTmpBranch + "'") == -1)
                     {
                         dtPromBranchInfo.Rows.Remove(dtPromBranchInfo.Rows[i]);
                     }

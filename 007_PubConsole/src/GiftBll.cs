@@ -143,8 +143,9 @@ namespace PubConsole
         {
             DataTable dt = _dal.GetGiftTypeBranchList(listParms);
             // An empty grant string means no restriction, so every branch row is kept. Matching
-            // uses IndexOf on the whole string, so a branch number that is a substring of another
-            // granted number also passes. For example "01" matches inside "0101|".
+            // looks for the quoted number, as the grant list holds "('001','002')", so a branch
+            // number that is only part of another granted number does not pass. For example "01"
+            // does not match inside "('0101')".
             if (operGrantBranch .Length > 0)
             {
                 // Rows are walked from the end so that removing one does not shift the index of a
@@ -152,7 +153,7 @@ namespace PubConsole
                 for (int i = dt.Rows.Count - 1; i >= 0; i-- )
                 {
                     string branch_no = dt.Rows[i]["branch_no"].ToString().Trim();
-                    if (operGrantBranch.IndexOf(branch_no) == -1)
+                    if (operGrantBranch.IndexOf("'" + branch_no + "'") == -1)
                     {
                         dt.Rows.Remove(dt.Rows[i]);
                     }
@@ -1005,12 +1006,13 @@ namespace PubConsole
                 }
                 return false;
             }
-            // Returns -1 when a discount voucher already in the sale forbids mixing, which has
-            // already been reported. It returns the number of discount vouchers in the sale, or 0
+            // Returns -1 when a discount voucher already in the sale forbids mixing; the reason is
+            // also kept in result here. It returns the number of discount vouchers in the sale, or 0
             // when there are none.
             int index = ValidDiscountGift(listSaleFlow, spCont);
             if (index == -1)
             {
+                giftUse.result.ErrorMessage = "当前销售单已使用折扣券，不能与其他礼券同时使用！";
                 return false;
             }
             else if (index > 0 && giftType.not_giftflag == "1")
@@ -1085,11 +1087,11 @@ namespace PubConsole
                 {
                     int useNum = 1;
                     // listPay is dereferenced without a null check here, although the earlier code
-                    // allows for a null list. Each card_no must be non-empty and found by
+                    // allows for a null list. Each SHP card_no must be found by
                     // GetCertificateNoStatus.
                     foreach (G_payflow pay in giftUse.listPay)
                     {
-                        if (pay.card_no.Substring(0, 1) == "=")
+                        if (pay.card_no.StartsWith("=", StringComparison.Ordinal))
                         {
                             continue;
                         }
@@ -1755,6 +1757,22 @@ namespace PubConsole
                     }
                 }
                 giftAmt = giftAmt - pm;
+                if (giftAmt <= 0)
+                {
+                    giftUse.result.ErrorMessage = string.Format("付款明细中已使用礼券金额已达到礼券[{0}]可使用金额，无法使用该券！\n{1}", gift.giftcert_no, gift.gift_msg);
+                    if (!spCont.SGiftParam.is_SelfPos)
+                    {
+                        if (!spCont.SGiftParam.PubGiftAutoUse)
+                        {
+                            MsgBox.Show(giftUse.result.ErrorMessage);
+                        }
+                        else
+                        {
+                            LogWriter.WriteLog("自动核销10--" + giftUse.result.ErrorMessage, false);
+                        }
+                    }
+                    return false;
+                }
             }
             //进来始终相等
             decimal surplusPm = 0.0M;
@@ -2682,6 +2700,10 @@ namespace PubConsole
                         {
                             row["use_branch"] = giftType.ConsumeRange;
                             row["ext_item"] = giftType.ApplyCondition;
+                            if (giftType.Branches == null)
+                            {
+                                giftType.Branches = new List<string>();
+                            }
                             if (giftType.Branches != null)
                             {
                                 if(giftType.Branches.Count==0||

@@ -175,6 +175,22 @@ namespace PubConsoleTests
         }
 
         [Fact]
+        public void SelfUse_RefusesACertificateWhoseRangeEarlierCertificatesAlreadyCover()
+        {
+            _db.ExecuteSql("insert into t_pub_gift_type(gift_type_id, gift_type_name, type_flag, gift_range, Gift_cond, Gift_sum, gift_type) values('03', 'class 01', '1', '01', '1', 0, '0')");
+            Add("G0012");
+            Add("G0013");
+            Add("G0014", "03");
+            JObject sale = Sale("G0014");
+            sale["listSaleFlow"][0]["sale_price"] = sale["listSaleFlow"][0]["sale_money"] = 60;
+            sale["listSaleFlow"] = new JArray(sale["listSaleFlow"][0], new JObject { ["item_no"] = "I2", ["item_clsno"] = "02", ["sale_qnty"] = 1, ["sale_price"] = 140, ["sale_money"] = 140, ["spec_flag"] = "" });
+            sale["listPay"] = new JArray(new JObject { ["pay_way"] = "SHP", ["card_no"] = "G0012", ["payAmt"] = 50 }, new JObject { ["pay_way"] = "SHP", ["card_no"] = "G0013", ["payAmt"] = 50 });
+            JObject used = JObject.Parse(_gift.UserCertForSelf(sale.ToString()));
+            Assert.Equal("0", used["result"]["ErrorCode"].ToString());
+            Assert.Equal("1", _db.GetSingle("select status from t_pub_gift_certificate where giftcert_no = 'G0014'").ToString());
+        }
+
+        [Fact]
         public void Add_RefusesADuplicateNumberAndAnUnknownType()
         {
             Add("G0002");
