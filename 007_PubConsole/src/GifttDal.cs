@@ -917,11 +917,11 @@ namespace PubConsole
                     parameters[4].Value = obj.oper_date;
                 }
                 parameters[5].Value = obj.status;
-                if (obj.oper_date != null)
+                if (obj.begin_date != null)
                 {
                     parameters[6].Value = obj.begin_date;
                 }
-                if (obj.oper_date != null)
+                if (obj.end_date != null)
                 {
                     parameters[7].Value = obj.end_date;
                 }
