@@ -49,18 +49,23 @@ namespace PubConsole
             // Chinese text still reports the right length.
             byte[] byteData = Encoding.UTF8.GetBytes(data);
             request.ContentLength = byteData.Length;
-            request.GetRequestStream().Write(byteData, 0, byteData.Length);
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            Stream stream = response.GetResponseStream();
-            string text = string.Empty;
-            using (StreamReader sr = new StreamReader(stream, Encoding.UTF8))
+            using (Stream requestStream = request.GetRequestStream())
             {
-                text = sr.ReadToEnd();
-                // Only quote characters at both ends are removed, so a JSON string reply written
-                // with quotes around OK becomes OK, while inner quotes stay.
-                text = text.Trim('"');
+                requestStream.Write(byteData, 0, byteData.Length);
             }
-            return text;
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            {
+                Stream stream = response.GetResponseStream();
+                string text = string.Empty;
+                using (StreamReader sr = new StreamReader(stream, Encoding.UTF8))
+                {
+                    text = sr.ReadToEnd();
+                    // Only quote characters at both ends are removed, so a JSON string reply written
+                    // with quotes around OK becomes OK, while inner quotes stay.
+                    text = text.Trim('"');
+                }
+                return text;
+            }
         }
 
         /// <summary>
@@ -75,11 +80,13 @@ namespace PubConsole
             request.ContentType = "application/json";
             request.Timeout = 90000;
             request.Headers.Set("Pragma", "no-cache");
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            Stream stream = response.GetResponseStream();
-            StreamReader sr = new StreamReader(stream, Encoding.UTF8);
-            string text = sr.ReadToEnd();
-            return text;
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            using (Stream stream = response.GetResponseStream())
+            using (StreamReader sr = new StreamReader(stream, Encoding.UTF8))
+            {
+                string text = sr.ReadToEnd();
+                return text;
+            }
 
         }
 
