@@ -963,7 +963,7 @@ create proc pr_get_promote_rec(@plan_no varchar(20))
 				and a.last_time >= @from_date
 				and exists(select 1 from t_rm_vip_info where card_id = a.card_id and ('1' = @vip_type1 or charindex(','+rtrim(ltrim(card_type))+',',','+@vip_type+',') > 0))
 			) b
-			where b.card_id = a.card_id and (b.times > a.times or b.price > a.price) having Count(1) < 10) 
+			where b.card_id = a.card_id and (b.times > a.times or (b.times = a.times and b.price > a.price)) having Count(1) < 10) 
 		order by card_id,times desc
 		
 		--推荐算法2：此会员历史购买过与此商品关联购买度高的商品
@@ -992,7 +992,7 @@ create proc pr_get_promote_rec(@plan_no varchar(20))
 				and exists(select 1 from #temp_flow where item_no = a.rela_item_no)
 				and exists(select 1 from t_rm_vip_info where card_id = b.card_id and ('1' = @vip_type1 or charindex(','+rtrim(ltrim(card_type))+',',','+@vip_type+',') > 0))
 			) b
-			where b.card_id = a.card_id and (b.sim > a.sim or b.price > a.price) having Count(1) < 10) 
+			where b.card_id = a.card_id and (b.sim > a.sim or (b.sim = a.sim and b.price > a.price)) having Count(1) < 10) 
 		order by a.card_id
 		
 		--推荐算法3：此会员历史购买过与促销商品同一小类的商品
@@ -1069,7 +1069,7 @@ create proc pr_get_promote_rec(@plan_no varchar(20))
 					) u group by card_id,item_no
 				) t
 			) b
-			where b.card_id = a.card_id and b.rec_flag < a.rec_flag having Count(1) < 10) 
+			where b.card_id = a.card_id and (b.rec_flag < a.rec_flag or (b.rec_flag = a.rec_flag and b.item_no < a.item_no)) having Count(1) < 10) 
 			and a.item_no = i.item_no
 			and a.item_no = f.item_no
 		order by a.card_id,a.rec_flag,a.item_no
@@ -1466,6 +1466,9 @@ create proc pr_get_promote_rec(@plan_no varchar(20))
 	            else
 		            break
             End
+            set @tmpCardId=SUBSTRING(@cardIdList,@startIndex,len(@cardIdList)-@startIndex+1)
+            if len(@tmpCardId) > 0 and not exists(select 1 from @CardIdTableVar where card_id = @tmpCardId)
+                insert into @CardIdTableVar select @tmpCardId
             set @flag = '1'
         end
         else
