@@ -1,10 +1,8 @@
 /*
  * Holds, as one static string, a SQL Server script that creates the promotion plan tables when
- * they are absent. The script first checks the rule table t_pub_plan_rule and returns at once if
- * it exists. The later tables are therefore created only in a run where that table is missing.
- * Each later table also has its own existence check against sysobjects with type 'U', so a rerun
- * does not fail on a table that is already there. The string has to be sent as a single batch,
- * because the early return ends the whole batch.
+ * they are absent. Each table, starting with the rule table t_pub_plan_rule, has its own
+ * existence check against sysobjects with type 'U', so a rerun does not fail on a table that is
+ * already there and still creates any table that is missing. The string is sent as a single batch.
  */
 using System.Linq;
 namespace PubConsole
@@ -25,10 +23,9 @@ namespace PubConsole
         /// the master's time_stamp column is filled by SQL Server itself.
         /// </summary>
         public static string promInitSql = @"
---如果建立过，则返回
-if exists(select 1 from sysobjects where name='t_pub_plan_rule' and type='U')
-return
+--如果建立过，则跳过
 --促销类型表
+if not exists(select 1 from sysobjects where name='t_pub_plan_rule' and type='U')
  CREATE TABLE t_pub_plan_rule(
 	rule_no varchar(2) NOT NULL,
 	range_flag varchar(1) NOT NULL,
