@@ -36,7 +36,8 @@ namespace PubConsole.Invoice
                 using (memory = new MemoryStream(bytes, 0, bytes.Length))
                 {
                     memory.Write(bytes, 0, bytes.Length);
-                    return System.Drawing.Image.FromStream(memory, true);
+                    using (System.Drawing.Image image = System.Drawing.Image.FromStream(memory, true))
+                        return new Bitmap(image);
                 }
             }
             catch (Exception ex)
@@ -163,9 +164,9 @@ namespace PubConsole.Invoice
                 {
                     if (string.IsNullOrWhiteSpace(path))
                         path = AppDomain.CurrentDomain.BaseDirectory;
-                    // QRBtm is appended with no separator, so "C:\out\" becomes "C:\out\QRBtm" but
-                    // "C:\out" becomes "C:\outQRBtm".
-                    path += "QRBtm";
+                    // QRBtm is added as a subfolder, so both "C:\out\" and "C:\out" become
+                    // "C:\out\QRBtm".
+                    path = Path.Combine(path, "QRBtm");
                     //若文件夹不存在则新建文件夹   
                     if (!Directory.Exists(path))
                         Directory.CreateDirectory(path);
