@@ -619,7 +619,7 @@ namespace PubConsole.Invoice
 
                 if (!result.Item1 && !string.IsNullOrWhiteSpace(result.Item2) && result.Item2.ToLower().Contains("connection was closed"))
                 {
-                    string newUrl = Invoice_Api_Url.Replace("https", "http");
+                    string newUrl = Invoice_Api_Url;
                     result = WebApiHelper.PostHttp(newUrl, dictionary, true, "UTF-8");
                 }
 
@@ -828,7 +828,7 @@ namespace PubConsole.Invoice
 
                 if (!result.Item1 && !string.IsNullOrWhiteSpace(result.Item2) && result.Item2.ToLower().Contains("connection was closed"))
                 {
-                    string newUrl = Invoice_Api_Url.Replace("https", "http");
+                    string newUrl = Invoice_Api_Url;
                     result = NNOpenSDK.sendPostSyncRequest(newUrl, senid, APPKey, APPSecret, taxnum_model.token, taxnum_model.taxnum_no, method, Jsonstr);
                 }
 
