@@ -291,7 +291,7 @@ namespace PubConsole
                 }
 
                 string parmKey = CheckIsParmExist(param.ColumnName);
-                if ((param.ComparOper == ComparOperators.Is) && (param.Value.Equals(DBNull.Value)))
+                if ((param.ComparOper == ComparOperators.Is) && (param.Value == null || param.Value.Equals(DBNull.Value)))
                 {
                     strSubWhere = param.ColumnName + strOper + "null ";
                 }
@@ -324,8 +324,11 @@ namespace PubConsole
                 strSubWhere = "";
 
                 _sqlParms[i] = new System.Data.SqlClient.SqlParameter("@" + parmKey, sqlType);
-                _sqlParms[i].SqlDbType = System.Data.SqlDbType.VarChar;
-                _sqlParms[i].Value = param.Value;
+                if (sqlType == System.Data.DbType.String || param.ComparOper == ComparOperators.In || param.ComparOper == ComparOperators.NotIn)
+                    _sqlParms[i].SqlDbType = System.Data.SqlDbType.VarChar;
+                else
+                    _sqlParms[i].DbType = sqlType;
+                _sqlParms[i].Value = param.Value ?? DBNull.Value;
                 _sqlParms[i].Size = 1024;
                 i++;
             }
@@ -357,8 +360,10 @@ namespace PubConsole
                         sValue = param.Value.ToString();
                         break;
                     case ParamDataType.DateTime:
-                        DateTime.TryParse(param.Value.ToString(), out D);
-                        sValue = "'" + D.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                        if (DateTime.TryParse(param.Value.ToString(), out D))
+                            sValue = "'" + D.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                        else
+                            sValue = QuoteLiteral(param.Value.ToString());
                         break;
                     default:
                         sValue = QuoteLiteral(param.Value.ToString());
