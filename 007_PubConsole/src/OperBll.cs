@@ -1543,6 +1543,7 @@ namespace PubConsole
                                 }
                             }
                         }
+                        frm.Dispose();
                     }
                     else
                     {
