@@ -95,19 +95,23 @@ namespace PubConsole
                         {
                             qrCodeUrl = (System.Configuration.ConfigurationManager.AppSettings["AiOnlineUrl"] ?? "https://aionline.retailcloud.example") + "/Images/" + result.data.qrFileName.Value;
                         }
-                        WebClient client = new WebClient();
-
-                        byte[] responseByte = client.DownloadData(qrCodeUrl);
-                        commonBll.SaveQRCodeToDB(responseByte,out ret);
-                        MemoryStream ms = new MemoryStream(responseByte);
-                        Image image = Image.FromStream(ms);
-                        if (guid == "")
+                        byte[] responseByte;
+                        using (WebClient client = new WebClient())
                         {
-                            guid = "yunQrCode";
+                            responseByte = client.DownloadData(qrCodeUrl);
                         }
-                        string newFilePath = Path.Combine(Environment.CurrentDirectory, guid + ".jpg");
-                        if (File.Exists(newFilePath)) { File.Delete(newFilePath); }
-                        image.Save(newFilePath);
+                        commonBll.SaveQRCodeToDB(responseByte,out ret);
+                        using (MemoryStream ms = new MemoryStream(responseByte))
+                        using (Image image = Image.FromStream(ms))
+                        {
+                            if (guid == "")
+                            {
+                                guid = "yunQrCode";
+                            }
+                            string newFilePath = Path.Combine(Environment.CurrentDirectory, guid + ".jpg");
+                            if (File.Exists(newFilePath)) { File.Delete(newFilePath); }
+                            image.Save(newFilePath);
+                        }
 
                         if (string.IsNullOrEmpty(ret))
                         {
@@ -149,7 +153,7 @@ namespace PubConsole
                 string checkMd52 = SISString.TryStr(checkMd5).ToUpper();
                 if (checkMd52.Length > 15)
                 {
-                    FileStream file = new FileStream(filePath, FileMode.Open);
+                    FileStream file = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                     MD5 md5 = new MD5CryptoServiceProvider();
                     byte[] retVal = md5.ComputeHash(file);  //计算指定Stream 对象的哈希值
                     string Md5Result = BitConverter.ToString(retVal);
