@@ -206,6 +206,10 @@ namespace PubConsole
                 {
                     resultObj.ErrorCode = "0";
                     resultObj.ErrorMessage = "获取二维码图片失败:" + err;
+                    if (image != null)
+                    {
+                        image.Dispose();
+                    }
                     LogWriter.WriteLog(resultObj.ErrorMessage);
                     SIIniFile.SetLocalSysParam("app_env", "fileName", "", iniFn);
                     return JsonConvert.SerializeObject(resultObj);
@@ -225,7 +229,14 @@ namespace PubConsole
                 if (System.IO.File.Exists(fName))
                     System.IO.File.Delete(fName);
 
-                image.Save(fName, ImageFormat.Jpeg);
+                try
+                {
+                    image.Save(fName, ImageFormat.Jpeg);
+                }
+                finally
+                {
+                    image.Dispose();
+                }
 
                 qrInfo = new qrCodeInfo();
                 qrInfo.err = err;
@@ -428,6 +439,8 @@ namespace PubConsole
                 Stream responseStream = res.GetResponseStream();
                 StreamReader sr = new StreamReader(responseStream);
                 var json = sr.ReadToEnd();
+                sr.Close();
+                res.Close();
 
                 Dictionary<string, string> dic = JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
                 string onLineVersion = dic["version"].Trim();
@@ -459,17 +472,25 @@ namespace PubConsole
 
                 List<byte> bytes = new List<byte>();
 
-                while (true)
+                try
                 {
-                    int n = responseStream1.ReadByte();
-
-                    if (n == -1)
+                    while (true)
                     {
-                        break;
-                    }
+                        int n = responseStream1.ReadByte();
 
-                    byte b = (byte)n;
-                    bytes.Add(b);
+                        if (n == -1)
+                        {
+                            break;
+                        }
+
+                        byte b = (byte)n;
+                        bytes.Add(b);
+                    }
+                }
+                finally
+                {
+                    responseStream1.Close();
+                    res1.Close();
                 }
 
                 byte[] array = bytes.ToArray();
@@ -480,8 +501,6 @@ namespace PubConsole
                     File.Delete(unpackFileName);
                 }
                 File.WriteAllBytes(unpackFileName, array);
-
-                responseStream1.Close();
 
                 LogWriter.WriteLog("下载结束");
                 if (File.Exists(unpackFileName))
@@ -527,17 +546,21 @@ namespace PubConsole
                             LogWriter.WriteLog("开始执行存储过程文件:" + file);
 
                             Byte[] data = File.ReadAllBytes(file);
-                            string sql = System.Text.Encoding.GetEncoding("gb2312").GetString(data).ToLower();
+                            string sql = System.Text.Encoding.GetEncoding("gb2312").GetString(data);
 
-                            for (; sql.IndexOf("\r\ngo") != -1; sql = sql.Substring(sql.IndexOf("\r\ngo") + 4))
+                            foreach (string sqlTmp in Regex.Split(sql, "^\\s*go\\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
                             {
-                                string sqlTmp = sql.Substring(0, sql.IndexOf("\r\ngo"));
-                                string sqlTmp2 = Regex.Replace(sqlTmp, "\\s", "");
+                                if (sqlTmp.Trim().Length == 0)
+                                {
+                                    continue;
+                                }
+                                string sqlLower = sqlTmp.ToLower();
+                                string sqlTmp2 = Regex.Replace(sqlLower, "\\s", "");
 
                                 if (sqlTmp2.IndexOf("dropproc") != -1)
                                 {
-                                    string sqlTmp3 = sqlTmp.Substring(sqlTmp.IndexOf("proc") + 4).Trim();
-                                    string sqlTmp4 = sqlTmp.Substring(sqlTmp.IndexOf("drop"));
+                                    string sqlTmp3 = sqlTmp.Substring(sqlLower.IndexOf("proc") + 4).Trim();
+                                    string sqlTmp4 = sqlTmp.Substring(sqlLower.IndexOf("drop"));
 
                                     if (pubContext.SParam.dbHelper.DbObjectExists(sqlTmp3, "P"))
                                     {
@@ -719,7 +742,7 @@ namespace PubConsole
             try
             {
                 PromSheetMasterBll bll = new PromSheetMasterBll();
-                bll.DownLoadQRCodeFromDb(fileName, "3", out str);
+                bll.DownLoadQRCodeFromDb(fileName, qrCode_type, out str);
 
                 if (string.IsNullOrEmpty(str))
                 {

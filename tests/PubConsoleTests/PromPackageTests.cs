@@ -57,6 +57,29 @@ namespace PubConsoleTests
             Assert.Equal("ran", gBll.GetSysParm("yk_script"));
         }
 
+        /// <summary>A script's text keeps its case, a line that merely starts with "go" (a grouping clause) stays in its batch,
+        /// and a last batch without a trailing go runs too.</summary>
+        [Fact]
+        public void YunkeUpdate_RunsEveryBatchAsWritten()
+        {
+            string files = Path.Combine(_appDir, "http", "files");
+            Directory.CreateDirectory(files);
+            File.WriteAllText(Path.Combine(files, "version.json"), "{\"version\":\"20261218\"}");
+            using (ZipArchive zip = ZipFile.Open(Path.Combine(files, "yunke_db.zip"), ZipArchiveMode.Create))
+            using (StreamWriter w = new StreamWriter(zip.CreateEntry("p1.sql").Open(), Encoding.ASCII))
+                w.Write("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('yk_case', '000', 'Ran')\r\ngo\r\n" +
+                    "insert into t_sys_system(sys_var_id, branch_no, sys_var_value) select 'yk_group', '000', count(*) from t_sys_system\r\ngroup by branch_no\r\ngo\r\n" +
+                    "insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('yk_last', '000', 'last')\r\n");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PubConRAR.exe"), Path.Combine(_appDir, "PubConRAR.exe"));
+
+            new PromManager().YunkeUpdateRequest();
+            GCommonBll gBll = new GCommonBll(_db);
+            Wait.Until(() => gBll.GetSysParm("yunke_db_version") == "20261218", "the package was not installed");
+            Assert.Equal("Ran", gBll.GetSysParm("yk_case"));
+            Assert.NotEqual("", gBll.GetSysParm("yk_group"));
+            Assert.Equal("last", gBll.GetSysParm("yk_last"));
+        }
+
         /// <summary>The upload posts both package files picked in the file dialog to the update centre, where the update
         /// finds them.</summary>
         [Fact]
