@@ -73,7 +73,11 @@ namespace PubConsole
                             getWebClient.Encoding = Encoding.UTF8;
                             string getSendMess = "{\"ShopId\":\"" + shopId + "\",\"ParentPhone\":\"" + mobile + "\",\"PageIndex\":1,\"PageSize\":200}";
                             LogWriter.WriteLog("云链推送消息获取子账号入参:" + getSendMess);
-                            string getResultStr = getWebClient.UploadString(getUrl, "POST", getSendMess);
+                            string getResultStr;
+                            using (getWebClient)
+                            {
+                                getResultStr = getWebClient.UploadString(getUrl, "POST", getSendMess);
+                            }
                             LogWriter.WriteLog("云链推送消息获取子账号出参:" + getResultStr);
                             dynamic getResultobj = JsonConvert.DeserializeObject<dynamic>(getResultStr);
                             bool isSuccess = getResultobj.isSuccess ?? false;
@@ -161,7 +165,11 @@ namespace PubConsole
                     WebClient webClient = new WebClient();
                     webClient.Headers["Content-Type"] = "application/json";
                     webClient.Encoding = Encoding.UTF8;
-                    string resultStr = webClient.UploadString(sendUrl, "POST", postData);
+                    string resultStr;
+                    using (webClient)
+                    {
+                        resultStr = webClient.UploadString(sendUrl, "POST", postData);
+                    }
                     dynamic resultObj = JsonConvert.DeserializeObject<dynamic>(resultStr);
                     string errocode = resultObj.errcode ?? string.Empty;
                     string errmsg = resultObj.errmsg ?? string.Empty;
