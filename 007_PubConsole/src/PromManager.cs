@@ -592,7 +592,7 @@ namespace PubConsole
                     {
                         helper.ExecuteSql(InitSQL.upgradeSQL);
 
-                        if ("hbposv10/hbposv11/eshop5/eweight5/ebeauty5/eybaby6/eshopxn6/eShopFS5/hbposev9/hbposepro/okbh11/sxposflag10".IndexOf(object_Sp.SParam.ProductId.ToLower()) >= 0)
+                        if ("hbposv10/hbposv11/eshop5/eweight5/ebeauty5/eybaby6/eshopxn6/eshopfs5/hbposev9/hbposepro/okbh11/sxposflag10".IndexOf(object_Sp.SParam.ProductId.ToLower()) >= 0)
                         {
                             helper.ExecuteSql(InitSQL.upgradeSpecSQL);
                         }
@@ -749,7 +749,15 @@ namespace PubConsole
                 GFunc.SetWindowPos(hWnd, 0, 0, 0, 0, 0, GFunc.SWP_NOSIZE | GFunc.SWP_NOMOVE);
                 // A payload that deserializes to null is reported as an expired page, and the
                 // shared flags stay as they were.
-                PromManClass PromManageInfo = JsonConvert.DeserializeObject<PromManClass>(json);
+                PromManClass PromManageInfo = null;
+                try
+                {
+                    PromManageInfo = JsonConvert.DeserializeObject<PromManClass>(json);
+                }
+                catch (Exception ex)
+                {
+                    LogWriter.WriteErrLog(ex);
+                }
                 if (PromManageInfo != null)
                 {
                     SpContext object_Sp = SpContext.GetMcContext();
@@ -772,7 +780,7 @@ namespace PubConsole
                         object_Sp.SParam.SaveFlag = PromManageInfo.SaveFlag;
                         object_Sp.SParam.VipNewFlag = PromManageInfo.VipNewFlag;
                         // yPos is applied only when non-empty, converted with TryInt.
-                        if (PromManageInfo.yPos.Length > 0)
+                        if (SISString.Str2Str(PromManageInfo.yPos).Length > 0)
                         {
                             object_Sp.SParam.yPos = SISString.TryInt(PromManageInfo.yPos);
                         }
@@ -1109,10 +1117,10 @@ namespace PubConsole
                     else
                     {
                         promQueryInfo.GrantString = SISString.Str2Str(promQueryInfo.GrantString);
-                        // A blank grant becomes "111". A one- or two-character grant goes through
-                        // Right(grant + "111", 3), so "0" becomes "0111" and then "111".
+                        // A blank grant becomes "111". A one- or two-character grant is padded
+                        // with '1' to three characters, so "0" becomes "011".
                         if (promQueryInfo.GrantString == "") promQueryInfo.GrantString = "111";
-                        if (promQueryInfo.GrantString.Length < 3) promQueryInfo.GrantString = SISString.Right(promQueryInfo.GrantString + "111", 3);//补足权限
+                        if (promQueryInfo.GrantString.Length < 3) promQueryInfo.GrantString = promQueryInfo.GrantString.PadRight(3, '1');//补足权限
                         if (promQueryInfo.GrantString.Length > 4)
                         {
                             object_Sp.SParam.PriceRight = promQueryInfo.GrantString.Substring(4, 1) + SISString.Right(object_Sp.SParam.PriceRight, 5);

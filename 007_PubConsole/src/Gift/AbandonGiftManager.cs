@@ -422,9 +422,8 @@ namespace PubConsole.Gift
                     }
                     if (rptClass.GrantString.Length < 3)
                     {
-                        // Short values get "111" appended and the rightmost three characters kept.
-                        // For example, "1" becomes "1111", which gives "111".
-                        rptClass.GrantString = SISString.Right(rptClass.GrantString + "111", 3);
+                        // Short values are padded with '1' to three characters, so "0" becomes "011".
+                        rptClass.GrantString = rptClass.GrantString.PadRight(3, '1');
                     }
                     if (rptClass.yPos.Length > 0)
                     {

@@ -1017,7 +1017,7 @@ namespace PubConsole.Invoice
                         }
                         if (invoiceClass.GrantString.Length < 3)
                         {
-                            invoiceClass.GrantString = SISString.Right(invoiceClass.GrantString + "111", 3);
+                            invoiceClass.GrantString = invoiceClass.GrantString.PadRight(3, '1');
                         }
                         if (invoiceClass.yPos.Length > 0)
                         {

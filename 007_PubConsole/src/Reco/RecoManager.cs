@@ -341,7 +341,7 @@ namespace PubConsole.Reco
                         rptQuery.GrantString = "111";
                     if (rptQuery.GrantString.Length < 3)
                     {
-                        rptQuery.GrantString = SISString.Right(rptQuery.GrantString + "111", 3);
+                        rptQuery.GrantString = rptQuery.GrantString.PadRight(3, '1');
                     }
 
                     if (rptQuery.yPos.Length > 0)
