@@ -135,7 +135,7 @@ namespace PubConsole
             sql += (" from t_bd_item_info a left join t_pc_branch_price b on a.item_no = b.item_no and b.branch_no ='" + SqlText(branch_no) + "' where a.item_no='" + SqlText(item_no) + "'");
             if (statusSql.Length > 0)
             {
-                if (statusSql.ToLower().IndexOf("t_bd_item_info.") > 0)
+                if (statusSql.ToLower().IndexOf("t_bd_item_info.") >= 0)
                 {
                     statusSql = statusSql.Replace("t_bd_item_info.", "");
                 }
@@ -202,7 +202,7 @@ namespace PubConsole
             sql += (" from t_bd_item_info a left join t_pc_branch_price b on a.item_no = b.item_no and b.branch_no ='" + SqlText(branch_no) + "' where a.item_subno='" + SqlText(item_subno) + "'");
             if (statusSql.Length > 0)
             {
-                if (statusSql.ToLower().IndexOf("t_bd_item_info.") > 0)
+                if (statusSql.ToLower().IndexOf("t_bd_item_info.") >= 0)
                 {
                     statusSql = statusSql.Replace("t_bd_item_info.", "");
                 }
@@ -241,7 +241,7 @@ namespace PubConsole
             sql += (" from t_bd_item_barcode c,t_bd_item_info a left join t_pc_branch_price b on a.item_no = b.item_no and b.branch_no ='" + SqlText(branch_no) + "' where a.item_no = c.item_no and c.item_barcode='" + SqlText(barcode) + "'");
             if (statusSql.Length > 0)
             {
-                if (statusSql.ToLower().IndexOf("t_bd_item_info.") > 0)
+                if (statusSql.ToLower().IndexOf("t_bd_item_info.") >= 0)
                 {
                     statusSql = statusSql.Replace("t_bd_item_info.", "");
                 }
@@ -427,8 +427,8 @@ namespace PubConsole
             IDbTransaction transaction = SpCont.SParam.dbHelper.BeginSQLTrans();
             try
             {
-                SpCont.SParam.dbHelper.ExecuteSql(sDetailDel, transaction);
                 if (exitsStopTable) SpCont.SParam.dbHelper.ExecuteSql(sStopBranchDel, transaction);
+                SpCont.SParam.dbHelper.ExecuteSql(sDetailDel, transaction);
                 if (existsStopLogTable) SpCont.SParam.dbHelper.ExecuteSql(sInsStopLog, transaction);
                 SpCont.SParam.dbHelper.ExecuteSql(sDetailbDel, transaction);
                 SpCont.SParam.dbHelper.ExecuteSql(sDel, transaction);
@@ -437,7 +437,7 @@ namespace PubConsole
                 if (SpCont.SParam.IsSupportAI)
                 {
                     GCommonDal dal = new GCommonDal(SpCont.SParam.dbHelper);
-                    decimal clsRowid = ruleNo == "PMI" ? 0 : decimal.Parse(amt);
+                    decimal clsRowid = (ruleNo == "PMI" || amt.Length == 0) ? 0 : decimal.Parse(amt);
                     if (!dal.sendStopAIToOL(itemNo, plan_no, "", SpCont.SParam.ProductId, clsRowid))
                     {
                         transaction.Rollback();

@@ -88,6 +88,33 @@ namespace PubConsoleTests
             Assert.Equal("I1|Cola|2.8000", dt.Rows[0]["item_no"] + "|" + dt.Rows[0]["item_name"] + "|" + dt.Rows[0]["sale_price"]);
         }
 
+        /// <summary>A status filter that names the item table (t_bd_item_info.status ...) still finds a typed item code.</summary>
+        [Fact]
+        public void TypedItemCode_IsFoundUnderAStatusFilterThatNamesTheTable()
+        {
+            _db.ExecuteSql("update t_bd_item_info set status = '1'");
+            SpContext.GetMcContext().SParam.ItemStatusSQL = "t_bd_item_info.status = '1'";
+            string found = null;
+            try
+            {
+                OnUi(() =>
+                {
+                    UCPromData uc = Field<UCPromData>(NewPlan(itemNo: null), "ucData");
+                    uc.BtnAdd.PerformClick();
+                    DataGridViewEx dgv = uc.DgvData;
+                    dgv.CurrentCell = dgv.Rows[0].Cells["item_no"];
+                    dgv.BeginEdit(true);
+                    dgv.EditingControl.Text = "I1";
+                    Call(dgv, "ProcessCmdKey", new Message(), Keys.Enter);
+                    Pump();
+                    found = dgv.DtSource.Rows[0]["item_no"] + "|" + dgv.DtSource.Rows[0]["item_name"];
+                });
+            }
+            finally { SpContext.GetMcContext().SParam.ItemStatusSQL = ""; }
+            Assert.Equal("I1|Cola", found);
+            Assert.Empty(_boxes);
+        }
+
         /// <summary>The related-sales pane (关联) sums the item's day sums at the plan's branches only.</summary>
         [Fact]
         public void RelaPane_SumsTheSalesAtThePlansBranches()
