@@ -241,8 +241,8 @@ namespace PubConsole
                         
                         // The added comma makes Split always yield a trailing empty entry, which
                         // every loop over clslevelarry skips. For "01,02" the array is
-                        // {"01","02",""}. The extended string is also what the single-code branch
-                        // below stores as the CLS1/BRAND1 value, so that value ends in a comma.
+                        // {"01","02",""}. The single-code branch below stores the first entry
+                        // as the CLS1/BRAND1 value.
                         cls_list = cls_list + ",";
                         string[] clslevelarry = cls_list.Split(',');
 
@@ -378,7 +378,7 @@ namespace PubConsole
                                     {
                                         item3.rule_para = "BRAND1";
                                     }
-                                    item3.rule_val = cls_list;
+                                    item3.rule_val = clslevelarry[0];
                                     details.Add(item3);                                       
                                     
                                 }                                    
