@@ -328,6 +328,7 @@ namespace PubConsole
                         this.SpCont.SParam.dbHelper.ExecuteSql(sp, cmt, ref objVal);
                     }
                     cmt.Commit();
+                    cmt = null;
                     LogWriter.WriteLog("提交本地促销数据 结束");
                 }
                 // The saved timestamp moves forward only after the commit succeeds. If anything
@@ -633,6 +634,7 @@ namespace PubConsole
                         this.SpCont.SParam.hqDbHelper.ExecuteSql(sp, cmt, ref objVal);
                     }
                     cmt.Commit();
+                    cmt = null;
                 }
                 // The upload mark is saved only after the head-office commit. A failed upload is
                 // retried from the same point.
