@@ -567,7 +567,7 @@ namespace PubConsole
                             if (rule_no == "FL" && !String.IsNullOrEmpty(rule_val))//买返券未设置券面额时取R1
                             {
                                 Decimal field1 = curPlanMaster.GiftList[0].Value;
-                                if (String.IsNullOrEmpty(field1.ToString()) || field1.ToString() == "0")
+                                if (String.IsNullOrEmpty(field1.ToString()) || field1 == 0)
                                 {
                                     curPlanMaster.GiftList[0].Value = SISString.TryDec(rule_val);
                                 }
@@ -1502,7 +1502,7 @@ namespace PubConsole
             foreach (t_rm_plan_master item in curListItem)
             {
                 // When the combination already holds an item of this group, a copy holding the
-                // other groups' items plus this item is made, so each item of a group yields its
+                // earlier groups' items plus this item is made, so each item of a group yields its
                 // own combination; e.g. groups {A,B} and {C} give A+C and B+C.
                 if (gp.LstPromoteItem.FindAll(a => a.Group_NO == item.Group_NO).Count() > 0)//有相同的组
                 {
@@ -1511,7 +1511,7 @@ namespace PubConsole
                     s.Plan_No = item.plan_no;
                     foreach (t_rm_plan_master tmp in gp.LstPromoteItem)
                     {
-                        if (tmp.Group_NO != item.Group_NO)
+                        if (lstGroup.IndexOf(tmp.Group_NO) <= groupIdex)
                         {
                             // A repeated item in one combination sets NeedCheck false and is
                             // listed once in LstSameItemGp.

@@ -139,6 +139,16 @@ namespace PubConsoleTests
             Assert.Equal(10m, gift.Value);
         }
 
+        /// <summary>A certificate face value stored as zero with decimals takes R1, as a plain zero does.</summary>
+        [Fact]
+        public void FL_ZeroFaceValueWithDecimalsTakesR1()
+        {
+            Plan("FL0000001", "FL", "I", "ITEM1", "I1", "T1", "30", "GID1", "01", "GAM1", "0.00", "GQT1", "1", "R1", "10");
+            var oper = new OperBll(new OperState());
+            oper.FullAmtTOT("000", new List<t_rm_saleflow> { Line("I1", 10, 4) }, "");
+            Assert.Equal(10m, Assert.Single(oper.listGift).Value);
+        }
+
         /// <summary>With the selection window on (is_PopSel), FI opens the plan list and then the gift dialog;
         /// confirming the offered gift adds it as a gift line, cancelling leaves the sale as it was. The dialogs are answered by a timer on the test's thread.</summary>
         [Theory]
