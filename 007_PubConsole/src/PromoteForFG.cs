@@ -351,7 +351,7 @@ namespace PubConsole
                 }
 
                 //返券处理
-                if (master.GiftList.Count > 0 && LstPromoteGift.Count == 0 && master.Add_Qty_Money > 0)
+                if (master.GiftList != null && master.GiftList.Count > 0 && LstPromoteGift.Count == 0 && master.Add_Qty_Money > 0)
                 {
                     t_rm_saleflow tempSaleflow = null;
                     // A multi-unit first line is split so that only one unit carries the extra
