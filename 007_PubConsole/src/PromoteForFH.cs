@@ -1332,6 +1332,10 @@ namespace PubConsole
                     if (i >= item.sale_qnty)
                     {
                         result.Add(item);
+                        if (count == promotionQty)
+                        {
+                            break;
+                        }
                     }
                     else if (i < item.sale_qnty)
                     {
