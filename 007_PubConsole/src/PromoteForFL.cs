@@ -106,6 +106,7 @@ namespace PubConsole
                             {
                                 item.plan_no = master.plan_no;
                                 item.spec_flag = master.rule_no.ToLower();
+                                item.not_acct = (master.notacc_flag == "1" ? true : false);
                             }
                         }
 
