@@ -208,7 +208,7 @@ namespace PubConsole
                         {
                             continue;
                         }
-                        if (!spCont.SParam.IsSpePriceJoinFull && spCont.SParam.IsSpePriceJoinFullex && item.spec_flag != "pv" && item.spec_flag != "^pv" && item.sale_price < item.source_price)//特价
+                        if (!spCont.SParam.IsSpePriceJoinFull && spCont.SParam.IsSpePriceJoinFullex && item.spec_flag != "pv" && item.spec_flag != "^pv" && item.plan_no != master.plan_no && item.sale_price < item.source_price)//特价
                         {
                             continue;
                         }
