@@ -173,6 +173,10 @@ namespace PubConsole
             // ratio returns false instead of zeroing the lines.
             if ((master.pub_flag && (spCont.SParam.IsPromotionSourceCx) || (!master.pub_flag && master.orgi_compute)))
             {
+                if (ss == 0)
+                {
+                    return false;
+                }
                 t = 1 - inMoney / ss;
             }
             else
