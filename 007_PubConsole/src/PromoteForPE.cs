@@ -40,7 +40,8 @@ namespace PubConsole
             {
                 if (saleflow.sell_way == "C")
                 { continue; }
-                if (this.spCont.SParam.IsSpecPriceNotJoinPE && saleflow.sale_price < saleflow.source_price)
+                if (this.spCont.SParam.IsSpecPriceNotJoinPE && saleflow.sale_price < saleflow.source_price
+                    && !lstPlan.Exists(a => a.range_flag == "I" && a.Buy_Item.ToUpper() == saleflow.item_no.ToUpper() && a.rule_no.Equals("PE") && a.plan_no.Equals(saleflow.plan_no)))
                 { //不参与平衡促销，根据参数
                     continue; 
                 }
