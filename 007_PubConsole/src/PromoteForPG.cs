@@ -100,6 +100,7 @@ namespace PubConsole
                                     if (saleflow.promote_flag.Equals("N"))
                                     {//不用继续了
                                         isCalc = false;
+                                        increasecount = 0;
                                         break;
                                     }
                                     actualQty += saleflow.sale_qnty;
@@ -310,6 +311,7 @@ namespace PubConsole
                                     if (saleflow.promote_flag.Equals("N"))
                                     {//不用继续了
                                         isCalc = false;
+                                        increasecount = 0;
                                         break;
                                     }
                                     actualQty += saleflow.sale_qnty;

@@ -220,6 +220,20 @@ namespace PubConsoleTests
             Assert.Equal(2m, sale.Where(l => l.plan_no == "PG0000001").Sum(l => l.sale_qnty));
         }
 
+        /// <summary>PG bundle of I1 (group 1) and I2 (group 2): a bundle item whose line may not take promotions leaves the whole bundle unpriced.</summary>
+        [Fact]
+        public void PG_NoBundleWhenAnItemIsNotPromotable()
+        {
+            Plan("PG0000001", "PG", "I");
+            _db.ExecuteSql("insert into t_pub_plan_detail_b(plan_no, row_id, range_flag, item_no, value, extvalue, limit_qty, group_id, num1, other2) values('PG0000001', 1, 'I', 'I1', 8, 1, 0, '1', 0, '0')");
+            _db.ExecuteSql("insert into t_pub_plan_detail_b(plan_no, row_id, range_flag, item_no, value, extvalue, limit_qty, group_id, num1, other2) values('PG0000001', 2, 'I', 'I2', 4, 1, 0, '2', 0, '0')");
+            var sale = new List<t_rm_saleflow> { Line("I1", 10, 1), Line("I2", 5, 1) };
+            sale[1].promote_flag = "N";
+            new OperBll(new OperState()).FullAmtTOT("000", sale, "");
+            Assert.Equal(15m, sale.Sum(l => l.sale_money));
+            Assert.Equal("", sale[0].plan_no);
+        }
+
         /// <summary>DM (rate R1 once T1 units of the range are bought): reached, every range line takes the rate.</summary>
         [Theory]
         [InlineData(3, 24)]
