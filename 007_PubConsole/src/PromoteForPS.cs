@@ -144,8 +144,9 @@ namespace PubConsole
                             || this.spCont.SParam.PosReturnTj)
                             && sale.item_no.ToUpper().Equals(curSale.item_no.ToUpper())))
                         {
-                            if ((sale.spec_flag.ToLower() == "ps")
-                                || (sale.spec_flag.ToLower() == "pm"))
+                            if ((sale.spec_flag != null)
+                                && ((sale.spec_flag.ToLower() == "ps")
+                                || (sale.spec_flag.ToLower() == "pm")))
                             {
                                 if ((sale.source_vip_price > 0m)
                                     && (sale.source_vip_price != sale.source_price))
