@@ -134,10 +134,9 @@ namespace PubConsole
                     {
                         if (master.rule_no == "MH" && master.range_flag == "I")
                         {
-                            // For MH item ranges, Buy_Item holds several item numbers. A plain
-                            // substring test is used, so an item number that is part of another
-                            // listed number also matches.
-                            if (!master.Buy_Item.ToUpper().Contains(t.item_no.ToUpper()))
+                            // For MH item ranges, Buy_Item holds several item numbers joined
+                            // by "|", and the item number must equal one of them.
+                            if (!PromotionHelper.IsExists(t.item_no, master.Buy_Item, true))
                             {
                                 continue;
                             }
@@ -273,7 +272,7 @@ namespace PubConsole
                                 {
                                     if (master.rule_no == "MH" && master.range_flag == "I")
                                     {
-                                        if (!master.Buy_Item.ToUpper().Contains(t.item_no.ToUpper()))
+                                        if (!PromotionHelper.IsExists(t.item_no, master.Buy_Item, true))
                                         {
                                             continue;
                                         }
@@ -722,7 +721,7 @@ namespace PubConsole
                     {
                         if (master.rule_no == "MH")
                         {
-                            if (!master.Buy_Item.ToUpper().Contains(t.item_no.ToUpper()))
+                            if (!PromotionHelper.IsExists(t.item_no, master.Buy_Item, true))
                             {
                                 continue;
                             }
@@ -854,7 +853,7 @@ namespace PubConsole
                                 {
                                     if (master.rule_no == "MH" && master.range_flag == "I")
                                     {
-                                        if (!master.Buy_Item.ToUpper().Contains(t.item_no.ToUpper()))
+                                        if (!PromotionHelper.IsExists(t.item_no, master.Buy_Item, true))
                                         {
                                             continue;
                                         }

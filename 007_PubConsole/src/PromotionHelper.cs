@@ -235,9 +235,9 @@ namespace PubConsole
                         case "I":
                             if (master.rule_no == "MH" && master.range_flag == "I")
                             {
-                                // For MH plans, Buy_Item is searched as a substring for the item
-                                // number, so several item numbers can sit in one string.
-                                if (master.Buy_Item.ToUpper().Contains(saleflow.item_no.ToUpper()))
+                                // For MH plans, Buy_Item holds several item numbers joined by
+                                // "|", and the item number must equal one of them.
+                                if (IsExists(saleflow.item_no, master.Buy_Item, true))
                                 {
                                     bsuitable = true;
                                 }
@@ -527,7 +527,7 @@ namespace PubConsole
                                             && a.PromoteFlag == true && a.plan_no == master.plan_no);
                             else
                                 //FG规则，有金额返回值的，取促销商品条件达标的方案只保留一个，清除其他方案
-                                temp = lstPlanMaster.FindAll(a => a.rule_no == master.rule_no && a.Buy_Item.ToUpper() == master.Buy_Item.ToUpper() && a.range_flag == master.range_flag && (a.Add_Qty_Money != 0) && (a.PromoteFlag == true));
+                                temp = lstPlanMaster.FindAll(a => !ReferenceEquals(a, master) && a.rule_no == master.rule_no && a.Buy_Item.ToUpper() == master.Buy_Item.ToUpper() && a.range_flag == master.range_flag && (a.Add_Qty_Money != 0) && (a.PromoteFlag == true));
 
                             if (temp != null && temp.Count > 0)
                             {
@@ -702,7 +702,7 @@ namespace PubConsole
             {
                 foreach (t_rm_saleflow flow in listSaleFlow)
                 {
-                    if ((i == (flow.flow_id - 1)) && flow.sale_qnty > 1 && flow.promote_flag != "N" && flow.sell_way != "C")
+                    if ((i == (flow.flow_id - 1)) && flow.sale_qnty >= 2 && flow.promote_flag != "N" && flow.sell_way != "C")
                     {
                         master = lstPlan.Find(a => a.range_flag == "I" && a.Buy_Item.ToUpper() == flow.item_no.ToUpper());
                         // One line without a matching I-range plan ends the scan for this pass.

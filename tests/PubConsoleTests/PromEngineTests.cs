@@ -234,6 +234,18 @@ namespace PubConsoleTests
             Assert.Equal("", sale[0].plan_no);
         }
 
+        /// <summary>MH over the item list I10|I20 (amt 2 units for ex_amt 15): a sold I1 is not in the list, so one listed unit does not reach the plan.</summary>
+        [Fact]
+        public void MH_ItemListMatchesWholeItemNumbers()
+        {
+            Plan("MH0000001", "MH", "I", "ITEM1", "I10", "ITEM2", "I20");
+            _db.ExecuteSql("update t_pub_plan_master set amt = 2, ex_amt = 15 where plan_no = 'MH0000001'");
+            var sale = new List<t_rm_saleflow> { Line("I10", 10, 1), Line("I1", 10, 1) };
+            new OperBll(new OperState()).FullAmtTOT("000", sale, "");
+            Assert.Equal(20m, sale.Sum(l => l.sale_money));
+            Assert.Equal("", sale[1].plan_no);
+        }
+
         /// <summary>DM (rate R1 once T1 units of the range are bought): reached, every range line takes the rate.</summary>
         [Theory]
         [InlineData(3, 24)]
