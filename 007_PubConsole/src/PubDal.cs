@@ -15,6 +15,9 @@ namespace PubConsole
     {
         private DBHelper _helper;
 
+        // Kept below the server's limit of 2100 parameters per request.
+        private const int MaxBatchParameters = 2000;
+
         public PubDal(DBHelper helper)
         {
             this._helper = helper;
@@ -57,8 +60,9 @@ namespace PubConsole
             IDbTransaction trans = _helper.BeginSQLTrans();
             try
             {
-                // All rows are concatenated into one batch and sent in a single call. A failure on
-                // any row rolls back the whole save, so no settings are half-written.
+                // Rows are concatenated into batches kept below the parameter limit, all sent in
+                // one transaction. A failure on any row rolls back the whole save, so no settings
+                // are half-written.
                 string sqlInsertOrUpDate = string.Empty;
                 List<SqlParameter> paraList = new List<SqlParameter>();
                 // The index starts at 1 and goes up per row, so the parameter names in the SQL and
@@ -67,9 +71,14 @@ namespace PubConsole
                 int index = 1;
                 foreach (DataRow row in dt.Rows)
                 {
-                    // Each row adds four parameters. A large table therefore produces a large
-                    // parameter count in one command, and SQL Server caps the parameters allowed
-                    // per request.
+                    // Each row adds four parameters, so a batch is sent before it would pass the
+                    // limit SQL Server puts on the parameters of one request.
+                    if (paraList.Count + 4 > MaxBatchParameters)
+                    {
+                        _helper.ExecuteSqlEx(sqlInsertOrUpDate, paraList, trans);
+                        sqlInsertOrUpDate = string.Empty;
+                        paraList = new List<SqlParameter>();
+                    }
                     sqlInsertOrUpDate = sqlInsertOrUpDate + this.GetInsertSqlForSYSSystem(index, saveBranch) + "\r\n";
                     //获取参数
                     foreach (SqlParameter sqlPara in GetParameteForSYSSystem(row, index))
@@ -169,20 +178,26 @@ namespace PubConsole
         /// <returns></returns>
         public bool SaveItem_Unit(DataTable dt)
         {
-            // The save replaces the table contents. The leading delete runs in the same batch and
+            // The save replaces the table contents. The leading delete runs in the same
             // transaction as the inserts, so a failure restores the old rows.
             IDbTransaction trans = _helper.BeginSQLTrans();
             try
             {
                 string sqlInsertOrUpDate = string.Empty;
                 // After the delete empties the table, the exists-check in each row's upsert only
-                // finds rows added earlier in this same batch. A duplicate item_no therefore
+                // finds rows added earlier in this same save. A duplicate item_no therefore
                 // updates in place, and the last row for that item wins.
                 sqlInsertOrUpDate = "delete from t_rm_invoice_item_unit  \r\n";
                 List<SqlParameter> paraList = new List<SqlParameter>();
                 int index = 1;
                 foreach (DataRow row in dt.Rows)
                 {
+                    if (paraList.Count + 4 > MaxBatchParameters)
+                    {
+                        _helper.ExecuteSqlEx(sqlInsertOrUpDate, paraList, trans);
+                        sqlInsertOrUpDate = string.Empty;
+                        paraList = new List<SqlParameter>();
+                    }
                     sqlInsertOrUpDate = sqlInsertOrUpDate + this.GetInsertSqlForItem_Unit(index) + "\r\n";
                     //获取参数
                     foreach (SqlParameter sqlPara in GetParameteFortem_Unit(row, index))
@@ -435,7 +450,7 @@ namespace PubConsole
             parameters[1].Value = SISString.TryStr(row["parentname"]).Trim();
             parameters[2].Value = SISString.TryStr(row["objectname"]).Trim();
             // x, y, width and height are sent as strings into Int parameters. A non-numeric value
-            // makes the parameter conversion fail, which rolls back the whole batch.
+            // makes the parameter conversion fail, which rolls back the whole save.
             parameters[3].Value = SISString.TryStr(row["x"]).Trim();
             parameters[4].Value = SISString.TryStr(row["y"]).Trim();
             parameters[5].Value = SISString.TryStr(row["width"]).Trim();
@@ -462,6 +477,12 @@ namespace PubConsole
                 int index = 1;
                 foreach (DataRow row in dt.Rows)
                 {
+                    if (paraList.Count + 11 > MaxBatchParameters)
+                    {
+                        _helper.ExecuteSqlEx(sqlInsertOrUpDate, paraList, trans);
+                        sqlInsertOrUpDate = string.Empty;
+                        paraList = new List<SqlParameter>();
+                    }
                     sqlInsertOrUpDate = sqlInsertOrUpDate + this.GetInsertSqlForSYSDescription(index) + "\r\n";
                     //获取参数
                     foreach (SqlParameter sqlPara in GetParameteForSYSDescription(row, index))
