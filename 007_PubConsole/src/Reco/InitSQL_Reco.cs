@@ -601,7 +601,7 @@ begin
             }
             // spec_flag is "price/end date..." so the text before the first '/' becomes
             // spec_price. An out-of-range @batch falls back to page 1. With @QtyPerBat 5, batch 3
-            // returns rows 11 to 15. Batches above @QtyPerBat are rejected here, matching the cap
+            // returns rows 11 to 15. Batches above 5 are rejected here, matching the cap
             // of @QtyPerBat * 5 rows.
             mSql += @"
     end
@@ -610,7 +610,7 @@ begin
 	      where not (spec_flag is null)
 	select @max_num = max(row_num) from #temp_rela
 	--每批@QtyPerBat个，共5批
-	if @batch <=0 or @batch > @QtyPerBat or (@batch - 1) * @QtyPerBat + 1 > @max_num
+	if @batch <=0 or @batch > 5 or (@batch - 1) * @QtyPerBat + 1 > @max_num
 	   select @batch = 1
 	select item_no,item_times,rela_item_no,rela_item_name,rela_item_size,rela_unit_no,rela_item_times,tog_times,sim,row_num,
 	 max_num=@max_num,sale_price,spec_price,Spec_enddate
