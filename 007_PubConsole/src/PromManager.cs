@@ -480,7 +480,7 @@ namespace PubConsole
             // in a fixed order: base tables, alter list, main procedure, upgrade scripts,
             // product-specific procedures and a function. A single flag, isNeedExec, is set from
             // the stored run time or from missing objects, and it drives every later stage.
-            // pub_lastExecTime is rewritten after each stage that creates objects.
+            // pub_lastExecTime is written once every stage has run.
             SpContext object_Sp = SpContext.GetMcContext();
             GCommonBll bll_Common = new GCommonBll(helper);
 
@@ -543,12 +543,11 @@ namespace PubConsole
                     }
 
                     // Regardless of the stored time, a missing rule, stop-branch or stop-log
-                    // table, or a missing master or stop-branch column, runs the base script and
-                    // records the time. It also switches on every later stage.
+                    // table, or a missing master or stop-branch column, runs the base script.
+                    // It also switches on every later stage.
                     if (isNeedExec || !(helper.TabExists("t_pub_plan_rule")) || !(helper.ColumnExists("t_pub_plan_master", "vipnew_flag")) || !(helper.ColumnExists("t_pub_plan_master", "mutex_plan")) || !(helper.ColumnExists("t_pub_plan_master", "no_paywaylist")) || !(helper.TabExists("t_pub_plan_stop_branch")) || !(helper.TabExists("t_pub_plan_stop_log")) || !(helper.ColumnExists("t_pub_plan_stop_branch", "detail_id")))
                     {
                         helper.ExecuteSql(InitSQL.CreateDbSql);
-                        bll_Common.SetSysParm("pub_lastExecTime", execTime);
                         isNeedExec = true;
                     }
 
@@ -577,10 +576,7 @@ namespace PubConsole
                     {
                         if (!(helper.DbObjectExists("pr_pub_get_promote_new", "P")))
                         {
-                            // The run time is recorded right after the procedure is created, so a
-                            // later failure still leaves this stage marked.
                             helper.ExecuteSql(InitSQL.CreatePromProcSql);
-                            bll_Common.SetSysParm("pub_lastExecTime", execTime);
                         }
                     }
 
@@ -606,9 +602,6 @@ namespace PubConsole
                         {
                             helper.ExecuteSql(InitSQL.upgradeSpecSQL_FP);
                         }
-
-                        // 如果成功则执行记录执行时间
-                        bll_Common.SetSysParm("pub_lastExecTime", execTime);
                     }
 
                     // For products with auto-point support, the record procedure is dropped and
@@ -672,7 +665,6 @@ namespace PubConsole
                         if (!(helper.DbObjectExists("fn_getplanbranch", "FN")))
                         {
                             helper.ExecuteSql(InitSQL.CreateFnplanbranch);
-                            bll_Common.SetSysParm("pub_lastExecTime", execTime);
                         }
                     }
                     //更新(秤心管家新商品)信息
@@ -700,6 +692,9 @@ namespace PubConsole
                         }
                     }
 
+                    // 如果成功则执行记录执行时间
+                    if (isNeedExec)
+                        bll_Common.SetSysParm("pub_lastExecTime", execTime);
                 }
                 //这一步一定要放在判断脚本之后
                 if (helper.TabExists("t_pub_plan_detail_b") && SISString.Str2Str(bll_Common.GetSysParm("pub_prom_decrate_u")) != "1")

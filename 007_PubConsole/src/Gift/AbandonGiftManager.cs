@@ -503,7 +503,8 @@ namespace PubConsole.Gift
                     if (execFlag || !helper.TabExists("t_pub_gift_class"))
                     {
                         helper.ExecuteSql(InitSQL_Gift.CreateTbSql);
-                        commonBll.SetSysParm("pub_Gfit_lastExec", newTime);
+                        if (!execFlag)
+                            commonBll.SetSysParm("pub_Gfit_lastExec", newTime);
                     }
 
                     // The shared public scripts only run on a timed re-run, never just because the
@@ -542,9 +543,6 @@ namespace PubConsole.Gift
                                     helper.ExecuteSql(procValue);
                                 }
                             }
-                            // The stamp is rewritten after each stage that ran. If a later stage
-                            // throws, the earlier stages are not repeated on the next start.
-                            commonBll.SetSysParm("pub_Gfit_lastExec", newTime);
                         }
                     }
 
@@ -553,8 +551,10 @@ namespace PubConsole.Gift
                         if (InitSQL_Gift.upgradeSQL.Length > 0)
                         {
                             helper.ExecuteSql(InitSQL_Gift.upgradeSQL);
-                            commonBll.SetSysParm("pub_Gfit_lastExec", newTime);
                         }
+                        // The stamp is written only after every stage ran, so a stage that throws
+                        // runs them all again on the next start.
+                        commonBll.SetSysParm("pub_Gfit_lastExec", newTime);
                     }
                 }
                 return true;

@@ -231,31 +231,26 @@ namespace PubConsole.Invoice
                     if (bExecDb || !helper.TabExists("t_rm_invoice_flow"))
                     {
                         helper.ExecuteSql(InitSql_Invoice.CreateTbSql);
-                        bll.SetSysParm("pub_Invoice_lastExec", sLatestDate);
                     }
 
                     if (bExecDb || !helper.TabExists("t_rm_invoice_item_unit"))
                     {
                         helper.ExecuteSql(InitSql_Invoice.CreateNewTbSql);
-                        bll.SetSysParm("pub_Invoice_lastExec", sLatestDate);
                     }
 
                     if (bExecDb || !helper.TabExists("t_rm_invoice_setting"))
                     {
                         helper.ExecuteSql(InitSql_Invoice.CreateSettingTbSql);
-                        bll.SetSysParm("pub_Invoice_lastExec", sLatestDate);
                     }
 
                     if (bExecDb || !helper.TabExists("t_rm_invoice_taxnum"))
                     {
                         helper.ExecuteSql(InitSql_Invoice.CreateTaxNumSql);
-                        bll.SetSysParm("pub_Invoice_lastExec", sLatestDate);
                     }
 
                     if (bExecDb || helper.DbObjectExists("t_rm_invoice_setting", "P"))
                     {
                         helper.ExecuteSql(InitSql_Invoice.AlterDbSql);
-                        bll.SetSysParm("pub_Invoice_lastExec", sLatestDate);
                     }
 
                     if (bExecDb)
@@ -266,6 +261,7 @@ namespace PubConsole.Invoice
                         {
                             helper.ExecuteSql(sqlItem);
                         }
+                        bll.SetSysParm("pub_Invoice_lastExec", sLatestDate);
                     }
                 }
                 return true;

@@ -726,7 +726,8 @@ namespace PubConsole.Reco
                     if (is_need_createtb || !helper.TabExists("t_rm_item_sale_times"))//看是否需要重新创建表
                     {
                         helper.ExecuteSql(InitSQL_Reco.CreateTbSql);
-                        bll.SetSysParm("pub_Reco_lastExec", exec_date_now);
+                        if (!is_need_createtb)
+                            bll.SetSysParm("pub_Reco_lastExec", exec_date_now);
                     }
                     #endregion
 
@@ -762,13 +763,18 @@ namespace PubConsole.Reco
                                 helper.ExecuteSql(value);
                             }
                         }
-                        bll.SetSysParm("pub_Reco_lastExec", exec_date_now);
+                        if (InitSQL_Reco.upgradeSQL.Length == 0)
+                            bll.SetSysParm("pub_Reco_lastExec", exec_date_now);
                     }
                     #endregion
                     #region 升级数据 语句
                     if (is_need_createtb && InitSQL_Reco.upgradeSQL.Length > 0)
                     {
                         helper.ExecuteSql(InitSQL_Reco.upgradeSQL);
+                        bll.SetSysParm("pub_Reco_lastExec", exec_date_now);
+                    }
+                    if (is_need_createtb && InitSQL_Reco.procDic.Count == 0 && InitSQL_Reco.upgradeSQL.Length == 0)
+                    {
                         bll.SetSysParm("pub_Reco_lastExec", exec_date_now);
                     }
                     #endregion
