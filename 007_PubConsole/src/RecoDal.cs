@@ -440,7 +440,7 @@ namespace PubConsole
                 }
 
             }
-            if (daySum == false && !string.IsNullOrEmpty(vip_com) && vip_com.Length > 0)
+            if (daySum == false && vDaySum == true && !string.IsNullOrEmpty(vip_com) && vip_com.Length > 0)
             {
                 svr_count = 0;
                 sql = "select count(*) from t_rm_saleflow where com_no >" + SqlNumber(vip_com);
