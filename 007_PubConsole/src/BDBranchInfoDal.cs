@@ -59,8 +59,7 @@ namespace PubConsole
         /// </summary>
         public System.Data.DataTable Select(ListParams listParms)
         {
-            // A null listParms returns all rows, but a listParms with an empty where clause
-            // returns null. Callers must handle both cases.
+            // A null listParms and a listParms with an empty where clause both return all rows.
             System.Text.StringBuilder selectFrom = new System.Text.StringBuilder(string.Empty);
             selectFrom.Append("select * ");
             selectFrom.Append(" FROM t_bd_branch_info ");
@@ -83,7 +82,7 @@ namespace PubConsole
                 return _helper.GetData(selectFrom.ToString(), sqlParms);
             }
 
-            return null;
+            return _helper.GetData(selectFrom.ToString());
         }
         #endregion
     }

@@ -79,9 +79,8 @@ namespace PubConsole
                 return _helper.GetData(strSql.ToString(), sqlParms);
             }
 
-            // A listParms with no where text returns null rather than all rows, unlike a null
-            // listParms.
-            return null;
+            // A listParms with no where text returns all rows, like a null listParms.
+            return _helper.GetData(strSql.ToString());
         }
         /// <summary>
         /// 转换Key参数

@@ -89,8 +89,8 @@ namespace PubConsole
                 return _helper.GetData(strSql.ToString(), sqlParms);
             }
 
-            // Returns null when listParms has no where text, as in the other lookup classes.
-            return null;
+            // Without where text every row is returned, as for a null listParms.
+            return _helper.GetData(strSql.ToString());
         }
         #endregion
     }

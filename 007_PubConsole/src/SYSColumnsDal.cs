@@ -154,7 +154,7 @@ namespace PubConsole
                 strSql.Append(sqlWhere);
                 return _helper.GetData(strSql.ToString(), parameters);
             }
-            return null;
+            return _helper.GetData(strSql.ToString());
         }
 
         /// <summary>

@@ -122,8 +122,7 @@ namespace PubConsole
             StringBuilder strSql = new StringBuilder();
             strSql.Append("select * ");
             strSql.Append(" FROM t_sys_operator ");
-            // A null listParms reads every row. A non-null one with an empty WHERE clause returns
-            // null rather than all rows.
+            // A null listParms, or one with an empty WHERE clause, reads every row.
             if (listParms != null)
             {
                 // The returned clause is appended after the FROM, so it must carry its own WHERE
@@ -141,7 +140,7 @@ namespace PubConsole
                 return _helper.GetData(strSql.ToString());
             }
 
-            return null;
+            return _helper.GetData(strSql.ToString());
         }
 
         public DataTable GetOperInfo(string oper_id)
