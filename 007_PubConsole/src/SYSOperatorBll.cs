@@ -157,12 +157,12 @@ namespace PubConsole
             //判断是否可以在本站点操作
             DataTable dt = GetOperInfo(branchNo, oper_id);
 
-            if (dt == null)
+            if (dt == null || dt.Rows.Count == 0)
             {
                 return -2;
             }
 
-            string pw = "";
+            string pw = SISString.TryStr(dt.Rows[0]["oper_pw"]).TrimEnd();
             if (oPwd != pw)
             {
                 return -1;
@@ -181,7 +181,7 @@ namespace PubConsole
             }
             catch
             {
-                return 0;
+                return 1;
             }
         }
 
