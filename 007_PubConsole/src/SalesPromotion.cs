@@ -74,12 +74,10 @@ namespace PubConsole
                 return false;
             }
 
+            var itemMatch = true;
             if (this.ItemNos.Count > 0)
             {
-                if (!this.ItemNos.Exists(t => t == value))
-                {
-                    return false;
-                }
+                itemMatch = this.ItemNos.Exists(t => t == value);
             }
 
             var clsMatch = true;
@@ -97,11 +95,12 @@ namespace PubConsole
                 brandMatch = this.BrandNos.Exists(b => value.StartsWith(b));
             }
 
-            // For a mixed range without cross_flag "1", a match on class or brand is enough.
+            // For a mixed range without cross_flag "1", a match on item, class or brand is enough.
             // Otherwise every range that is configured must match.
             if (this.RangeFlag == "M" && this.CrossFlag != "1")   //满足范围内任意条件
             {
-                if ((this.ClsNos.Count > 0 && clsMatch) ||
+                if ((this.ItemNos.Count > 0 && itemMatch) ||
+                   (this.ClsNos.Count > 0 && clsMatch) ||
                    (this.BrandNos.Count > 0 && brandMatch))
                 {
                     
@@ -113,7 +112,7 @@ namespace PubConsole
             }
             else
             {
-                if (!clsMatch || !brandMatch)
+                if (!itemMatch || !clsMatch || !brandMatch)
                 {
                     return false;
                 }
