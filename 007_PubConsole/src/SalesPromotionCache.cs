@@ -20,7 +20,7 @@ namespace PubConsole
         private static List<SalesPromotion> _sp = new List<SalesPromotion>();
         /// <summary>
         /// Details from the DD, PE, PS and PM rules across all plans, kept so overlapping specials
-        /// from different plans can be compared. Reset does not clear this list.
+        /// from different plans can be compared. Reset clears this list.
         /// </summary>
         private static List<PromotionDetail> _details = new List<PromotionDetail>();
 
@@ -48,6 +48,7 @@ namespace PubConsole
                 // Removal happens before the approval and weekday checks so a withdrawn plan does
                 // not stay cached.
                 _sp.RemoveAll(p => p.PlanNo == planno);
+                _details.RemoveAll(d => d.Master.PlanNo == planno);
 
                 var flag = SISString.TryStr(dr["approve_flag"]);
                 if (flag != "1") continue;
@@ -178,9 +179,10 @@ namespace PubConsole
 
         public static void Reset()
         {
-            // Clears only the plans; the shared detail list and the status fields keep their
+            // Clears the plans and the shared detail list; the status fields keep their
             // values.
             _sp = new List<SalesPromotion>();
+            _details = new List<PromotionDetail>();
         }
 
         /// <summary>
@@ -190,6 +192,7 @@ namespace PubConsole
         private static List<PromotionDetail> ConvertToDetailMode1(DataView dv, SalesPromotion sp)
         {
             var lst = new List<PromotionDetail>();
+            _details.RemoveAll(d => d.Master == sp);
 
             string rp, rv;
 
@@ -394,8 +397,8 @@ namespace PubConsole
             {
                 // Compares every pair of registered details, so the cost grows with the square of
                 // the count. A losing detail is removed from its plan's Details but stays in
-                // _details, so it can be compared again later. Removal from this plan has no
-                // effect on lst until AddDetail assigns it.
+                // _details, so it can be compared again later. Removal from this plan is applied
+                // to lst, which AddDetail then assigns.
                 for (j = 0; j < _details.Count; j++)
                 {
                     for (k = j + 1; k < _details.Count; k++)
@@ -403,11 +406,11 @@ namespace PubConsole
                         flag = ComparePromotion(_details[j], _details[k]);
                         if (flag == -1)         //_details[j]确认时间较早,删除_details[j]
                         {
-                            _details[j].Master.Details.Remove(_details[j]);
+                            (_details[j].Master == sp ? lst : _details[j].Master.Details).Remove(_details[j]);
                         }
                         else if (flag == 1)     //_details[k]确认时间较早,删除_details[k]
                         {
-                            _details[k].Master.Details.Remove(_details[k]);
+                            (_details[k].Master == sp ? lst : _details[k].Master.Details).Remove(_details[k]);
                         }
                     }
                 }
