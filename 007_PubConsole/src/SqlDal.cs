@@ -137,6 +137,10 @@ namespace PubConsole
                 }
             }
 
+            if (first)
+            {
+                builder.Append(" 1=0");
+            }
             builder.Append(@") and t_pub_plan_master.approve_flag = '1'");
 
             return _helper.GetData(builder.ToString());
@@ -241,6 +245,8 @@ namespace PubConsole
                     planBuilder.Append(" or t_pub_plan_master.plan_no = '" + SqlStr(sPlanNo) + "'");
                 }
             }
+            if (first)
+                planBuilder.Append(" 1=0");
             planBuilder.Append(" )");
 
             return _helper.GetData(planBuilder.ToString());
@@ -631,6 +637,10 @@ namespace PubConsole
                     builder.AppendFormat("'{0}',", SqlStr(listPlaNo[i]));
                 }
             }
+            if (listPlaNo.Count == 0)
+            {
+                builder.Append("NULL)");
+            }
 
             return _helper.GetData(builder.ToString());
         }
@@ -961,7 +971,7 @@ namespace PubConsole
             {
                 if (_spCon.SParam.giftDbHelper == null)
                 {
-                    if (!InitGiftConn())
+                    if (!InitGiftConn() || _spCon.SParam.giftDbHelper == null)
                         return -1;
                 }
 
@@ -1290,6 +1300,8 @@ WHERE  t_pc_price_flow_master.trans_no='VB' AND t_pc_price_flow_master.approve_f
                     planBuilder.Append(" or t_pub_plan_master.plan_no = '" + SqlStr(sPlanNo) + "'");
                 }
             }
+            if (first)
+                planBuilder.Append(" 1=0");
             planBuilder.Append(" )");
             string sql = planBuilder.ToString();
             return _helper.GetData(sql);
@@ -1497,7 +1509,7 @@ WHERE  t_pc_price_flow_master.trans_no='VB' AND t_pc_price_flow_master.approve_f
                                 left outer join t_bd_item_cls on (t_bd_item_cls.item_clsno = t_bd_item_info.item_clsno)
                                     left outer join t_bd_item_brand on (t_bd_item_brand.item_brandno = t_bd_item_info.item_brand)
                                     left outer join t_bd_base_code colorcode on t_bd_item_info.pro_code1=colorcode.code_id and colorcode.type_no='S1'
-                                    left outer join t_bd_base_code sizecode on t_bd_item_info.pro_code1=sizecode.code_id and sizecode.type_no='S2'
+                                    left outer join t_bd_base_code sizecode on t_bd_item_info.pro_code2=sizecode.code_id and sizecode.type_no='S2'
                                where t_bd_item_subcode.item_barcode = @itemNoSubCode ";
             return _helper.GetData(sql, new SqlParameter("@branch_no", branchNo), new SqlParameter("@itemNoSubCode", itemNoSubCode.Trim()));
         }

@@ -1641,6 +1641,8 @@ namespace PubConsole
                     sql.Append(" or t_pub_plan_master.plan_no = " + paramName);
                 }
             }
+            if (isFirst)
+                sql.Append(" 1=0");
             sql.Append(") and t_pub_plan_master.approve_flag = '1'");
             return this._sqlliteHelper.GetData(sql.ToString(), lstParam.ToArray());
         }
@@ -1735,6 +1737,8 @@ namespace PubConsole
                     sql.Append(" or t_pub_plan_master.plan_no = " + paramName);
                 }
             }
+            if (isFirst)
+                sql.Append(" 1=0");
             sql.Append(" )");
             return this._sqlliteHelper.GetData(sql.ToString(), lstParam.ToArray());
         }
@@ -2055,6 +2059,8 @@ namespace PubConsole
                     sql.AppendFormat("@plan_no{0},", i);
                 }
             }
+            if (listPlaNo.Count == 0)
+                sql.Append("NULL)");
             return this._sqlliteHelper.GetData(sql.ToString(), parameter);
         }
 
@@ -2123,6 +2129,8 @@ namespace PubConsole
                     sql.Append(" or t_pub_plan_master.plan_no = " + paramName);
                 }
             }
+            if (isFirst)
+                sql.Append(" 1=0");
             sql.Append(" )");
             string sqlText = sql.ToString();
             return this._sqlliteHelper.GetData(sqlText, lstParam.ToArray());
