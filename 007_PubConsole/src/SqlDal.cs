@@ -1592,7 +1592,7 @@ WHERE  t_pc_price_flow_master.trans_no='VB' AND t_pc_price_flow_master.approve_f
             sql += " and not exists (select 1 from t_pub_plan_stop_branch s where s.plan_no = a.plan_no and s.branch_no = @branch_no and s.detail_id = a.row_id) ";
             if (string.IsNullOrEmpty(vipType))
             {
-                sql += "and (b.vip_type = 'N' or b.vip_type is null or b.vip_type = '无')";
+                sql += "and (b.vip_type = 'N' or b.vip_type = 'ALL' or b.vip_type = '' or b.vip_type is null or b.vip_type = '无')";
             }
             else
             {
@@ -1642,7 +1642,7 @@ WHERE  t_pc_price_flow_master.trans_no='VB' AND t_pc_price_flow_master.approve_f
             sql += " and not exists (select 1 from t_pub_plan_stop_branch s where s.plan_no = a.plan_no and s.branch_no = @branch_no and s.detail_id = a.row_id) ";
             if (string.IsNullOrEmpty(vipType))
             {
-                sql += "and (b.vip_type = 'N' or b.vip_type is null or b.vip_type = '无')";
+                sql += "and (b.vip_type = 'N' or b.vip_type = 'ALL' or b.vip_type = '' or b.vip_type is null or b.vip_type = '无')";
             }
             else
             {

@@ -83,8 +83,7 @@ namespace PubConsole
                                 )");
                 lstSqlAdd.Add("INSERT INTO t_pub_plan_detail SELECT * FROM t_pub_plan_detailOld ");
                 lstSqlAdd.Add("DROP TABLE t_pub_plan_detailOld ");
-                if (!this.IsExistIndex("t_pub_plan_detail", "t_pub_plan_detail_index_1"))
-                    lstSqlAdd.Add("create index if not exists t_pub_plan_detail_index_1 on t_pub_plan_detail(rule_val)");
+                lstSqlAdd.Add("create index if not exists t_pub_plan_detail_index_1 on t_pub_plan_detail(rule_val)");
             }
             if (!this.IsExistColumn("t_pub_plan_sendext", "send_Specsav"))
             {
@@ -360,6 +359,10 @@ namespace PubConsole
                                 other3  varchar(10) NULL, 
                                 other4  varchar(10) NULL, 
                                 other5  varchar(10) NULL,
+                                vipnew_flag varchar(1) null,
+                                vipnew_inqty numeric(16,2) null,
+                                mutex_plan varchar(255) null,
+                                no_paywaylist varchar(255) null,
                                 constraint PK_t_pub_plan_MASTER_tmp primary key(plan_no)
                                 )";
                 lstSqlUp.Add(str);
@@ -367,12 +370,14 @@ namespace PubConsole
                 string insertSql = @"insert into {0}(plan_no,plan_name,plan_memo,begin_date,end_date,week,vip_type,oper_date,oper_man,confirm_date,
                                     confirm_man,stop_date,stop_man,approve_flag,rule_no,range_flag,multiple_flag,amt,ex_amt,is_time,
                                     time_begin,time_end,card_limit,cross_flag,sale_price,ex_amt1,notacc_flag,gift_type,sect_dis,over_nodis,
-                                    et_give_qty,orgi_cond,orgi_compute,pub_flag,other1,other2,other3,other4,other5)
+                                    et_give_qty,orgi_cond,orgi_compute,pub_flag,other1,other2,other3,other4,other5,
+                                    vipnew_flag,vipnew_inqty,mutex_plan,no_paywaylist)
                                 select 
                                     plan_no,plan_name,plan_memo,begin_date,end_date,week,vip_type,oper_date,oper_man,confirm_date,
                                     confirm_man,stop_date,stop_man,approve_flag,rule_no,range_flag,multiple_flag,amt,ex_amt,is_time,
                                     time_begin,time_end,card_limit,cross_flag,sale_price,ex_amt1,notacc_flag,gift_type,sect_dis,over_nodis,
-                                    et_give_qty,orgi_cond,orgi_compute,pub_flag,other1,other2,other3,other4,other5
+                                    et_give_qty,orgi_cond,orgi_compute,pub_flag,other1,other2,other3,other4,other5,
+                                    vipnew_flag,vipnew_inqty,mutex_plan,no_paywaylist
                                 from {1}";
                 str = string.Format(insertSql, "t_pub_plan_master_tmp", "t_pub_plan_master");
                 lstSqlUp.Add(str);
@@ -789,7 +794,7 @@ namespace PubConsole
                             isDownPromSendGift = this.DownLoadPromSendGift(plan_no1, dtGiftType);
                             if (isDownPromSendGift)
                             {
-                                break;
+                                isPubGiftEnable = false;
                             }
                         }
                     }
@@ -2414,7 +2419,7 @@ namespace PubConsole
             lstParam.Add(new SQLiteParameter("@branch_no", branchNo));
             if (string.IsNullOrEmpty(vipType))
             {
-                sql += "   and (b.vip_type = 'All' or b.vip_type = null or b.vip_type = '无')";
+                sql += "   and (b.vip_type = 'ALL' or b.vip_type is null or b.vip_type = '' or b.vip_type = '无')";
             }
             else
             {
@@ -2462,7 +2467,7 @@ namespace PubConsole
             lstParam.Add(new SQLiteParameter("@branch_no", branchNo));
             if (string.IsNullOrEmpty(vipType))
             {
-                sql += "   and (b.vip_type = 'All' or b.vip_type = null or b.vip_type = '无')";
+                sql += "   and (b.vip_type = 'ALL' or b.vip_type is null or b.vip_type = '' or b.vip_type = '无')";
             }
             else
             {
@@ -2603,7 +2608,7 @@ namespace PubConsole
 
         public DataTable GetVipSpecList(string whereIn)
         {
-            string sql = string.Format(" select plan_no from t_pub_plan_master with (nolock) where plan_no in({0}) and rule_no='PS' and  vip_type<>'无' and vip_type<>'N'", whereIn);
+            string sql = string.Format(" select plan_no from t_pub_plan_master where plan_no in({0}) and rule_no='PS' and  vip_type<>'无' and vip_type<>'N'", whereIn);
             return this._sqlliteHelper.GetData(sql);
         }
 
@@ -2617,21 +2622,21 @@ namespace PubConsole
             lstParam.Add(new SQLiteParameter("@card_id", card_id));
             if (range == "A")
             {
-                sql = "select card_id from t_rm_vip_info where card_id = @card_id and exists(select 1 from t_rm_saleflow where oper_date > DATEADD(MONTH, -6, GETDATE()) and t_rm_saleflow.card_id = t_rm_vip_info.card_id)";
+                sql = "select card_id from t_rm_vip_info where card_id = @card_id and exists(select 1 from t_rm_saleflow where oper_date > datetime('now','localtime','-6 months') and t_rm_saleflow.card_id = t_rm_vip_info.card_id)";
             }
             else if (range == "B")
             {
-                sql = "select card_id from t_rm_vip_info where card_id = @card_id and exists(select 1 from t_rm_saleflow where oper_date > DATEADD(MONTH, -6, GETDATE()) and t_rm_saleflow.card_id = t_rm_vip_info.card_id and exists(select 1 from t_bd_item_info where t_bd_item_info.item_no = t_rm_saleflow.item_no and t_bd_item_info.item_brand like @rangeitem + '%'))";
+                sql = "select card_id from t_rm_vip_info where card_id = @card_id and exists(select 1 from t_rm_saleflow where oper_date > datetime('now','localtime','-6 months') and t_rm_saleflow.card_id = t_rm_vip_info.card_id and exists(select 1 from t_bd_item_info where t_bd_item_info.item_no = t_rm_saleflow.item_no and t_bd_item_info.item_brand like @rangeitem || '%'))";
                 lstParam.Add(new SQLiteParameter("@rangeitem", rangeitem));
             }
             else if (range == "C")
             {
-                sql = "select card_id from t_rm_vip_info where card_id = @card_id and exists(select 1 from t_rm_saleflow where oper_date > DATEADD(MONTH, -6, GETDATE()) and t_rm_saleflow.card_id = t_rm_vip_info.card_id and exists(select 1 from t_bd_item_info where t_bd_item_info.item_no = t_rm_saleflow.item_no and t_bd_item_info.item_clsno like @rangeitem + '%'))";
+                sql = "select card_id from t_rm_vip_info where card_id = @card_id and exists(select 1 from t_rm_saleflow where oper_date > datetime('now','localtime','-6 months') and t_rm_saleflow.card_id = t_rm_vip_info.card_id and exists(select 1 from t_bd_item_info where t_bd_item_info.item_no = t_rm_saleflow.item_no and t_bd_item_info.item_clsno like @rangeitem || '%'))";
                 lstParam.Add(new SQLiteParameter("@rangeitem", rangeitem));
             }
             else
             {
-                sql = "select card_id from t_rm_vip_info where card_id = @card_id and exists(select 1 from t_rm_saleflow where oper_date > DATEADD(MONTH, -6, GETDATE()) and t_rm_saleflow.card_id = t_rm_vip_info.card_id and t_rm_saleflow.item_no = @rangeitem)";
+                sql = "select card_id from t_rm_vip_info where card_id = @card_id and exists(select 1 from t_rm_saleflow where oper_date > datetime('now','localtime','-6 months') and t_rm_saleflow.card_id = t_rm_vip_info.card_id and t_rm_saleflow.item_no = @rangeitem)";
                 lstParam.Add(new SQLiteParameter("@rangeitem", rangeitem));
             }
             return this._sqlliteHelper.GetSingle(sql, lstParam.ToArray());
