@@ -50,15 +50,17 @@ namespace PubConsole
         /// <returns></returns>
         public static bool TestLite(string strConn)
         {
-            // The connection is never closed or disposed here, so each test leaves an open handle
-            // until it is collected. A failed Open throws rather than reaching the false branch.
-            SQLiteConnection con = new SQLiteConnection(strConn);
-            con.Open();
-            if (con.State != ConnectionState.Open)
+            // The connection is disposed when the test returns. A failed Open throws rather than
+            // reaching the false branch.
+            using (SQLiteConnection con = new SQLiteConnection(strConn))
             {
-                return false;
+                con.Open();
+                if (con.State != ConnectionState.Open)
+                {
+                    return false;
+                }
+                return true;
             }
-            return true;
         }
         #endregion
 
@@ -132,10 +134,9 @@ namespace PubConsole
         /// <returns></returns>
         public SQLiteDataReader GetReader(string strSql,params SQLiteParameter[] cmdParms)
         {
-            // The using block disposes the connection when the method returns, so the returned
-            // reader is tied to a connection that has already been disposed. Rows may not be
-            // readable after return.
-            using (SQLiteConnection conn = new SQLiteConnection(_connectString))
+            // The connection stays open for the returned reader and is closed when the caller
+            // closes or disposes that reader.
+            SQLiteConnection conn = new SQLiteConnection(_connectString);
             {
                 try
                 {
@@ -148,7 +149,7 @@ namespace PubConsole
                         }
                     }
                     conn.Open();
-                    SQLiteDataReader rd = command.ExecuteReader();
+                    SQLiteDataReader rd = command.ExecuteReader(CommandBehavior.CloseConnection);
                     // Parameters are cleared so the caller's SQLiteParameter objects are detached
                     // from this command once execution has started.
                     command.Parameters.Clear();
@@ -156,6 +157,7 @@ namespace PubConsole
                 }
                 catch (SQLiteException e)
                 {
+                    conn.Dispose();
                     throw new Exception(e.Message);
                 }
             }

@@ -28,15 +28,17 @@ namespace MireTro
         #region 测试连接
         public static bool TestLite(string strConn)
         {
-            SQLiteConnection sqlliteConn = new SQLiteConnection(strConn);
-            sqlliteConn.Open();
-
-            if (sqlliteConn.State != ConnectionState.Open)
+            using (SQLiteConnection sqlliteConn = new SQLiteConnection(strConn))
             {
-                return false;
-            }
+                sqlliteConn.Open();
 
-            return true;
+                if (sqlliteConn.State != ConnectionState.Open)
+                {
+                    return false;
+                }
+
+                return true;
+            }
         }
         #endregion 
 

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SQLite;
 using System.IO;
 using PubConsole;
 using Xunit;
@@ -93,6 +94,20 @@ namespace PubConsoleTests
                 Assert.Equal(3m, Convert.ToDecimal(row["vipnew_inqty"]));
                 Assert.Equal("P2", row["mutex_plan"].ToString());
                 Assert.Equal("01", row["no_paywaylist"].ToString());
+            });
+        }
+
+        [Fact]
+        public void Offline_GetReader_ReadsTheRows()
+        {
+            WithLocalDb((conn, db) =>
+            {
+                db.ExecuteSql("insert into t_sys_system(sys_var_id, sys_var_name, sys_var_value) values('a', 'A', 'x')");
+                using (SQLiteDataReader rd = db.GetReader("select sys_var_value from t_sys_system where sys_var_id = @id", new SQLiteParameter("@id", "a")))
+                {
+                    Assert.True(rd.Read());
+                    Assert.Equal("x", rd.GetString(0));
+                }
             });
         }
     }
