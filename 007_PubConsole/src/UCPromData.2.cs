@@ -71,7 +71,7 @@ namespace PubConsole
                     string operId = "";
                     operId = GPubClass.GetParam(_spCon, StrFlag.OperID, InterfaceFlag.Prom);
                     SYSColumnsBll Sbll = new SYSColumnsBll(spHelper);
-                    dtSetData = Sbll.SelectTableColumn(operId, frmId, 0);
+                    dtSetData = Sbll.SelectTableColumn(operId, frmId, tableId);
                 }
                 catch { }
             }
@@ -120,6 +120,7 @@ namespace PubConsole
             // indexed by the same r.
             for (int r = 0; r < colsVisible.Length; r++)
             {
+                index = -1;
                 for (int i = 0; i<grid.ListColumn.Count; i++)
                 {
                     if (((DataColumnParm)grid.ListColumn[i]).ColumnName == colsId[r])
@@ -129,6 +130,7 @@ namespace PubConsole
                     }
                 }
 
+                if (index < 0) continue;
                 DataColumnParm li = grid.ListColumn[index] as DataColumnParm;
                 li.IsVisiable = colsVisible[r] == "Y" ? true : false;
                     li.IsPrint = colsPrint[r] == "Y" ? true : false;
