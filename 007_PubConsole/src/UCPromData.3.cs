@@ -361,10 +361,10 @@ namespace PubConsole {
 										if (dtTemp != null) {
 											iRow = 0;
 											for (int i = 0; i < dtTemp.Rows.Count; i++) {
-												if (SISString.Str2Str(dtTemp.Rows[i]["item_no"].ToString()).ToLower() == sItemCode.ToLower()) {
+												if (i != e.RowIndex && SISString.Str2Str(dtTemp.Rows[i]["item_no"].ToString()).ToLower() == sItemCode.ToLower()) {
 													// iRow is 1-based because it appears in the message.
-													// The first match in view order counts, so the
-													// edited row itself is allowed.
+													// The edited row itself is skipped, so the first
+													// other match in view order counts.
 													iRow = (i + 1);
 													break;
 												}
@@ -562,7 +562,7 @@ namespace PubConsole {
 										// StockQtyBranch is read into a local so that later
 										// changes to it cannot affect this lookup. An empty value
 										// is passed as "".
-										string branchs = FrmProm.StockQtyBranch; //必须用临时参数，使她不受影响！！！
+										string branchs = FrmProm != null ? FrmProm.StockQtyBranch : ""; //必须用临时参数，使她不受影响！！！
 										if (string.IsNullOrEmpty(branchs)) {
 											branchs = "";
                                         }
@@ -634,7 +634,7 @@ namespace PubConsole {
 										// With several matches the user picks one. Cancelling
 										// restores the old value and returns without refocusing or
 										// refreshing.
-										FrmItemChoose itemChoose = new FrmItemChoose(sItem_no, "PS", InterfaceFlag.Prom, FrmProm.StockQtyBranch);
+										FrmItemChoose itemChoose = new FrmItemChoose(sItem_no, "PS", InterfaceFlag.Prom, FrmProm != null ? FrmProm.StockQtyBranch : "");
 										itemChoose.ShowDialog();
 										sItem_no2 = itemChoose.Item_No;
 										if (string.IsNullOrEmpty(sItem_no2)) {
