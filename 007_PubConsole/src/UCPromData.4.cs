@@ -461,9 +461,9 @@ namespace PubConsole
                                 }
                                 // For the listed product ids, a branch taken from the list is cut
                                 // to the length of the configured BranchNo. With BranchNo "01",
-                                // "0101" becomes "01". Unlike the same check in the selection
-                                // callback, this comparison does not lower-case ProductId.
-                                if ("hbposepro/hbposev9/estore10/hbposv10/hbposv11/hbfsv10/issbakev10/okbh11".IndexOf(_spCon.SParam.ProductId) >= 0 && tmpBranchNo.Length > 0 && tmpBranchNo.Length > _spCon.SParam.BranchNo.Length)
+                                // "0101" becomes "01". As in the same check in the selection
+                                // callback, this comparison lower-cases ProductId.
+                                if ("hbposepro/hbposev9/estore10/hbposv10/hbposv11/hbfsv10/issbakev10/okbh11".IndexOf(_spCon.SParam.ProductId.ToLower()) >= 0 && tmpBranchNo.Length > 0 && tmpBranchNo.Length > _spCon.SParam.BranchNo.Length)
                                 {
                                     tmpBranchNo = tmpBranchNo.Substring(0, _spCon.SParam.BranchNo.Length);
                                 }
@@ -717,7 +717,10 @@ namespace PubConsole
                 }
                 // This runs after the loop even when nothing was imported, so stock quantities are
                 // refreshed for whatever the list now holds.
-                FrmProm.InitDetailStockQty();
+                if (FrmProm != null)
+                {
+                    FrmProm.InitDetailStockQty();
+                }
                 if (_err.Length > 0)
                 {
                     _err = "以下商品导入失败：" + _err;
