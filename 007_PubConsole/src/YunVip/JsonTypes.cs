@@ -1578,7 +1578,7 @@ namespace PubConsole.YunVip
         /// <summary>
         /// 商家ID
         /// </summary>
-        public int merchantId { get; set; }
+        public long merchantId { get; set; }
         /// <summary>
         /// 优惠折扣 每项优惠折扣 0-100 或者 优惠金额
         /// </summary>
