@@ -57,6 +57,17 @@ namespace PubConsoleTests
         }
 
         [Fact]
+        public void Member_WhoseCardTypeIsGoneIsFoundWithoutAccountFlags()
+        {
+            File.WriteAllText(Path.Combine(_dir, "yunvip", "cards", "V002.json"),
+                @"{""card"": {""cardNo"":""V002"",""levelNo"":""L9"",""status"":1,""branchNo"":""000"",""startDate"":""1700000000000"",""memberInfo"":{""memberName"":""Ann""}}}");
+            t_zt_vip_info vip = new YunVipBll().GetVipInfoMod("V002");
+            Assert.Equal("Ann", vip.vip_name);
+            Assert.Equal("0", vip.acc_flag);
+            Assert.Equal("0", vip.saving_flag);
+        }
+
+        [Fact]
         public void PointsOrder_IsAddedAndAnOverdrawIsRefused()
         {
             YunVipBll bll = new YunVipBll();

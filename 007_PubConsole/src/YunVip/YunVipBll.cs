@@ -89,8 +89,7 @@ namespace PubConsole.YunVip
             // Sort and status values are fixed, so every page is requested in the same order and
             // only status 1 members are listed.
             pageMemberVipResponse backVipInfo = yun.GetVipBaseInfoList(para);
-            if (backVipInfo != null && backVipInfo.returnCode == 1000
-                && backVipInfo.records != null)
+            if (backVipInfo != null)
             {
                 if (backVipInfo != null && backVipInfo.returnCode == 1000
                 && backVipInfo.records != null)
@@ -118,8 +117,7 @@ namespace PubConsole.YunVip
                         vipList.Add(vip_item);
                     }
 
-                    // Total is set only after a successful page, so a failed call leaves it at 0
-                    // with an empty list.
+                    // Total is set only after a successful page.
                     total = backVipInfo.total;
                 }
 
@@ -219,8 +217,8 @@ namespace PubConsole.YunVip
                 MemberLevelView type = yun.GetYunVipType(return_model.type_no);
                 // The points and stored-value flags come from the card type, not the card, which
                 // costs one more lookup per member.
-                return_model.acc_flag = type.dataInfo.scoredAbility == (int)YunVipYesOrNo.Yes ? "1" : "0";
-                return_model.saving_flag = type.dataInfo.financeAbility == (int)YunVipYesOrNo.Yes ? "1" : "0";
+                return_model.acc_flag = (type != null && type.dataInfo != null && type.dataInfo.scoredAbility == (int)YunVipYesOrNo.Yes) ? "1" : "0";
+                return_model.saving_flag = (type != null && type.dataInfo != null && type.dataInfo.financeAbility == (int)YunVipYesOrNo.Yes) ? "1" : "0";
 
                 if (mod.memberInfo != null)
                 {
@@ -418,8 +416,8 @@ namespace PubConsole.YunVip
 
                     //根据会员类型赋值积分 储值规则
                     MemberLevelView type = yun.GetYunVipType(return_model.type_no);
-                    return_model.acc_flag = type.dataInfo.scoredAbility == (int)YunVipYesOrNo.Yes ? "1" : "0";
-                    return_model.saving_flag = type.dataInfo.financeAbility == (int)YunVipYesOrNo.Yes ? "1" : "0";
+                    return_model.acc_flag = (type != null && type.dataInfo != null && type.dataInfo.scoredAbility == (int)YunVipYesOrNo.Yes) ? "1" : "0";
+                    return_model.saving_flag = (type != null && type.dataInfo != null && type.dataInfo.financeAbility == (int)YunVipYesOrNo.Yes) ? "1" : "0";
 
                     if (mod.memberInfo != null)
                     {
@@ -457,9 +455,8 @@ namespace PubConsole.YunVip
                         return_model.nation = nation;
                         return_model.vip_tel = mod.memberInfo.telephone;
                         return_model.vip_email = mod.memberInfo.email;
-                        // The address field is filled from the live place here, not from the
-                        // address used in GetVipInfoMod.
-                        return_model.vip_add = mod.memberInfo.livePlace;
+                        // The address field is filled from the address, as in GetVipInfoMod.
+                        return_model.vip_add = mod.memberInfo.address;
                         return_model.blood_type = SISString.TryInt(mod.memberInfo.bloodType) == (int)YunBloodType.OTHER ? "0" : (SISString.TryInt(mod.memberInfo.bloodType) - 1).ToString();
                         return_model.company = mod.memberInfo.company;
                         return_model.homeplace = mod.memberInfo.birthPlace;
@@ -1027,8 +1024,7 @@ namespace PubConsole.YunVip
             };
 
             PageAccountViewDTO backVipInfo = yun.PageAccountView(para);
-            if (backVipInfo != null && backVipInfo.returnCode == 1000
-                && backVipInfo.records != null)
+            if (backVipInfo != null)
             {
                 if (backVipInfo != null && backVipInfo.returnCode == 1000
                 && backVipInfo.records != null)
@@ -1604,8 +1600,9 @@ namespace PubConsole.YunVip
             info.bloodType = vip.blood_type == "0" ? "0" : SISString.TryStr(SISString.TryInt(vip.blood_type) + 1);
             info.registerPlace = vip.reg_place;
             info.remark = vip.memo;
-            // Salary level is passed on unchanged, without the shift used when reading.
-            info.salaryLevel = vip.salary_level;
+            // Salary level "0" stays "0", and other codes are shifted up by one, reversing the
+            // shift used when reading.
+            info.salaryLevel = vip.salary_level == "0" ? "0" : SISString.TryStr(SISString.TryInt(vip.salary_level) + 1);
             info.telephone = vip.vip_tel;
             info.weight = vip.weight;
 
@@ -1725,7 +1722,7 @@ namespace PubConsole.YunVip
             info.nation = nation;
             info.bloodType = vip.blood_type == "0" ? "0" : SISString.TryStr(SISString.TryInt(vip.blood_type) + 1);
             info.registerPlace = vip.reg_place;
-            info.salaryLevel = vip.salary_level;
+            info.salaryLevel = vip.salary_level == "0" ? "0" : SISString.TryStr(SISString.TryInt(vip.salary_level) + 1);
             info.telephone = vip.vip_tel;
             info.weight = vip.weight;
 
