@@ -158,8 +158,8 @@ namespace PubConsole
         }
         public string rule_flag
         {
-            get { return _rule_no; }
-            set { _rule_no = value; }
+            get { return _rule_flag; }
+            set { _rule_flag = value; }
         }
         public string rule_no
         {
