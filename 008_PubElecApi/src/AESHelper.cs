@@ -23,15 +23,18 @@ namespace PubElecApi
             string key = ASEKey;
             byte[] keyArray = Encoding.UTF8.GetBytes(key);
             byte[] toEncryptArray = Encoding.UTF8.GetBytes(str);
-            RijndaelManaged rDel = new RijndaelManaged();
-            rDel.Key = keyArray; //密钥
-            rDel.Mode = CipherMode.ECB; //运算模式
-            rDel.Padding = PaddingMode.PKCS7; //填充
-            rDel.IV = Encoding.UTF8.GetBytes(Iv);  //偏移向量
-            ICryptoTransform cTransform = rDel.CreateEncryptor();
-
-            byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
-            return Convert.ToBase64String(resultArray, 0, resultArray.Length);
+            using (RijndaelManaged rDel = new RijndaelManaged())
+            {
+                rDel.Key = keyArray; //密钥
+                rDel.Mode = CipherMode.ECB; //运算模式
+                rDel.Padding = PaddingMode.PKCS7; //填充
+                rDel.IV = Encoding.UTF8.GetBytes(Iv);  //偏移向量
+                using (ICryptoTransform cTransform = rDel.CreateEncryptor())
+                {
+                    byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+                    return Convert.ToBase64String(resultArray, 0, resultArray.Length);
+                }
+            }
         }
 
         /// <summary>
@@ -45,15 +48,18 @@ namespace PubElecApi
             string key = ASEKey;
             byte[] keyArray = Encoding.UTF8.GetBytes(key);
             byte[] toEncryptArray = Convert.FromBase64String(str);
-            RijndaelManaged rDel = new RijndaelManaged();
-            rDel.Key = keyArray; //密钥
-            rDel.Mode = CipherMode.ECB; //运算模式
-            rDel.Padding = PaddingMode.PKCS7; //填充
-            rDel.IV = Encoding.UTF8.GetBytes(Iv); //偏移向量
-            ICryptoTransform cTransform = rDel.CreateDecryptor();
-
-            byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
-            return Encoding.UTF8.GetString(resultArray);
+            using (RijndaelManaged rDel = new RijndaelManaged())
+            {
+                rDel.Key = keyArray; //密钥
+                rDel.Mode = CipherMode.ECB; //运算模式
+                rDel.Padding = PaddingMode.PKCS7; //填充
+                rDel.IV = Encoding.UTF8.GetBytes(Iv); //偏移向量
+                using (ICryptoTransform cTransform = rDel.CreateDecryptor())
+                {
+                    byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+                    return Encoding.UTF8.GetString(resultArray);
+                }
+            }
         }
     }
 }
