@@ -340,8 +340,8 @@ namespace PubElecApi
                             if (File.Exists(zitFilename)) File.Delete(zitFilename);
                             if (zipHelper.CompressDirectory(ScaleTempDir, zitFilename, ""))
                             {//压缩操作成功执行发送操作，修改本地电子称的发送时间并发送邮件信息
-                                SIIniFile.SetLocalSysParam(scaleId, "lasttime", lastTime, SIIniFile.AppIniFile);
                                 SendMail(scaleId, scaleInfo.ScaleDesc, zitFilename);
+                                SIIniFile.SetLocalSysParam(scaleId, "lasttime", lastTime, SIIniFile.AppIniFile);
                                 WriteLogData("发送秤文件完成", false);
                             }
                         }
@@ -351,6 +351,7 @@ namespace PubElecApi
             catch (Exception ex)
             {
                 WriteLogData("上传称文件信息出错:" + ex.Message, false);
+                blRes = -1;
             }
             WriteLogData("上传称文件信息完成", false);
 
@@ -368,7 +369,8 @@ namespace PubElecApi
             try
             {
                 string Body = string.Empty;
-                MailMessage mailMessage = new MailMessage();
+                using (MailMessage mailMessage = new MailMessage())
+                {
                 //收件人
                 mailMessage.To.Add("scale-files@support.example");
                 mailMessage.From = new MailAddress("support@vendor.example");
@@ -392,19 +394,23 @@ namespace PubElecApi
                 //构造smtpClient
                 if (mailMessage != null)
                 {
-                    SmtpClient smtpClient = new SmtpClient()
+                    using (SmtpClient smtpClient = new SmtpClient()
                     {
                         DeliveryMethod = SmtpDeliveryMethod.Network,
                         Host = string.IsNullOrEmpty(GParam.SmtpHost) ? "mail." + mailMessage.From.Host : GParam.SmtpHost,
                         Port = GParam.SmtpPort,
                         Credentials = new NetworkCredential(mailMessage.From.Address, username)
-                    };
+                    })
+                    {
                     smtpClient.Send(mailMessage);
+                    }
+                }
                 }
             }
             catch (Exception ex)
             {
-
+                WriteLogData("发送邮件出错:" + ex.Message, true);
+                throw;
             }
         }
 

@@ -77,5 +77,22 @@ namespace ScaleDeviceTests
             Assert.Equal(1, Report());
             Assert.Equal(2, Directory.GetFiles(smtp.MailDir, "*.eml").Length);
         }
+
+        [Fact]
+        public void FilesAreSentAgainAfterAFailedMailAndAFailedReportSaysSo()
+        {
+            File.WriteAllText(Path.Combine(http.DataDir, "elecapi", "wanted.txt"), "BA 2024-01-01 00:00:00\n");
+            GParam.SmtpPort = Ports.Free();   // no mail server there
+            Report();
+            Assert.Equal("", SIIniFile.GetLocalSysParam("BA", "lastTime", "", SIIniFile.AppIniFile));
+
+            GParam.SmtpPort = smtp.Port;
+            Assert.Equal(1, Report());
+            Assert.Single(Directory.GetFiles(smtp.MailDir, "*.eml"));
+            Assert.Equal("2024-01-01 00:00:00", SIIniFile.GetLocalSysParam("BA", "lastTime", "", SIIniFile.AppIniFile));
+
+            string err = "";
+            Assert.Equal(-1, new PubElecP().GetPubFuncData("http://127.0.0.1:" + Ports.Free() + "/api/ElectronicBalance", "1234567", "lind", "衡派", "12.37", "12.37", "2", ref err));
+        }
     }
 }
