@@ -28,6 +28,7 @@ namespace PubElecApi
                         key = Registry.LocalMachine.OpenSubKey(sSubKeyName);
                         break;
                     case "HKEY_CLASS_ROOT":
+                    case "HKEY_CLASSES_ROOT":
                         key = Registry.ClassesRoot.OpenSubKey(sSubKeyName);
                         break;
                     case "HKEY_CURRENT_USER":
@@ -48,6 +49,11 @@ namespace PubElecApi
             catch
             {
                 return def;
+            }
+            finally
+            {
+                if (key != null)
+                    key.Close();
             }
             return sValue;
         }
