@@ -36,7 +36,7 @@ namespace PubElecApi
             HttpWebRequest request;
             string postDataStr = "";
             string url2 = "";
-            if (url.Contains("http://")) url2 = url;
+            if (url.Contains("http://") || url.Contains("https://")) url2 = url;
             else
             {
                 url2 = WebApiUrl;
