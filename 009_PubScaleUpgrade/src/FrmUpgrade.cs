@@ -95,7 +95,7 @@ namespace PubScaleUpgrade
                         {
                             this.Restore();
                         }
-                        if (!string.IsNullOrEmpty(downURL))
+                        else if (!string.IsNullOrEmpty(downURL))
                         {
                             Gfunc.SIIniFile.SetLocalSysParam("app_env", "NewVer", newVer, iniFile);
                         }
@@ -280,10 +280,18 @@ namespace PubScaleUpgrade
             if (File.Exists(zipPath))
             {
                 updatePath = Path.Combine(downPath, "ExtractTemp");
-                this.ExtractZipUpdate(zipPath, updatePath);
+                try
+                {
+                    this.ExtractZipUpdate(zipPath, updatePath);
 
-                //替换文件
-                this.DirectoryCopy(updatePath, Environment.CurrentDirectory, true);
+                    //替换文件
+                    this.DirectoryCopy(updatePath, Environment.CurrentDirectory, true);
+                }
+                catch (Exception ex)
+                {
+                    LogWriter.WriteErrLog(new Exception("替换 升级文件 异常:" + ex.Message));
+                    return false;
+                }
             }
 
             string[] fileArray;
@@ -364,7 +372,7 @@ namespace PubScaleUpgrade
                 {
                     try
                     {
-                        srcFile.CopyTo(temppath, copySubDirs);
+                        srcFile.CopyTo(temppath, true);
                         break;
                     }
                     catch (Exception)
@@ -373,9 +381,24 @@ namespace PubScaleUpgrade
                         icopyTime--;
                         if (icopyTime <= 0)
                         {
-                            break;
+                            //升级程序自己的文件运行中被占用，同还原时一样跳过
+                            if (srcFile.Name.Equals("ICSharpCode.SharpZipLib.dll", System.StringComparison.CurrentCultureIgnoreCase)
+                                || srcFile.Name.Equals("Newtonsoft.Json.dll", System.StringComparison.CurrentCultureIgnoreCase)
+                                || srcFile.Name.Equals("EVMETOR.ElectronicScale.Upgrade.exe", System.StringComparison.CurrentCultureIgnoreCase))
+                            {
+                                break;
+                            }
+                            throw;
                         }
                     }
+                }
+            }
+
+            if (copySubDirs)
+            {
+                foreach (DirectoryInfo subDir in dir.GetDirectories())
+                {
+                    this.DirectoryCopy(subDir.FullName, System.IO.Path.Combine(destDirName, subDir.Name), copySubDirs);
                 }
             }
         }
@@ -440,8 +463,11 @@ namespace PubScaleUpgrade
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogWriter.WriteErrLog(new Exception("还原 文件 异常:" + ex.Message));
+                MessageBox.Show("还原电子秤失败，请手工恢复upgradebak目录中的文件后再打开主程序。");
+                Process.GetCurrentProcess().Kill();
             }
             Wait(3);
         }

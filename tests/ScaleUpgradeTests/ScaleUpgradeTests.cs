@@ -73,6 +73,41 @@ namespace ScaleUpgradeTests
         }
 
         [Fact]
+        public void Upgrade_PackageWithAFolder_InstallsTheFolder()
+        {
+            string src = Path.Combine(root, "pkgdir");
+            Directory.CreateDirectory(Path.Combine(src, "fonts"));
+            File.WriteAllText(Path.Combine(src, "Scale.dll"), "v2");
+            File.WriteAllText(Path.Combine(src, "fonts", "label.ttf"), "font");
+            string zip = Path.Combine(server.DataDir, "files", "pkg.zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(zip));
+            new FastZip().CreateZip(zip, src, true, null);
+
+            Run(Argument("{\"downURL\":\"" + server.BaseUrl + "files/pkg.zip\",\"newVer\":\"2.0.1\",\"MD5\":\"" + Md5(zip) + "\","
+                + "\"savePath\":\"" + Path.Combine(root, "down") + "\",\"mainexe\":\"main.sh\",\"InitJson\":\"\"}"));
+
+            Assert.Equal("v2", File.ReadAllText(Path.Combine(appDir, "Scale.dll")));
+            Assert.Equal("font", File.ReadAllText(Path.Combine(appDir, "fonts", "label.ttf")));
+        }
+
+        [Fact]
+        public void Upgrade_PackageThatDoesNotUnpack_IsRestored_KeepsTheVersion_StartsMain()
+        {
+            File.WriteAllText(Path.Combine(appDir, "Scale.dll"), "v1");
+            string zip = Path.Combine(server.DataDir, "files", "pkg.zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(zip));
+            File.WriteAllText(zip, "not a zip");
+
+            Run(Argument("{\"downURL\":\"" + server.BaseUrl + "files/pkg.zip\",\"newVer\":\"2.0.1\",\"MD5\":\"" + Md5(zip) + "\","
+                + "\"savePath\":\"" + Path.Combine(root, "down") + "\",\"mainexe\":\"main.sh\",\"InitJson\":\"\"}"));
+
+            Assert.Equal("v1", File.ReadAllText(Path.Combine(appDir, "Scale.dll")));
+            string ini = Path.Combine(appDir, "ElectronicScale.INI");
+            Assert.False(File.Exists(ini) && File.ReadAllText(ini).Contains("NewVer=2.0.1"));
+            Assert.NotNull(MainArgs());
+        }
+
+        [Fact]
         public void Restore_CopiesBackupBack_StartsMain()
         {
             File.WriteAllText(Path.Combine(appDir, "Scale.dll"), "v2");
@@ -117,6 +152,12 @@ namespace ScaleUpgradeTests
             new FastZip().CreateZip(zip, src, false, null);
             using (var md5 = MD5.Create())
                 return BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(zip))).Replace("-", "");
+        }
+
+        private static string Md5(string file)
+        {
+            using (var md5 = MD5.Create())
+                return BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(file))).Replace("-", "");
         }
 
         private Process Start(string argument)
