@@ -139,20 +139,24 @@ namespace JALVINO.Mall.Service.Service
 
         private string Encrypt(string Text, string sKey)
         {
-            DESCryptoServiceProvider des = new DESCryptoServiceProvider();
-            byte[] inputByteArray = Encoding.Default.GetBytes(Text);
-            des.Key = Encoding.ASCII.GetBytes(FormsAuthentication.HashPasswordForStoringInConfigFile(sKey, "md5").Substring(0, 8));
-            des.IV = Encoding.ASCII.GetBytes(FormsAuthentication.HashPasswordForStoringInConfigFile(sKey, "md5").Substring(0, 8));
-            MemoryStream ms = new MemoryStream();
-            CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(), CryptoStreamMode.Write);
-            cs.Write(inputByteArray, 0, inputByteArray.Length);
-            cs.FlushFinalBlock();
-            StringBuilder ret = new StringBuilder();
-            foreach (byte b in ms.ToArray())
+            using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())
             {
-                ret.AppendFormat("{0:X2}", b);
+                byte[] inputByteArray = Encoding.Default.GetBytes(Text);
+                des.Key = Encoding.ASCII.GetBytes(FormsAuthentication.HashPasswordForStoringInConfigFile(sKey, "md5").Substring(0, 8));
+                des.IV = Encoding.ASCII.GetBytes(FormsAuthentication.HashPasswordForStoringInConfigFile(sKey, "md5").Substring(0, 8));
+                using (MemoryStream ms = new MemoryStream())
+                using (CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(), CryptoStreamMode.Write))
+                {
+                    cs.Write(inputByteArray, 0, inputByteArray.Length);
+                    cs.FlushFinalBlock();
+                    StringBuilder ret = new StringBuilder();
+                    foreach (byte b in ms.ToArray())
+                    {
+                        ret.AppendFormat("{0:X2}", b);
+                    }
+                    return ret.ToString();
+                }
             }
-            return ret.ToString();
         }
 
         private class ResponseData
