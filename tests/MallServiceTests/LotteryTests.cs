@@ -66,17 +66,17 @@ namespace MallServiceTests
         }
 
         [Fact]
-        public void Sale_KeepsForRetryWhatDidNotGoUpButNotWhatServerRefused()
+        public void Sale_KeepsForRetryWhatDidNotGoUp()
         {
             List<RewardLose> kept = null;
             var service = new LotteryServiceV3();
             service.InvokePrepared += o => Rule(1, null);
             service.InvokeCompleted += o => { kept = (List<RewardLose>)o; return true; };
 
-            MallEnv.Write("activities.json", "[]");           // 2002: no such activity, nothing kept
+            MallEnv.Write("activities.json", "[]");           // 2002: none went up, kept in cache and as a RewardLose row
             Assert.False(service.Invoke(Order("F1")).Success);
-            Assert.Null(kept);
-            Assert.Empty(CacheProbe.Cache);
+            Assert.Equal("F1", kept.Single().flow_no);
+            Assert.Equal("F1", CacheProbe.Cache.Single().orderNo);
 
             MallEnv.Reset();                                   // server unreachable: kept in cache and as a RewardLose row
             MSConfig.Settings["LotteryTestBase"] = "http://127.0.0.1:1";

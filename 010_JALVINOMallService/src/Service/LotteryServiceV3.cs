@@ -261,7 +261,6 @@ namespace JALVINO.Mall.Service.Service
                     listData.RemoveAll(d => response.data.Contains(d.orderNo));
                     break;
                 case 2002:
-                    listData.Clear();
                     break;
             }
             return mInvo;
