@@ -154,6 +154,22 @@ namespace MallServiceTests
             Assert.Empty(CacheProbe.Cache);
         }
 
+        [Fact]
+        public void RetryTimer_FlagsOrdersMatchingNoRuleWhenNothingIsLeftToResend()
+        {
+            var timer = new LotteryUploadTimer();
+            timer.InvokePrepared += o => Rule(2, "[{\"no\":\"6901\"}]");
+            timer.RewardLoseDataLoad += o => new List<RewardLose>() { Lose("FC", 0) };
+            timer.SaleItemsLoad += nos => new List<MItem>() { new MItem() { FlowNo = "FC", ItemNo = "7000", ClsNo = "02", BrandNo = "B02", Amount = 500m } };
+            List<RewardLose> done = null;
+            var ran = new ManualResetEvent(false);
+            timer.InvokeCompleted += o => { done = (List<RewardLose>)o; ran.Set(); return true; };
+
+            timer.Start();
+            Assert.True(ran.WaitOne(30000));
+            Assert.Equal("FC:3", string.Join(",", done.Select(r => r.flow_no + ":" + r.upload_flag)));
+        }
+
         [Theory]
         [InlineData("1", "72", 2)] // amount tiers: 228.50 reaches the 100 tier, not the 300 one
         [InlineData("2", "80", 4)] // linked items: 6902 is on the receipt

@@ -69,6 +69,10 @@ namespace JALVINO.Mall.Service.Service
             List<RewardLose> listLose = LoadServerData();
             if (LotteryServiceV3._cacheList.Count == 0)
             {
+                if (listLose != null && listLose.Count > 0)
+                {
+                    OnInvokeCompleted(listLose);
+                }
                 return;
             }
 
