@@ -666,9 +666,9 @@ namespace Jalvino.SQ10.Core
         /// <returns></returns>
         public static long ToUtc(this DateTime dateTime)
         {
-            // For example, in a UTC+8 zone the epoch becomes 1970-01-01 08:00, so a local time of
-            // 1970-01-02 08:00 gives 86400. Fractional seconds are cut off by the long cast.
-            TimeSpan ts = dateTime - TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));//后面的值中包含有"时区"就会导致时间增加8个小时
+            // The time is moved to UTC with the offset in force at that moment, so in a UTC+8 zone a
+            // local time of 1970-01-02 08:00 gives 86400. Fractional seconds are cut off by the long cast.
+            TimeSpan ts = dateTime.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             return (long)ts.TotalSeconds;
         }
         /// <summary>
@@ -678,9 +678,9 @@ namespace Jalvino.SQ10.Core
         /// <returns></returns>
         public static DateTime ToTime(this long timeStamp)
         {
-            // The inverse of ToUtc: it adds the seconds to the local-time epoch, so 0 gives
-            // 1970-01-01 08:00 in a UTC+8 zone.
-            return TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1)).AddSeconds(timeStamp);
+            // The inverse of ToUtc: it adds the seconds to the UTC epoch and moves the result to
+            // local time, so 0 gives 1970-01-01 08:00 in a UTC+8 zone.
+            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(timeStamp).ToLocalTime();
         }
     }
 }

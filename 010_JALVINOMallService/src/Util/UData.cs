@@ -161,11 +161,11 @@ namespace JALVINO.Mall.Service.Util
                 return string.Empty;
             }
 
-            // The Unspecified 1970-01-01 is treated as UTC and moved to local time before the
-            // milliseconds are added, so the text is in local time; for example, 1000 gives one
-            // second after that local start.
-            DateTime dateTimeStart = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-            dateTimeStart = dateTimeStart.AddMilliseconds(timestamp);
+            // The milliseconds are added to the UTC 1970-01-01 start and the result is moved to
+            // local time, so the text is in local time; for example, 1000 gives one second after
+            // that start, shown in local time.
+            DateTime dateTimeStart = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            dateTimeStart = dateTimeStart.AddMilliseconds(timestamp).ToLocalTime();
             return dateTimeStart.ToString("yyyy-MM-dd HH:mm:ss");
         }
     }

@@ -87,20 +87,20 @@ namespace JALVINO.SH.Service.Business.Vip
     {
         private static DateTime Epoch
         {
-            get { return TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1)); }
+            get { return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc); }
         }
 
         /// <summary>13位时间戳(毫秒), null为当前时间</summary>
         public static string GetTimeStamp(DateTime? dateTime)
         {
             var time = dateTime ?? DateTime.Now;
-            return ((time.Ticks - Epoch.Ticks) / 10000).ToString();
+            return ((time.ToUniversalTime().Ticks - Epoch.Ticks) / 10000).ToString();
         }
 
         /// <summary>13位时间戳转时间</summary>
         public static DateTime StampToDateTime(string timeStamp)
         {
-            return Epoch.AddMilliseconds(long.Parse(timeStamp));
+            return Epoch.AddMilliseconds(long.Parse(timeStamp)).ToLocalTime();
         }
 
         /// <summary>分转元</summary>
