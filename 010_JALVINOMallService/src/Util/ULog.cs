@@ -48,7 +48,7 @@ namespace JALVINO.Mall.Service.Util
         private string _path = string.Empty;
         private StringBuilder _cache = new StringBuilder();
 
-        public ULog() { }
+        public ULog() : this(new string[0]) { }
 
         /// <summary>
         /// 依据传递进来的文件夹形成完整的文件位置.
