@@ -71,6 +71,7 @@ namespace Jalvino.SQ10.Core
             }
             catch
             {
+                throw;
             }
 
             return "";
@@ -190,6 +191,7 @@ namespace Jalvino.SQ10.Core
             }
             catch
             {
+                throw;
             }
 
             return "";
@@ -230,6 +232,7 @@ namespace Jalvino.SQ10.Core
             }
             catch
             {
+                throw;
             }
             return "";
         }
