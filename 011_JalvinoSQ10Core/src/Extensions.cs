@@ -361,7 +361,7 @@ namespace Jalvino.SQ10.Core
             {
                 if (json.StartsWith("{") && json.EndsWith("}") || json.StartsWith("[") && json.EndsWith("]"))
                 {
-                    return JObject.Parse(json).ToObject<T>();
+                    return JToken.Parse(json).ToObject<T>();
                 }
 
                 return JToken.Parse(json).ToObject<T>();
@@ -396,7 +396,7 @@ namespace Jalvino.SQ10.Core
                     {
                         // string混合json对象/数据的情况
                         var __str = value.ToString();
-                        if (__str.StartsWith("[") || __str.StartsWith("{")) return (JObject.Parse(value.ToString())).ToObject<T>();
+                        if (__str.StartsWith("[") || __str.StartsWith("{")) return (JToken.Parse(value.ToString())).ToObject<T>();
                     }
                     return JToken.FromObject(value).ToObject<T>();
                 }
@@ -601,8 +601,8 @@ namespace Jalvino.SQ10.Core
                     if (jType == DicArraySO)
                     {
                         Dictionary<string, object> temp = (Dictionary<string, object>)jsonObj;
-                        var arr = temp.FirstOrDefault(k => k.Equals(key));
-                        if (!arr.IsValuable())
+                        var arr = temp.FirstOrDefault(k => k.Key.Equals(key));
+                        if (arr.Value.IsValuable())
                         {
                             value = (T)arr.Value.TryConvertWithCore(typeof(T));
                         }
@@ -610,8 +610,8 @@ namespace Jalvino.SQ10.Core
                     else
                     {
                         Dictionary<string, string> temp = (Dictionary<string, string>)jsonObj;
-                        var arr = temp.FirstOrDefault(k => k.Equals(key));
-                        if (!arr.IsValuable())
+                        var arr = temp.FirstOrDefault(k => k.Key.Equals(key));
+                        if (arr.Value.IsValuable())
                         {
                             value = arr.Value.TryConvert<T>();
                         }

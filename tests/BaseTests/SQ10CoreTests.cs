@@ -51,5 +51,12 @@ public class SQ10CoreTests
         Assert.Equal("C9", list[0].card_id);
         Assert.Contains("\"card_id\":\"C9\"", JsonKit.SerializeList(list));
         Assert.Equal(3m, JsonKit.Deserialize<Member>("{\"card_id\":\"C9\",\"acc_num\":\"3\"}").acc_num);
+
+        // a JSON array read as a list, from text and from a string column
+        Assert.Equal("C9", "[{\"card_id\":\"C9\"}]".ToDeserializeObject<List<Member>>()[0].card_id);
+        var table = new System.Data.DataTable();
+        table.Columns.Add("members", typeof(string));
+        table.Rows.Add("[{\"card_id\":\"C9\"}]");
+        Assert.Equal("C9", table.Rows[0].To<List<Member>>("members")[0].card_id);
     }
 }
