@@ -59,7 +59,8 @@ namespace Jalvino.SQ10.Core
             // The converters are tried in a fixed order: the destination's TypeConverter, then the
             // source's, then the enum, assignable, Nullable and array cases, and finally
             // Convert.ChangeType. For example, "12" to int is taken by Int32Converter and gives
-            // 12, while "abc" fails IsValid and throws InvalidCastException.
+            // 12, while "abc" fails IsValid and gives the default with useDefaultIfFail, else throws
+            // InvalidCastException.
             if (srcValue == null)
                 return null;
 
@@ -79,6 +80,8 @@ namespace Jalvino.SQ10.Core
                 // FormatException instead of the InvalidCastException below.
                 if (srcType == typeof(string) && destinationType == typeof(bool))
                     return bool.Parse(srcValue.ToString());
+                if (useDefaultIfFail)
+                    return destinationType.IsValueType ? Activator.CreateInstance(destinationType) : null;
                 throw new InvalidCastException(string.Format("值:{0}不能从类型{1}转换为:{2}", srcValue.ToString(), srcType.FullName, destinationType.FullName));
             }
             else if (srcTypeConverter != null && srcTypeConverter.CanConvertTo(destinationType))

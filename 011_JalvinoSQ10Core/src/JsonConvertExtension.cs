@@ -83,6 +83,8 @@ namespace Jalvino.SQ10.Core
                     return bool.Parse(srcValue.ToString());
                 // A value the converter accepts by type but rejects by content, such as "abc" for
                 // int, stops here instead of falling through to Convert.ChangeType.
+                if (useDefaultIfFail)
+                    return destinationType.IsValueType ? Activator.CreateInstance(destinationType) : null;
                 throw new InvalidCastException(string.Format("值:{0}不能从类型{1}转换为:{2}", srcValue.ToString(), srcType.FullName, destinationType.FullName));
             }
             else if (srcTypeConverter != null && srcTypeConverter.CanConvertTo(destinationType))

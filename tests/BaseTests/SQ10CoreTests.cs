@@ -58,5 +58,6 @@ public class SQ10CoreTests
         table.Columns.Add("members", typeof(string));
         table.Rows.Add("[{\"card_id\":\"C9\"}]");
         Assert.Equal("C9", table.Rows[0].To<List<Member>>("members")[0].card_id);
+        Assert.Equal(0, "abc".TryConvertWithCore(typeof(int))); // unparseable text gives the default it asks for
     }
 }
