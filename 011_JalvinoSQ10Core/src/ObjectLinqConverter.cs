@@ -22,7 +22,7 @@ namespace Jalvino.SQ10.Core
     public static class ObjectLinqConverter
     {
         /// <summary>
-        /// Maps the key "type GUID|property name|set" to a compiled setter delegate. It is shared
+        /// Maps the key "type qualified name|property name|set" to a compiled setter delegate. It is shared
         /// by all callers and all model types for the life of the process, and it is never cleared.
         /// </summary>
         private static Hashtable _setterCache = new Hashtable();
@@ -91,14 +91,17 @@ namespace Jalvino.SQ10.Core
                 throw new ArgumentException("参数obj不能为null");
             if (string.IsNullOrEmpty(name))
                 throw new ArgumentException("参数name不能为空或null");
-            // For example, setting Name on a model type gives a key of that type's GUID followed
+            // For example, setting Name on a model type gives a key of that type's qualified name followed
             // by "|Name|set".
-            string key = obj.GetType().GUID + "|" + name + "|set";
+            string key = obj.GetType().AssemblyQualifiedName + "|" + name + "|set";
             if (_setterCache.ContainsKey(key)) return _setterCache[key] as Func<object, object[], object>;
             MethodInfo methodInfo = obj.GetType().GetProperty(name).GetSetMethod();
             if (methodInfo == null) return null;
             var action = GetExecuteDelegate(methodInfo);
-            _setterCache.Add(key, action);
+            lock (_setterCache.SyncRoot)
+            {
+                _setterCache[key] = action;
+            }
             return action;
         }
 

@@ -10,6 +10,11 @@ public class SQ10CoreTests
         public decimal acc_num { get; set; }
     }
 
+    public class Coded<T>
+    {
+        public string card_id { get; set; }
+    }
+
     /// <summary>The cipher texts were worked out with openssl enc (aes-128-cbc, des-cbc) from the same key, IV and text.</summary>
     [Fact]
     public void AesAndDesGiveTheKnownCipherTextAndReadItBack()
@@ -42,6 +47,10 @@ public class SQ10CoreTests
         var back = table.ToList<Member>();
         Assert.Equal(new[] { "A", "B" }, new[] { back[0].card_id, back[1].card_id });
         Assert.Equal(2.5m, back[1].acc_num);
+
+        // two models of one generic definition, sharing a property name
+        Assert.Equal("A", table.ToList<Coded<int>>()[0].card_id);
+        Assert.Equal("A", table.ToList<Coded<string>>()[0].card_id);
     }
 
     [Fact]
