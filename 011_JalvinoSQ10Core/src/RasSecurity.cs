@@ -18,7 +18,7 @@ namespace Jalvino.SQ10.Core
       /// <returns></returns>
         public static string RSAEncrypt(string publickey, string content)
         {
-            var cp = new RSACryptoServiceProvider();
+            using var cp = new RSACryptoServiceProvider();
             cp.FromXmlString(publickey);
             var cipherbytes = cp.Encrypt(Encoding.UTF8.GetBytes(content), false);
             return Convert.ToBase64String(cipherbytes);
@@ -32,7 +32,7 @@ namespace Jalvino.SQ10.Core
         /// <returns></returns>
         public static string RSADecrypt(string privatekey, string content)
         {
-            var cp = new RSACryptoServiceProvider();
+            using var cp = new RSACryptoServiceProvider();
             cp.FromXmlString(privatekey);
             var cipherbytes = cp.Decrypt(Convert.FromBase64String(content), false);
             return Encoding.UTF8.GetString(cipherbytes);
