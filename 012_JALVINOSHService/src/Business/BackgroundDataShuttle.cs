@@ -40,9 +40,12 @@ namespace JALVINO.SH.Service.Business
         /// </summary>
         internal static bool Start(string[] dataTypes)
         {
-            if (dataShuttle == null)
+            lock (_locker)
             {
-                dataShuttle = new BackgroundDataShuttle();
+                if (dataShuttle == null)
+                {
+                    dataShuttle = new BackgroundDataShuttle();
+                }
             }
 
             return dataShuttle.StartWork(dataTypes);
@@ -56,6 +59,10 @@ namespace JALVINO.SH.Service.Business
                 // worker's finally block also takes.
                 lock (_locker)
                 {
+                    if (!this.idle)
+                    {
+                        return false;
+                    }
                     this.backgroundWorkThread = new Thread(DataSyncWork);
                     this.backgroundWorkThread.IsBackground = true;
                     this.backgroundWorkThread.Start(dataTypes);
