@@ -101,6 +101,12 @@ namespace JALVINO.SH.Service.Business
             {
                 return;
             }
+            if (JobScheduler.IsShutdown)
+            {
+                JobScheduler = _jobSchedulerFactory.GetScheduler();
+                JobScheduler.ListenerManager.AddJobListener(new GlobalJobExecutionListener());
+            }
+            List<QuartzJobDescDTO> cronList = this.LoadDatabaseJobs();
             // 后台数据下载 
            IJobDetail backgroundDownloadDetail = JobBuilder.Create<BackgroundDownloadJob>()
                                       .WithIdentity("background_download_job", "default_group")
@@ -198,7 +204,6 @@ namespace JALVINO.SH.Service.Business
 
             JobScheduler.ScheduleJob(posPayInDetail, posPayInTrigger);
             //灰度升级检测任务
-            List<QuartzJobDescDTO> cronList = this.LoadDatabaseJobs();
             // Collects the effective schedule of each cron job; at the end of Start this becomes
             // the full list of rows kept in sys_BackgroundJob.
             List<QuartzJobDescDTO> quartzInfo = new List<QuartzJobDescDTO>();
