@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using EVMETOR.SH.Trans.Contracts.DTO.Trans;
 using JALVINO.SH.Service;
 using JALVINO.SH.Service.Business.Trans;
@@ -35,6 +36,22 @@ namespace SHServiceTests
             Assert.Equal(3.5m, Convert.ToDecimal(ShEnv.Scalar(check)));
             Assert.Equal(2, Convert.ToInt32(ShEnv.Scalar($"SELECT COUNT(1) FROM {table} WHERE item_no LIKE 'DL-%'")));
             Assert.Equal(1, Convert.ToInt32(ShEnv.Scalar($"SELECT COUNT(1) FROM t_transfer_endpoint WHERE com_table = '{table}'")));
+        }
+
+        [Fact]
+        public void BatchThatCannotBeSavedEndsTheDownload()
+        {
+            // The same item twice in one batch breaks the key on insert, so the breakpoint stays.
+            ShEnv.HeadOffice((int)DownloadType.ItemData, "[{item_no:'DL-3',sale_price:1},{item_no:'DL-3',sale_price:2}]");
+            ShEnv.Run("DELETE FROM t_bd_item_info WHERE item_no = 'DL-3'; DELETE FROM t_transfer_endpoint WHERE com_table = 't_bd_item_info'");
+
+            var handler = EVMETOREngine.Instance.Container.Get<DownloadHandler>();
+            handler.OnException = e => { };
+            var download = Task.Run(() => handler.Download(DownloadType.ItemData));
+
+            Assert.True(download.Wait(TimeSpan.FromSeconds(60)), "the download kept asking for the batch it could not save");
+            Assert.Equal(0, Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_bd_item_info WHERE item_no = 'DL-3'")));
+            ShEnv.HeadOffice((int)DownloadType.ItemData, "[]");
         }
 
         [Fact]

@@ -98,14 +98,19 @@ namespace JALVINO.SH.Service.Business.Trans
                     // rows after the batch just saved.
                     ReadLocalBreakpoints(p);//获取最新本地断点
                     var responseDTO = HttpDownloader.PostData<DownloadResponseDTO>(ServiceAddress, p, timeout);
-                    var resultCount = ((JArray)(responseDTO.Data)).Count;
-                    // This is the only exit from the loop: it stops only when the server reports
-                    // zero rows.
-                    if (responseDTO.Rows == 0)//服务端没有返回数据，停止下载
+                    var resultCount = (responseDTO.Data as JArray)?.Count ?? 0;
+                    // The loop stops when the server reports zero rows, or when a batch could not
+                    // be saved.
+                    if (responseDTO.Success && responseDTO.Rows == 0)//服务端没有返回数据，停止下载
                     {
                         break;
                     }
-                    totalRows += Download(p, responseDTO);
+                    var savedRows = Download(p, responseDTO);
+                    if (savedRows <= 0)
+                    {
+                        return;
+                    }
+                    totalRows += savedRows;
                 }
             }
             ReportProgress($"{p.DownloadFlag.DisplayName}下载完成，耗时：{ExecuteTime}ms");
@@ -356,16 +361,15 @@ namespace JALVINO.SH.Service.Business.Trans
             // Key and identity columns are left out of the SET list: keys are what the rows are
             // matched on, and identity values belong to the local table.
             var updateSqlInner = string.Join(", ", matchedColumns.Where(c => !c.IsIdentity && !c.IsPrimaryKey).Select(c => $"[a].[{c.ColumnName}] = [b].[{c.ColumnName}]"));
-            // The timeout grows with the batch, with integer arithmetic and multiplication first.
-            // For 1000 rows it is 60 * 1000 / 5000 = 12, and the INSERT below gets 60 * 1000 /
-            // 10000 = 6.
-            commandModels.Add(new SqlCommandModel($"UPDATE [a] SET {updateSqlInner} FROM [dbo].[{p.TableName}] AS [a], [dbo].[{_tempTableName}] AS [b] WHERE {joinSql}") { CommandTimeout = commandTimeout * data.Count / 5000 });
+            // The timeout grows with the batch, with integer arithmetic and multiplication first,
+            // and never drops below commandTimeout.
+            commandModels.Add(new SqlCommandModel($"UPDATE [a] SET {updateSqlInner} FROM [dbo].[{p.TableName}] AS [a], [dbo].[{_tempTableName}] AS [b] WHERE {joinSql}") { CommandTimeout = Math.Max(commandTimeout, commandTimeout * data.Count / 5000) });
 
             var sourceColumns = string.Join(", ", matchedColumns.Where(c => !c.IsIdentity).Select(c => $"[a].[{c.ColumnName}]"));
             var insertColumns = string.Join(", ", matchedColumns.Where(c => !c.IsIdentity).Select(c => $"[{c.ColumnName}]"));
             // Inserts only the staged rows whose key is not yet in the target. Identity columns
             // are left out, so the local table generates them.
-            commandModels.Add(new SqlCommandModel($@"INSERT INTO [dbo].[{p.TableName}] ( {insertColumns} ) SELECT {sourceColumns} FROM [dbo].[{_tempTableName}] AS [a] WHERE NOT EXISTS(SELECT 1 FROM [dbo].[{p.TableName}] AS [b] WHERE {joinSql})") { CommandTimeout = commandTimeout * data.Count / 10000 });
+            commandModels.Add(new SqlCommandModel($@"INSERT INTO [dbo].[{p.TableName}] ( {insertColumns} ) SELECT {sourceColumns} FROM [dbo].[{_tempTableName}] AS [a] WHERE NOT EXISTS(SELECT 1 FROM [dbo].[{p.TableName}] AS [b] WHERE {joinSql})") { CommandTimeout = Math.Max(commandTimeout, commandTimeout * data.Count / 10000) });
 
             //处理时间戳
             if (responseDTO.CurrentTimestamp == null || responseDTO.CurrentTimestamp.Length < 8)
