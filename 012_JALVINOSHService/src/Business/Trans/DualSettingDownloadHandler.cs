@@ -81,7 +81,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     }
                 }
                 catch (Exception exp)
-                { DownloadError(exp.Message, downloadParameter, exp); }
+                { writeFiles = false; DownloadError(exp.Message, downloadParameter, exp); }
             }
 
             // 判断本次操作是否有效
