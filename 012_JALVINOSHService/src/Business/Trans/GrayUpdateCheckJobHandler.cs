@@ -23,7 +23,7 @@ namespace JALVINO.SH.Service.Business.Trans
         {
             try
             {
-                Thread.Sleep(TimeSpan.FromSeconds(Math.Abs(new Random(5).Next(1, 60))));
+                Thread.Sleep(TimeSpan.FromSeconds(Math.Abs(new Random().Next(1, 60))));
 
                 if (EVMETOREngine.Instance.RunningType != BootType.Service) { return; }
 
