@@ -81,7 +81,8 @@ namespace JALVINO.SH.Service.Business.Trans
                     // One command serves every row and then the checkpoint; clearing its
                     // parameters before each use keeps one row's names from clashing with the
                     // next.
-                    var command = tran.Connection.CreateCommand();
+                    using (var command = tran.Connection.CreateCommand())
+                    {
                     command.Transaction = tran;
 
                     command.CommandText = sql;
@@ -107,6 +108,7 @@ namespace JALVINO.SH.Service.Business.Trans
 						});
 
                     command.ExecuteNonQuery();
+                    }
 
                     tran.Commit();
 
