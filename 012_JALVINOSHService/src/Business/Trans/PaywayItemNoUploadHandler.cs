@@ -4,7 +4,7 @@
  * end_timestamp saved in t_transfer_endpoint for this table, or a new eight-byte array when none
  * is saved. Each batch's last timestamp becomes the lower bound for the next query. That timestamp
  * is written back to t_transfer_endpoint only when the server reports success. The loop ends on
- * the first empty query, and any exception stops the run and is logged.
+ * the first empty query or failed upload, and any exception stops the run and is logged.
  */
 using System;
 using System.Collections.Generic;
@@ -73,7 +73,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     timeStamp = (byte[])resultTimeStamp;
                 }
 
-                // Leaves only through an empty batch or an exception.
+                // Leaves only through an empty batch, a failed upload or an exception.
                 while (true)
                 {
                     byte[] endTimeStamp = new byte[6];//记录截止时间戳，上传到服务端，服务器保存
@@ -138,8 +138,8 @@ namespace JALVINO.SH.Service.Business.Trans
                     parames.Add(new SqlParameter("@end_cm_com_no", -1));
                     parames.Add(new SqlParameter("@update_date", DateTime.Now));
 
-                    // A later run starts from the last saved stamp, while this run's next batch
-                    // still follows timeStamp, which has already advanced.
+                    // A later run starts from the last saved stamp; a failed upload ends this run
+                    // so that no later batch saves a stamp past the failed rows.
                     if (resultItem.Success)
                     {
                         _dbHelper.ExecuteNonQuery(
@@ -160,9 +160,13 @@ namespace JALVINO.SH.Service.Business.Trans
                         TableName = "t_rm_payway_itemno",
                         ElapsedTime = _sw.ElapsedMilliseconds,
                         RowCount = dt.Rows.Count,
-                        Success = true,
+                        Success = resultItem.Success,
                         TransTime = DateTime.Now
                     });
+                    if (!resultItem.Success)
+                    {
+                        return;
+                    }
                 }
             }
             catch (Exception ex)
