@@ -127,7 +127,8 @@ namespace JALVINO.SH.Service.Business.Trans
             return string.Format("INSERT INTO [dbo].[{0}] ( {1} ) VALUES ( {2} )", tableName, cols, vals);
         }
         /// <summary>
-        /// Keeps every schema column except com_no, timestamp and time_stamp. It fails with errMsg
+        /// Keeps every schema column except com_no, timestamp and time_stamp, and nullable non-key
+        /// columns with no DTO property of the same name. It fails with errMsg
         /// when a non-nullable or primary-key column has no DTO property of the same name, compared
         /// ignoring case.
         /// </summary>
@@ -143,7 +144,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     || string.Equals(field.ColumnName, "time_stamp", StringComparison.CurrentCultureIgnoreCase)) 
                     continue;
 
-                // Nullable non-key columns are not checked and still enter the column list.
+                // Nullable non-key columns with no matching property are left out of the column list.
                 if (!field.IsNullable || field.IsPrimaryKey)
                 {
                     //检查不可空的字段是否有DTO数据
@@ -154,6 +155,8 @@ namespace JALVINO.SH.Service.Business.Trans
                         return null;
                     }
                 }
+                else if (!dataProps.Any(p => string.Equals(p, field.ColumnName, StringComparison.CurrentCultureIgnoreCase)))
+                    continue;
                 matches.Add(field);
             }
             return matches;
