@@ -77,7 +77,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     TableName = "t_rm_payin_master,t_rm_payin_detail",
                     ElapsedTime = this.ExecuteTime,
                     RowCount = posPayInMasterSource.Rows.Count,
-                    Success = true,
+                    Success = dtoResponse.Success,
                     TransTime = DateTime.Now
                 });
             }
