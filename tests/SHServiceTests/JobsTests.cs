@@ -106,6 +106,20 @@ namespace SHServiceTests
         }
 
         [Fact]
+        public void RecoDaySumJobClearsItsFlagWhenAProcedureFails()
+        {
+            Procedure("pr_gen_item_like", "");
+            ShEnv.Run("IF OBJECT_ID('pr_gen_vip_buy_his') IS NOT NULL DROP PROCEDURE pr_gen_vip_buy_his");
+            Setting("use_Pub_RecoIF", "1");
+            Setting("reco_daysum_flag", "0");
+
+            new RecoDaySumJob().Execute(null);
+
+            // The missing procedure fails the run, and the next run must still find the flag at 0.
+            Assert.Equal("0", Setting("reco_daysum_flag"));
+        }
+
+        [Fact]
         public void VipSaleFlowJobSendsMemberSalesCardPaysAndVipFlows()
         {
             ShEnv.Run("INSERT INTO t_rm_posflow (pos_no, flow_no, branch_no, vip_no, oper_date) VALUES ('POS-VIP-1', 'FL-VIP-1', '0001', 'V001', GETDATE());" +

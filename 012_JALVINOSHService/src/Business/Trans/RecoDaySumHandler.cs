@@ -51,6 +51,9 @@ namespace JALVINO.SH.Service.Business.Trans
                     // query.
                     _dbHelper.CommandTimeout = 10800;
 
+                    try
+                    {
+
                     if (itemDaySum.Equals("1"))
                     {
                         _dbHelper.ExecuteNonQuery("pr_gen_item_like", CommandType.StoredProcedure);
@@ -60,7 +63,11 @@ namespace JALVINO.SH.Service.Business.Trans
                         _dbHelper.ExecuteNonQuery("pr_gen_vip_buy_his", CommandType.StoredProcedure);
                     }
                     
-                    _dbHelper.ExecuteNonQuery("update t_sys_system SET sys_var_value = '0' where sys_var_id = 'reco_daysum_flag'", CommandType.Text);
+                    }
+                    finally
+                    {
+                        _dbHelper.ExecuteNonQuery("update t_sys_system SET sys_var_value = '0' where sys_var_id = 'reco_daysum_flag'", CommandType.Text);
+                    }
                     ReportProgress("推荐商品AI运算结束");
                 }
             }
