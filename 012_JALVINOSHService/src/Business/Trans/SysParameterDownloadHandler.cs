@@ -112,7 +112,14 @@ namespace JALVINO.SH.Service.Business.Trans
                 //更新总部的第9参数后,进行服务启动
                 if (list.Any(x => string.Equals(x.sys_var_id, "permitted_9z_data_param", StringComparison.CurrentCultureIgnoreCase)))
                 {
-                    TriggerNinthJob();
+                    try
+                    {
+                        TriggerNinthJob();
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.Error(e);
+                    }
                 }
                 // Counts every received entry, including ones that were skipped or failed to
                 // encrypt.
