@@ -54,5 +54,28 @@ namespace SHServiceTests
             // VA0002's 3 points added, VA0003's 2 refunded against VA0001.
             Assert.Equal(1m, (decimal)JObject.Parse(File.ReadAllText(Path.Combine(dir, "members", "V7001.json")))["surplusScore"]);
         }
+
+        [Fact]
+        public void VipAccJobPostsASaleThatHasNoPaymentRow()
+        {
+            JobsTests.Setting("vipurl", ShEnv.Web.BaseUrl.TrimEnd('/'));
+            JobsTests.Setting("vip_merchant_id", "1001");
+            JobsTests.Setting("vip_merchant_key", "0123456789abcdef");
+            JobsTests.Setting("vip_secret_offset", "fedcba9876543210");
+            string dir = Path.Combine(ShEnv.Web.DataDir, "vipacc");
+            Directory.CreateDirectory(Path.Combine(dir, "members"));
+            File.WriteAllText(Path.Combine(dir, "merchants.json"), "{\"1001\":{\"key\":\"0123456789abcdef\",\"iv\":\"fedcba9876543210\"}}");
+            File.WriteAllText(Path.Combine(dir, "members", "V7101.json"),
+                "{\"cardNo\":\"V7101\",\"accountCode\":\"A7101\",\"memberName\":\"B\",\"levelNo\":\"1\",\"status\":1,\"scoredAbility\":1,\"financeAbility\":1}");
+            JobsTests.Setting("pos_record_vip", "1");
+            JobsTests.Setting("pos_consume_type", "1");
+            JobsTests.Setting("gl_itm_cls_nolen", "2");
+            ShEnv.Run("INSERT INTO t_rm_posflow (pos_no, flow_no, branch_no, vip_no, oper_date, points_flag) VALUES ('P-VA0101', 'VA0101', '0001', 'V7101', GETDATE(), '1')");
+
+            new VipAccJob().Execute(null);
+
+            Assert.True(File.Exists(Path.Combine(dir, "orders", "VA0101.json")));
+            Assert.Equal("0", ShEnv.Scalar("SELECT points_flag FROM t_rm_posflow WHERE pos_no = 'P-VA0101'").ToString().Trim());
+        }
     }
 }

@@ -406,9 +406,12 @@ namespace JALVINO.SH.Service.Business.Trans
                     vip.vip_end_date = Convert.ToDateTime(dataInfo.endDate);
                 }
                 vip.mobile = dataInfo.memberMobile;
-                // Not guarded like the dates above; a null birthday text converts to
-                // DateTime.MinValue.
-                vip.birthday = Convert.ToDateTime(dataInfo.memberBirthday);
+                // Guarded like the dates above; an empty birthday text leaves the field as it
+                // was.
+                if (!string.IsNullOrEmpty(dataInfo.memberBirthday))
+                {
+                    vip.birthday = Convert.ToDateTime(dataInfo.memberBirthday);
+                }
                 //状态：1正常，2挂失, 3冻结, 4作废, 5失效
                 vip.card_status = dataInfo.status.ToString().ToCharArray()[0];
 
@@ -521,7 +524,7 @@ namespace JALVINO.SH.Service.Business.Trans
                                 // A failing code here can only come from the re-query of the card
                                 // found by account, since QueryMemberAccount returns null for its
                                 // own failures.
-                                if (retCommonQueryDTO != null && retCommonQueryDTO.returnCode != 1000)
+                                if (retCommonQueryDTO == null || retCommonQueryDTO.returnCode != 1000)
                                 {
                                     // The sale is marked 2 so it is not picked up again, and the
                                     // loop moves on to the next sale.
@@ -563,7 +566,7 @@ namespace JALVINO.SH.Service.Business.Trans
                                 var result= dt2.AsEnumerable().FirstOrDefault(f => f.Field<string>("pos_no").Trim() == pos_no);
                                 // The sale amount is sent in hundredths: a sale_amount of 12.34 is
                                 // sent as 1234.
-                                vipinput.amount = result["sale_amount"] != null ? result["sale_amount"].TryDecimal(0) * 100 : 0.00m;
+                                vipinput.amount = result != null && result["sale_amount"] != null ? result["sale_amount"].TryDecimal(0) * 100 : 0.00m;
                                 tmpVipInfo = SaveConsumeOrder(vipinput);
                             }
                             else if (calu >= 0 && points_flag == "3")
@@ -644,8 +647,8 @@ namespace JALVINO.SH.Service.Business.Trans
                 catch (Exception ex)
                 {
                     // Orders already posted to the platform during this run sit outside the
-                    // database transaction, so rolling back does not withdraw them.
-                    trans.Rollback();
+                    // database transaction, so the flags already written for them are kept.
+                    trans.Commit();
                     Logger.Error("云会员-定时云会员断网积分上传异常:" + ex.Message);
                     return false;
                 }
