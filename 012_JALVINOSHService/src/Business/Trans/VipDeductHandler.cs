@@ -133,7 +133,7 @@ namespace JALVINO.SH.Service.Business.Trans
                 // For refund lines (sell_way 'B') money and quantity are negated, and oper_date is
                 // taken from the sale named by voucher_no when one exists. wxsf_order holds the 24
                 // characters after the 4-character web-order prefix of other_memo, and is empty
-                // otherwise. Sales whose flow already has a row with Fa_status '1' are excluded.
+                // otherwise. Sales whose flow already has a row with Fa_status '1' or '2' are excluded.
                 // topNo is formatted straight into the SQL.
                 sqlSel = string.Format(@"SELECT TOP {0} d.com_no,  (case when p.sell_way = 'B' then isnull((select top 1 oper_date from t_rm_saleflow where flow_no = m.voucher_no),m.oper_date) else m.oper_date end) as oper_date,
 									m.oper_date AS flow_date,
@@ -150,7 +150,7 @@ namespace JALVINO.SH.Service.Business.Trans
                                     and  d.sale_money <> 0
                                     and not exists(select 1 from t_vip_fathercard_deduct_flow rt 
                                         where rt.flow_no = m.flow_no and oper_date between @adt_from and @adt_to
-                                            and left(branch_no,4) = @branch_no and Fa_status = '1' )
+                                            and left(branch_no,4) = @branch_no and Fa_status in ('1', '2') )
                                     AND d.com_no > {1}
                             order by d.com_no asc ", batchCount,topNo);
 
@@ -520,9 +520,8 @@ namespace JALVINO.SH.Service.Business.Trans
 
                     byte[] ntImestamp = new byte[6];
 					// The in-memory watermark moves to the last row's TIME_STAMP whether or not
-					// the post succeeds. A failed batch is therefore not resent in this run, but
-					// is picked up again next run because the stored endpoint only moves on
-					// success.
+					// the post succeeds. A failed batch ends the run, so the stored endpoint stays
+					// before it and the next run sends it again.
 					ntImestamp = list.LastOrDefault().TIME_STAMP;
 					timestamp = ntImestamp;
 
@@ -545,12 +544,16 @@ namespace JALVINO.SH.Service.Business.Trans
 					{
 						Dir=EVMETOR.SH.Trans.Contracts.DTO.TransDirection.UPLOAD,
 						DisplayName = "会员分销提成流水",
-						TableName = "t_rm_payway_itemno",
+						TableName = tableName,
 						ElapsedTime = (decimal)ExecuteTime,
 						RowCount = list.Count,
-						Success = true,
+						Success = response.Success,
 						TransTime = DateTime.Now
 					});
+					if (!response.Success)
+					{
+						return;
+					}
 				}
 			}
 			catch (Exception ex)
