@@ -33,6 +33,11 @@ namespace JALVINO.SH.Service.Business.Trans
         private readonly string _tempFlowTable = "TEMP_SRV_DAYSUM_FLOW";
 
         /// <summary>
+        /// 本次检查中是否有未通过的日期
+        /// </summary>
+        private bool _dayMissed;
+
+        /// <summary>
         /// 构造函数
         /// </summary>
         public DaysumUploadCheckHandler()
@@ -58,6 +63,7 @@ namespace JALVINO.SH.Service.Business.Trans
 
             // 检查开始日期
 
+            _dayMissed = false;
             DateTime chkDate = GetCheckStartDate();
 
             // MinValue means there is no usable saved check date and no local daysum rows.
@@ -118,7 +124,7 @@ namespace JALVINO.SH.Service.Business.Trans
                 if (request.Success)
                 {
                     List<decimal> serverFlows = request.GetResponseData<List<decimal>>();
-                    VerifyMissingFlows(chkDate, serverFlows);
+                    if (!VerifyMissingFlows(chkDate, serverFlows)) _dayMissed = true;
                     // The day advances whatever VerifyMissingFlows returns; its failures are
                     // logged there and not retried by this loop.
                     chkDate = chkDate.AddDays(1);
@@ -134,7 +140,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     EVMETOREngine.Instance.DbLogger.SaveTransLogAsync(CreateLog(false, message, "ERR"));
 
                     // 延迟后再重试
-                    Thread.Sleep(TimeSpan.FromSeconds(Math.Abs(new Random(5).Next(1, 60))));
+                    Thread.Sleep(TimeSpan.FromSeconds(Math.Abs(new Random().Next(1, 60))));
 
                     skipCount++;
 
@@ -144,6 +150,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     if (skipCount > 2) // 连续失败三次则跳过
                     {
                         EVMETOREngine.Instance.DbLogger.SaveTransLogAsync(CreateLog(false, $"连续检查{skipCount + 1}次失败，将跳过{chkDate.ToString("yyyy-MM-dd")}日期的日结数据检查。", "ERR"));
+                        _dayMissed = true;
                         chkDate = chkDate.AddDays(1);
                         skipCount = 0;
                     }
@@ -184,6 +191,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     EVMETOREngine.Instance.DbLogger.SaveTransLogAsync(CreateLog(false, string.Format("{0}的日结数据检查异常：总部数据{1}条，大于本地数据{2}条。", checkDate.ToString("yyyy-MM-dd"), serverFlows.Count, flowCount), ">"));
                     // *注意：由于可能有重复上传的数据，下次检查时不会传输比对完全正确的数据，
                     // 这样可以保证数据不会丢失，寄希望于下次检查能保持总部数据和分店数据一致（因为有上次检查日期的保证）。
+                    _dayMissed = true;
                     return true;
                 }
 
@@ -391,7 +399,8 @@ namespace JALVINO.SH.Service.Business.Trans
         {
             // Upsert of a single row keyed on daysum_verify_date, so each save overwrites the
             // previous one; days are checked in ascending order, so within a run the value only
-            // moves forward.
+            // moves forward. Once a day of the run has not passed, no later day is stored.
+            if (_dayMissed) return;
             _dbContext.SqlQuery(@"IF EXISTS(SELECT 1 FROM dbo.t_sys_system WHERE sys_var_id = @id) BEGIN UPDATE dbo.t_sys_system SET sys_var_value = @val WHERE sys_var_id = @id END ELSE BEGIN INSERT INTO dbo.t_sys_system (sys_var_id, sys_var_name, sys_var_value, branch_no) VALUES (@id, @id, @val, @branch_no) END"
                 , new { id = "daysum_verify_date", val = date.ToString("yyyy-MM-dd"), branch_no = EVMETOREngine.Instance.Config.BranchNo }, CommandType.Text);
         }

@@ -3,7 +3,8 @@
  * re-sends extra local rows. VerifyUploadData walks day by day from GetCheckStartDate to the last
  * completed day. For each day it asks head office for the flow numbers through RequestVerifyData
  * and hands them to VerifyMissingFlows. Matching counts and successful re-sends store the day
- * through SaveCheckDate, and the next run resumes after the stored day. When the branch has more
+ * through SaveCheckDate unless an earlier day of the run did not pass, and the next run resumes
+ * after the stored day. When the branch has more
  * rows, head office's numbers go into a scratch table and UploadMissingData posts the local rows
  * that are not in it.
  */
@@ -38,6 +39,11 @@ namespace JALVINO.SH.Service.Business.Trans
         /// </summary>
         private readonly string _tableName = "t_vip_fathercard_deduct_flow";
 
+        /// <summary>
+        /// 本次检查中是否有未通过的日期
+        /// </summary>
+        private bool _dayMissed;
+
         public VipDeductUploadCheckHandler() : base(string.Empty)
         {
         }
@@ -52,6 +58,7 @@ namespace JALVINO.SH.Service.Business.Trans
             if (!EVMETOREngine.Instance.Config.SystemInitilized || string.IsNullOrEmpty(EVMETOREngine.Instance.Config.BranchNo)) return;
 
             //1、到数据库查最小的记录时间，并取出最后的检查时间
+            _dayMissed = false;
             DateTime checkStartDate = this.GetCheckStartDate();
             // MinValue means there is neither a stored check date nor any local flow row, so there
             // is nothing to compare.
@@ -82,7 +89,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     var temp = response.GetResponseData<List<decimal>>();
 
                     //3、到本地数据库取指定日期的流水号
-                    VerifyMissingFlows(checkStartDate, temp);
+                    if (!VerifyMissingFlows(checkStartDate, temp)) _dayMissed = true;
                     checkStartDate = checkStartDate.AddDays(1);
 
                     retryCount = 0;
@@ -95,7 +102,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     EVMETOREngine.Instance.DbLogger.SaveTransLogAsync(CreateLog(false, desc, "ERR"));
 
                     //响应失败，等待1-59秒后重试
-                    Thread.Sleep(TimeSpan.FromSeconds(Math.Abs(new Random(5).Next(1, 60))));
+                    Thread.Sleep(TimeSpan.FromSeconds(Math.Abs(new Random().Next(1, 60))));
                     retryCount++;
 
                     // Trace: failures one, two and three raise retryCount to 1, 2 and 3. The third
@@ -105,6 +112,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     {
                         var dataDesc = string.Format("连续检查{0}次失败，将跳过{1}日期的会员分销提成数据检查。", (retryCount + 1), checkStartDate.ToString("yyyy-MM-dd"));
                         EVMETOREngine.Instance.DbLogger.SaveTransLogAsync(CreateLog(false, dataDesc, "ERR"));
+                        _dayMissed = true;
                         checkStartDate = checkStartDate.AddDays(1);
                         retryCount = 0;
                     }
@@ -140,6 +148,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     EVMETOREngine.Instance.DbLogger.SaveTransLogAsync(CreateLog(false, string.Format("{0}的会员分销提成数据检查异常：总部数据{1}条，大于本地数据{2}条。", checkDate.ToString("yyyy-MM-dd"), serverFlows.Count, localFlowCount), ">"));
                     // Fewer local rows cannot be repaired by uploading, so this case is only
                     // logged and returns true without storing the check date.
+                    _dayMissed = true;
                     return true;
                 }
 
@@ -299,6 +308,7 @@ namespace JALVINO.SH.Service.Business.Trans
         private void SaveCheckDate(DateTime date)
         {
             //保存检查日期
+            if (_dayMissed) return;
             _dbContext.SqlQuery(@"IF EXISTS(SELECT 1 FROM dbo.t_sys_system WHERE sys_var_id = @id) BEGIN UPDATE dbo.t_sys_system SET sys_var_value = @val WHERE sys_var_id = @id END ELSE BEGIN INSERT INTO dbo.t_sys_system (sys_var_id, sys_var_name, sys_var_value, branch_no) VALUES (@id, @id, @val, @branch_no) END", new
             {
                 id = "vip_deduct_verify_date",
