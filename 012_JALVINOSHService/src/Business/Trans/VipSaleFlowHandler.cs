@@ -5,7 +5,8 @@
  * 500 newer rows in row-version order. It copies those rows into DTOs, posts the list to a
  * DataTrans path and, on success, saves the batch's highest row version back to
  * t_transfer_endpoint before writing a transfer log entry. The cycle repeats until a query finds
- * nothing newer. All methods share _tableName and _sw, and each sets _tableName before any use.
+ * nothing newer or a post fails. All methods share _tableName and _sw, and each sets _tableName
+ * before any use.
  */
 using System;
 using System.Collections.Generic;
@@ -77,8 +78,8 @@ namespace JALVINO.SH.Service.Business.Trans
                     //如果数据库有记录则从数据库获取
                     endTimestamp = (byte[])dbTimestamp;
                 }
-                // Each pass sends one batch, and the only normal exit is the return when a query
-                // finds nothing above endTimestamp. Example: 1,200 qualifying rows go up as 500,
+                // Each pass sends one batch, and the loop returns when a query finds nothing
+                // above endTimestamp or a post fails. Example: 1,200 qualifying rows go up as 500,
                 // 500 and 200, and the fourth query comes back empty.
                 while (true)
                 {
@@ -183,9 +184,13 @@ namespace JALVINO.SH.Service.Business.Trans
                             TableName = _tableName,
                             ElapsedTime = (decimal)_sw.ElapsedMilliseconds,
                             RowCount = dt.Rows.Count,
-                            Success = true,
+                            Success = res.Success,
                             TransTime = DateTime.Now
                         });
+                    if (!res.Success)
+                    {
+                        return;
+                    }
 
 
                 }
@@ -317,9 +322,13 @@ namespace JALVINO.SH.Service.Business.Trans
                             TableName = _tableName,
                             ElapsedTime = (decimal)_sw.ElapsedMilliseconds,
                             RowCount = dt.Rows.Count,
-                            Success = true,
+                            Success = res.Success,
                             TransTime = DateTime.Now
                         });
+                    if (!res.Success)
+                    {
+                        return;
+                    }
 
 
                 }
@@ -431,9 +440,13 @@ namespace JALVINO.SH.Service.Business.Trans
                             TableName = _tableName,
                             ElapsedTime = (decimal)_sw.ElapsedMilliseconds,
                             RowCount = dt.Rows.Count,
-                            Success = true,
+                            Success = res.Success,
                             TransTime = DateTime.Now
                         });
+                    if (!res.Success)
+                    {
+                        return;
+                    }
 
 
                 }
@@ -551,9 +564,13 @@ namespace JALVINO.SH.Service.Business.Trans
                             TableName = _tableName,
                             ElapsedTime = (decimal)_sw.ElapsedMilliseconds,
                             RowCount = dt.Rows.Count,
-                            Success = true,
+                            Success = res.Success,
                             TransTime = DateTime.Now
                         });
+                    if (!res.Success)
+                    {
+                        return;
+                    }
 
 
                 }
