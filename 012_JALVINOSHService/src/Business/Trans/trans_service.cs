@@ -77,7 +77,16 @@ namespace JALVINO.SH.Service.Business.Trans
     {
         public int HandleData(DownloadParameter downloadParameter, DownloadResponseDTO responseDTO)
         {
-            var list = responseDTO.GetResponseData<List<WddRepairPayway>>();
+            List<WddRepairPayway> list;
+            try
+            {
+                list = responseDTO.GetResponseData<List<WddRepairPayway>>();
+            }
+            catch (Exception ex)
+            {
+                DownloadError(ex.Message, downloadParameter, ex);
+                return -1;
+            }
             // Progress is reported before the empty check, so a null or empty response still
             // reports 0 rows.
             ReportProgress(string.Format("获取到：{0}条数据", list == null ? 0 : list.Count));
