@@ -40,20 +40,28 @@ namespace PubConsoleTests
 
         protected override void Answer(Forms.Form f) => AnswerFileDialog(f, _picked);
 
-        [Fact]
-        public void YunkeUpdate_UnpacksThePackageAndRunsItsScripts()
+        /// <summary>Puts version 20261218 with the script p1.sql on the update centre, asks for the update and waits
+        /// until it is installed.</summary>
+        GCommonBll InstallPackage(string script)
         {
             string files = Path.Combine(_appDir, "http", "files");
             Directory.CreateDirectory(files);
             File.WriteAllText(Path.Combine(files, "version.json"), "{\"version\":\"20261218\"}");
             using (ZipArchive zip = ZipFile.Open(Path.Combine(files, "yunke_db.zip"), ZipArchiveMode.Create))
             using (StreamWriter w = new StreamWriter(zip.CreateEntry("p1.sql").Open(), Encoding.ASCII))
-                w.Write("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('yk_script', '000', 'ran')\r\ngo\r\n");
+                w.Write(script);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PubConRAR.exe"), Path.Combine(_appDir, "PubConRAR.exe"));   // where the console keeps it
 
             new PromManager().YunkeUpdateRequest();
             GCommonBll gBll = new GCommonBll(_db);
             Wait.Until(() => gBll.GetSysParm("yunke_db_version") == "20261218", "the package was not installed");
+            return gBll;
+        }
+
+        [Fact]
+        public void YunkeUpdate_UnpacksThePackageAndRunsItsScripts()
+        {
+            GCommonBll gBll = InstallPackage("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('yk_script', '000', 'ran')\r\ngo\r\n");
             Assert.Equal("ran", gBll.GetSysParm("yk_script"));
         }
 
@@ -62,19 +70,9 @@ namespace PubConsoleTests
         [Fact]
         public void YunkeUpdate_RunsEveryBatchAsWritten()
         {
-            string files = Path.Combine(_appDir, "http", "files");
-            Directory.CreateDirectory(files);
-            File.WriteAllText(Path.Combine(files, "version.json"), "{\"version\":\"20261218\"}");
-            using (ZipArchive zip = ZipFile.Open(Path.Combine(files, "yunke_db.zip"), ZipArchiveMode.Create))
-            using (StreamWriter w = new StreamWriter(zip.CreateEntry("p1.sql").Open(), Encoding.ASCII))
-                w.Write("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('yk_case', '000', 'Ran')\r\ngo\r\n" +
+            GCommonBll gBll = InstallPackage("insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('yk_case', '000', 'Ran')\r\ngo\r\n" +
                     "insert into t_sys_system(sys_var_id, branch_no, sys_var_value) select 'yk_group', '000', count(*) from t_sys_system\r\ngroup by branch_no\r\ngo\r\n" +
                     "insert into t_sys_system(sys_var_id, branch_no, sys_var_value) values('yk_last', '000', 'last')\r\n");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PubConRAR.exe"), Path.Combine(_appDir, "PubConRAR.exe"));
-
-            new PromManager().YunkeUpdateRequest();
-            GCommonBll gBll = new GCommonBll(_db);
-            Wait.Until(() => gBll.GetSysParm("yunke_db_version") == "20261218", "the package was not installed");
             Assert.Equal("Ran", gBll.GetSysParm("yk_case"));
             Assert.NotEqual("", gBll.GetSysParm("yk_group"));
             Assert.Equal("last", gBll.GetSysParm("yk_last"));

@@ -14,8 +14,9 @@ namespace SHServiceTests
             ShEnv.Init();
         }
 
-        [Fact]
-        public void VipAccJobPostsTheSaleWithItsPointsAndClearsTheFlag()
+        /// <summary>Points the service at the cloud-member stand-in (merchant 1001) and puts a member there; returns the
+        /// stand-in's folder.</summary>
+        static string CloudMember(string cardNo, string accountCode, string name)
         {
             JobsTests.Setting("vipurl", ShEnv.Web.BaseUrl.TrimEnd('/'));
             JobsTests.Setting("vip_merchant_id", "1001");
@@ -24,8 +25,15 @@ namespace SHServiceTests
             string dir = Path.Combine(ShEnv.Web.DataDir, "vipacc");
             Directory.CreateDirectory(Path.Combine(dir, "members"));
             File.WriteAllText(Path.Combine(dir, "merchants.json"), "{\"1001\":{\"key\":\"0123456789abcdef\",\"iv\":\"fedcba9876543210\"}}");
-            File.WriteAllText(Path.Combine(dir, "members", "V7001.json"),
-                "{\"cardNo\":\"V7001\",\"accountCode\":\"A7001\",\"memberName\":\"A\",\"levelNo\":\"1\",\"status\":1,\"scoredAbility\":1,\"financeAbility\":1}");
+            File.WriteAllText(Path.Combine(dir, "members", cardNo + ".json"),
+                "{\"cardNo\":\"" + cardNo + "\",\"accountCode\":\"" + accountCode + "\",\"memberName\":\"" + name + "\",\"levelNo\":\"1\",\"status\":1,\"scoredAbility\":1,\"financeAbility\":1}");
+            return dir;
+        }
+
+        [Fact]
+        public void VipAccJobPostsTheSaleWithItsPointsAndClearsTheFlag()
+        {
+            string dir = CloudMember("V7001", "A7001", "A");
             // Points by amount: class 01 earns one point per 10.
             JobsTests.Setting("pos_record_vip", "1");
             JobsTests.Setting("pos_consume_type", "1");
@@ -58,15 +66,7 @@ namespace SHServiceTests
         [Fact]
         public void VipAccJobPostsASaleThatHasNoPaymentRow()
         {
-            JobsTests.Setting("vipurl", ShEnv.Web.BaseUrl.TrimEnd('/'));
-            JobsTests.Setting("vip_merchant_id", "1001");
-            JobsTests.Setting("vip_merchant_key", "0123456789abcdef");
-            JobsTests.Setting("vip_secret_offset", "fedcba9876543210");
-            string dir = Path.Combine(ShEnv.Web.DataDir, "vipacc");
-            Directory.CreateDirectory(Path.Combine(dir, "members"));
-            File.WriteAllText(Path.Combine(dir, "merchants.json"), "{\"1001\":{\"key\":\"0123456789abcdef\",\"iv\":\"fedcba9876543210\"}}");
-            File.WriteAllText(Path.Combine(dir, "members", "V7101.json"),
-                "{\"cardNo\":\"V7101\",\"accountCode\":\"A7101\",\"memberName\":\"B\",\"levelNo\":\"1\",\"status\":1,\"scoredAbility\":1,\"financeAbility\":1}");
+            string dir = CloudMember("V7101", "A7101", "B");
             JobsTests.Setting("pos_record_vip", "1");
             JobsTests.Setting("pos_consume_type", "1");
             JobsTests.Setting("gl_itm_cls_nolen", "2");
