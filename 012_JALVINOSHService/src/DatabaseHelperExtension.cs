@@ -126,7 +126,7 @@ queryModel.SelectSql, queryModel.OrderByField, GroupIndexColumnName, "IsSubtotal
                         // Without grouping, only the single '合计' row is read, and only when
                         // subtotal fields exist. It is returned in Subtotal but is never inserted
                         // into the temporary table.
-                        sumString = String.Format("SELECT '合计' AS {0}, 100000 AS {1}, {2} FROM {3}",
+                        sumString = String.Format(string.IsNullOrEmpty(queryModel.GroupField) ? "SELECT 100000 AS {1}, {2} FROM {3}" : "SELECT '合计' AS {0}, 100000 AS {1}, {2} FROM {3}",
                             queryModel.GroupField,
                             GroupIndexColumnName,
                             sumString,
@@ -185,13 +185,13 @@ queryModel.SelectSql, queryModel.OrderByField, GroupIndexColumnName, "IsSubtotal
                             // GroupIndex is written as the group's maximum plus one, so the
                             // subtotal sorts right after the group's last detail row. For example,
                             // a group with 7 rows gets 8. The group column is sent as NVarChar and
-                            // every other column as Int.
+                            // every other column as Decimal.
                             var pars = subtotalDt.Columns.OfType<DataColumn>().Select(c => new SqlParameter()
                             {
                                 ParameterName = "@" + c.ColumnName,
                                 Value = c.ColumnName.Equals(GroupIndexColumnName) ? (gRow[c].TryDecimal() + 1m) : gRow[c],
                                 SqlDbType = c.ColumnName.Equals(queryModel.GroupField, StringComparison.CurrentCultureIgnoreCase) ?
-                                SqlDbType.NVarChar : SqlDbType.Int
+                                SqlDbType.NVarChar : SqlDbType.Decimal
                             }).ToArray();
                             command.Parameters.Clear();
                             command.Parameters.AddRange(pars);
@@ -395,7 +395,7 @@ SELECT  ROW_NUMBER() OVER(PARTITION BY {1} ORDER BY temp.{2}) AS {3}, 0 AS {4}, 
                         ParameterName = "@p" + i,
                         Value = c.ColumnName.Equals(GroupIndexColumnName) ? ((queryModel.FirstGroupIndex ? 0m : gRow[c].TryDecimal() + 1m)) : gRow[c],
                         SqlDbType = (queryModel.GroupFields.ToList().Exists(f => string.Equals(f, c.ColumnName, StringComparison.CurrentCultureIgnoreCase))
-                        || String.Equals(c.ColumnName, "group_title", StringComparison.CurrentCultureIgnoreCase)) ? SqlDbType.NVarChar : SqlDbType.Int
+                        || String.Equals(c.ColumnName, "group_title", StringComparison.CurrentCultureIgnoreCase)) ? SqlDbType.NVarChar : SqlDbType.Decimal
                     }).ToArray();
                     command.Parameters.Clear();
                     command.Parameters.AddRange(pars);

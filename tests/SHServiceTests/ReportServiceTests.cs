@@ -128,5 +128,46 @@ INSERT INTO t_rm_item_sale_times VALUES ('6902', 6);");
                 new JObject { ["param"] = new JObject { ["oper_date"] = "2026-12-01", ["branch_no"] = ShEnv.BranchNo } });
             Assert.Equal("1001", daysum.Single()["casher_no"].ToString().Trim());
         }
+
+        private static bool _otherBranchSeeded;
+
+        /// <summary>One sale at branch 0002 in the last minute of 2026-12-01 and its till count; the cases above ask for branch 0001 only.</summary>
+        private static void SeedOtherBranch()
+        {
+            lock (typeof(ReportServiceTests))
+            {
+                if (_otherBranchSeeded) return;
+                ShEnv.Run(@"
+INSERT INTO t_rm_saleflow (flow_no, flow_id, branch_no, item_no, sale_price, source_price, sale_qnty, sale_money, sell_way, oper_id, sale_man, counter_no, oper_date, voucher_no, flowno_rand, spec_flag, spec_sheet_no, pref_amt)
+  VALUES ('0002202612010001', 1, '0002', '6901', 3.5, 3.5, 1, 3.5, 'A', '1001', 'S01', 'C1', '2026-12-01 23:59:30', '', '2234', '', '', 0);
+INSERT INTO t_rm_posflow (pos_no, flow_no, branch_no, oper_id, vip_no, oper_date, posid, uptime, voucher_no, flowno_rand)
+  VALUES ('P0003', '0002202612010001', '0002', '1001', '', '2026-12-01 23:59:30', '01', NULL, '', '2234');
+INSERT INTO t_rm_possale (pos_no, flow_id, item_no, sale_price, source_price, sale_qnty, sale_money, pref_amt, sell_way, sale_man, counter_no, spec_flag, spec_sheet_no, ot_spec_sheet_no)
+  VALUES ('P0003', 1, '6901', 3.5, 3.5, 1, 3.5, 0, 'A', 'S01', 'C1', '', '', '');
+INSERT INTO t_rm_pos_account VALUES ('0002', '01', '1001', 1, '2026-12-01', '2026-12-01 08:00', '2026-12-01 23:59', 7.25, 7.5, '1');");
+                _otherBranchSeeded = true;
+            }
+        }
+
+        private static List<JToken> QueryDay(string report, JObject param)
+        {
+            param["beginDate"] = "2026-12-01 00:00:00";
+            param["endDate"] = "2026-12-01 23:59:59";
+            var grid = Call(report + ":Query", new JObject { ["param"] = param, ["beginPosition"] = 1, ["endPosition"] = 100 });
+            Assert.True((bool)grid["success"], report + ": " + grid["message"]);
+            return ((JArray)grid["rows"]).ToList();
+        }
+
+        [Fact]
+        public void GroupSubtotalsKeepTheirDecimals()
+        {
+            SeedOtherBranch();
+            var rows = QueryDay("RptPOSCheckService", new JObject { ["branch_no"] = "0002", ["groupFields"] = "pos_no" });
+            // The till's one count, then its subtotal row.
+            Assert.Equal(2, rows.Count);
+            var subtotal = rows.Last();
+            Assert.Equal(7.25m, (decimal)subtotal["sale_amt"]);
+            Assert.Equal(7.5m, (decimal)subtotal["hand_amt"]);
+        }
     }
 }
