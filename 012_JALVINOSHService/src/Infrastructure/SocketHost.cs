@@ -74,7 +74,8 @@ namespace JALVINO.SH.Service.Infrastructure
                 IPAddress ipAddress = IPAddress.None;
                 if (!IPAddress.TryParse(ipStr, out ipAddress))
                 {
-                    ipAddress = Dns.GetHostEntry(ipStr).AddressList.Where(a => a.AddressFamily == AddressFamily.InterNetwork).FirstOrDefault();
+                    var addresses = Dns.GetHostEntry(ipStr).AddressList;
+                    ipAddress = addresses.Where(a => a.AddressFamily == AddressFamily.InterNetwork).FirstOrDefault() ?? addresses.FirstOrDefault();
                     if (ipAddress != null)
                     {
                         ipStr = ipAddress.ToString();
@@ -357,6 +358,7 @@ namespace JALVINO.SH.Service.Infrastructure
 
         //按重连间隔定时重连
         private bool _reconnectStarted = false;
+        private readonly object _reconnectLock = new object();
         private void StartReconnecting()
         {
             if (SockClient == null)
@@ -369,11 +371,14 @@ namespace JALVINO.SH.Service.Infrastructure
                 Logger.Debug("重连错误：客户端已连接。");
                 return;
             }
-            if (_reconnectStarted)
+            lock (_reconnectLock)
             {
-                return;
+                if (_reconnectStarted)
+                {
+                    return;
+                }
+                _reconnectStarted = true;
             }
-            _reconnectStarted = true;
             Task.Factory.StartNew(() =>
             {
                 while (!SockClient.Connected)
