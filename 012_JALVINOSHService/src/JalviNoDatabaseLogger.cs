@@ -140,7 +140,14 @@ namespace JALVINO.SH.Service
                         // After a rollback, the dequeued items go to the back of the queue, behind
                         // any entries not yet taken. They are retried at the next flush that meets
                         // the threshold.
-                        uow.Session.RollbackTransaction();
+                        try
+                        {
+                            uow.Session.RollbackTransaction();
+                        }
+                        catch (Exception rollbackEx)
+                        {
+                            Logger.Error(rollbackEx);
+                        }
                         // 回滚加入
                         foreach (var item in parms)
                         {
