@@ -25,7 +25,17 @@ namespace JALVINO.SH.Service.Socket
         {
             var gridResponseDTO = new GridResponseDTO();
 
-            var sumDTO = QueryReportSummary(requestPar.param);
+            ReportSumDTO sumDTO;
+            try
+            {
+                sumDTO = QueryReportSummary(requestPar.param);
+            }
+            catch (Exception ex)
+            {
+                gridResponseDTO.success = false;
+                gridResponseDTO.message = ex.Message;
+                return gridResponseDTO;
+            }
 
             if (sumDTO != null)
             {
@@ -144,6 +154,7 @@ namespace JALVINO.SH.Service.Socket
             catch (Exception ex)
             {
                 Logger.Error((ex.InnerException ?? ex).Message);
+                throw;
             }
 
             return sumDto;
