@@ -13,6 +13,7 @@ using EVMETOR.SH.Trans.Contracts.Socket.Prc;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlTypes;
 using System.Text;
 namespace JALVINO.SH.Service.Socket.Prc
 {
@@ -42,8 +43,8 @@ namespace JALVINO.SH.Service.Socket.Prc
 									and (oper_date between @beginDate and @endDate)
 									and pay_way='SHP'");
 
-            // Both keys must be present; with only one, neither date parameter is added. BETWEEN
-            // includes both ends of the range.
+            // Without both keys the date range is left open. BETWEEN includes both ends of the
+            // range.
             if (conditions.ContainsKey("beginDate")
                 && conditions.ContainsKey("endDate"))
             {
@@ -53,6 +54,17 @@ namespace JALVINO.SH.Service.Socket.Prc
                     SqlDbType = System.Data.SqlDbType.DateTime
                 });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>())
+                {
+                    SqlDbType = System.Data.SqlDbType.DateTime
+                });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value)
+                {
+                    SqlDbType = System.Data.SqlDbType.DateTime
+                });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value)
                 {
                     SqlDbType = System.Data.SqlDbType.DateTime
                 });

@@ -11,6 +11,7 @@ using EVMETOR.Core.Data.Flying;
 using EVMETOR.SH.Trans.Contracts.DTO.Prc;
 using EVMETOR.SH.Trans.Contracts.Socket.Prc;
 using System.Data;
+using System.Data.SqlTypes;
 using System.Text;
 using System.Collections.Generic;
 
@@ -109,11 +110,16 @@ namespace JALVINO.SH.Service.Socket.Prc
                                     b.main_supcust
                                        ");
 
-            // The date parameters are added only when both keys are present.
+            // Without both keys the date range is left open.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<System.DateTime>()) { SqlDbType = SqlDbType.DateTime });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<System.DateTime>()) { SqlDbType = SqlDbType.DateTime });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value) { SqlDbType = SqlDbType.DateTime });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value) { SqlDbType = SqlDbType.DateTime });
             }
             // The plan text is matched anywhere because it is wrapped in % on both sides; the
             // other filters are prefix matches and become '%' when absent.

@@ -6,6 +6,7 @@ using EVMETOR.Core.Data.Flying;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlTypes;
 using System.Linq;
 using System.Text;
 
@@ -48,6 +49,11 @@ where (spec_sheet_no LIKE @plan_no OR plan_memo LIKE @plan_no OR plan_name LIKE 
             {
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<DateTime>().ToBeginDate()) { SqlDbType = System.Data.SqlDbType.DateTime });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>().ToEndDate()) { SqlDbType = System.Data.SqlDbType.DateTime });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value) { SqlDbType = System.Data.SqlDbType.DateTime });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value) { SqlDbType = System.Data.SqlDbType.DateTime });
             }
             parameters.Add(new FakeMsSqlParameter("@plan_no", "%" + (conditions.ContainsKey("plan_no") ? conditions["plan_no"].ToObject<string>() : "") + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 20 });
             parameters.Add(new FakeMsSqlParameter("@branch_no", (conditions.ContainsKey("branch_no") ? conditions["branch_no"].ToObject<string>() : "") + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 6 });

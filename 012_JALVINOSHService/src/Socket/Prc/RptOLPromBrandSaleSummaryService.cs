@@ -14,6 +14,7 @@ using EVMETOR.SH.Trans.Contracts.Socket.Prc;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlTypes;
 using System.Text;
 namespace JALVINO.SH.Service.Socket.Prc
 {
@@ -63,7 +64,7 @@ namespace JALVINO.SH.Service.Socket.Prc
                         and (b.item_brand like @item_brand or b.item_brand is null ) {0} {1} {2} 
                     group by pf.branch_no, c.branch_name, b.item_brand, f.code_name ");
 
-            // Both bounds are exclusive, and the parameters are added only when both keys exist.
+            // Both bounds are exclusive; without both keys the range is left open.
             if (conditions.ContainsKey("beginDate")
                 && conditions.ContainsKey("endDate"))
             {
@@ -73,6 +74,17 @@ namespace JALVINO.SH.Service.Socket.Prc
                     SqlDbType = System.Data.SqlDbType.DateTime
                 });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>())
+                {
+                    SqlDbType = System.Data.SqlDbType.DateTime
+                });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value)
+                {
+                    SqlDbType = System.Data.SqlDbType.DateTime
+                });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value)
                 {
                     SqlDbType = System.Data.SqlDbType.DateTime
                 });

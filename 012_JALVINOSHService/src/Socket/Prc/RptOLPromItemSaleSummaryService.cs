@@ -11,6 +11,7 @@ using EVMETOR.Core.Data.Flying;
 using EVMETOR.SH.Trans.Contracts.DTO.Prc;
 using EVMETOR.SH.Trans.Contracts.Socket.Prc;
 using System.Data;
+using System.Data.SqlTypes;
 using System.Text;
 using System.Collections.Generic;
 
@@ -68,11 +69,16 @@ namespace JALVINO.SH.Service.Socket.Prc
                             and (b.item_brand like @item_brand or b.item_brand is null ) {0} {1} {2}
                         group by  pf.branch_no,c.branch_name, b.item_no,b.item_subno, b.item_name,b.sup_ly_rate,b.item_clsno ) as t");
 
-            // The date parameters are added only together, when both keys are present.
+            // Without both keys the date range is left open.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<System.DateTime>()) { SqlDbType = SqlDbType.DateTime });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<System.DateTime>()) { SqlDbType = SqlDbType.DateTime });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value) { SqlDbType = SqlDbType.DateTime });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value) { SqlDbType = SqlDbType.DateTime });
             }
             // spec_flag and item_no are prefix filters, and a missing key leaves just '%'.
             parameters.Add(new FakeMsSqlParameter("@spec_flag", (conditions.ContainsKey("spec_flag") ? conditions["spec_flag"].ToObject<string>() : "") + "%") { SqlDbType = SqlDbType.VarChar, Size = 20 });

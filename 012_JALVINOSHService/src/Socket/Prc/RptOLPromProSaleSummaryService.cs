@@ -11,6 +11,7 @@ using EVMETOR.Core.Data.Flying;
 using EVMETOR.SH.Trans.Contracts.DTO.Prc;
 using EVMETOR.SH.Trans.Contracts.Socket.Prc;
 using System.Data;
+using System.Data.SqlTypes;
 using System.Text;
 using System.Collections.Generic;
 
@@ -68,12 +69,16 @@ namespace JALVINO.SH.Service.Socket.Prc
                         group by pf.branch_no, c.branch_name, pa.spec_sheet_no, m.plan_name,
                         ( case m.range_flag when 'A' then '全场' when 'I' then '商品' when 'B' then '品牌' when 'C' then '类别' when 'S' then '供应商' else '商品' end)  ");
             
-            // Both date parameters are added only when both keys exist; if either is missing,
-            // neither is added.
+            // Without both keys the date range is left open.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<System.DateTime>()) { SqlDbType = SqlDbType.DateTime });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<System.DateTime>()) { SqlDbType = SqlDbType.DateTime });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value) { SqlDbType = SqlDbType.DateTime });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value) { SqlDbType = SqlDbType.DateTime });
             }
             // A missing key becomes the bare pattern '%', which matches any non-null value; a
             // given value is a prefix match, so '01' becomes '01%'.

@@ -11,6 +11,7 @@ using EVMETOR.Core.Data.Flying;
 using EVMETOR.SH.Trans.Contracts.DTO.Prc;
 using EVMETOR.SH.Trans.Contracts.Socket.Prc;
 using System.Data;
+using System.Data.SqlTypes;
 using System.Text;
 using System.Collections.Generic;
 
@@ -65,11 +66,16 @@ namespace JALVINO.SH.Service.Socket.Prc
                         and pa.spec_flag like @spec_flag {0} {1} {2}
                     group by pf.branch_no,bi.branch_name,c.spec_name ");
            
-            // Neither date parameter is added unless both keys are present.
+            // Without both keys the date range is left open.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<System.DateTime>()) { SqlDbType = SqlDbType.DateTime });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<System.DateTime>()) { SqlDbType = SqlDbType.DateTime });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value) { SqlDbType = SqlDbType.DateTime });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value) { SqlDbType = SqlDbType.DateTime });
             }
             parameters.Add(new FakeMsSqlParameter("@branch_no", (conditions.ContainsKey("branch_no") ? conditions["branch_no"].ToObject<string>() : "") + "%") { SqlDbType = SqlDbType.VarChar, Size = 6 });
             // spec_flag is a prefix match; when it is omitted it becomes '%', which still excludes
