@@ -14,6 +14,7 @@ using EVMETOR.SH.Trans.Contracts.Socket.Prc;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlTypes;
 using System.Text;
 namespace JALVINO.SH.Service.Socket.Prc
 {
@@ -79,6 +80,7 @@ namespace JALVINO.SH.Service.Socket.Prc
                                     left join t_pub_plan_detail_b pud on pud.plan_no=pa.spec_sheet_no  and pud.range_flag = 'I' and pud.item_no = pa.item_no
                             where ( len(pa.spec_sheet_no) > 0  )                               
                                 AND (pf.branch_no like @branch_no)
+                                AND (pf.flow_no like @flow_no)
                                 AND (pa.spec_sheet_no like @plan_no or m.plan_name like @plan_no or m.plan_memo like @plan_no)
                                 AND (pf.oper_date > @beginDate and pf.oper_date < @endDate )
                                 AND (pa.item_no like @item_no )
@@ -86,7 +88,8 @@ namespace JALVINO.SH.Service.Socket.Prc
                                 AND (b.main_supcust like @main_supcust )
                                 AND (b.item_brand like @item_brand or b.item_brand is null ) {0} {1} {2}");
 
-            // Both date parameters are added only when both keys exist.
+            // Both date parameters are taken from the request only when both keys exist; otherwise
+            // the range is left open.
             if (conditions.ContainsKey("beginDate")
                 && conditions.ContainsKey("endDate"))
             {
@@ -96,6 +99,17 @@ namespace JALVINO.SH.Service.Socket.Prc
                     SqlDbType = System.Data.SqlDbType.DateTime
                 });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>())
+                {
+                    SqlDbType = System.Data.SqlDbType.DateTime
+                });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value)
+                {
+                    SqlDbType = System.Data.SqlDbType.DateTime
+                });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value)
                 {
                     SqlDbType = System.Data.SqlDbType.DateTime
                 });
