@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Data.SqlTypes;
 using System.Linq;
 using System.Text;
 
@@ -40,6 +41,18 @@ namespace JALVINO.SH.Service.Socket.Rtm
                 });
 
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>())
+                {
+                    SqlDbType = SqlDbType.DateTime
+                });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value)
+                {
+                    SqlDbType = SqlDbType.DateTime
+                });
+
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value)
                 {
                     SqlDbType = SqlDbType.DateTime
                 });
