@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Data;
+using System.Data.SqlTypes;
 
 using CSock.Dependency;
 using Newtonsoft.Json;
@@ -92,12 +93,17 @@ GROUP BY a.branch_no,a.casher_no,c.cashier_name,b.pay_flag,(case when a.sale_way
             parameters.Add(new FakeMsSqlParameter("@casher_no", conditions.ContainsKey("casher_no") ? conditions["casher_no"].ToObject<string>() + "%" : "%") { SqlDbType = SqlDbType.VarChar });
             parameters.Add(new FakeMsSqlParameter("@branch_no", conditions.ContainsKey("branch_no") ? conditions["branch_no"].ToObject<string>() + "%" : "%") { SqlDbType = SqlDbType.VarChar });
 
-            // Bound only when both keys are present, and compared directly with a.oper_date,
-            // including its time.
+            // Compared directly with a.oper_date, including its time. Without both keys the range
+            // is left open.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<DateTime>()) { Size = 8, SqlDbType = SqlDbType.DateTime });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>()) { Size = 8, SqlDbType = SqlDbType.DateTime });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value) { Size = 8, SqlDbType = SqlDbType.DateTime });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value) { Size = 8, SqlDbType = SqlDbType.DateTime });
             }
 
             string tableCondition = string.Empty;
