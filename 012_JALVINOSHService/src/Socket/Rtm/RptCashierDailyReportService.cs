@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlTypes;
 using System.Linq.Expressions;
 using CSock.Dependency;
 using Newtonsoft.Json.Linq;
@@ -206,6 +207,11 @@ namespace JALVINO.SH.Service.Socket.Rtm
 				parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<DateTime>()) { Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
 				parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>()) { Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
 			}
+			else
+			{
+				parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value) { Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
+				parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value) { Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
+			}
 			string pzg = String.Empty;
 			if (conditions.ContainsKey("grant_branch_no") && !String.IsNullOrEmpty(conditions["grant_branch_no"].ToObject<String>()))
 			{
@@ -236,7 +242,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
             ,isnull(sum(sale_cash_HKD),0) as sale_cash_HKD,isnull(sum(sale_cash_USD),0) as sale_cash_USD
             ,isnull(sum(sale_bill_RMB),0) as sale_bill_RMB,isnull(sum(sale_card_BANK),0) as sale_card_BANK,isnull(sum(sale_card_SAV),0) as sale_card_SAV,isnull(sum(sale_card_SHP),0) as sale_card_SHP
             ,isnull(sum(sale_card_VIP),0) as sale_card_VIP,isnull(sum(give_cash_RMB),0) as give_cash_RMB,isnull(sum(trade_cash_RMB),0) as trade_cash_RMB,isnull(sum(trade_cash_other),0) as trade_cash_other,isnull(sum(sale_cash_WXZ),0) as sale_cash_WXZ,isnull(sum(sale_cash_WXF),0) as sale_cash_WXF
-            ,isnull(sum(sale_cash_ZFB),0) as sale_cash_ZFB,isnull(sum(sale_cash_JFP),0) as sale_cash_JFP,isnull(sum(sale_cash_SWX),0) as sale_cash_SWX,isnull(sum(sale_cash_SZF),0) as sale_cash_SZF
+            ,isnull(sum(sale_cash_ZFB),0) as sale_cash_ZFB,isnull(sum(sale_cash_JFP),0) as sale_cash_JFP,isnull(sum(sale_cash_SWX),0) as sale_cash_SWX,isnull(sum(sale_cash_SZF),0) as sale_cash_SZF,isnull(sum(sale_cash_SUP),0) as sale_cash_SUP
             ,isnull(sum(other_payway),0) as other_payway,isnull(sum(all_payway),0) as all_payway,isnull(sum(sale_LEV),0) as sale_LEV
             ,isnull(sum(lep_amt),0) as lep_amt,isnull(sum(chg_amt),0) as chg_amt", new Object[0]);
 		}
