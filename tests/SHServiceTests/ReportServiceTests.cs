@@ -93,21 +93,26 @@ INSERT INTO t_rm_item_sale_times VALUES ('6902', 6);");
         }
 
         [Fact]
-        public void EveryReportReturnsTheSaleOfTheDay()
+        public void EveryReportReturnsTheSaleOfTheDay() => EveryReportReturnsTheSale(true);
+
+        [Fact]
+        public void EveryReportWithoutDatesReturnsTheSale() => EveryReportReturnsTheSale(false);
+
+        private static void EveryReportReturnsTheSale(bool dated)
         {
             var failures = new List<string>();
-            foreach (var name in Reports)
+            // Without dates RptBranchWxsfVipSaleService reports today, as its own default.
+            foreach (var name in Reports.Where(n => dated || n != "RptBranchWxsfVipSaleService"))
             {
-                var query = new JObject
+                var param = new JObject { ["branch_no"] = ShEnv.BranchNo, ["branchNo"] = ShEnv.BranchNo, ["data_from"] = "A" };
+                if (dated)
                 {
-                    ["param"] = new JObject
-                    {
-                        ["beginDate"] = "2026-12-01 00:00:00", ["endDate"] = "2026-12-01 23:59:59",
-                        ["branch_no"] = ShEnv.BranchNo, ["branchNo"] = ShEnv.BranchNo, ["data_from"] = "A",
-                    },
-                    ["beginPosition"] = 1, ["endPosition"] = 100,
-                };
-                var grid = Call(name + ":Query", query);
+                    param["beginDate"] = "2026-12-01 00:00:00";
+                    param["endDate"] = "2026-12-01 23:59:59";
+                }
+                var query = new JObject { ["param"] = param, ["beginPosition"] = 1, ["endPosition"] = 100 };
+                var answer = ShEnv.Socket.Invoke(ShEnv.BranchNo, name + ":Query", new JArray(query).ToString(), TimeSpan.FromSeconds(60));
+                var grid = answer.Error == null ? JToken.FromObject(answer.Data) : new JObject { ["success"] = false, ["message"] = answer.Error, ["rows"] = new JArray() };
                 if (!(bool)grid["success"] || ((JArray)grid["rows"]).Count == 0)
                     failures.Add(name + ": " + grid["message"] + " rows=" + ((JArray)grid["rows"]).Count);
             }

@@ -15,6 +15,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Data;
 using System.Data.SqlClient;
+using System.Data.SqlTypes;
 
 using CSock.Dependency;
 using Newtonsoft.Json;
@@ -70,12 +71,17 @@ namespace JALVINO.SH.Service.Socket.Rtm
                    {0} 
                 group by DATEPART(hour, oper_date), left(t_bd_item_info.item_clsno, 2) ");
 
-            // The date pair is bound only when both keys arrive, and the values are used as sent,
-            // so BETWEEN includes endDate itself up to its exact time.
+            // When both keys arrive the values are used as sent, so BETWEEN includes endDate itself
+            // up to its exact time; without both keys the range is left open.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<DateTime>()) { SqlDbType = SqlDbType.DateTime });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>()) { SqlDbType = SqlDbType.DateTime });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value) { SqlDbType = SqlDbType.DateTime });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value) { SqlDbType = SqlDbType.DateTime });
             }
             // Branch and category filters are prefix matches: branch_no "01" becomes "01%" and
             // matches 0101 and 0102. A missing key becomes "%", which matches any non-null value.

@@ -13,6 +13,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Data;
+using System.Data.SqlTypes;
 
 using CSock.Dependency;
 using Newtonsoft.Json;
@@ -170,6 +171,11 @@ FROM   (SELECT t_rm_shift_daysum.shift_no                       AS shift_no,
             {
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<DateTime>()) { Size = 8, SqlDbType = SqlDbType.DateTime });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>()) { Size = 8, SqlDbType = SqlDbType.DateTime });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value) { Size = 8, SqlDbType = SqlDbType.DateTime });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value) { Size = 8, SqlDbType = SqlDbType.DateTime });
             }
             // All three filters are prefix matches, and @pay_way also applies to the CHG and SHC
             // queries. Filtering on a code other than CHG or SHC leaves t3 and t5 empty, so

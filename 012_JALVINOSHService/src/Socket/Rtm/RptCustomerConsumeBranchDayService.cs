@@ -14,6 +14,7 @@ using EVMETOR.SH.Trans.Contracts.DTO.Rtm;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 using System.Data;
+using System.Data.SqlTypes;
 
 namespace JALVINO.SH.Service.Socket.Rtm
 {
@@ -66,6 +67,13 @@ GROUP BY left(a.branch_no,4), oper_date, b.branch_name";
 					{ Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
 				parameters.Add(new FakeMsSqlParameter("@endDate",
 					conditions["endDate"].ToObject<DateTime>())
+				{ Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
+			}
+			else
+			{
+				parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value)
+				{ Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
+				parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value)
 				{ Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
 			}
 

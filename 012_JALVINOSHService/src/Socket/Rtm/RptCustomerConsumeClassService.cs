@@ -18,6 +18,7 @@ using EVMETOR.SH.Trans.Contracts.Socket.Rtm;
 using EVMETOR.SH.Trans.Contracts.DTO.Rtm;
 using System.Data.SqlClient;
 using System.Data;
+using System.Data.SqlTypes;
 
 namespace JALVINO.SH.Service.Socket.Rtm
 {
@@ -73,6 +74,13 @@ namespace JALVINO.SH.Service.Socket.Rtm
 					{ Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
 				parameters.Add(new FakeMsSqlParameter("@endDate",
 					conditions["endDate"].ToObject<DateTime>())
+				{ Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
+			}
+			else
+			{
+				parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value)
+				{ Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
+				parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value)
 				{ Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
 			}
 

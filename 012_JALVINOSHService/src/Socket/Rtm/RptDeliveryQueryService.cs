@@ -60,7 +60,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
 
 			// Dates are sent as text of up to 20 characters taken from the JSON tokens and
 			// converted with convert(datetime) in SQL, so the token text must be a form the server
-			// can parse.
+			// can parse. Without both keys the range is left open, with the datetime bounds as text that converts under any language setting.
 			if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
 			{
 				parameters.Add(new FakeMsSqlParameter("@beginDate",
@@ -68,6 +68,13 @@ namespace JALVINO.SH.Service.Socket.Rtm
 				{ Size = 20, SqlDbType = System.Data.SqlDbType.VarChar });
 				parameters.Add(new FakeMsSqlParameter("@endDate",
 					(conditions["endDate"]).ToString())
+				{ Size = 20, SqlDbType = System.Data.SqlDbType.VarChar });
+			}
+			else
+			{
+				parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00")
+				{ Size = 20, SqlDbType = System.Data.SqlDbType.VarChar });
+				parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59")
 				{ Size = 20, SqlDbType = System.Data.SqlDbType.VarChar });
 			}
 

@@ -60,6 +60,12 @@ namespace JALVINO.SH.Service.Socket.Rtm
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"]+"") { Size = 20, SqlDbType = SqlDbType.VarChar });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"]+"") { Size = 20,SqlDbType = SqlDbType.VarChar});
             }
+            else
+            {
+                // Without both keys the range is left open, with the datetime bounds as text that converts under any language setting.
+                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00") { Size = 20, SqlDbType = SqlDbType.VarChar });
+                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59") { Size = 20, SqlDbType = SqlDbType.VarChar });
+            }
             // A missing branch_no becomes the empty string, so the pattern is "%" and every branch
             // matches.
             var branch_no = conditions.ContainsKey("branch_no") ? conditions["branch_no"].ToObject<string>() : "";

@@ -47,6 +47,11 @@ namespace JALVINO.SH.Service.Socket.Rtm
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<System.DateTime>()) { Size = 8, SqlDbType = SqlDbType.DateTime });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<System.DateTime>()) { Size = 8, SqlDbType = SqlDbType.DateTime });
             }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", System.Data.SqlTypes.SqlDateTime.MinValue.Value) { Size = 8, SqlDbType = SqlDbType.DateTime });
+                parameters.Add(new FakeMsSqlParameter("@endDate", System.Data.SqlTypes.SqlDateTime.MaxValue.Value) { Size = 8, SqlDbType = SqlDbType.DateTime });
+            }
             string filter = string.Empty;
             if (conditions.ContainsKey("grant_branch_no") && !string.IsNullOrEmpty(conditions["grant_branch_no"].ToObject<string>()))
             {

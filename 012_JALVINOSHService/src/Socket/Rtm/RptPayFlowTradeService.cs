@@ -187,6 +187,21 @@ namespace JALVINO.SH.Service.Socket.Rtm
                     SqlDbType = SqlDbType.VarChar
                 });
             }
+            else
+            {
+                // No range given: the datetime bounds, as text that convert(datetime, ...) reads
+                // under any language setting, leave the range open.
+                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00")
+                {
+                    Size = 20,
+                    SqlDbType = SqlDbType.VarChar
+                });
+                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59")
+                {
+                    Size = 20,
+                    SqlDbType = SqlDbType.VarChar
+                });
+            }
 
             return cmdText.ToString();
         }

@@ -55,6 +55,13 @@ namespace JALVINO.SH.Service.Socket.Rtm
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"] + "") { Size = 20, SqlDbType = SqlDbType.VarChar });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"] + "") { Size = 20, SqlDbType = SqlDbType.VarChar });
             }
+            else
+            {
+                // No range given: the datetime bounds, as text that convert(datetime, ...) reads
+                // under any language setting, leave the range open.
+                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00") { Size = 20, SqlDbType = SqlDbType.VarChar });
+                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59") { Size = 20, SqlDbType = SqlDbType.VarChar });
+            }
             // A missing branch_no gives "%" and matches all branches.
             parameters.Add(new FakeMsSqlParameter("@branch_no", (conditions.ContainsKey("branch_no") ? conditions["branch_no"].ToObject<string>() : "") + "%") { SqlDbType = SqlDbType.VarChar });
 

@@ -17,6 +17,7 @@ using EVMETOR.Core.Data.Flying;
 using EVMETOR.SH.Trans.Contracts.DTO.Rtm;
 using EVMETOR.SH.Trans.Contracts.Socket.Rtm;
 using System.Data;
+using System.Data.SqlTypes;
 
 namespace JALVINO.SH.Service.Socket.Rtm
 {
@@ -60,6 +61,11 @@ namespace JALVINO.SH.Service.Socket.Rtm
                 // The end is pushed 999 ms later, so rows stamped within the final second of
                 // endDate still pass the <= test.
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>().AddMilliseconds(999)) { Size = 8, SqlDbType = SqlDbType.DateTime });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value) { Size = 8, SqlDbType = SqlDbType.DateTime });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value) { Size = 8, SqlDbType = SqlDbType.DateTime });
             }
             parameters.Add(new FakeMsSqlParameter("@oper_id", (conditions.ContainsKey("oper_id") ? conditions["oper_id"].ToObject<string>() : "") + "%") { SqlDbType = SqlDbType.VarChar });
             // The request key is card_id, but it is bound to @card_no. A missing key gives "%",

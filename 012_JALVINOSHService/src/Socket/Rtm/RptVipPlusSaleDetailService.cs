@@ -40,13 +40,19 @@ namespace JALVINO.SH.Service.Socket.Rtm
                     {0} 
                   GROUP BY vip_no,m.flow_no, m.oper_date ");
 
-            // Both bounds are needed before either parameter is added. They are sent as varchar of
-            // size 20 and converted to datetime by the server. BETWEEN is inclusive, so an end
-            // value without a time part excludes sales after midnight of that day.
+            // The bounds are sent as varchar of size 20 and converted to datetime by the server.
+            // Without both keys the datetime bounds, as text that converts under any language
+            // setting, leave the range open. BETWEEN is inclusive, so an end value without a time
+            // part excludes sales after midnight of that day.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToString()) { Size = 20, SqlDbType = SqlDbType.VarChar });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToString()) { Size = 20, SqlDbType = SqlDbType.VarChar });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00") { Size = 20, SqlDbType = SqlDbType.VarChar });
+                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59") { Size = 20, SqlDbType = SqlDbType.VarChar });
             }
             // Each appended clause starts with " AND " so that it chains after the date predicate.
             // No filters leaves the slot empty.

@@ -53,11 +53,18 @@ namespace JALVINO.SH.Service.Socket.Rtm
                  d.source_price,d.sale_price,m.oper_id, o.oper_name,s.sale_name");
 
             // Date bounds are varchar of size 20, converted by the server and compared
-            // inclusively. An end value with no time part excludes sales after midnight.
+            // inclusively. An end value with no time part excludes sales after midnight. Without
+            // both keys the datetime bounds, as text that converts under any language setting,
+            // leave the range open.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToString()) { Size = 20, SqlDbType = SqlDbType.VarChar });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToString()) { Size = 20, SqlDbType = SqlDbType.VarChar });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00") { Size = 20, SqlDbType = SqlDbType.VarChar });
+                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59") { Size = 20, SqlDbType = SqlDbType.VarChar });
             }
             // Every clause opens with " AND " so that it follows the date condition.
             StringBuilder where = new StringBuilder("");

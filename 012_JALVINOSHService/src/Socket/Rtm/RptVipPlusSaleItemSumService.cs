@@ -42,13 +42,19 @@ namespace JALVINO.SH.Service.Socket.Rtm
                     {0} 
                   GROUP BY ii.item_no,ii.item_name,ii.item_size,bc.code_name,ii.unit_no ");
 
-            // The date parameters go in only when both keys exist. They are varchar of size 20 and
-            // are converted to datetime by the server. BETWEEN includes both ends, so an end value
+            // The date parameters are varchar of size 20 and are converted to datetime by the
+            // server. Without both keys the datetime bounds, as text that converts under any
+            // language setting, leave the range open. BETWEEN includes both ends, so an end value
             // with no time part cuts off at midnight.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToString()) { Size = 20, SqlDbType = SqlDbType.VarChar });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToString()) { Size = 20, SqlDbType = SqlDbType.VarChar });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00") { Size = 20, SqlDbType = SqlDbType.VarChar });
+                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59") { Size = 20, SqlDbType = SqlDbType.VarChar });
             }
             // Clauses are prefixed with " AND " because they follow the date condition inside the
             // template.

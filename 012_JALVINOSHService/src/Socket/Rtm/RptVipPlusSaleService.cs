@@ -44,14 +44,19 @@ namespace JALVINO.SH.Service.Socket.Rtm
                     {0} 
                     GROUP BY vip_no  ");
 
-            // Date parameters are added only when both keys are present. Each bound travels as
-            // text of up to 20 characters and is converted to datetime by the server. BETWEEN
-            // includes both ends, so an end value with no time part stops at midnight and excludes
-            // later sales on that day.
+            // Each date bound travels as text of up to 20 characters and is converted to datetime
+            // by the server. Without both keys the datetime bounds, as text that converts under
+            // any language setting, leave the range open. BETWEEN includes both ends, so an end
+            // value with no time part stops at midnight and excludes later sales on that day.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToString()) { Size=20,SqlDbType=SqlDbType.VarChar});
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToString()) {Size=20,SqlDbType=SqlDbType.VarChar});
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00") { Size=20,SqlDbType=SqlDbType.VarChar});
+                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59") {Size=20,SqlDbType=SqlDbType.VarChar});
             }
             // Every clause begins with " AND " because it follows the date predicate in the
             // template. With no filters the slot is left empty.

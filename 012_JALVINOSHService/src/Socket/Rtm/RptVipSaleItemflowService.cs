@@ -6,6 +6,7 @@ using CSock.Dependency;
 using System.Collections.Generic;
 using System;
 using System.Data;
+using System.Data.SqlTypes;
 using System.Text;
 
 namespace JALVINO.SH.Service.Socket.Rtm
@@ -62,6 +63,19 @@ namespace JALVINO.SH.Service.Socket.Rtm
                     SqlDbType = SqlDbType.DateTime
                 });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>().AddMilliseconds(999))
+                {
+                    Size = 8,
+                    SqlDbType = SqlDbType.DateTime
+                });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value)
+                {
+                    Size = 8,
+                    SqlDbType = SqlDbType.DateTime
+                });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value)
                 {
                     Size = 8,
                     SqlDbType = SqlDbType.DateTime
