@@ -54,13 +54,15 @@ namespace JALVINO.SH.Service.Socket.Rtm
 				    when a.sell_way='B' THEN -1 ELSE 1 END) ) as realsale_money,0.00 as qty_percent,0.00 as money_percent
                 FROM t_rm_saleflow a left join  t_rm_saleman b  on ( a.sale_man = b.sale_id )  
                 WHERE ( a.sale_man LIKE @casher_no) AND	( a.branch_no like @branch_no) 
-                and  ( a.oper_date BETWEEN @beginDate and @endDate )
+                {1}
                 {0}
                 GROUP BY a.sale_man,b.sale_name,a.sell_way";
 			parameters.Add(new FakeMsSqlParameter("@casher_no", (conditions.ContainsKey("casher_no") ? conditions["casher_no"].ToObject<String>() : null) + "%") { SqlDbType = System.Data.SqlDbType.VarChar });
 			parameters.Add(new FakeMsSqlParameter("@branch_no", (conditions.ContainsKey("branch_no") ? conditions["branch_no"].ToObject<String>() : null) + "%") { SqlDbType = System.Data.SqlDbType.VarChar });
+			string dateWhere = String.Empty;
 			if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
 			{
+				dateWhere = " and  ( a.oper_date BETWEEN @beginDate and @endDate ) ";
 				parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<DateTime>()) { Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
 				parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>()) { Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
 			}
@@ -69,7 +71,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
 			{
 				pzg = String.Format(" AND SUBSTRING(a.branch_no,1,4) in  ({0}) ", BuildGrantBranchParameters(conditions["grant_branch_no"].ToObject<String>(), parameters));
 			}
-			return String.Format(SqlString, pzg);
+			return String.Format(SqlString, pzg, dateWhere);
 		}
 
 		private static string BuildGrantBranchParameters(string grantBranchNo, List<FakeParameter> parameters)
