@@ -174,5 +174,13 @@ INSERT INTO t_rm_pos_account VALUES ('0002', '01', '1001', 1, '2026-12-01', '202
             Assert.Equal(7.25m, (decimal)subtotal["sale_amt"]);
             Assert.Equal(7.5m, (decimal)subtotal["hand_amt"]);
         }
+
+        [Fact]
+        public void CommissionCountsSalesInTheLastSecondsOfTheDay()
+        {
+            SeedOtherBranch();
+            var rows = QueryDay("SaleManSaleCommissionService", new JObject { ["branch_no"] = "0002" });
+            Assert.Equal(3.5m, (decimal)rows.Single()["sale_money"]);
+        }
     }
 }

@@ -75,13 +75,13 @@ namespace JALVINO.SH.Service.Socket.Rtm
             // setting, leave the range open.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
-                parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToString()) { Size = 18, SqlDbType = System.Data.SqlDbType.NVarChar });
-                parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToString()) { Size = 18, SqlDbType = System.Data.SqlDbType.NVarChar });
+                parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToString()) { SqlDbType = System.Data.SqlDbType.NVarChar });
+                parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToString()) { SqlDbType = System.Data.SqlDbType.NVarChar });
             }
             else
             {
-                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00") { Size = 18, SqlDbType = System.Data.SqlDbType.NVarChar });
-                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59") { Size = 18, SqlDbType = System.Data.SqlDbType.NVarChar });
+                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00") { SqlDbType = System.Data.SqlDbType.NVarChar });
+                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59") { SqlDbType = System.Data.SqlDbType.NVarChar });
             }
             // Prefix filters use the given text plus %, or % alone when the key is absent.
             parameters.Add(new FakeMsSqlParameter("@item_no", (conditions.ContainsKey("item_no") ? conditions["item_no"].ToObject<string>() : "") + "%") { SqlDbType = System.Data.SqlDbType.VarChar });

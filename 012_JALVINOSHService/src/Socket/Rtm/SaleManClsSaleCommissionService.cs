@@ -70,18 +70,18 @@ namespace JALVINO.SH.Service.Socket.Rtm
 			            left(a.branch_no,dbo.fn_gethqlen()) like @branch_no {0} {1} {2}
             GROUP BY left(a.branch_no,dbo.fn_gethqlen()),a.sale_man,c.item_clsno,bran.branch_name ");
 
-            // Dates are bound as NVarChar text of size 18, taken from the token's string form.
+            // Dates are bound as NVarChar text, taken from the token's string form.
             // Without both keys the datetime bounds, as text that converts under any language
             // setting, leave the range open.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
-                parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToString()) { Size = 18, SqlDbType = System.Data.SqlDbType.NVarChar });
-                parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToString()) { Size = 18, SqlDbType = System.Data.SqlDbType.NVarChar });
+                parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToString()) { SqlDbType = System.Data.SqlDbType.NVarChar });
+                parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToString()) { SqlDbType = System.Data.SqlDbType.NVarChar });
             }
             else
             {
-                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00") { Size = 18, SqlDbType = System.Data.SqlDbType.NVarChar });
-                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59") { Size = 18, SqlDbType = System.Data.SqlDbType.NVarChar });
+                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00") { SqlDbType = System.Data.SqlDbType.NVarChar });
+                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59") { SqlDbType = System.Data.SqlDbType.NVarChar });
             }
             // Each filter matches by prefix: the given text plus %, or % alone when absent.
             parameters.Add(new FakeMsSqlParameter("@item_no", (conditions.ContainsKey("item_no") ? conditions["item_no"].ToObject<string>() : "") + "%") { SqlDbType = System.Data.SqlDbType.VarChar });

@@ -10,6 +10,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Data.SqlTypes;
 using System.Linq;
 using System.Text;
 
@@ -102,11 +103,17 @@ namespace JALVINO.SH.Service.Socket.Rtm
 			                ( left(a.branch_no,dbo.fn_gethqlen()) like @branch_no ) {0} {1} {2}
                 GROUP BY left(a.branch_no,dbo.fn_gethqlen()),a.sale_man, b.sale_name ,bran.branch_name ");
 
-            // Dates are bound as NVarChar text of size 18, taken from the token's string form.
+            // Dates are bound as NVarChar text, taken from the token's string form; without both
+            // keys the range is left open.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
-                parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToString()) { Size = 18, SqlDbType = System.Data.SqlDbType.NVarChar });
-                parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToString()) { Size = 18, SqlDbType = System.Data.SqlDbType.NVarChar });
+                parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToString()) { SqlDbType = System.Data.SqlDbType.NVarChar });
+                parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToString()) { SqlDbType = System.Data.SqlDbType.NVarChar });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00") { SqlDbType = System.Data.SqlDbType.NVarChar });
+                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59") { SqlDbType = System.Data.SqlDbType.NVarChar });
             }
             // Each filter is a prefix match: the given text plus %, or % alone when the key is
             // absent, which matches every non-null value. Wildcards inside the given text keep
@@ -221,6 +228,11 @@ namespace JALVINO.SH.Service.Socket.Rtm
                 // DateTime.
                 parameters.Add(new FakeMsSqlParameter("@beginDate",conditions["beginDate"].ToObject<DateTime>()) { SqlDbType = System.Data.SqlDbType.DateTime });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>()) { SqlDbType = System.Data.SqlDbType.DateTime });
+            }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value) { SqlDbType = System.Data.SqlDbType.DateTime });
+                parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value) { SqlDbType = System.Data.SqlDbType.DateTime });
             }
             // The prefix filters are built the same way as in the summary report: the given text
             // plus %, or % alone when absent.
