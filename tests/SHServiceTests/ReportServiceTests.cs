@@ -182,5 +182,17 @@ INSERT INTO t_rm_pos_account VALUES ('0002', '01', '1001', 1, '2026-12-01', '202
             var rows = QueryDay("SaleManSaleCommissionService", new JObject { ["branch_no"] = "0002" });
             Assert.Equal(3.5m, (decimal)rows.Single()["sale_money"]);
         }
+
+        [Fact]
+        public void RestrictedReportsLeaveOutOtherBranchesAndFlows()
+        {
+            SeedOtherBranch();
+            var sales = QueryDay("SaleflowRptService", new JObject { ["data_from"] = "A", ["grant_branch_no"] = "'0001'" });
+            Assert.NotEmpty(sales);
+            Assert.All(sales, r => Assert.Equal("0001", r["branch_no"].ToString().Trim()));
+
+            // Flow 0001202612010002 has no promotion lines; those of flow 0001202612010001 must not show.
+            Assert.Empty(QueryDay("RptOLPromSaleFlowQueryService", new JObject { ["flow_no"] = "0001202612010002" }));
+        }
     }
 }

@@ -76,6 +76,12 @@ WHERE   t_rm_posflow.oper_date BETWEEN convert(datetime, @beginDate) AND convert
 
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToString()) { Size = 20, SqlDbType = System.Data.SqlDbType.VarChar });
             }
+            else
+            {
+                parameters.Add(new FakeMsSqlParameter("@beginDate", "17530101 00:00:00") { Size = 20, SqlDbType = System.Data.SqlDbType.VarChar });
+
+                parameters.Add(new FakeMsSqlParameter("@endDate", "99991231 23:59:59") { Size = 20, SqlDbType = System.Data.SqlDbType.VarChar });
+            }
 
             if (conditions["data_from"].ToObject<string>() == "D")
             {   //断网
@@ -512,7 +518,7 @@ WHERE   t_rm_posflow.oper_date BETWEEN convert(datetime, @beginDate) AND convert
                 having = string.Format(" AND SUBSTRING(t_rm_posflow.branch_no,1,4) in  ({0}) ", conditions["grant_branch_no"].ToObject<string>());
             }
 
-            return string.Format(sb.ToString(), having);
+            return sb.ToString() + having;
         }
 
 
