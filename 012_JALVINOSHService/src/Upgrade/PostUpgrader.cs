@@ -60,7 +60,7 @@ namespace JALVINO.SH.Service.Upgrade
                 catch (Exception ers)
                 {
                     Logger.Error(ers);
-                    OnError("回滚过程中文件还原失败，请执行手动还原。", ex);
+                    OnError("回滚过程中文件还原失败，请执行手动还原。", ers);
                 }
             }
             //删除临时目录
@@ -122,7 +122,8 @@ namespace JALVINO.SH.Service.Upgrade
             //获取当前进程
             var currentProcess = Process.GetCurrentProcess();
             //杀死所有与当前进程同名的其他进程。
-            var currentProcesses = Process.GetProcessesByName(currentProcess.ProcessName).Where(p => p.Id != currentProcess.Id);
+            var sameNameProcesses = Process.GetProcessesByName(currentProcess.ProcessName);
+            var currentProcesses = sameNameProcesses.Where(p => p.Id != currentProcess.Id);
             foreach (var proc in currentProcesses)
             {
                 try
@@ -135,6 +136,10 @@ namespace JALVINO.SH.Service.Upgrade
                     Logger.Error(ex);
                 }
                 Thread.Sleep(1000);
+            }
+            foreach (var p in sameNameProcesses)
+            {
+                p.Dispose();
             }
 
             //杀死所有exe进程
@@ -157,8 +162,10 @@ namespace JALVINO.SH.Service.Upgrade
                         }
                         Thread.Sleep(1000);
                     }
+                    process.Dispose();
                 }
             }
+            currentProcess.Dispose();
 
             Thread.Sleep(3000);
         }

@@ -325,6 +325,7 @@ namespace JALVINO.SH.Service.Upgrade
                     {
                         Logger.Error(ex);
                     }
+                    process.Dispose();
                     Thread.Sleep(TimeSpan.FromSeconds(1));
                 }
             }
