@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using EVMETOR.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using JALVINO.SH.Service;
+using JALVINO.SH.Service.Infrastructure;
 using JALVINO.SH.Service.Upgrade;
 using Xunit;
 
@@ -42,6 +43,39 @@ namespace SHServiceTests
 
             Assert.False(RunUpgrade("00000000000000000000000000000000"));
             Assert.False(Directory.Exists(Unpacked));
+        }
+
+        /// <summary>
+        /// Head office offers pos.zip at 1.10.0.0 while the branch holds it at 1.9.0.0, and pos2.zip without
+        /// a hash: pos.zip is fetched as the newer one, pos2.zip is skipped and the service's own upgrade goes on.
+        /// </summary>
+        [Fact]
+        public void PosFilesAreComparedByVersionNumberAndOneWithoutAHashIsSkipped()
+        {
+            string zip = Package();
+            string files = Path.GetDirectoryName(zip);
+            File.Copy(zip, Path.Combine(files, "pos.zip"), true);
+            File.Copy(zip, Path.Combine(files, "pos2.zip"), true);
+            string posList = Path.Combine(ShEnv.Web.DataDir, "hq", "posversion.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(posList));
+            File.WriteAllText(posList, "{\"Version\":\"0.0.0.0\",\"Files\":[" +
+                "{\"Name\":\"pos.zip\",\"Ver\":\"1.10.0.0\",\"Link\":\"" + ShEnv.Web.BaseUrl + "files/pos.zip\",\"Hash\":\"" + Md5(zip) + "\"}," +
+                "{\"Name\":\"pos2.zip\",\"Ver\":\"1.10.0.0\",\"Link\":\"" + ShEnv.Web.BaseUrl + "files/pos2.zip\"}]}");
+            Directory.CreateDirectory(HttpDownloader.PosVerDir);
+            File.WriteAllText(Path.Combine(HttpDownloader.PosVerDir, "ver.json"), "{\"Files\":[{\"Name\":\"pos.zip\",\"Ver\":\"1.9.0.0\"}]}");
+            try
+            {
+                RunUpgrade(Md5(zip));
+
+                Assert.True(File.Exists(Path.Combine(HttpDownloader.PosVerDir, "pos.zip")), "pos.zip 1.10.0.0 was not fetched over 1.9.0.0");
+                Assert.False(File.Exists(Path.Combine(HttpDownloader.PosVerDir, "pos2.zip")));
+                Assert.Equal("new build", File.ReadAllText(Path.Combine(Unpacked, "readme.txt")));
+            }
+            finally
+            {
+                File.Delete(posList);
+                Remove(HttpDownloader.PosVerDir);
+            }
         }
 
         /// <summary>branch.zip holding readme.txt, served at files/branch.zip.</summary>

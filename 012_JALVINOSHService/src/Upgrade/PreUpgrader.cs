@@ -45,13 +45,13 @@ namespace JALVINO.SH.Service.Upgrade
         /// <returns></returns>
         public bool CheckAndStartUpdate()
         {
+            if (UpgradeConcurrencyChecker.IsUpgradeChecking)
+            {
+                return false;
+            }
+            UpgradeConcurrencyChecker.IsUpgradeChecking = true;
             try
             {
-                if (UpgradeConcurrencyChecker.IsUpgradeChecking)
-                {
-                    return false;
-                }
-                UpgradeConcurrencyChecker.IsUpgradeChecking = true;
                 DownloadPosUpdateFiles();
                 if (!CheckNewVersion())
                 {
@@ -484,6 +484,19 @@ namespace JALVINO.SH.Service.Upgrade
         }
 
         /// <summary>
+        /// 比较pos文件版本。
+        /// </summary>
+        private static int ComparePosVersion(string x, string y)
+        {
+            System.Version vx, vy;
+            if (System.Version.TryParse(x, out vx) && System.Version.TryParse(y, out vy))
+            {
+                return vx.CompareTo(vy);
+            }
+            return string.Compare(x, y);
+        }
+
+        /// <summary>
         /// 下载pos端升级文件。
         /// </summary>
         private void DownloadPosUpdateFiles()
@@ -510,7 +523,7 @@ namespace JALVINO.SH.Service.Upgrade
                     {
                         return string.Empty;
                     }
-                    if (!string.Equals(fileInfo.MD5File(1024).ToLower(), item.Hash.ToLower()))
+                    if (!string.Equals(fileInfo.MD5File(1024), item.Hash, StringComparison.OrdinalIgnoreCase))
                     {
                         return string.Empty;
                     }
@@ -522,7 +535,7 @@ namespace JALVINO.SH.Service.Upgrade
             var newFiles = versionResult.Files.Where(f =>
             {
                 var currentVersion = service.GetCurrentPosVersion(f.Name);
-                return string.Compare(f.Ver, currentVersion) > 0;
+                return ComparePosVersion(f.Ver, currentVersion) > 0;
             }).ToList();
             if (newFiles.Count <= 0)
             {
