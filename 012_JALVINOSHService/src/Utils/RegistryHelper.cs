@@ -14,8 +14,12 @@ namespace JALVINO.SH.Service.Utils
         {
             RegistryView view = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
             // Returns defaultValue when the value name is absent. The subkey itself must exist,
-            // because OpenSubKey returns null for a missing key and the chained call then throws.
-            return RegistryKey.OpenBaseKey(root, view).OpenSubKey(registryRath).GetValue(nodeName, defaultValue).ToString();
+            // because OpenSubKey returns null for a missing key and the following call then throws.
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(root, view))
+            using (RegistryKey subKey = baseKey.OpenSubKey(registryRath))
+            {
+                return subKey.GetValue(nodeName, defaultValue).ToString();
+            }
         }
 
         public static void SetRegistryKey(RegistryHive root, string registryRath, string nodeName, string value)
@@ -23,7 +27,11 @@ namespace JALVINO.SH.Service.Utils
             RegistryView view = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
             // Opens the subkey writable and stores the value as REG_SZ, replacing any existing
             // value of that name.
-            RegistryKey.OpenBaseKey(root, view).OpenSubKey(registryRath, true).SetValue(nodeName, value, RegistryValueKind.String);
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(root, view))
+            using (RegistryKey subKey = baseKey.OpenSubKey(registryRath, true))
+            {
+                subKey.SetValue(nodeName, value, RegistryValueKind.String);
+            }
         }
     }
 }
