@@ -64,7 +64,15 @@ INSERT INTO t_rm_order_saleflow (flow_no, flow_id, branch_no, pos_no, item_no, s
 INSERT INTO t_rm_invoice_flow VALUES ('KP0001', '0001202612010001', '2026-12-01 10:00', '1001', 'http://127.0.0.1/i', 7, '0001');
 INSERT INTO t_rm_like VALUES ('6901', '6902', 3, 0.8);
 INSERT INTO t_rm_item_sale_times VALUES ('6901', 10);
-INSERT INTO t_rm_item_sale_times VALUES ('6902', 6);");
+INSERT INTO t_rm_item_sale_times VALUES ('6902', 6);
+-- One sale at branch 0002 in the last minute of the day, and its till count.
+INSERT INTO t_rm_saleflow (flow_no, flow_id, branch_no, item_no, sale_price, source_price, sale_qnty, sale_money, sell_way, oper_id, sale_man, counter_no, oper_date, voucher_no, flowno_rand, spec_flag, spec_sheet_no, pref_amt)
+  VALUES ('0002202612010001', 1, '0002', '6901', 3.5, 3.5, 1, 3.5, 'A', '1001', 'S01', 'C1', '2026-12-01 23:59:30', '', '2234', '', '', 0);
+INSERT INTO t_rm_posflow (pos_no, flow_no, branch_no, oper_id, vip_no, oper_date, posid, uptime, voucher_no, flowno_rand)
+  VALUES ('P0003', '0002202612010001', '0002', '1001', '', '2026-12-01 23:59:30', '01', NULL, '', '2234');
+INSERT INTO t_rm_possale (pos_no, flow_id, item_no, sale_price, source_price, sale_qnty, sale_money, pref_amt, sell_way, sale_man, counter_no, spec_flag, spec_sheet_no, ot_spec_sheet_no)
+  VALUES ('P0003', 1, '6901', 3.5, 3.5, 1, 3.5, 0, 'A', 'S01', 'C1', '', '', '');
+INSERT INTO t_rm_pos_account VALUES ('0002', '01', '1001', 1, '2026-12-01', '2026-12-01 08:00', '2026-12-01 23:59', 7.25, 7.5, '1');");
                 _seeded = true;
             }
         }
@@ -134,26 +142,6 @@ INSERT INTO t_rm_item_sale_times VALUES ('6902', 6);");
             Assert.Equal("1001", daysum.Single()["casher_no"].ToString().Trim());
         }
 
-        private static bool _otherBranchSeeded;
-
-        /// <summary>One sale at branch 0002 in the last minute of 2026-12-01 and its till count; the cases above ask for branch 0001 only.</summary>
-        private static void SeedOtherBranch()
-        {
-            lock (typeof(ReportServiceTests))
-            {
-                if (_otherBranchSeeded) return;
-                ShEnv.Run(@"
-INSERT INTO t_rm_saleflow (flow_no, flow_id, branch_no, item_no, sale_price, source_price, sale_qnty, sale_money, sell_way, oper_id, sale_man, counter_no, oper_date, voucher_no, flowno_rand, spec_flag, spec_sheet_no, pref_amt)
-  VALUES ('0002202612010001', 1, '0002', '6901', 3.5, 3.5, 1, 3.5, 'A', '1001', 'S01', 'C1', '2026-12-01 23:59:30', '', '2234', '', '', 0);
-INSERT INTO t_rm_posflow (pos_no, flow_no, branch_no, oper_id, vip_no, oper_date, posid, uptime, voucher_no, flowno_rand)
-  VALUES ('P0003', '0002202612010001', '0002', '1001', '', '2026-12-01 23:59:30', '01', NULL, '', '2234');
-INSERT INTO t_rm_possale (pos_no, flow_id, item_no, sale_price, source_price, sale_qnty, sale_money, pref_amt, sell_way, sale_man, counter_no, spec_flag, spec_sheet_no, ot_spec_sheet_no)
-  VALUES ('P0003', 1, '6901', 3.5, 3.5, 1, 3.5, 0, 'A', 'S01', 'C1', '', '', '');
-INSERT INTO t_rm_pos_account VALUES ('0002', '01', '1001', 1, '2026-12-01', '2026-12-01 08:00', '2026-12-01 23:59', 7.25, 7.5, '1');");
-                _otherBranchSeeded = true;
-            }
-        }
-
         private static List<JToken> QueryDay(string report, JObject param)
         {
             param["beginDate"] = "2026-12-01 00:00:00";
@@ -166,7 +154,6 @@ INSERT INTO t_rm_pos_account VALUES ('0002', '01', '1001', 1, '2026-12-01', '202
         [Fact]
         public void GroupSubtotalsKeepTheirDecimals()
         {
-            SeedOtherBranch();
             var rows = QueryDay("RptPOSCheckService", new JObject { ["branch_no"] = "0002", ["groupFields"] = "pos_no" });
             // The till's one count, then its subtotal row.
             Assert.Equal(2, rows.Count);
@@ -178,7 +165,6 @@ INSERT INTO t_rm_pos_account VALUES ('0002', '01', '1001', 1, '2026-12-01', '202
         [Fact]
         public void CommissionCountsSalesInTheLastSecondsOfTheDay()
         {
-            SeedOtherBranch();
             var rows = QueryDay("SaleManSaleCommissionService", new JObject { ["branch_no"] = "0002" });
             Assert.Equal(3.5m, (decimal)rows.Single()["sale_money"]);
         }
@@ -186,7 +172,6 @@ INSERT INTO t_rm_pos_account VALUES ('0002', '01', '1001', 1, '2026-12-01', '202
         [Fact]
         public void RestrictedReportsLeaveOutOtherBranchesAndFlows()
         {
-            SeedOtherBranch();
             var sales = QueryDay("SaleflowRptService", new JObject { ["data_from"] = "A", ["grant_branch_no"] = "'0001'" });
             Assert.NotEmpty(sales);
             Assert.All(sales, r => Assert.Equal("0001", r["branch_no"].ToString().Trim()));
