@@ -1,3 +1,0 @@
-namespace JALVINO.SH.Service.DTO
-{
-}
