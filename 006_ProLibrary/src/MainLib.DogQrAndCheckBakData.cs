@@ -27,7 +27,7 @@ namespace ProLibrary
         /// </summary>
         public string CreateDogQr(string fileName, string dogId, string initFile)
         {
-            string text = string.Empty;
+            string result = string.Empty;
             try
             {
                 LogWriter.WriteLog("调用CreateDogQr开始 传入参数->fileName:" + fileName + ",dogId:" + dogId + ",initFile:" + initFile);
@@ -39,21 +39,21 @@ namespace ProLibrary
                 // folder plus initFile.
                 string localSysParam = SIIniFile.GetLocalSysParam("app_env", "doginfo", "", Application.StartupPath + "\\" + initFile);
                 LogWriter.WriteLog("本地取值：" + localSysParam + "," + Application.StartupPath + "\\" + initFile);
-                string text2 = Path.Combine(Application.StartupPath, fileName);
-                if (System.IO.File.Exists(text2))
+                string imagePath = Path.Combine(Application.StartupPath, fileName);
+                if (System.IO.File.Exists(imagePath))
                 {
-                    FileInfo fileInfo = new FileInfo(text2);
+                    FileInfo fileInfo = new FileInfo(imagePath);
                     // Files under 5120 bytes are removed so they get rebuilt, e.g. a 3000-byte
                     // image is deleted and regenerated, while a 6000-byte one is kept.
                     if (fileInfo.Length < 5120L)
                     {
-                        System.IO.File.Delete(text2);
+                        System.IO.File.Delete(imagePath);
                     }
                 }
                 // Rebuild when a non-empty dogId differs from the stored one or no image exists.
                 // With stored "A" and dogId "B" it rebuilds; with an empty dogId and an existing
                 // file it does nothing.
-                if ((dogId != localSysParam && !string.IsNullOrEmpty(dogId)) || !System.IO.File.Exists(text2))
+                if ((dogId != localSysParam && !string.IsNullOrEmpty(dogId)) || !System.IO.File.Exists(imagePath))
                 {
                     LogWriter.WriteLog("生成加密狗号二维码开始");
                     QRCodeEncoder qrcodeEncoder = new QRCodeEncoder();
@@ -63,19 +63,18 @@ namespace ProLibrary
                     qrcodeEncoder.QRCodeErrorCorrect = QRCodeEncoder.ERROR_CORRECTION.M;
                     qrcodeEncoder.QRCodeBackgroundColor = Color.White;
                     qrcodeEncoder.QRCodeForegroundColor = Color.FromArgb(60, 47, 138);
-                    string obj = dogId;
-                    using (Bitmap bitmap = qrcodeEncoder.Encode(obj.ToString()))
+                    using (Bitmap bitmap = qrcodeEncoder.Encode(dogId.ToString()))
                     using (EncoderParameters encoderParameters = new EncoderParameters(1))
                     using (EncoderParameter encoderParameter = new EncoderParameter(Encoder.Quality, 85L))
                     {
                     encoderParameters.Param[0] = encoderParameter;
                     ImageCodecInfo encoder = this.GetEncoder(ImageFormat.Jpeg);
                     // Saved as JPEG at quality 85 through the codec found by GetEncoder.
-                    bitmap.Save(text2, encoder, encoderParameters);
+                    bitmap.Save(imagePath, encoder, encoderParameters);
                     }
                     // Stored only after the save succeeds, so a failed save leaves the old ID and
                     // the next call retries.
-                    SIIniFile.SetLocalSysParam("app_env", "doginfo", obj, Application.StartupPath + "\\" + initFile);
+                    SIIniFile.SetLocalSysParam("app_env", "doginfo", dogId, Application.StartupPath + "\\" + initFile);
                     LogWriter.WriteLog("生成加密狗号二维码结束");
                 }
             }
@@ -84,7 +83,7 @@ namespace ProLibrary
                 LogWriter.WriteErrLog(ex);
             }
             LogWriter.WriteLog("调用CreateDogQr结束");
-            return text;
+            return result;
         }
 
         /// <summary>
@@ -115,10 +114,10 @@ namespace ProLibrary
                     dbHelper dbHelper = new dbHelper();
                     dbHelper.connectstring = dbHelper.GetConnectString(servername, database, logid, logpass);
                     string cmdText = " select sys_var_value from t_sys_system where sys_var_id='delete_checkbak_work'";
-                    string text = SISString.TryStr(dbHelper.GetSingle(cmdText, new System.Data.SqlClient.SqlParameter[0]), "");
+                    string lastRunDate = SISString.TryStr(dbHelper.GetSingle(cmdText, new System.Data.SqlClient.SqlParameter[0]), "");
                     // The marker holds the last run date as yyyy-MM-dd, so any later call on the
                     // same day stops here.
-                    if (text == DateTime.Now.ToString("yyyy-MM-dd"))
+                    if (lastRunDate == DateTime.Now.ToString("yyyy-MM-dd"))
                     {
                         LogWriter.WriteLog("已有其他电脑在执行删除或今天已执行过删除操作，本次删除任务结束 ");
                     }
