@@ -97,11 +97,11 @@ namespace ProLibrary
                         string qrCodeUrl = SISString.TryStr(result.qrCodeUrl, "");
                         #region
                         //比较源图片地址和返回的图片地址
-                        bool result001 = false;
-                        result001 = SISString.TryInt(db.GetSingle("select 1 from t_wxd_qrcode_image where qrcode_type='0'"), 0) == 1;
+                        bool imageExists = false;
+                        imageExists = SISString.TryInt(db.GetSingle("select 1 from t_wxd_qrcode_image where qrcode_type='0'"), 0) == 1;
 
                         //比较源图片地址和返回的图片地址
-                        if (qrCodeUrl.Length > 0 && (!result001 || wx_qrCodeUrl.Length == 0 || wx_qrCodeUrl.Equals("0") || wx_qrCodeUrl.ToLower() != qrCodeUrl.ToLower()))
+                        if (qrCodeUrl.Length > 0 && (!imageExists || wx_qrCodeUrl.Length == 0 || wx_qrCodeUrl.Equals("0") || wx_qrCodeUrl.ToLower() != qrCodeUrl.ToLower()))
                         {
                             //wx_qrCodeUrl信息更新
                             LogWriter.WriteLog("开始下载店铺二维码");
@@ -115,9 +115,9 @@ namespace ProLibrary
                             LogWriter.WriteLog("下载店铺二维码结束");
                         }
                         //比较源图片地址和返回的图片地址
-                        result001 = false;
-                        result001 = SISString.TryInt(db.GetSingle("select 1 from t_wxd_qrcode_image where qrcode_type='1'"), 0) == 1;
-                        if (vipImageUrl.Length > 0 && (!result001 || wx_vipImageUrl.Length == 0 || wx_vipImageUrl.Equals("0") || wx_vipImageUrl.ToLower() != vipImageUrl.ToLower()))
+                        imageExists = false;
+                        imageExists = SISString.TryInt(db.GetSingle("select 1 from t_wxd_qrcode_image where qrcode_type='1'"), 0) == 1;
+                        if (vipImageUrl.Length > 0 && (!imageExists || wx_vipImageUrl.Length == 0 || wx_vipImageUrl.Equals("0") || wx_vipImageUrl.ToLower() != vipImageUrl.ToLower()))
                         {
                             //wx_vipImageUrl更新
                             LogWriter.WriteLog("开始下载会员绑定二维码");
@@ -131,9 +131,9 @@ namespace ProLibrary
                             LogWriter.WriteLog("下载会员绑定二维码结束");
                         }
                         //比较源图片地址和返回的图片地址
-                        result001 = false;
-                        result001 = SISString.TryInt(db.GetSingle("select 1 from t_wxd_qrcode_image where qrcode_type='2'"), 0) == 1;
-                        if (rechargeImageUrl.Length > 0 && (!result001 || wx_rechargeImageUrl.Length == 0 || wx_rechargeImageUrl.Equals("0") || wx_rechargeImageUrl.ToLower() != rechargeImageUrl.ToLower()))
+                        imageExists = false;
+                        imageExists = SISString.TryInt(db.GetSingle("select 1 from t_wxd_qrcode_image where qrcode_type='2'"), 0) == 1;
+                        if (rechargeImageUrl.Length > 0 && (!imageExists || wx_rechargeImageUrl.Length == 0 || wx_rechargeImageUrl.Equals("0") || wx_rechargeImageUrl.ToLower() != rechargeImageUrl.ToLower()))
                         {
                             //wx_rechargeImageUrl更新
                             LogWriter.WriteLog("开始下载会员充值定二维码");
