@@ -56,7 +56,7 @@ namespace ETFHandProj1
             // The ComTypes method reports failure as an exception. In that case m_ConnectionPoint
             // stays null, so the next add tries Init again.
             m_ConnectionPointContainer.FindConnectionPoint(ref eventsGuid, out pCP);
-            m_ConnectionPoint = (IConnectionPoint)pCP;
+            m_ConnectionPoint = pCP;
             // The list is created only after a successful lookup, so a failed lookup leaves no
             // empty list behind.
             m_aEventSinkHelpers = new ArrayList();
@@ -146,7 +146,7 @@ namespace ETFHandProj1
                             {
                                 // Releases the wrapper reference obtained in Init. The fields are
                                 // nulled right after, so no later call uses the released point.
-                                Marshal.ReleaseComObject((object)m_ConnectionPoint);
+                                Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 // Nulling the list too keeps both fields in step. The next add's
                                 // null check then triggers a fresh Init with a new list.
@@ -227,7 +227,7 @@ namespace ETFHandProj1
                             // sink of any kind.
                             if (count == 1)
                             {
-                                Marshal.ReleaseComObject((object)m_ConnectionPoint);
+                                Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -302,7 +302,7 @@ namespace ETFHandProj1
                             // might be added again later; a later add simply repeats Init.
                             if (count == 1)
                             {
-                                Marshal.ReleaseComObject((object)m_ConnectionPoint);
+                                Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -376,7 +376,7 @@ namespace ETFHandProj1
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                             if (count == 1)
                             {
-                                Marshal.ReleaseComObject((object)m_ConnectionPoint);
+                                Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -447,7 +447,7 @@ namespace ETFHandProj1
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                             if (count == 1)
                             {
-                                Marshal.ReleaseComObject((object)m_ConnectionPoint);
+                                Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -518,7 +518,7 @@ namespace ETFHandProj1
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                             if (count == 1)
                             {
-                                Marshal.ReleaseComObject((object)m_ConnectionPoint);
+                                Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -589,7 +589,7 @@ namespace ETFHandProj1
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                             if (count == 1)
                             {
-                                Marshal.ReleaseComObject((object)m_ConnectionPoint);
+                                Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -660,7 +660,7 @@ namespace ETFHandProj1
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                             if (count == 1)
                             {
-                                Marshal.ReleaseComObject((object)m_ConnectionPoint);
+                                Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -730,7 +730,7 @@ namespace ETFHandProj1
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                             if (count == 1)
                             {
-                                Marshal.ReleaseComObject((object)m_ConnectionPoint);
+                                Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -829,7 +829,7 @@ namespace ETFHandProj1
                     {
                         m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                     }
-                    Marshal.ReleaseComObject((object)m_ConnectionPoint);
+                    Marshal.ReleaseComObject(m_ConnectionPoint);
                     m_ConnectionPoint = null;
                     m_aEventSinkHelpers = null;
                 }
