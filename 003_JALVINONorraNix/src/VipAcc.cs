@@ -23,11 +23,11 @@ namespace JALVINO.NorraNix
     public class VipAcc
     {
         /// <summary>
-        /// Log file name for messages written while loading rules. accLogFlieName below takes the
+        /// Log file name for messages written while loading rules. accLogFileName below takes the
         /// per-receipt calculation messages.
         /// </summary>
         private string initLogFileName = "StartDutyLog";
-        private string accLogFlieName = "AccDutyLog";
+        private string accLogFileName = "AccDutyLog";
 
         /// <summary>
         /// 积分初始化
@@ -177,10 +177,10 @@ namespace JALVINO.NorraNix
             // unset values.
             if (!Models.GAccParam.InitFlag)
             {
-                Logger.WriteTxtLog(string.Format("积分规则未初始化，不计算积分！"), accLogFlieName);
+                Logger.WriteTxtLog(string.Format("积分规则未初始化，不计算积分！"), accLogFileName);
                 return resultJson;
             }
-            Logger.WriteTxtLog(string.Format("开始计算积分，传入的参数：strSaleflow:{0};strPayflow:{1};strVipInfo:{2}", strSaleflow, strPayflow, strVipInfo), accLogFlieName);
+            Logger.WriteTxtLog(string.Format("开始计算积分，传入的参数：strSaleflow:{0};strPayflow:{1};strVipInfo:{2}", strSaleflow, strPayflow, strVipInfo), accLogFileName);
 
             // Each argument is JSON matching the model types: two arrays and one object. Malformed
             // JSON makes DeserializeObject throw rather than return the zero result.
@@ -289,7 +289,7 @@ namespace JALVINO.NorraNix
             }
             if (ls_all_gift)
             {
-                Logger.WriteTxtLog(string.Format("整笔单为赠送不积分！"), accLogFlieName);
+                Logger.WriteTxtLog(string.Format("整笔单为赠送不积分！"), accLogFileName);
                 return resultJson;
             }
             #endregion
@@ -304,7 +304,7 @@ namespace JALVINO.NorraNix
                 {
                     if ((lstpayflow.pay_way == "LGK") || (lstpayflow.pay_way == "SAV"))
                     {
-                        Logger.WriteTxtLog(string.Format("示例客户特殊需求，付款方式为LGK或SAV的小票不积分！"), accLogFlieName);
+                        Logger.WriteTxtLog(string.Format("示例客户特殊需求，付款方式为LGK或SAV的小票不积分！"), accLogFileName);
                         return resultJson;
                     }
                 }
@@ -321,7 +321,7 @@ namespace JALVINO.NorraNix
                 {
                     if (lstpayflow.pay_way == "SAV")
                     {
-                        Logger.WriteTxtLog(string.Format("有储值卡付款的小票不参与积分！"), accLogFlieName);
+                        Logger.WriteTxtLog(string.Format("有储值卡付款的小票不参与积分！"), accLogFileName);
                         return resultJson;
                     }
                 }
@@ -338,7 +338,7 @@ namespace JALVINO.NorraNix
                 {
                     if (lstpayflow.pay_way == "SHP")
                     {
-                        Logger.WriteTxtLog(string.Format("使用代金券付款的小票不参与积分！"), accLogFlieName);
+                        Logger.WriteTxtLog(string.Format("使用代金券付款的小票不参与积分！"), accLogFileName);
                         return resultJson;
                     }
                 }
@@ -366,7 +366,7 @@ namespace JALVINO.NorraNix
                 {
                     if(!string.IsNullOrEmpty(ls_cardid))
                     {
-                       Logger.WriteTxtLog(string.Format("当前会员不记录积分！vipInfo.acc_flag:{0}", vipInfo.acc_flag), accLogFlieName);
+                       Logger.WriteTxtLog(string.Format("当前会员不记录积分！vipInfo.acc_flag:{0}", vipInfo.acc_flag), accLogFileName);
                        resultJson = Newtonsoft.Json.JsonConvert.SerializeObject(result);
                        return resultJson;
                     }                
@@ -393,7 +393,7 @@ namespace JALVINO.NorraNix
                         ls_birthmonth_flag = "1";
                     }
                 }
-                Logger.WriteTxtLog(string.Format("判断是不是农历生日的那一个月,ls_birthmonth_flag:{0},vipInfo.bth_flag:{1},vipInfo.birthday:{2}", ls_birthmonth_flag, vipInfo.bth_flag, vipInfo.birthday.ToString("yyyy-MM-dd HH:mm:ss")), accLogFlieName);
+                Logger.WriteTxtLog(string.Format("判断是不是农历生日的那一个月,ls_birthmonth_flag:{0},vipInfo.bth_flag:{1},vipInfo.birthday:{2}", ls_birthmonth_flag, vipInfo.bth_flag, vipInfo.birthday.ToString("yyyy-MM-dd HH:mm:ss")), accLogFileName);
             }
             else //公历
             {
@@ -406,7 +406,7 @@ namespace JALVINO.NorraNix
                         ls_birthmonth_flag = "1";
                     }
                 }
-                Logger.WriteTxtLog(string.Format("判断是不是公历生日的那一个月,ls_birthmonth_flag:{0},vipInfo.bth_flag:{1},vipInfo.birthday:{2}", ls_birthmonth_flag, vipInfo.bth_flag, vipInfo.birthday.ToString("yyyy-MM-dd HH:mm:ss")), accLogFlieName);
+                Logger.WriteTxtLog(string.Format("判断是不是公历生日的那一个月,ls_birthmonth_flag:{0},vipInfo.bth_flag:{1},vipInfo.birthday:{2}", ls_birthmonth_flag, vipInfo.bth_flag, vipInfo.birthday.ToString("yyyy-MM-dd HH:mm:ss")), accLogFileName);
             }
 
             if (ls_birthday_flag == "1")
@@ -425,7 +425,7 @@ namespace JALVINO.NorraNix
                     ln_max_mult = ln_multi_birthday;
                     ls_double = "1";
                 }
-                Logger.WriteTxtLog(string.Format("会员生日多倍积分,GAccParam.ls_multi_birthday:{0},ln_multi_birthday:{1},ln_max_mult:{2},ls_double:{3}", Models.GAccParam.ls_multi_birthday,ln_multi_birthday,ln_max_mult,ls_double), accLogFlieName);
+                Logger.WriteTxtLog(string.Format("会员生日多倍积分,GAccParam.ls_multi_birthday:{0},ln_multi_birthday:{1},ln_max_mult:{2},ls_double:{3}", Models.GAccParam.ls_multi_birthday,ln_multi_birthday,ln_max_mult,ls_double), accLogFileName);
                 #endregion
             }
 
@@ -457,7 +457,7 @@ namespace JALVINO.NorraNix
                     }
                     ls_double = "1";
                 }
-                Logger.WriteTxtLog(string.Format("如果没有生日N倍积分，则考虑生日当月N倍积分,GAccParam.ls_max_mult:{0},GAccParam.pos_vip_birthmonth_v:{1},ls_birthmonth_flag:{2},ln_max_mult:{3},ls_double:{4}", Models.GAccParam.ls_max_mult, Models.GAccParam.pos_vip_birthmonth_v, ls_birthmonth_flag, ln_max_mult, ls_double), accLogFlieName);
+                Logger.WriteTxtLog(string.Format("如果没有生日N倍积分，则考虑生日当月N倍积分,GAccParam.ls_max_mult:{0},GAccParam.pos_vip_birthmonth_v:{1},ls_birthmonth_flag:{2},ln_max_mult:{3},ls_double:{4}", Models.GAccParam.ls_max_mult, Models.GAccParam.pos_vip_birthmonth_v, ls_birthmonth_flag, ln_max_mult, ls_double), accLogFileName);
 
             }
             #endregion
@@ -493,7 +493,7 @@ namespace JALVINO.NorraNix
                         }
                     }
                 }
-                Logger.WriteTxtLog(string.Format("每月第几日N倍积分,GAccParam.ls_max_mult:{0},GAccParam.pos_vip_birthmonth_v:{1},ls_birthmonth_flag:{2},ln_max_mult:{3},ls_double:{4},GAccParam.pos_vip_multiple:{5}", Models.GAccParam.ls_max_mult, Models.GAccParam.pos_vip_birthmonth_v, ls_birthmonth_flag, ln_max_mult, ls_double, Models.GAccParam.pos_vip_multiple), accLogFlieName);
+                Logger.WriteTxtLog(string.Format("每月第几日N倍积分,GAccParam.ls_max_mult:{0},GAccParam.pos_vip_birthmonth_v:{1},ls_birthmonth_flag:{2},ln_max_mult:{3},ls_double:{4},GAccParam.pos_vip_multiple:{5}", Models.GAccParam.ls_max_mult, Models.GAccParam.pos_vip_birthmonth_v, ls_birthmonth_flag, ln_max_mult, ls_double, Models.GAccParam.pos_vip_multiple), accLogFileName);
             }
             #endregion
 
@@ -525,7 +525,7 @@ namespace JALVINO.NorraNix
                     }
                     ls_double = "1";
                 }
-                Logger.WriteTxtLog(string.Format("每星期几双倍积分,GAccParam.ls_max_mult:{0},GAccParam.pos_vip_multi_week:{1},ls_birthmonth_flag:{2},ln_max_mult:{3},ls_double:{4},GAccParam.pos_vip_weekn_double:{5}", Models.GAccParam.ls_max_mult, Models.GAccParam.pos_vip_multi_week, ls_birthmonth_flag, ln_max_mult, ls_double, Models.GAccParam.pos_vip_weekn_double), accLogFlieName);
+                Logger.WriteTxtLog(string.Format("每星期几双倍积分,GAccParam.ls_max_mult:{0},GAccParam.pos_vip_multi_week:{1},ls_birthmonth_flag:{2},ln_max_mult:{3},ls_double:{4},GAccParam.pos_vip_weekn_double:{5}", Models.GAccParam.ls_max_mult, Models.GAccParam.pos_vip_multi_week, ls_birthmonth_flag, ln_max_mult, ls_double, Models.GAccParam.pos_vip_weekn_double), accLogFileName);
             }
             #endregion
 
@@ -554,7 +554,7 @@ namespace JALVINO.NorraNix
                         ls_double = "1";
                     }
                 }
-                Logger.WriteTxtLog(string.Format("期间积分,GAccParam.ls_max_mult:{0},GAccParam.pos_vip_date_range:{1},GAccParam.ls_daterange_s:{2},ln_max_mult:{3},ls_double:{4},GAccParam.ls_daterange_e:{5}", Models.GAccParam.ls_max_mult, Models.GAccParam.pos_vip_date_range, Models.GAccParam.ls_daterange_s, ln_max_mult, ls_double, Models.GAccParam.ls_daterange_e), accLogFlieName);
+                Logger.WriteTxtLog(string.Format("期间积分,GAccParam.ls_max_mult:{0},GAccParam.pos_vip_date_range:{1},GAccParam.ls_daterange_s:{2},ln_max_mult:{3},ls_double:{4},GAccParam.ls_daterange_e:{5}", Models.GAccParam.ls_max_mult, Models.GAccParam.pos_vip_date_range, Models.GAccParam.ls_daterange_s, ln_max_mult, ls_double, Models.GAccParam.ls_daterange_e), accLogFileName);
             }
             #endregion
             #endregion
@@ -587,7 +587,7 @@ namespace JALVINO.NorraNix
             {
                 ln_max_mult = Models.GAccParam.vipday_acc;
             }
-            Logger.WriteTxtLog(string.Format("会员日积分处理完成,GAccParam.vipday_acc:{0},isvipday:{1},ln_max_mult:{2},ls_double:{3}", Models.GAccParam.vipday_acc, isvipday, ln_max_mult, ls_double), accLogFlieName);
+            Logger.WriteTxtLog(string.Format("会员日积分处理完成,GAccParam.vipday_acc:{0},isvipday:{1},ln_max_mult:{2},ls_double:{3}", Models.GAccParam.vipday_acc, isvipday, ln_max_mult, ls_double), accLogFileName);
         
             if (ln_max_mult <= 1)
             {
@@ -654,7 +654,7 @@ namespace JALVINO.NorraNix
                     {
                         ln_huiwan = ln_pay_amount/ln_total_amount;
                     }
-                    Logger.WriteTxtLog(string.Format("按付款方式积分完成"), accLogFlieName);
+                    Logger.WriteTxtLog(string.Format("按付款方式积分完成"), accLogFileName);
                 }
                 #endregion
 
@@ -721,7 +721,7 @@ namespace JALVINO.NorraNix
                             result.ln_vip_acc_amount = Models.GAccParam.ln_bytiem_score * ln_max_mult;
                         }
                     }
-                    Logger.WriteTxtLog(string.Format("按照消费次数积分完成。ln_total_amount:{0},GAccParam.ln_bytiem_limit:{1}", ln_total_amount, Models.GAccParam.ln_bytiem_limit), accLogFlieName);        
+                    Logger.WriteTxtLog(string.Format("按照消费次数积分完成。ln_total_amount:{0},GAccParam.ln_bytiem_limit:{1}", ln_total_amount, Models.GAccParam.ln_bytiem_limit), accLogFileName);        
                     #endregion
                 }
                 else if (Models.GAccParam.ls_consume_type == "1")
@@ -789,7 +789,7 @@ namespace JALVINO.NorraNix
                             }
                             if (ln_profitrate < ln_percent)
                             {
-                                Logger.WriteTxtLog(string.Format("当商品档案毛利率<X %时不积分。ln_profitrate:{0},ln_percent:{1},item_no:{2}", ln_profitrate, ln_percent, saleflow.item_no), accLogFlieName);
+                                Logger.WriteTxtLog(string.Format("当商品档案毛利率<X %时不积分。ln_profitrate:{0},ln_percent:{1},item_no:{2}", ln_profitrate, ln_percent, saleflow.item_no), accLogFileName);
                                 continue;
                             }
                         }
@@ -842,7 +842,7 @@ namespace JALVINO.NorraNix
                         if ((Models.GAccParam.ls_tj == "0" && ls_spec == "1") ||
                            (Models.GAccParam.ls_cs == "0" && ls_spec_flag == "cs"))
                         {
-                            Logger.WriteTxtLog(string.Format("特价商品不计积分。GAccParam.ls_tj :{0},ls_spec_flag:{1},item_no:{2}", Models.GAccParam.ls_tj, ls_spec_flag, saleflow.item_no), accLogFlieName);
+                            Logger.WriteTxtLog(string.Format("特价商品不计积分。GAccParam.ls_tj :{0},ls_spec_flag:{1},item_no:{2}", Models.GAccParam.ls_tj, ls_spec_flag, saleflow.item_no), accLogFileName);
                             continue;
                         }
 
@@ -1065,7 +1065,7 @@ namespace JALVINO.NorraNix
                             }
                             if (ln_profitrate < ln_percent)
                             {
-                                Logger.WriteTxtLog(string.Format("当商品档案毛利率<X %时不积分。ln_profitrate:{0},ln_percent:{1},item_no:{2}", ln_profitrate, ln_percent, saleflow.item_no), accLogFlieName);
+                                Logger.WriteTxtLog(string.Format("当商品档案毛利率<X %时不积分。ln_profitrate:{0},ln_percent:{1},item_no:{2}", ln_profitrate, ln_percent, saleflow.item_no), accLogFileName);
                                 continue;
                             }
                         }
@@ -1106,7 +1106,7 @@ namespace JALVINO.NorraNix
                             // pos_vip_policy, because pos_vip_cs_set is not checked here.
                             if (Models.GAccParam.ls_tj == "0" && ls_spec == "1")
                             {
-                                Logger.WriteTxtLog(string.Format("特价商品不计积分。GAccParam.ls_tj :{0},ls_spec_flag:{1},item_no:{2}", Models.GAccParam.ls_tj, ls_spec_flag, saleflow.item_no), accLogFlieName);
+                                Logger.WriteTxtLog(string.Format("特价商品不计积分。GAccParam.ls_tj :{0},ls_spec_flag:{1},item_no:{2}", Models.GAccParam.ls_tj, ls_spec_flag, saleflow.item_no), accLogFileName);
                                 continue;
                             }
 
@@ -1303,7 +1303,7 @@ namespace JALVINO.NorraNix
 
                         }
                     }
-                    Logger.WriteTxtLog(string.Format("积分取整完成。GAccParam.ls_temp :{0}", Models.GAccParam.ls_temp), accLogFlieName);
+                    Logger.WriteTxtLog(string.Format("积分取整完成。GAccParam.ls_temp :{0}", Models.GAccParam.ls_temp), accLogFileName);
                 }
 
                 //积分乘以 power_acc
@@ -1342,7 +1342,7 @@ namespace JALVINO.NorraNix
             // was skipped and both totals are zero.
             result.AccFlag = true;
             resultJson = Newtonsoft.Json.JsonConvert.SerializeObject(result);
-            Logger.WriteTxtLog(string.Format("计算积分完成：返回的数据：{0}", resultJson), accLogFlieName);
+            Logger.WriteTxtLog(string.Format("计算积分完成：返回的数据：{0}", resultJson), accLogFileName);
             return resultJson;
         }
 
@@ -1406,12 +1406,12 @@ namespace JALVINO.NorraNix
             Models.GAccParam.vipday_acc = SIString.TryDec(bll.GetSystemVaule("vipday_acc", dt));
             Logger.WriteTxtLog(string.Format("初始化系统参数结束！"), initLogFileName);
 
-            System.Data.DataTable dt2 = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Data.DataTable>(vipSet);
-            Models.GAccParam.listVipSet = bll.GetVipSet(dt2);
+            System.Data.DataTable dtVipSet = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Data.DataTable>(vipSet);
+            Models.GAccParam.listVipSet = bll.GetVipSet(dtVipSet);
             Logger.WriteTxtLog(string.Format("初始化t_rm_vip_set结束！"), initLogFileName);
 
-            System.Data.DataTable dt3 = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Data.DataTable>(priceFlow);
-            Models.GAccParam.listPriceFlow = bll.GetPriceFlow(dt3);
+            System.Data.DataTable dtPriceFlow = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Data.DataTable>(priceFlow);
+            Models.GAccParam.listPriceFlow = bll.GetPriceFlow(dtPriceFlow);
             Logger.WriteTxtLog(string.Format("初始化时段积分表结束！"), initLogFileName);
             return true;
         }
@@ -1428,12 +1428,12 @@ namespace JALVINO.NorraNix
         {
             bool isvipday = false;
             List<string> sValueList = new List<string>();
-            string currday, currday2;
+            string currday, currWeekDay;
             int i, j;
 
             currday = DateTime.Now.Day.ToString("00");
             // DayOfWeek as a two-digit number with Sunday as 0, so Wednesday becomes 03.
-            currday2 = Convert.ToInt32(DateTime.Now.DayOfWeek).ToString("00");
+            currWeekDay = Convert.ToInt32(DateTime.Now.DayOfWeek).ToString("00");
 
             switch (Models.GAccParam.vipday_mode)
             {
@@ -1457,7 +1457,7 @@ namespace JALVINO.NorraNix
                     {
                         sValueList.Add(Models.GAccParam.vipday_value.Substring(j * 2, 2));
                     }
-                    if (sValueList.Contains(currday2))
+                    if (sValueList.Contains(currWeekDay))
                     {
                         isvipday = true;
                     }
