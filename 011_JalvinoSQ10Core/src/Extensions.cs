@@ -398,8 +398,8 @@ namespace Jalvino.SQ10.Core
                     if (row.Table.Columns[key].DataType == typeof(string) && typeof(T) != typeof(string))
                     {
                         // string混合json对象/数据的情况
-                        var __str = value.ToString();
-                        if (__str.StartsWith("[") || __str.StartsWith("{")) return (JToken.Parse(value.ToString())).ToObject<T>();
+                        var text = value.ToString();
+                        if (text.StartsWith("[") || text.StartsWith("{")) return (JToken.Parse(value.ToString())).ToObject<T>();
                     }
                     return JToken.FromObject(value).ToObject<T>();
                 }
@@ -521,8 +521,8 @@ namespace Jalvino.SQ10.Core
         {
             // Copies data into a T by a JSON round trip, so dates pass through the "yyyy-MM-dd
             // HH:mm:ss" text format and lose their milliseconds.
-            var str1 = ToSerializeJSON(data);
-            return JsonConvert.DeserializeObject<T>(str1);
+            var json = ToSerializeJSON(data);
+            return JsonConvert.DeserializeObject<T>(json);
         }
         /// <summary>
         /// 将当前对象序列化,返回Json
@@ -564,10 +564,10 @@ namespace Jalvino.SQ10.Core
         /// </summary>
         private static void GetJsonValue(JEnumerable<JToken> jToken, string key, ref string value, ref bool isExist)
         {
-            var jTokeEnumertor = jToken.GetEnumerator();
-            while (jTokeEnumertor.MoveNext())
+            var jTokenEnumerator = jToken.GetEnumerator();
+            while (jTokenEnumerator.MoveNext())
             {
-                var token = jTokeEnumertor.Current;
+                var token = jTokenEnumerator.Current;
                 var property = token as JProperty;
                 if (property != null && property.Name == key)
                 {
@@ -590,9 +590,9 @@ namespace Jalvino.SQ10.Core
         /// Dictionary&lt;string,string&gt;, a JObject, or any other object by a public property
         /// with the exact name. When the key is not found, the supplied default is returned.
         /// </summary>
-        private static T GetJsonValue<T>(object jsonObj, string key, T defaulVluae = default(T))
+        private static T GetJsonValue<T>(object jsonObj, string key, T defaultValue = default(T))
         {
-            T value = defaulVluae;
+            T value = defaultValue;
             if (jsonObj != null)
             {
                 // 编辑器的Json解析器，也有可能被data.To方法调用
@@ -604,19 +604,19 @@ namespace Jalvino.SQ10.Core
                     if (jType == DicArraySO)
                     {
                         Dictionary<string, object> temp = (Dictionary<string, object>)jsonObj;
-                        var arr = temp.FirstOrDefault(k => k.Key.Equals(key));
-                        if (arr.Value.IsValuable())
+                        var entry = temp.FirstOrDefault(k => k.Key.Equals(key));
+                        if (entry.Value.IsValuable())
                         {
-                            value = (T)arr.Value.TryConvertWithCore(typeof(T));
+                            value = (T)entry.Value.TryConvertWithCore(typeof(T));
                         }
                     }
                     else
                     {
                         Dictionary<string, string> temp = (Dictionary<string, string>)jsonObj;
-                        var arr = temp.FirstOrDefault(k => k.Key.Equals(key));
-                        if (arr.Value.IsValuable())
+                        var entry = temp.FirstOrDefault(k => k.Key.Equals(key));
+                        if (entry.Value.IsValuable())
                         {
-                            value = arr.Value.TryConvert<T>();
+                            value = entry.Value.TryConvert<T>();
                         }
                     }
 
@@ -639,7 +639,7 @@ namespace Jalvino.SQ10.Core
                         }
                         else
                         {
-                            return defaulVluae;
+                            return defaultValue;
                         }
                     }
                 }
