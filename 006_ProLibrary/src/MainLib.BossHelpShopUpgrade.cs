@@ -72,12 +72,12 @@ namespace ProLibrary
                     }
 
                     dynamic jsonVal = JsonConvert.DeserializeObject<dynamic>(reqJsonStr);
-                    string flag = SISString.TryStr(jsonVal.success.Value, "");
-                    LogWriter.WriteLog("获取商户信息是否成功标志:" + flag);
+                    string successFlag = SISString.TryStr(jsonVal.success.Value, "");
+                    LogWriter.WriteLog("获取商户信息是否成功标志:" + successFlag);
                     if (!jsonVal.success.Value)
                     {
-                        string ex = "取商户id失败：" + jsonVal.message;
-                        LogWriter.WriteLog(ex);
+                        string errMsg = "取商户id失败：" + jsonVal.message;
+                        LogWriter.WriteLog(errMsg);
                         return;
                     }
                     shopid = jsonVal.shopid;
