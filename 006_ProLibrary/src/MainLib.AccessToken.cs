@@ -43,8 +43,8 @@ namespace ProLibrary
                         }
                         else
                         {
-                            DateTime dt1 = Convert.ToDateTime(dtdate);
-                            if (dt1.AddHours(2) <= DateTime.Now)
+                            DateTime tokenSavedAt = Convert.ToDateTime(dtdate);
+                            if (tokenSavedAt.AddHours(2) <= DateTime.Now)
                             {
                                 bRunGet = true;
                             }

@@ -50,7 +50,7 @@ namespace ProLibrary
                     string wx_rechargeImageUrl = SISString.Str2Str(db.GetSysMemo("wx_rechargeImageUrl"));
                     string wx_qrCodeUrl = SISString.Str2Str(db.GetSysMemo("wx_qrCodeUrl"));
                     //向店铺后台请求图片链接，参数为店铺编号shopid
-                    var oDicSPara = "{\"shopId\":\"" + shopid + "\"}";
+                    var postParam = "{\"shopId\":\"" + shopid + "\"}";
                     if (isTest)
                     {
                         if (shopid.Substring(0, 2) == "88")
@@ -86,7 +86,7 @@ namespace ProLibrary
                             urlPath = ServiceUrl.Of("https://shopadmin-hd.vendor.example/o2o/ecard/api/services/app/VipInfo/GetQRCoderByOffline");//正式地址
                         }
                     }
-                    strResponseJson = ProLibraryAES.MU.HttpReqJson(urlPath, strText, oDicSPara, 10);//超时时间10秒
+                    strResponseJson = ProLibraryAES.MU.HttpReqJson(urlPath, strText, postParam, 10);//超时时间10秒
                     var result = JsonConvert.DeserializeObject<dynamic>(strResponseJson);
                     result = result.result;//取出json格式的第一层result
                     if (result.code == 1000000)
