@@ -76,8 +76,8 @@ namespace MireTro
 
                     conn.Open();
                     DataTable data = new DataTable();
-                    SQLiteDataAdapter adaptper = new SQLiteDataAdapter(cmd);
-                    adaptper.Fill(data);
+                    SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
+                    adapter.Fill(data);
                     return data;
                 }
                 catch (SQLiteException ex)
@@ -221,10 +221,10 @@ namespace MireTro
                     }
                 }
                 {
-                    SQLiteDataAdapter aptapter = new SQLiteDataAdapter();
-                    aptapter.SelectCommand = cmd;
+                    SQLiteDataAdapter adapter = new SQLiteDataAdapter();
+                    adapter.SelectCommand = cmd;
                     data = new DataTable();
-                    aptapter.Fill(data);
+                    adapter.Fill(data);
                 }
             }
             catch (InvalidOperationException invaEx)
