@@ -62,11 +62,11 @@ namespace UploadFile
                 if (ex.GetType() == typeof(WebException) && (ex as WebException).Response != null)
                 {
                     WebResponse response = (ex as WebException).Response;
-                    Stream myResponeStream = response.GetResponseStream();
-                    StreamReader myStreamReader = new StreamReader(myResponeStream);
+                    Stream myResponseStream = response.GetResponseStream();
+                    StreamReader myStreamReader = new StreamReader(myResponseStream);
                     result = myStreamReader.ReadToEnd();
                     myStreamReader.Close();
-                    myResponeStream.Close();
+                    myResponseStream.Close();
                 }
                 else
                 {
