@@ -567,8 +567,7 @@ namespace JALVINO.NorraNix
                 }
                 // SingleResult returns only the first result set; output parameter values become
                 // readable only after the reader is closed.
-                SqlDataReader returnValue = cmd.ExecuteReader(CommandBehavior.SingleResult);
-                returnReader = returnValue;
+                returnReader = cmd.ExecuteReader(CommandBehavior.SingleResult);
             }
             catch (SqlException se)
             {
