@@ -218,20 +218,20 @@ namespace BizScaleLib.Scales
             return crc;    
         }    
     
-        private void ProcessResponse(List<byte> dataList, byte _type)
+        private void ProcessResponse(List<byte> dataList, byte type)
         {
             byte byteLen = dataList[4];
             byte errCode = dataList[2];
             byte[] data = new byte[byteLen];
-            dataList.CopyTo(5, data, 0, data.Length);
+            dataList.CopyTo(REC_DESC_PART_LEN, data, 0, data.Length);
 
             // zero calibration
-            if (3 == _type)
+            if ((int)DataType.ZERO == type)
             {
                 _zeroRespones = (1 == byteLen && EROR_FLAG == errCode) ? (byte)(data[0] + 1) : (byte)0;
             }
             // get tare
-            else if (4 == _type)
+            else if ((int)DataType.TARE == type)
             {
                 _tareRespoines = (1 == byteLen && EROR_FLAG == errCode) ? (byte)(data[0] + 1) : (byte)0;
                 if (_tareRespoines == 0)
