@@ -113,7 +113,7 @@ namespace BizScaleLib.Printers
   
         public override int SetPaperWidth(int width)  
         {  
-            return _resultCode = (int)POS_S_SetAreaWidth(8 * width);  
+            return _resultCode = POS_S_SetAreaWidth(8 * width);  
         }  
   
         public override int LearningMode()  
