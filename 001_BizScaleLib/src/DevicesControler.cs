@@ -22,8 +22,8 @@ namespace BizScaleLib
         private static ScaleType GetScaleType()
         {
             ScaleType type = ScaleType.NORMELOR;// default NORMELOR
-            bool r = Directory.Exists(NORMELOR_DIR1) || Directory.Exists(NORMELOR_DIR2);
-            type = r ? ScaleType.NORMELOR : (File.Exists(ONE_PLUS_ONE_DLL) ? ScaleType.ONE_PLUS_ONE : ScaleType.TSCALE);
+            bool normelorInstalled = Directory.Exists(NORMELOR_DIR1) || Directory.Exists(NORMELOR_DIR2);
+            type = normelorInstalled ? ScaleType.NORMELOR : (File.Exists(ONE_PLUS_ONE_DLL) ? ScaleType.ONE_PLUS_ONE : ScaleType.TSCALE);
             return type;
         }
         private static bool IsSNBCPrinter()
@@ -62,7 +62,7 @@ namespace BizScaleLib
             CashDrawer cashDrawer = null;
             if (devNo > 0 && devNo < 3)
             {
-                cashDrawer = !IsSNBCPrinter() ? (CashDrawer)BizScaleLib.CashDrawers.NormelorCashDrawer.GetCashDrawer(devNo) : BizScaleLib.CashDrawers.SNBCCashDrawer.GetCashdarwer(devNo);
+                cashDrawer = !IsSNBCPrinter() ? (CashDrawer)BizScaleLib.CashDrawers.NormelorCashDrawer.GetCashDrawer(devNo) : BizScaleLib.CashDrawers.SNBCCashDrawer.GetCashDrawer(devNo);
             }
             return cashDrawer;
         }

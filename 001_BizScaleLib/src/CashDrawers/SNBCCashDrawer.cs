@@ -9,7 +9,7 @@ namespace BizScaleLib.CashDrawers
 
         private static SNBCCashDrawer _cashDrawer;
 
-        public static SNBCCashDrawer GetCashdarwer(int devNo)
+        public static SNBCCashDrawer GetCashDrawer(int devNo)
         {
             if (_cashDrawer == null)
             {
