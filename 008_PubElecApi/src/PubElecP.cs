@@ -34,7 +34,7 @@ namespace PubElecApi
         static string PubBlock(string Url, string Json)
         {
             //定义返回结果         
-            string f;
+            string responseText;
             try//有可能字符串中出现非法字符，需要捕获这种异常
             {
                 //字节编码
@@ -47,24 +47,24 @@ namespace PubElecApi
 
                 string EncryText = AESHelper.Encrypt(Json);
 
-                byte[] buffer2 = encode.GetBytes("\""+ EncryText + "\"");
-                request.ContentLength = buffer2.Length;
+                byte[] postBytes = encode.GetBytes("\""+ EncryText + "\"");
+                request.ContentLength = postBytes.Length;
                 //发送数据请求服务器
                 Stream stream = request.GetRequestStream();
-                stream.Write(buffer2, 0, buffer2.Length);
+                stream.Write(postBytes, 0, postBytes.Length);
                 stream.Close();
                 //获取服务器返回的数据
                 HttpWebResponse response = request.GetResponse() as HttpWebResponse;
                 using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                 {
-                    f = reader.ReadToEnd();
+                    responseText = reader.ReadToEnd();
                 }
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            return f;
+            return responseText;
         }
 
         #endregion
@@ -300,10 +300,10 @@ namespace PubElecApi
                         if (!Directory.Exists(ScaleTempDir)) Directory.CreateDirectory(ScaleTempDir);
 
                         //清除该目录下已存在的文件
-                        string[] files2 = Directory.GetFiles(ScaleTempDir);
-                        if (files2 != null && files2.Length > 0)
+                        string[] oldFiles = Directory.GetFiles(ScaleTempDir);
+                        if (oldFiles != null && oldFiles.Length > 0)
                         {
-                            foreach (var subfile in files2)
+                            foreach (var subfile in oldFiles)
                             {
                                 try { File.Delete(subfile); } catch (Exception cex) { }
                             }
@@ -382,7 +382,7 @@ namespace PubElecApi
                 mailMessage.BodyEncoding = Encoding.UTF8;
                 mailMessage.Priority = MailPriority.Normal;
 
-                string username = "<SMTP_PASSWORD>";
+                string password = "<SMTP_PASSWORD>";
 
                 string file = zipfile;
                 Attachment attachment = new System.Net.Mail.Attachment(file, MediaTypeNames.Application.Octet);
@@ -399,7 +399,7 @@ namespace PubElecApi
                         DeliveryMethod = SmtpDeliveryMethod.Network,
                         Host = string.IsNullOrEmpty(GParam.SmtpHost) ? "mail." + mailMessage.From.Host : GParam.SmtpHost,
                         Port = GParam.SmtpPort,
-                        Credentials = new NetworkCredential(mailMessage.From.Address, username)
+                        Credentials = new NetworkCredential(mailMessage.From.Address, password)
                     })
                     {
                     smtpClient.Send(mailMessage);
@@ -430,7 +430,7 @@ namespace PubElecApi
             WriteLogData("PATH" + newPath.ToString(), false);
         }
         //获取文件的MD5值
-        internal static string GetMd5Hash(string p)
+        internal static string GetMd5Hash(string filePath)
         {
             string strResult = string.Empty;
             byte[] retVal = null;
@@ -438,7 +438,7 @@ namespace PubElecApi
             {
                 using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
                 {
-                    using (FileStream file = new FileStream(p, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    using (FileStream file = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         retVal = md5.ComputeHash(file);
                         strResult = BitConverter.ToString(retVal);
@@ -491,15 +491,15 @@ namespace PubElecApi
                 {
                     scaleListFile = dirPath + "scalelist_new.ini";
                 }
-                var sw01 = SIIniFile.GetLocalSysParam("CONFIG", "THREADNUM", "0", scaleListFile);
+                var threadNum = SIIniFile.GetLocalSysParam("CONFIG", "THREADNUM", "0", scaleListFile);
                 PubElecP.WriteLogData("SIIniFile：" + scaleListFile, false);
-                PubElecP.WriteLogData("THREADNUM：" + sw01, false);
-                if (!int.TryParse(sw01, out intScaleCount)) { return dicRet; }
-                int itemp = 0;
+                PubElecP.WriteLogData("THREADNUM：" + threadNum, false);
+                if (!int.TryParse(threadNum, out intScaleCount)) { return dicRet; }
+                int sectionNo = 0;
                 for (int i = 0; i < intScaleCount; i++)
                 {
-                    itemp += 1;
-                    string scaleId = SIIniFile.GetLocalSysParam(itemp.ToString(), "type_id", "", scaleListFile).Trim().ToUpper();
+                    sectionNo += 1;
+                    string scaleId = SIIniFile.GetLocalSysParam(sectionNo.ToString(), "type_id", "", scaleListFile).Trim().ToUpper();
                     PubElecP.WriteLogData("scaleid：" + scaleId, false);
                     if (!string.IsNullOrEmpty(scaleId))
                     {
@@ -516,15 +516,15 @@ namespace PubElecApi
             }
             else
             {//松下
-                string mastrt_ini = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "master.ini";
-                string sglobalInTollNum = SIIniFile.GetLocalSysParam("config", "rowcount", "0", mastrt_ini);
-                int iglobalInTollNum;
-                if (!int.TryParse(sglobalInTollNum, out iglobalInTollNum)) { return dicRet; }
-                for (int j = 0; j < iglobalInTollNum; j++)
+                string masterIni = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "master.ini";
+                string sRowCount = SIIniFile.GetLocalSysParam("config", "rowcount", "0", masterIni);
+                int iRowCount;
+                if (!int.TryParse(sRowCount, out iRowCount)) { return dicRet; }
+                for (int j = 0; j < iRowCount; j++)
                 {
-                    string sItemss = (j + 1).ToString();
+                    string sRowNo = (j + 1).ToString();
 
-                    string scaleId = SIIniFile.GetLocalSysParam("config", "row" + sItemss + "_barscale", "", mastrt_ini).Trim().ToUpper();
+                    string scaleId = SIIniFile.GetLocalSysParam("config", "row" + sRowNo + "_barscale", "", masterIni).Trim().ToUpper();
                     if (!string.IsNullOrEmpty(scaleId))
                     {
                         if (!dicRet.ContainsKey(scaleId))
