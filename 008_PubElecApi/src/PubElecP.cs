@@ -481,7 +481,6 @@ namespace PubElecApi
             if (GParam.ProductID != ProductVer.SXPOSFLAG10.ToString())
             {
                 int intScaleCount;
-                string s3 = string.Empty;
                 string scaleListFile;
                 if (GParam.ScaleWinType.ToString() == "1")
                 {
