@@ -35,13 +35,13 @@ namespace PubElecApi
             var result = default(T);
             HttpWebRequest request;
             string postDataStr = "";
-            string url2 = "";
-            if (url.Contains("http://") || url.Contains("https://")) url2 = url;
+            string requestUrl = "";
+            if (url.Contains("http://") || url.Contains("https://")) requestUrl = url;
             else
             {
-                url2 = WebApiUrl;
-                if (url2.EndsWith("/")) url2 = url2.Substring(0, url2.LastIndexOf("/"));
-                url2 = string.Format("{0}/api{1}", url2, url.StartsWith("/") ? url : "/" + url);
+                requestUrl = WebApiUrl;
+                if (requestUrl.EndsWith("/")) requestUrl = requestUrl.Substring(0, requestUrl.LastIndexOf("/"));
+                requestUrl = string.Format("{0}/api{1}", requestUrl, url.StartsWith("/") ? url : "/" + url);
             }
             try
             {
@@ -50,7 +50,7 @@ namespace PubElecApi
                     requestTimeout = 20000;
                 }
 
-                request = WebRequest.Create(url2) as HttpWebRequest;
+                request = WebRequest.Create(requestUrl) as HttpWebRequest;
                 request.Timeout = requestTimeout;
                 request.Method = "post";
                 request.ContentType = "application/json";
@@ -62,12 +62,12 @@ namespace PubElecApi
                 //对发送的数据进行加密
                 postDataStr = SIEntrypt.EncodeAES(postDataStr);
                 var p = new { pam = "1", signature = postDataStr };
-                var postData2 = JsonConvert.SerializeObject(p);
+                var signedPostData = JsonConvert.SerializeObject(p);
                 using (var writer = request.GetRequestStream())
                 {
                     using (var swriter = new StreamWriter(writer, Encoding.UTF8))
                     {
-                        swriter.Write(postData2);
+                        swriter.Write(signedPostData);
                         swriter.Flush();
                         using (var response = request.GetResponse() as HttpWebResponse)
                         {
