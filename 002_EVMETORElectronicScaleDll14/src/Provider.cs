@@ -23,7 +23,7 @@ namespace EVMETOR.ElectronicScale.Dll14
                     return "佰伦斯LNA设置IP地址失败，请检查秤或使用秤测试工具测试正常后重新设置！";
                 }
 
-                List<goods> sites = new List<goods>();
+                List<goods> goodsList = new List<goods>();
                 foreach (DataRow row in items)
                 {
                     if ((balanceItem == null) || (balanceItem.Rows.Count <= 0) || (balanceItem.Select(String.Format(" item_no = '{0}' ", row["item_no"].ToString().Trim().Replace("'", "''"))).Length > 0))
@@ -65,12 +65,12 @@ namespace EVMETOR.ElectronicScale.Dll14
                             item.price4 = (decimal.Parse(row["backup_sale_price"].ToString().Trim()) / price_factor);
                         }
 
-                        sites.Add(item);
+                        goodsList.Add(item);
                     }
                 }
 
                 string msg = "";
-                if (!mainFun.BeginTransferPLU(sites, ref msg))
+                if (!mainFun.BeginTransferPLU(goodsList, ref msg))
                 {
                     mainFun.CloseConnect();
                     return msg;
