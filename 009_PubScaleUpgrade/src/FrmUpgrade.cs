@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Windows.Forms;
-using system = System.Threading;
+using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 using EVMETOR.ElectronicScale.Upgrade.Properties;
 
@@ -58,7 +58,7 @@ namespace PubScaleUpgrade
                 label1.Refresh();
             }
 
-            system.Thread.Sleep(500);
+            Thread.Sleep(500);
             mainExe = json.mainexe ?? "EVMETOR.ElectronicScale.exe";
             if (string.IsNullOrEmpty(mainExe))
             {
@@ -117,7 +117,7 @@ namespace PubScaleUpgrade
                             }
                         }
                         System.Windows.Forms.Application.DoEvents();
-                        system.Thread.Sleep(50);
+                        Thread.Sleep(50);
                     }
                 }
             }
@@ -377,7 +377,7 @@ namespace PubScaleUpgrade
                     }
                     catch (Exception)
                     {
-                        system.Thread.Sleep(1000);
+                        Thread.Sleep(1000);
                         icopyTime--;
                         if (icopyTime <= 0)
                         {
