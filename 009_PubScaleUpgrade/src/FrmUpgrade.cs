@@ -16,7 +16,7 @@ namespace PubScaleUpgrade
 
         private string iniFile = Path.Combine(Environment.CurrentDirectory, "ElectronicScale.INI");
         private string initJson = string.Empty;
-        private string strOpen = string.Empty;
+        private string startupJson = string.Empty;
         private string downProxy = string.Empty;
 
         private string mainExe = string.Empty;
@@ -29,7 +29,7 @@ namespace PubScaleUpgrade
         internal FrmUpgrade(string[] parm)
         {
             InitializeComponent();
-            this.strOpen = Gfunc.DESDecrypt(parm[0], "DES_KEY_PLACEHOLDER");
+            this.startupJson = Gfunc.DESDecrypt(parm[0], "DES_KEY_PLACEHOLDER");
             System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
         }
 
@@ -50,7 +50,7 @@ namespace PubScaleUpgrade
             string newVerDll = string.Empty;       //升级新版本
             string MD5Dll = string.Empty;          //更新包MD5
 
-            dynamic json = JsonConvert.DeserializeObject<dynamic>(this.strOpen);
+            dynamic json = JsonConvert.DeserializeObject<dynamic>(this.startupJson);
 
             if (json.RestoreUpgrade == "1")
             {
@@ -91,7 +91,7 @@ namespace PubScaleUpgrade
                 {
                     if (this.HttpGetFile(downURL, savePath, "EVMETORElectronicScale.zip", newVer, MD5))
                     {
-                        if (!this.PressionZip(savePath, "EVMETORElectronicScale.zip"))
+                        if (!this.ApplyUpdateZip(savePath, "EVMETORElectronicScale.zip"))
                         {
                             this.Restore();
                         }
@@ -111,7 +111,7 @@ namespace PubScaleUpgrade
                     {
                         if (this.HttpGetFile(urlsDll[i], savePathDll, "scaledll.zip", versionsDll[i], md5sDll[i]))
                         {
-                            if (!this.PressionZip(savePathDll, "scaledll.zip"))
+                            if (!this.ApplyUpdateZip(savePathDll, "scaledll.zip"))
                             {
                                 this.Restore();
                             }
@@ -148,8 +148,8 @@ namespace PubScaleUpgrade
 
             try
             {
-                long temp = 0;
-                string speccfgfile = Path.Combine(downPath, updateZipName);
+                long rangeStart = 0;
+                string zipPath = Path.Combine(downPath, updateZipName);
                 string downfileName = Path.Combine(downPath, updateZipName + DateTime.Now.ToString("yyyyMMddHHmmss"));
                 if (!Directory.Exists(downPath))
                 {
@@ -174,9 +174,9 @@ namespace PubScaleUpgrade
                 hwr.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
                 hwr.Timeout = 1000 * HttpTimeOut();
                 hwr.ReadWriteTimeout = 45 * 60 * 1000;
-                if (temp > 0)
+                if (rangeStart > 0)
                 {
-                    hwr.AddRange(temp);
+                    hwr.AddRange(rangeStart);
                 }
 
                 using (WebResponse wr = hwr.GetResponse())
@@ -214,11 +214,11 @@ namespace PubScaleUpgrade
 
                 lock (fileLock)
                 {
-                    if (File.Exists(speccfgfile))
+                    if (File.Exists(zipPath))
                     {
-                        File.Delete(speccfgfile);
+                        File.Delete(zipPath);
                     }
-                    File.Move(downfileName, speccfgfile);
+                    File.Move(downfileName, zipPath);
                 }
 
                 LogWriter.WriteLogData("下载  完成！");
@@ -272,7 +272,7 @@ namespace PubScaleUpgrade
             return 30;
         }
 
-        private bool PressionZip(string downPath, string updateZipName)
+        private bool ApplyUpdateZip(string downPath, string updateZipName)
         {
             string zipPath = Path.Combine(downPath, updateZipName);
             //解压文件
