@@ -121,8 +121,8 @@ namespace JALVINO.Mall.Service.Service
                 client.Headers["Content-Type"] = "application/text";
                 client.Encoding = System.Text.Encoding.UTF8;
 
-                string key = Encrypt(data);
-                string jsonresult = client.UploadString(this.UrlAddress, "POST", key);
+                string encrypted = Encrypt(data);
+                string jsonresult = client.UploadString(this.UrlAddress, "POST", encrypted);
                 return JsonConvert.DeserializeObject<ResponseData>(jsonresult);
             }
         }
