@@ -74,8 +74,8 @@ namespace JALVINO.Mall.Service.Util
                 return Convert.ToInt64(value);
             }
 
-            string result = value.ToString();
-            return TryParseLong(result);
+            string str = value.ToString();
+            return TryParseLong(str);
         }
 
         /// <summary>
