@@ -208,32 +208,32 @@ namespace JALVINO.Mall.Service.Service
             }
             int amt = (int)(tpamt * 100);
 
-            PrizeItem item1 = null;
+            PrizeItem bestItem = null;
             if(info.PrizeItems != null)
             {
                 foreach(var item in info.PrizeItems)
                 {
                     if(amt >= item.order_amount)
                     {
-                        if (item1 == null)
+                        if (bestItem == null)
                         {
-                            item1 = item;
+                            bestItem = item;
                             continue;
                         }
-                        if (item.order_amount > item1.order_amount)
+                        if (item.order_amount > bestItem.order_amount)
                         {
-                            item1 = item;
+                            bestItem = item;
                             continue;
                         }
-                        if(item.order_amount == item1.order_amount && item.git_value > item1.git_value)
+                        if(item.order_amount == bestItem.order_amount && item.git_value > bestItem.git_value)
                         {
-                            item1 = item;
+                            bestItem = item;
                             continue;
                         }
                     }
                 }
             }
-            if(item1 == null)
+            if(bestItem == null)
             {
                 return null;
             }
@@ -242,8 +242,8 @@ namespace JALVINO.Mall.Service.Service
             data.cardId = order.CardId;
             data.openid = order.OpenId;
             data.shopId = MSConfig.ShopId;
-            data.lotteryActivityId = item1.lottery_activity_id.ToString();
-            data.addTimes = item1.git_value;
+            data.lotteryActivityId = bestItem.lottery_activity_id.ToString();
+            data.addTimes = bestItem.git_value;
             return data;
 
         }
@@ -490,7 +490,7 @@ namespace JALVINO.Mall.Service.Service
                 return mInvo;
             }
 
-            List<RewardLose> l = new List<RewardLose>();
+            List<RewardLose> listLose = new List<RewardLose>();
             RewardLose m;
             foreach (LotteryTime item in data)
             {
@@ -499,9 +499,9 @@ namespace JALVINO.Mall.Service.Service
                 m.lottery_activity_id = UData.TryParseLong(item.lotteryActivityId);
                 m.git_value = item.addTimes;
                 m.upload_flag = mInvo.Result.ToString();
-                l.Add(m);
+                listLose.Add(m);
             }
-            this.OnInvokeCompleted(l);
+            this.OnInvokeCompleted(listLose);
             return mInvo;
         }
         #endregion
