@@ -188,11 +188,11 @@ namespace JALVINO.Mall.Service.Service
                     continue;
                 }
 
-                var temp = listLose.Find(t => t.flow_no == order.FlowNo);
-                if (temp != null)
+                var lose = listLose.Find(t => t.flow_no == order.FlowNo);
+                if (lose != null)
                 {
-                    temp.upload_flag = "3";
-                    missingList.Add(temp);
+                    lose.upload_flag = "3";
+                    missingList.Add(lose);
                 }
             }
             return missingList;
@@ -202,17 +202,17 @@ namespace JALVINO.Mall.Service.Service
         {
             for (int i = 0; i < listOrder.Count; i += 50)
             {
-                List<string> listTemp = listOrder.Skip(i).Take(50).Select(p => p.FlowNo).ToList();
-                var list = LoadSaleItems(listTemp);
+                List<string> listFlowNo = listOrder.Skip(i).Take(50).Select(p => p.FlowNo).ToList();
+                var list = LoadSaleItems(listFlowNo);
                 if (list != null)
                 {
-                    MOrder temp;
-                    foreach (var no in listTemp)
+                    MOrder order;
+                    foreach (var no in listFlowNo)
                     {
-                        temp = listOrder.Find(p => p.FlowNo == no);
-                        if (temp != null)
+                        order = listOrder.Find(p => p.FlowNo == no);
+                        if (order != null)
                         {
-                            temp.Items = list.Where(t => t.FlowNo == no).ToList();
+                            order.Items = list.Where(t => t.FlowNo == no).ToList();
                         }
                     }
                 }
