@@ -33,14 +33,14 @@ namespace JALVINO.Mall.Service.UI
         private int _offset = 0;
         /// <summary>
         /// Page currently shown, starting at 1. It is 0 after an empty result and -1 before the
-        /// first query, which together with _total = -1 keeps both paging buttons inert until a
+        /// first query, which together with _pageCount = -1 keeps both paging buttons inert until a
         /// search has run.
         /// </summary>
         private int _index = -1;
         /// <summary>
         /// Page count derived from the last successful response's total and _size.
         /// </summary>
-        private int _total = -1;
+        private int _pageCount = -1;
         private int _size = 20;
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace JALVINO.Mall.Service.UI
             this.btnCash.Enabled = true;
 
             MInvokeResult invokeResult = e.Result as MInvokeResult;
-            // On failure the grid, _index and _total keep their previous values and only the
+            // On failure the grid, _index and _pageCount keep their previous values and only the
             // message is shown.
             if (!invokeResult.Success)
             {
@@ -210,17 +210,17 @@ namespace JALVINO.Mall.Service.UI
                 this._index += this._offset;
                 // Ceiling division: a total of 45 with _size 20 gives 45 / 20 = 2, plus 1 for the
                 // remainder 5, so 3 pages; a total of 40 gives exactly 2.
-                this._total = ((data.total % this._size) > 0) ? ((data.total / this._size) + 1) : (data.total / this._size);
+                this._pageCount = ((data.total % this._size) > 0) ? ((data.total / this._size) + 1) : (data.total / this._size);
             }
             else
             {
                 // With no records the label reads 0/0, and both paging guards then block, since 0
                 // <= 1 and 0 >= 0.
                 this._index = 0;
-                this._total = 0;
+                this._pageCount = 0;
             }
 
-            this.lblPage.Text = string.Format("{0}/{1}", this._index, this._total);
+            this.lblPage.Text = string.Format("{0}/{1}", this._index, this._pageCount);
         }
 
         /// <summary>
@@ -262,7 +262,7 @@ namespace JALVINO.Mall.Service.UI
         {
             // Already on the last page; this also blocks before any query (both -1) and after an
             // empty result (both 0).
-            if (this._index >= this._total)
+            if (this._index >= this._pageCount)
             {
                 return;
             }
