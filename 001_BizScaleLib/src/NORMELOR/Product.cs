@@ -97,10 +97,10 @@ namespace BizScaleLib.NORMELOR
             _price = price;
             _unitPrice = unitPrice;
             _unitPriceUnit = unitPriceUnit;
-            InitBLDFiles();
+            InitBLDFields();
         }
 
-        private void InitBLDFiles()
+        private void InitBLDFields()
         {
             _articleText.ID = 73;
             for (int i = 0; i < _txtFields.Length; i++)
@@ -122,7 +122,7 @@ namespace BizScaleLib.NORMELOR
         /// </summary>
         public Product()
         {           
-            InitBLDFiles();
+            InitBLDFields();
         }
 
         /// <summary>
