@@ -274,8 +274,8 @@ namespace PubElecApi
                 var zipHelper = new ZipHelper();
 
                 //创建压缩文件的根目录
-                string ZitTempDir = Path.Combine(dirPath, "scaledllbak");
-                if (!Directory.Exists(ZitTempDir)) Directory.CreateDirectory(ZitTempDir);
+                string ZipTempDir = Path.Combine(dirPath, "scaledllbak");
+                if (!Directory.Exists(ZipTempDir)) Directory.CreateDirectory(ZipTempDir);
 
                 foreach (var data in ret.Data)
                 {
@@ -296,7 +296,7 @@ namespace PubElecApi
                             continue;
 
                         //创建压缩文件所在的目录（秤所在的目录）
-                        string ScaleTempDir = Path.Combine(ZitTempDir, string.Format("{0}_{1}", scaleId, GParam.KeyID));
+                        string ScaleTempDir = Path.Combine(ZipTempDir, string.Format("{0}_{1}", scaleId, GParam.KeyID));
                         if (!Directory.Exists(ScaleTempDir)) Directory.CreateDirectory(ScaleTempDir);
 
                         //清除该目录下已存在的文件
@@ -335,12 +335,12 @@ namespace PubElecApi
                         if (blIsCopy)
                         {
                             //压缩文件名zip                              
-                            string zitFilename = Path.Combine(ZitTempDir, string.Format("{0}_{1}_{2}.zip", scaleId, packageName, GParam.KeyID));
-                            WriteLogData("发送压缩包名" + zitFilename, false);
-                            if (File.Exists(zitFilename)) File.Delete(zitFilename);
-                            if (zipHelper.CompressDirectory(ScaleTempDir, zitFilename, ""))
+                            string zipFilename = Path.Combine(ZipTempDir, string.Format("{0}_{1}_{2}.zip", scaleId, packageName, GParam.KeyID));
+                            WriteLogData("发送压缩包名" + zipFilename, false);
+                            if (File.Exists(zipFilename)) File.Delete(zipFilename);
+                            if (zipHelper.CompressDirectory(ScaleTempDir, zipFilename, ""))
                             {//压缩操作成功执行发送操作，修改本地电子称的发送时间并发送邮件信息
-                                SendMail(scaleId, scaleInfo.ScaleDesc, zitFilename);
+                                SendMail(scaleId, scaleInfo.ScaleDesc, zipFilename);
                                 SIIniFile.SetLocalSysParam(scaleId, "lasttime", lastTime, SIIniFile.AppIniFile);
                                 WriteLogData("发送秤文件完成", false);
                             }
