@@ -100,7 +100,7 @@ namespace JALVINO.SH.Service.Business.Trans
                 // The range is fixed once per run; rows changed later get a time_stamp above
                 // Ending and wait for the next run.
                 this.LoadBreakpointScope();
-                int num = 0;
+                int batchCount = 0;
                 while (true)
                 {
                     this.StartTimeCounting();
@@ -116,13 +116,13 @@ namespace JALVINO.SH.Service.Business.Trans
                         this.ReportProgress($"没有要上传的{this._uploadParameter.UploadFlag.DisplayName}");
                         break;
                     }
-                    num++;
+                    batchCount++;
                     // Starting is copied first because HandleUploadResponse may move it to the
                     // batch's highest timestamp; both values go into the log.
-                    byte[] time_stamp = this._uploadParameter.Starting;
+                    byte[] batchStart = this._uploadParameter.Starting;
                     DataTransResponseDTO dataTransResponse = HttpDownloader.PostData<DataTransResponseDTO>(this.ServiceAddress, this._uploadParameter, 100000);
                     this.HandleUploadResponse(dataTransResponse);
-                    byte[] time_stamp2 = this._uploadParameter.Starting;
+                    byte[] batchEnd = this._uploadParameter.Starting;
                     // One log entry per batch, with each bound shown as hex from
                     // BitConverter.ToString without dashes, e.g. bytes 00 00 00 00 00 00 07 D1
                     // appear as 0x00000000000007D1.
@@ -135,17 +135,17 @@ namespace JALVINO.SH.Service.Business.Trans
                         RowCount = this._uploadParameter.RowCount,
                         Success = dataTransResponse.Success,
                         Error = dataTransResponse.Message,
-                        StackTrace = $"第{num}批数据上传数据，本次起始：{string.Format("0x{0}", BitConverter.ToString(time_stamp).Replace("-", ""))}，截止：{string.Format("0x{0}", BitConverter.ToString(time_stamp2).Replace("-", ""))}",
+                        StackTrace = $"第{batchCount}批数据上传数据，本次起始：{string.Format("0x{0}", BitConverter.ToString(batchStart).Replace("-", ""))}，截止：{string.Format("0x{0}", BitConverter.ToString(batchEnd).Replace("-", ""))}",
                         TransTime = DateTime.Now
                     });
                 }
-                this.ReportProgress($"本次任务上传{num}次，共耗时：{base.ExecuteTime}ms");
+                this.ReportProgress($"本次任务上传{batchCount}次，共耗时：{base.ExecuteTime}ms");
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 // Any exception in the loop ends the run here; a failed log entry is written with
                 // the last batch's row count, and OnException reports it.
-                Logger.Error(ex2);
+                Logger.Error(ex);
                 WriteTransLog(new DataTransLogDTO
                 {
                     Dir = TransDirection.Upload,
@@ -155,18 +155,18 @@ namespace JALVINO.SH.Service.Business.Trans
                     RowCount = this._uploadParameter.RowCount,
                     Success = false,
                     TransTime = DateTime.Now,
-                    Error = ex2.Message
+                    Error = ex.Message
                 });
-                this.OnException(ex2);
+                this.OnException(ex);
             }
         }
 
         protected virtual void LoadBreakpointScope()
         {
             // Trailing spaces are removed from string columns before they reach the DTO.
-            string arg = string.Join(", ", (from c in this._breakPointTable.Columns
+            string columnList = string.Join(", ", (from c in this._breakPointTable.Columns
                                             select c.GetCSharpType() == typeof(string) ? $"RTRIM([{c.ColumnName}]) AS [{c.ColumnName}]" : $"[{c.ColumnName}] AS [{c.ColumnName}]"));
-            string sql = $"SELECT {arg} FROM dbo.[{this._breakPointTable.TableName}] WHERE [com_table] = @com_table";
+            string sql = $"SELECT {columnList} FROM dbo.[{this._breakPointTable.TableName}] WHERE [com_table] = @com_table";
             TransferBreakpointDTO transferBreakpointDTO = this._dbContext.SqlQuery<TransferBreakpointDTO>(sql, new
             {
                 com_table = this._uploadParameter.UploadFlag.TableName
@@ -176,8 +176,8 @@ namespace JALVINO.SH.Service.Business.Trans
             // Ending is the table's highest time_stamp at this moment; an empty table gives
             // _emptyTimestamp.
             sql = $"SELECT MAX({"time_stamp"}) FROM [dbo].[{this._uploadParameter.UploadFlag.TableName}]";
-            byte[] array = this._dbContext.SqlQuery<byte[]>(sql, CommandType.Text, new FakeParameter[0]).FirstOrDefault();
-            this._uploadParameter.Ending = ((array == null || array.Length == 0) ? this._emptyTimestamp : array);
+            byte[] maxTimestamp = this._dbContext.SqlQuery<byte[]>(sql, CommandType.Text, new FakeParameter[0]).FirstOrDefault();
+            this._uploadParameter.Ending = ((maxTimestamp == null || maxTimestamp.Length == 0) ? this._emptyTimestamp : maxTimestamp);
         }
 
         protected virtual bool CheckBeforeUpload()
@@ -192,15 +192,15 @@ namespace JALVINO.SH.Service.Business.Trans
         protected virtual bool LoadUploadData(bool incrementUpload)
         {
             Table tableSchema = this._dbHelper.GetTableSchema(this._uploadParameter.UploadFlag.TableName);
-            string arg = string.Empty;
+            string columnList = string.Empty;
             if (tableSchema == null)
             {
                 this.OnError("上传失败，没有表结构：" + this._uploadParameter.UploadFlag.TableName);
                 return false;
             }
-            arg = string.Join(", ", (from c in tableSchema.Columns
+            columnList = string.Join(", ", (from c in tableSchema.Columns
                                      select c.GetCSharpType() == typeof(string) ? $"RTRIM([{c.ColumnName}]) AS [{c.ColumnName}]" : $"[{c.ColumnName}] AS [{c.ColumnName}]").ToArray());
-            string sql = $"SELECT TOP {EVMETOREngine.Instance.Config.DaysumUploadBatchSize} {arg} FROM [dbo].[{this._uploadParameter.UploadFlag.TableName}]";
+            string sql = $"SELECT TOP {EVMETOREngine.Instance.Config.DaysumUploadBatchSize} {columnList} FROM [dbo].[{this._uploadParameter.UploadFlag.TableName}]";
             object parameter = new object();
             // The range filter applies only to an incremental upload with both bounds non-empty;
             // otherwise the first batch-size rows of the whole table are read.
@@ -216,15 +216,15 @@ namespace JALVINO.SH.Service.Business.Trans
             // Ascending order makes each batch the oldest rows past Starting, so moving Starting
             // to the batch maximum skips none of them.
             sql = $"{sql} ORDER BY [{"time_stamp"}] ASC";
-            List<T> list = this._dbContext.SqlQuery<T>(sql, parameter, CommandType.Text).ToList();
-            this._uploadParameter.RowCount = list.Count;
-            if (list.Count > 0)
+            List<T> rows = this._dbContext.SqlQuery<T>(sql, parameter, CommandType.Text).ToList();
+            this._uploadParameter.RowCount = rows.Count;
+            if (rows.Count > 0)
             {
-                this._uploadParameter.Data = list;
+                this._uploadParameter.Data = rows;
                 // Highest timestamp of the batch, found by reading each value as a hex number:
                 // bytes 00 00 00 00 00 00 07 D1 become "0x00000000000007D1", which Convert.ToInt64
                 // with base 16 parses as 2001.
-                this._uploadParameter.CurrentTimestamp = (from d in (from c in list
+                this._uploadParameter.CurrentTimestamp = (from d in (from c in rows
                                                                      select new
                                                                      {
                                                                          ts = c.time_stamp,
@@ -244,19 +244,19 @@ namespace JALVINO.SH.Service.Business.Trans
         {
             // A successful upload counts as handled; a failed one only if its rows were recorded
             // in sys_upload_error.
-            bool flag = true;
+            bool handled = true;
             if (!dataTransResponse.Success)
             {
-                flag = this.HandleUploadError(dataTransResponse.Message);
+                handled = this.HandleUploadError(dataTransResponse.Message);
             }
-            // flag2 is true unless IsTrue holds for the ignore_upload_err value. Since either flag
-            // advances the breakpoint, a failed batch keeps the old breakpoint only when that
+            // ignoreUploadErrUnset is true unless IsTrue holds for the ignore_upload_err value. Since either
+            // flag advances the breakpoint, a failed batch keeps the old breakpoint only when that
             // variable is set and recording failed.
-            bool flag2 = !this._dbContext.SqlQuery<string>("SELECT sys_var_value FROM t_sys_system WHERE sys_var_id = @sys_var_id", new
+            bool ignoreUploadErrUnset = !this._dbContext.SqlQuery<string>("SELECT sys_var_value FROM t_sys_system WHERE sys_var_id = @sys_var_id", new
             {
                 sys_var_id = "ignore_upload_err"
             }, CommandType.Text).FirstOrDefault().IsTrue();
-            if (flag | flag2)
+            if (handled | ignoreUploadErrUnset)
             {
                 // Upserts the table's breakpoint row: a new row gets end_cm_com_no -1, while an
                 // existing row keeps it and only end_timestamp and update_date change.
@@ -287,18 +287,18 @@ namespace JALVINO.SH.Service.Business.Trans
             {
                 return false;
             }
-            if (!(this._uploadParameter.Data is IEnumerable<IncrementUploadData> source) || source.Count() == 0)
+            if (!(this._uploadParameter.Data is IEnumerable<IncrementUploadData> rows) || rows.Count() == 0)
             {
                 return false;
             }
             // Properties come from the runtime type of the first row and are matched to key
             // columns by exact, case-sensitive name.
-            IEnumerable<PropertyInfo> properties = from p in source.First().GetType().GetProperties()
+            IEnumerable<PropertyInfo> properties = from p in rows.First().GetType().GetProperties()
                                                    where p.CanWrite && p.CanRead
                                                    select p;
             // This query is deferred, so each later Count, First and Skip evaluates it again and
             // builds new getters.
-            var from = from c in this._schema.Columns
+            var keys = from c in this._schema.Columns
                        where c.IsPrimaryKey
                        select new
                        {
@@ -308,7 +308,7 @@ namespace JALVINO.SH.Service.Business.Trans
                        };
             // A key column without a matching property makes recording impossible; an operator log
             // names the first such column and the batch is not recorded.
-            if (from.Any(k => k.prop == null))
+            if (keys.Any(k => k.prop == null))
             {
                 EVMETOREngine.Instance.DbLogger.AddOperatorLogAsync(new[]
                 {
@@ -318,7 +318,7 @@ namespace JALVINO.SH.Service.Business.Trans
                         oper_id = "0000",
                         trans_no = "UP",
                         computer_name = Environment.MachineName,
-                        description = $"处理{this._uploadParameter.UploadFlag.TableName}上传失败数据时错误：找不到主键列[{from.First(k => k.prop == null).columnName}]数据。"
+                        description = $"处理{this._uploadParameter.UploadFlag.TableName}上传失败数据时错误：找不到主键列[{keys.First(k => k.prop == null).columnName}]数据。"
                     }
                 });
                 return false;
@@ -327,36 +327,36 @@ namespace JALVINO.SH.Service.Business.Trans
             {
                 // The WHERE text grows with the key count, e.g. two keys give "key1 = @key1 AND
                 // key2 = @key2"; key columns past the fifth are ignored.
-                string text = string.Format("key1 = @key1{0}{1}{2}{3}", from.Count() > 1 ? " AND key2 = @key2" : string.Empty, from.Count() > 2 ? " AND key3 = @key3" : string.Empty, from.Count() > 3 ? " AND key4 = @key4" : string.Empty, from.Count() > 4 ? " AND key5 = @key5" : string.Empty);
+                string keyCondition = string.Format("key1 = @key1{0}{1}{2}{3}", keys.Count() > 1 ? " AND key2 = @key2" : string.Empty, keys.Count() > 2 ? " AND key3 = @key3" : string.Empty, keys.Count() > 3 ? " AND key4 = @key4" : string.Empty, keys.Count() > 4 ? " AND key5 = @key5" : string.Empty);
                 // Does nothing when sys_upload_error is absent; otherwise a row already recorded
                 // gets error_count raised and err_msg replaced, and a new one is inserted with
                 // count 1.
-                string sql = "IF EXISTS(SELECT 1 FROM INFORMATION_SCHEMA.tables WHERE TABLE_NAME = 'sys_upload_error') BEGIN \r\n                    IF EXISTS ( SELECT 1 FROM dbo.sys_upload_error WHERE " + text + " ) BEGIN \r\n                    UPDATE dbo.sys_upload_error SET error_count = error_count + 1, err_msg = @err_msg WHERE " + text + " END ELSE BEGIN \r\n                    INSERT INTO dbo.sys_upload_error ([name], key1, key2, key3, key4, key5, err_msg, error_count) VALUES (@name, @key1, @key2, @key3, @key4, @key5, @err_msg, 1) END END";
+                string sql = "IF EXISTS(SELECT 1 FROM INFORMATION_SCHEMA.tables WHERE TABLE_NAME = 'sys_upload_error') BEGIN \r\n                    IF EXISTS ( SELECT 1 FROM dbo.sys_upload_error WHERE " + keyCondition + " ) BEGIN \r\n                    UPDATE dbo.sys_upload_error SET error_count = error_count + 1, err_msg = @err_msg WHERE " + keyCondition + " END ELSE BEGIN \r\n                    INSERT INTO dbo.sys_upload_error ([name], key1, key2, key3, key4, key5, err_msg, error_count) VALUES (@name, @key1, @key2, @key3, @key4, @key5, @err_msg, 1) END END";
                 // One transaction per batch, so either every row is recorded or none.
                 this._dbContext.Session.BeginTransaction();
-                foreach (IncrementUploadData o in source)
+                foreach (IncrementUploadData row in rows)
                 {
                     // key1 is stored as text, e.g. an integer key 42 becomes "42"; a null first
                     // key throws, and the batch rolls back.
-                    string value = from.First().getter(o).ToString();
+                    string key1 = keys.First().getter(row).ToString();
                     // Unused or null later keys are sent as DBNull, so the insert stores NULL for
                     // them.
-                    object value2 = (from.Count() <= 1) ? ((object)DBNull.Value) : from.Skip(1).First().getter(o);
-                    object value3 = (from.Count() <= 2) ? ((object)DBNull.Value) : from.Skip(2).First().getter(o);
-                    object value4 = (from.Count() <= 3) ? ((object)DBNull.Value) : from.Skip(3).First().getter(o);
-                    object value5 = (from.Count() <= 4) ? ((object)DBNull.Value) : from.Skip(4).First().getter(o);
-                    value2 = ((value2 == null) ? DBNull.Value : value2);
-                    value3 = ((value3 == null) ? DBNull.Value : value3);
-                    value4 = ((value4 == null) ? DBNull.Value : value4);
-                    value5 = ((value5 == null) ? DBNull.Value : value5);
+                    object key2 = (keys.Count() <= 1) ? DBNull.Value : keys.Skip(1).First().getter(row);
+                    object key3 = (keys.Count() <= 2) ? DBNull.Value : keys.Skip(2).First().getter(row);
+                    object key4 = (keys.Count() <= 3) ? DBNull.Value : keys.Skip(3).First().getter(row);
+                    object key5 = (keys.Count() <= 4) ? DBNull.Value : keys.Skip(4).First().getter(row);
+                    key2 = ((key2 == null) ? DBNull.Value : key2);
+                    key3 = ((key3 == null) ? DBNull.Value : key3);
+                    key4 = ((key4 == null) ? DBNull.Value : key4);
+                    key5 = ((key5 == null) ? DBNull.Value : key5);
                     var param = new
                     {
                         name = this._uploadParameter.UploadFlag.TableName,
-                        key1 = value,
-                        key2 = value2,
-                        key3 = value3,
-                        key4 = value4,
-                        key5 = value5,
+                        key1 = key1,
+                        key2 = key2,
+                        key3 = key3,
+                        key4 = key4,
+                        key5 = key5,
                         err_msg = error
                     };
                     this._dbContext.SqlQuery(sql, param, CommandType.Text);
@@ -364,12 +364,12 @@ namespace JALVINO.SH.Service.Business.Trans
                 this._dbContext.Session.CommitTransaction();
                 return true;
             }
-            catch (Exception o)
+            catch (Exception ex)
             {
                 // After rollback the method reports failure, which can leave the breakpoint
                 // unmoved in HandleUploadResponse.
                 this._dbContext.Session.RollbackTransaction();
-                Logger.Error(o);
+                Logger.Error(ex);
                 return false;
             }
         }
@@ -390,36 +390,36 @@ namespace JALVINO.SH.Service.Business.Trans
             if (this.LastErrorDataCount() > 0)
             {
                 this.ReportProgress("处理上次上传失败的数据：" + this._uploadParameter.UploadFlag.DisplayName);
-                List<Column> list = this._schema.Columns.Where((Column f) => f.IsPrimaryKey).ToList();
-                if (list.Any())
+                List<Column> keyColumns = this._schema.Columns.Where((Column f) => f.IsPrimaryKey).ToList();
+                if (keyColumns.Any())
                 {
                     // Assigning {0} to itself changes no data but makes SQL Server give each
                     // touched row a new rowversion in time_stamp, which brings rejected rows into
                     // the next upload range.
-                    string text = "UPDATE src SET src.{0} = src.{0} FROM {1} src INNER JOIN sys_upload_error err ON ";
+                    string sqlFormat = "UPDATE src SET src.{0} = src.{0} FROM {1} src INNER JOIN sys_upload_error err ON ";
                     // Joins key column i to err.key(i+1), e.g. keys branch_no and item_no give
                     // "src.branch_no = err.key1 AND src.item_no = err.key2"; the break after the
                     // fifth key matches the five keys HandleUploadError stores.
-                    for (int i = 0; i < list.Count; i++)
+                    for (int i = 0; i < keyColumns.Count; i++)
                     {
-                        text += $"src.{list[i].ColumnName} = err.key{i + 1}";
+                        sqlFormat += $"src.{keyColumns[i].ColumnName} = err.key{i + 1}";
                         if (i == 4)
                         {
                             break;
                         }
-                        if (i + 1 < list.Count)
+                        if (i + 1 < keyColumns.Count)
                         {
-                            text += " AND ";
+                            sqlFormat += " AND ";
                         }
                     }
-                    text += " WHERE err.name = @name";
+                    sqlFormat += " WHERE err.name = @name";
                     if (this._updateTimestampFilter != string.Empty)
                     {
-                        text += " AND {2}";
+                        sqlFormat += " AND {2}";
                     }
                     // {0} is _updateTimestampByColumn, {1} the table name and {2} the filter,
                     // which appears in the text only when a filter is set.
-                    string sql = string.Format(text, this._updateTimestampByColumn, this._uploadParameter.UploadFlag.TableName, this._updateTimestampFilter);
+                    string sql = string.Format(sqlFormat, this._updateTimestampByColumn, this._uploadParameter.UploadFlag.TableName, this._updateTimestampFilter);
                     string sql2 = "DELETE FROM sys_upload_error WHERE name = @name";
                     var nameParam = new
                     {
