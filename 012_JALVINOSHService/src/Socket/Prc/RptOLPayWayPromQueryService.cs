@@ -58,7 +58,7 @@ where (spec_sheet_no LIKE @plan_no OR plan_memo LIKE @plan_no OR plan_name LIKE 
             parameters.Add(new FakeMsSqlParameter("@plan_no", "%" + (conditions.ContainsKey("plan_no") ? conditions["plan_no"].ToObject<string>() : "") + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 20 });
             parameters.Add(new FakeMsSqlParameter("@branch_no", (conditions.ContainsKey("branch_no") ? conditions["branch_no"].ToObject<string>() : "") + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 6 });
             parameters.Add(new FakeMsSqlParameter("@spec_flag", "%" + (conditions.ContainsKey("spec_flag") ? conditions["spec_flag"].ToObject<string>() : "") + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 20 });
-            string str1 = string.Empty, str2 = string.Empty, str3 = string.Empty;
+            string grantBranchFilter = string.Empty, str2 = string.Empty, str3 = string.Empty;
             //主界面权限为 0102 0103，单击查询是 015102 015103，含业务小类，数据库会报错，所以先截取前4位
             if (conditions.ContainsKey("grant_branch_no") && !string.IsNullOrEmpty(conditions["grant_branch_no"].ToObject<string>()))
             {
@@ -69,9 +69,9 @@ where (spec_sheet_no LIKE @plan_no OR plan_memo LIKE @plan_no OR plan_name LIKE 
                     grantParams.Add(paramName);
                     parameters.Add(new FakeMsSqlParameter(paramName, grantBranch.Trim().Trim('\'')) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 20 });
                 }
-                str1 = string.Format(" AND SUBSTRING(pf.branch_no,1,4) in  ({0}) ", string.Join(",", grantParams));
+                grantBranchFilter = string.Format(" AND SUBSTRING(pf.branch_no,1,4) in  ({0}) ", string.Join(",", grantParams));
             }
-            return string.Format(sb.ToString(), str1, str2, str3);
+            return string.Format(sb.ToString(), grantBranchFilter, str2, str3);
         }
 
         public override EVMETOR.SH.Trans.Contracts.DTO.Rtm.GridResponseDTO Query(EVMETOR.SH.Trans.Contracts.DTO.SocketQueryParameter requestPar)

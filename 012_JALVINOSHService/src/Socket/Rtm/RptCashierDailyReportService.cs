@@ -212,12 +212,12 @@ namespace JALVINO.SH.Service.Socket.Rtm
 				parameters.Add(new FakeMsSqlParameter("@beginDate", SqlDateTime.MinValue.Value) { Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
 				parameters.Add(new FakeMsSqlParameter("@endDate", SqlDateTime.MaxValue.Value) { Size = 8, SqlDbType = System.Data.SqlDbType.DateTime });
 			}
-			string pzg = String.Empty;
+			string grantBranchFilter = String.Empty;
 			if (conditions.ContainsKey("grant_branch_no") && !String.IsNullOrEmpty(conditions["grant_branch_no"].ToObject<String>()))
 			{
-				pzg = String.Format(" AND SUBSTRING(a.branch_no,1,4) in  ({0}) ", BuildGrantBranchParameters(conditions["grant_branch_no"].ToObject<String>(), parameters));
+				grantBranchFilter = String.Format(" AND SUBSTRING(a.branch_no,1,4) in  ({0}) ", BuildGrantBranchParameters(conditions["grant_branch_no"].ToObject<String>(), parameters));
 			}
-			return String.Format(SqlString, pzg);
+			return String.Format(SqlString, grantBranchFilter);
 		}
 
 		private static string BuildGrantBranchParameters(string grantBranchNo, List<FakeParameter> parameters)
