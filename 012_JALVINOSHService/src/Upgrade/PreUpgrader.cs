@@ -396,13 +396,13 @@ namespace JALVINO.SH.Service.Upgrade
                 {
                     Directory.Delete(decompressDir, true);
                 }
-                var flag = _zipHelper.DecompressFile(packageFile, decompressDir, "");
-                if (!flag)
+                var decompressed = _zipHelper.DecompressFile(packageFile, decompressDir, "");
+                if (!decompressed)
                 {
                     OnError("升级包解压失败！", null);
                 }
                 Logger.Debug("升级包解压完成。");
-                return flag;
+                return decompressed;
             }
             catch (Exception ex)
             {

@@ -45,16 +45,16 @@ namespace JALVINO.SH.Service.Socket.Adm
                     r.end = r.time_stamp == null ? null : Convert.ToBase64String(r.time_stamp);
                 }
             }
-            var flag = BackgroundDataShuttle.Start(types);
+            var started = BackgroundDataShuttle.Start(types);
             
-            // msg takes the success text when flag is true and the retry-later text in every other
+            // msg takes the success text when started is true and the retry-later text in every other
             // case.
             return JsonConvert.SerializeObject(new
             {
-                ok = flag,
+                ok = started,
                 a_upload_total = a_upload_total,
                 upload_daysum_list = upload_daysum_list,
-                msg = flag == true ? "已经成功发送数据同步指令" : "数据正在下传同步中,请稍后重试!"
+                msg = started == true ? "已经成功发送数据同步指令" : "数据正在下传同步中,请稍后重试!"
             });
         }
 
