@@ -489,35 +489,35 @@ namespace JALVINO.SH.Service.Business.Trans
                     // method writes 0 on success and 2 on failure, so those rows leave the
                     // selection of later runs.
                     string strSql = " SELECT * FROM  dbo.t_rm_posflow WHERE points_flag  in ('1','3')  "; //查询要上传积分的单据号 POS会上传积分标志：1：未上传成功 2：完成  3逆单未上传
-                    DataTable dt1 = _dbHelper.ExecuteQueryAsDataTable(strSql, CommandType.Text);
-                    if (dt1 != null && dt1.Rows.Count > 0)
+                    DataTable dtFlow = _dbHelper.ExecuteQueryAsDataTable(strSql, CommandType.Text);
+                    if (dtFlow != null && dtFlow.Rows.Count > 0)
                     {
-                        List<string> lstPosNos = dt1.AsEnumerable().Select(r => r.Field<string>("pos_no").Trim()).ToList();
+                        List<string> lstPosNos = dtFlow.AsEnumerable().Select(r => r.Field<string>("pos_no").Trim()).ToList();
                         // Payment rows are joined to their flow by pos_no and kept only for
                         // pending flows; the consumption branch reads sale_amount from here.
                         strSql = "SELECT t_rm_pospay.*,t_rm_posflow.points_flag FROM t_rm_pospay LEFT JOIN t_rm_posflow ON t_rm_pospay.pos_no=t_rm_posflow.pos_no  WHERE points_flag  in ('1','3')  ";
-                        DataTable dt2 = _dbHelper.ExecuteQueryAsDataTable(strSql, CommandType.Text);
+                        DataTable dtPay = _dbHelper.ExecuteQueryAsDataTable(strSql, CommandType.Text);
 
-                        for (int i = 0; i < dt1.Rows.Count; i++)
+                        for (int i = 0; i < dtFlow.Rows.Count; i++)
                         {
-                            string strFlowNo = dt1.Rows[i]["flow_no"].ToString();
-                            string str = dt1.Rows[i]["vip_no"].ToString();
-                            string pos_no = dt1.Rows[i]["pos_no"].ToString().Trim();
-                            string points_flag = dt1.Rows[i]["points_flag"].ToString().Trim();
-                            string voucher_no = dt1.Rows[i]["voucher_no"].ToString().Trim();
+                            string strFlowNo = dtFlow.Rows[i]["flow_no"].ToString();
+                            string strVipNo = dtFlow.Rows[i]["vip_no"].ToString();
+                            string pos_no = dtFlow.Rows[i]["pos_no"].ToString().Trim();
+                            string points_flag = dtFlow.Rows[i]["points_flag"].ToString().Trim();
+                            string voucher_no = dtFlow.Rows[i]["voucher_no"].ToString().Trim();
                             t_rm_vip_info vip = new t_rm_vip_info();
-                            vip.card_id = str;
+                            vip.card_id = strVipNo;
 
                             #region 会员信息查询和对比
                             // The lookup uses vip_no; if it returns null, the comparison below is
                             // skipped and points are computed with only card_id set.
-                            ReMchCommonQueryDecDTO retCommonQueryDTO = QueryMemberCommonInfo(str);
+                            ReMchCommonQueryDecDTO retCommonQueryDTO = QueryMemberCommonInfo(strVipNo);
                             if (retCommonQueryDTO != null)
                             {
                                 //查会员接口,不成功的话，查卡接口
                                 if (retCommonQueryDTO.returnCode != 1000)
                                 {
-                                     retCommonQueryDTO = QueryMemberAccount(str);
+                                     retCommonQueryDTO = QueryMemberAccount(strVipNo);
                                 }
 
                                 #region 会员账号查询,不成功的话，终止这张小票上传，但不影响其他小票上传
@@ -563,7 +563,7 @@ namespace JALVINO.SH.Service.Business.Trans
                                 vipinput.limitQuantityFlag = 1;
                                 vipinput.mainOrderNo = strFlowNo;
                                 //售卖
-                                var result= dt2.AsEnumerable().FirstOrDefault(f => f.Field<string>("pos_no").Trim() == pos_no);
+                                var result= dtPay.AsEnumerable().FirstOrDefault(f => f.Field<string>("pos_no").Trim() == pos_no);
                                 // The sale amount is sent in hundredths: a sale_amount of 12.34 is
                                 // sent as 1234.
                                 vipinput.amount = result != null && result["sale_amount"] != null ? result["sale_amount"].TryDecimal(0) * 100 : 0.00m;
