@@ -70,12 +70,12 @@ namespace JALVINO.SH.Service
         /// <summary>
         /// 处理操作日志读写锁
         /// </summary>
-        private static object _rwLock1 = new object();
+        private static object _operatorLogLock = new object();
 
         /// <summary>
         /// 处理交易流水的读写锁
         /// </summary>
-        private static object _rwLock2 = new object();
+        private static object _transFlowLock = new object();
 
         public void AddOperatorLogAsync(params t_sys_operator_log[] logs)
         {
@@ -89,7 +89,7 @@ namespace JALVINO.SH.Service
             // stored. Null entries are dropped.
             Task.Factory.StartNew(() =>
             {
-                lock (_rwLock1)
+                lock (_operatorLogLock)
                 {
                     foreach (var item in logs)
                     {
@@ -106,7 +106,7 @@ namespace JALVINO.SH.Service
 
         private void SaveOperatorLogToDB()
         {
-            lock (_rwLock1)
+            lock (_operatorLogLock)
             {
                 // Below the threshold, entries just wait in memory. With a batch size of 10, nine
                 // queued entries stay until a later call brings the count to 10.
