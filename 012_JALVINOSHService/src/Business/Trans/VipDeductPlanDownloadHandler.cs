@@ -150,9 +150,9 @@ namespace JALVINO.SH.Service.Business.Trans
             // Identity columns are left out of both lists, and both lists come from the same
             // filtered sequence, so names and parameters line up: columns A and B give ( [A], [B]
             // ) VALUES ( @A, @B ).
-            string insertSql1 = string.Join(", ", columns.Where(c => !c.IsIdentity).Select(c => string.Format("[{0}]", c.ColumnName)));
-            string insertSql2 = string.Join(", ", columns.Where(c => !c.IsIdentity).Select(c => string.Format("@{0}", c.ColumnName)));
-            return string.Format("INSERT INTO [dbo].[{0}] ( {1} ) VALUES ( {2} )", tableName, insertSql1, insertSql2);
+            string insertColumns = string.Join(", ", columns.Where(c => !c.IsIdentity).Select(c => string.Format("[{0}]", c.ColumnName)));
+            string insertValues = string.Join(", ", columns.Where(c => !c.IsIdentity).Select(c => string.Format("@{0}", c.ColumnName)));
+            return string.Format("INSERT INTO [dbo].[{0}] ( {1} ) VALUES ( {2} )", tableName, insertColumns, insertValues);
         }
     }
 }

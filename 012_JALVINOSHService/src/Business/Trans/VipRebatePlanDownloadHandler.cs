@@ -165,9 +165,9 @@ namespace JALVINO.SH.Service.Business.Trans
             if (columns == null) { DownloadError(typeNameError, p); return string.Empty; }
             // Identity columns are dropped from both lists, and both lists are built from the same
             // filtered columns, so each [name] sits in the same position as its @name.
-            string insertSql1 = string.Join(", ", columns.Where(c => !c.IsIdentity).Select(c => string.Format("[{0}]", c.ColumnName)));
-            string insertSql2 = string.Join(", ", columns.Where(c => !c.IsIdentity).Select(c => string.Format("@{0}", c.ColumnName)));
-            return string.Format("INSERT INTO [dbo].[{0}] ( {1} ) VALUES ( {2} )", tableName, insertSql1, insertSql2);
+            string insertColumns = string.Join(", ", columns.Where(c => !c.IsIdentity).Select(c => string.Format("[{0}]", c.ColumnName)));
+            string insertValues = string.Join(", ", columns.Where(c => !c.IsIdentity).Select(c => string.Format("@{0}", c.ColumnName)));
+            return string.Format("INSERT INTO [dbo].[{0}] ( {1} ) VALUES ( {2} )", tableName, insertColumns, insertValues);
         }
     }
 }
