@@ -431,18 +431,18 @@ namespace JALVINO.SH.Service.Business.Trans
             // that GetPrimaryKeyParameter and InsertSqlForDeleteData use, so the parameter names
             // line up.
             var whereSql = string.Join(" AND ", schema.Columns.Where(c => c.IsPrimaryKey && string.IsNullOrEmpty(c.DefaultValue)).Select(c => $"[{c.ColumnName}] = @{c.ColumnName}"));
-            foreach (var dt in deletedData)
+            foreach (var deletedRow in deletedData)
             {
-                var parameters = GetPrimaryKeyParameter(schema, dt);
+                var parameters = GetPrimaryKeyParameter(schema, deletedRow);
                 if (parameters != null)
                 {
                     commandModels.Add(new SqlCommandModel($"DELETE FROM [dbo].[{schema.TableName}] WHERE {whereSql}", parameters) { CommandTimeout = 60 });
                     // A second parameter list is built because each command needs its own
                     // SqlParameter objects, and this one also gets @TableName for the tracking
                     // row.
-                    var parameters1 = GetPrimaryKeyParameter(schema, dt);
-                    parameters1.Add(new SqlParameter("@TableName", schema.TableName));
-                    commandModels.Add(new SqlCommandModel(insertTrackSql, parameters1));
+                    var trackParameters = GetPrimaryKeyParameter(schema, deletedRow);
+                    trackParameters.Add(new SqlParameter("@TableName", schema.TableName));
+                    commandModels.Add(new SqlCommandModel(insertTrackSql, trackParameters));
                 }
             }
 

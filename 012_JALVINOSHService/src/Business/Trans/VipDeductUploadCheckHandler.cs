@@ -241,16 +241,16 @@ namespace JALVINO.SH.Service.Business.Trans
             _dbHelper.ExecuteNonQuery(string.Format("IF NOT EXISTS(SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = '{0}') BEGIN CREATE TABLE {0} (FLOWNO NUMERIC(16, 0) NOT NULL) END ELSE BEGIN TRUNCATE TABLE {0} END", _tempFlowTable), CommandType.Text);
             // The DataTable is named after the scratch table and has one FLOWNO column, matching
             // the table created above.
-            var table1 = new DataTable(_tempFlowTable);
-            table1.Columns.Add(new DataColumn("FLOWNO", typeof(decimal)));
+            var flowTable = new DataTable(_tempFlowTable);
+            flowTable.Columns.Add(new DataColumn("FLOWNO", typeof(decimal)));
             foreach (var f in tempFlows)
             {
-                var table1Row = table1.NewRow();
-                table1Row[0] = f;
-                table1.Rows.Add(table1Row);
+                var flowRow = flowTable.NewRow();
+                flowRow[0] = f;
+                flowTable.Rows.Add(flowRow);
             }
 
-            _dbHelper.BulkWriteData(table1, 10000, 100, SqlBulkCopyOptions.Default);
+            _dbHelper.BulkWriteData(flowTable, 10000, 100, SqlBulkCopyOptions.Default);
         }
 
         /// <summary>
