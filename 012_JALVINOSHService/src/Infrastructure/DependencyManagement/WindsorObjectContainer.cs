@@ -56,8 +56,7 @@ namespace JALVINO.SH.Service.Infrastructure.DependencyManagement
 
         public object Get(string key)
         {
-            object obj = _container.Resolve(key, typeof(object));
-            return obj;
+            return _container.Resolve(key, typeof(object));
         }
 
         public T[] GetAll<T>()
