@@ -184,8 +184,8 @@ namespace JALVINO.SH.Service.Business.Trans
                         // referrer branch.
                         listSales.Where(t => !string.IsNullOrWhiteSpace(t.wxsf_order)).ToList().ForEach(t =>
                         {
-                            var tt = wxSheet.FirstOrDefault(r => r.sheet_no == t.wxsf_order && r.item_no.Trim() == t.item_no.Trim());
-                            t.share_cardid = tt == null ? "" : tt.share_cardid;
+                            var shareCard = wxSheet.FirstOrDefault(r => r.sheet_no == t.wxsf_order && r.item_no.Trim() == t.item_no.Trim());
+                            t.share_cardid = shareCard == null ? "" : shareCard.share_cardid;
                         });
                     }
                 }
@@ -352,12 +352,12 @@ namespace JALVINO.SH.Service.Business.Trans
                         // insert failure for one line is recorded against that line and does not
                         // stop the batch. A row saved before the failure stays in place.
                         Logger.Error(e);
-                        string errorMeessage = e.Message;
+                        string errorMessage = e.Message;
                         if (e.InnerException != null)
                         {
-                            errorMeessage = e.InnerException.Message;
+                            errorMessage = e.InnerException.Message;
                         }
-                        SaveDeductErrorDB(sale.branch_no, sale.com_no, sale.flow_no, sale.flow_date, errorMeessage);
+                        SaveDeductErrorDB(sale.branch_no, sale.com_no, sale.flow_no, sale.flow_date, errorMessage);
                         continue;
                     }
                 }
@@ -518,12 +518,12 @@ namespace JALVINO.SH.Service.Business.Trans
                         break;
                     }
 
-                    byte[] ntImestamp = new byte[6];
+                    byte[] batchTimestamp = new byte[6];
 					// The in-memory watermark moves to the last row's TIME_STAMP whether or not
 					// the post succeeds. A failed batch ends the run, so the stored endpoint stays
 					// before it and the next run sends it again.
-					ntImestamp = list.LastOrDefault().TIME_STAMP;
-					timestamp = ntImestamp;
+					batchTimestamp = list.LastOrDefault().TIME_STAMP;
+					timestamp = batchTimestamp;
 
 					DataTransResponseDTO response = HttpDownloader.PostData<DataTransResponseDTO>("/DataTrans/UploadVipDeductFlow", list, 100000);
 					Logger.Info(string.Format("上传会员分销提成总数据{0}", response.Success ? "成功！" : "失败！"));
@@ -531,7 +531,7 @@ namespace JALVINO.SH.Service.Business.Trans
 					{
 						parameters.Clear();
 						parameters.Add(new SqlParameter("@com_table", tableName));
-						parameters.Add(new SqlParameter("@end_timestamp", ntImestamp));
+						parameters.Add(new SqlParameter("@end_timestamp", batchTimestamp));
 						parameters.Add(new SqlParameter("@end_cm_com_no", -1));
 						parameters.Add(new SqlParameter("@update_date", DateTime.Now));
 						// Upsert of the endpoint row. On update only end_timestamp and update_date
