@@ -66,10 +66,10 @@ namespace JALVINO.SH.Service.Business.Trans
             // parameters, and computes the points for one flow number against the member data in
             // vip; only ln_vip_acc_amount is read from the returned JSON. A negative result is
             // what sends ScoreUpload down its return paths.
-            SxVipAcc Vip = new SxVipAcc(EVMETOREngine.Instance.Config.DbConnectionString);
-            Vip.InitAccParam(EVMETOREngine.Instance.Config.BranchNo);
-            var jsonestr = Vip.ComputerAcc(vip, flow_no);
-            return JsonConvert.DeserializeObject<VipAccResult>(jsonestr).ln_vip_acc_amount;
+            SxVipAcc vipAcc = new SxVipAcc(EVMETOREngine.Instance.Config.DbConnectionString);
+            vipAcc.InitAccParam(EVMETOREngine.Instance.Config.BranchNo);
+            var accResultJson = vipAcc.ComputerAcc(vip, flow_no);
+            return JsonConvert.DeserializeObject<VipAccResult>(accResultJson).ln_vip_acc_amount;
         }
 
         public ReVipInfoDTO SaveConsumeOrder(MemberScoredOrderInputDTO memberScoredOrderInput)
@@ -328,8 +328,8 @@ namespace JALVINO.SH.Service.Business.Trans
                 long.TryParse(memberConfig.MerchantId, out merchantId);
                 // An anonymous object is posted, so the JSON field names come straight from these
                 // property names.
-                var membac = new { merchantId = merchantId, accountCode = memberNo };
-                var resultJson = Auth.AuthenticationAES(membac, "/basic-program/user-service/app/memberinfo/queryMemberAccount", merchantId, memberConfig.MerchantKey,memberConfig.SecretOffset);
+                var accountQuery = new { merchantId = merchantId, accountCode = memberNo };
+                var resultJson = Auth.AuthenticationAES(accountQuery, "/basic-program/user-service/app/memberinfo/queryMemberAccount", merchantId, memberConfig.MerchantKey,memberConfig.SecretOffset);
                 JsonSerializerSettings settin = new JsonSerializerSettings
                 {
                     //转换类时将null值的属性忽略
@@ -384,12 +384,12 @@ namespace JALVINO.SH.Service.Business.Trans
                 // dec_num 180.
                 vip.dec_num = dataInfo.accruedScore - dataInfo.surplusScore;
                 vip.residual_amt = dataInfo.balance.ToString("0.00");
-                int _financeConsumeQuantity = int.Parse(dataInfo.financeConsumeQuantity.ToString());
-                int _use_num = 0;
+                int financeConsumeQuantity = int.Parse(dataInfo.financeConsumeQuantity.ToString());
+                int useNum = 0;
                 // Round-trips through text; if the value's text isn't a plain integer, int.Parse
                 // throws and the remaining fields keep their previous values.
-                _use_num = int.Parse(dataInfo.limitQuantity.ToString());
-                vip.use_num = _use_num;
+                useNum = int.Parse(dataInfo.limitQuantity.ToString());
+                vip.use_num = useNum;
 
                 vip.card_id = dataInfo.cardNo;
                 vip.vip_name = dataInfo.memberName;
@@ -545,15 +545,15 @@ namespace JALVINO.SH.Service.Business.Trans
                             #endregion
                             #region 使用积分方案服务端计算积分
                             ReVipInfoDTO tmpVipInfo = null;
-                            decimal calu = GetAccAmt(vip, strFlowNo);
+                            decimal accAmt = GetAccAmt(vip, strFlowNo);
                             // Whether the points are zero or positive, the flag picks the order
                             // type: 1 posts a consumption order (subtype 201), 3 posts a point
                             // order (subtype 103).
-                            if (calu >= 0 && points_flag == "1")
+                            if (accAmt >= 0 && points_flag == "1")
                             {
                                 MemberScoredOrderInputDTO vipinput = new MemberScoredOrderInputDTO();
                                 vipinput.cardNo = vip.card_id;
-                                vipinput.scored = calu;
+                                vipinput.scored = accAmt;
                                 vipinput.remark = "会员消费加积分";
                                 vipinput.description = "会员消费加积分";
                                 vipinput.operateSubType = 201;
@@ -569,12 +569,12 @@ namespace JALVINO.SH.Service.Business.Trans
                                 vipinput.amount = result != null && result["sale_amount"] != null ? result["sale_amount"].TryDecimal(0) * 100 : 0.00m;
                                 tmpVipInfo = SaveConsumeOrder(vipinput);
                             }
-                            else if (calu >= 0 && points_flag == "3")
+                            else if (accAmt >= 0 && points_flag == "3")
                             {
                                 //退单
                                 ScoredOrderSimpleBoDTO input = new ScoredOrderSimpleBoDTO();
                                 input.cardNo = vip.card_id;
-                                input.scored = calu;
+                                input.scored = accAmt;
                                 input.description = "会员消费加积分";
                                 input.operateSubType = 103;
                                 input.limitQuantityFlag = 1;
@@ -584,7 +584,7 @@ namespace JALVINO.SH.Service.Business.Trans
 
                                 tmpVipInfo = AddScoredOrder(input);
                             }
-                            else if (calu < 0)
+                            else if (accAmt < 0)
                             {
                                 if (string.IsNullOrWhiteSpace(voucher_no))
                                 {
@@ -597,7 +597,7 @@ namespace JALVINO.SH.Service.Business.Trans
                                     // Without a voucher the points stay negative and go out as a
                                     // point order with operateType 2; for example, -12 is sent as
                                     // -12.
-                                    input.scored = calu;
+                                    input.scored = accAmt;
                                     input.status = 2;
                                     input.operateType = 2;
                                     input.limitQuantityFlag = 1;
@@ -612,7 +612,7 @@ namespace JALVINO.SH.Service.Business.Trans
                                     input.cardNo = vip.card_id;
                                     // With a voucher the sign is dropped, so -12 is sent as 12
                                     // against the voucher's order number.
-                                    input.scored = Math.Abs(calu);
+                                    input.scored = Math.Abs(accAmt);
                                     input.description = "订单支付退积分";
                                     input.operateSubType = 301;
                                     input.limitQuantityFlag = 1;
