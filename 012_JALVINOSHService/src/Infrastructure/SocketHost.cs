@@ -230,17 +230,17 @@ namespace JALVINO.SH.Service.Infrastructure
 
             var method = handlerService.GetType().GetMethod(methodName);
 
-            var paratersValue = new List<object>();
+            var parameterValues = new List<object>();
 
             var paramsArray = JArray.Parse(e.InvokeMessage.MessageBody);
 
             var pIdx = 0;
             foreach (var parameter in method.GetParameters())
             {
-                paratersValue.Add(paramsArray[pIdx].ToObject(parameter.ParameterType));
+                parameterValues.Add(paramsArray[pIdx].ToObject(parameter.ParameterType));
                 pIdx++;
             }
-            var result = method.Invoke(handlerService, paratersValue.ToArray());
+            var result = method.Invoke(handlerService, parameterValues.ToArray());
             e.ReturnData = result;
         }
 
