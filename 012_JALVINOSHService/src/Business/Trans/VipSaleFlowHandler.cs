@@ -106,7 +106,7 @@ namespace JALVINO.SH.Service.Business.Trans
                         // endpoint untouched.
                         return;
                     }
-                    byte[] empty = new byte[6];
+                    byte[] rowTimestamp = new byte[6];
                     List<JALVINO.SH.Service.DTO.VipPosFlowDTO> list = new List<JALVINO.SH.Service.DTO.VipPosFlowDTO>();
                     //扩充实体模型，开始wrap数据
                     for (int i = 0; i < dt.Rows.Count; i++)
@@ -138,8 +138,8 @@ namespace JALVINO.SH.Service.Business.Trans
                         // Rows arrive in ascending timestamp order, so after the loop endTimestamp
                         // holds the largest row version in this batch. That value becomes the next
                         // query's lower bound and, on success, the saved endpoint.
-                        empty = (byte[])dt.Rows[i]["timestamp"];
-                        endTimestamp = empty;
+                        rowTimestamp = (byte[])dt.Rows[i]["timestamp"];
+                        endTimestamp = rowTimestamp;
                         list.Add(li);
                     }
                     ReportProgress(string.Format("获取需要上传的会员POS流水数据结束"));
@@ -250,7 +250,7 @@ namespace JALVINO.SH.Service.Business.Trans
                         // it was.
                         return;
                     }
-                    byte[] empty = new byte[6];
+                    byte[] rowTimestamp = new byte[6];
                     List<JALVINO.SH.Service.DTO.VipPosSaleDTO> list = new List<JALVINO.SH.Service.DTO.VipPosSaleDTO>();
                     //扩充实体模型，开始wrap数据
                     for (int i = 0; i < dt.Rows.Count; i++)
@@ -284,8 +284,8 @@ namespace JALVINO.SH.Service.Business.Trans
                         li.update_date = dt.Rows[i]["update_date"] == DBNull.Value ? (DateTime?)null : (DateTime?)Convert.ToDateTime(dt.Rows[i]["update_date"]);
                         // This tracks the running high-water mark as in UploadPosFlow: the last
                         // row of the ordered batch wins.
-                        empty = (byte[])dt.Rows[i]["timestamp"];
-                        endTimestamp = empty;
+                        rowTimestamp = (byte[])dt.Rows[i]["timestamp"];
+                        endTimestamp = rowTimestamp;
                         list.Add(li);
                     }
                     ReportProgress(string.Format("获取需要上传的会员POS消费数据结束"));
@@ -381,7 +381,7 @@ namespace JALVINO.SH.Service.Business.Trans
                         ReportProgress(string.Format("没有要上传的会员POS储值卡付款流水"));
                         return;
                     }
-                    byte[] empty = new byte[6];
+                    byte[] rowTimestamp = new byte[6];
                     List<JALVINO.SH.Service.DTO.VipCardPayDTO> list = new List<JALVINO.SH.Service.DTO.VipCardPayDTO>();
                     //扩充实体模型，开始wrap数据
                     for (int i = 0; i < dt.Rows.Count; i++)
@@ -402,8 +402,8 @@ namespace JALVINO.SH.Service.Business.Trans
                         li.vip_acc = dt.Rows[i]["vip_acc"] == DBNull.Value ? 0 : Convert.ToDecimal(dt.Rows[i]["vip_acc"]);
                         // After the loop this holds the batch's highest row version and is used as
                         // the next bound.
-                        empty = (byte[])dt.Rows[i]["timestamp"];
-                        endTimestamp = empty;
+                        rowTimestamp = (byte[])dt.Rows[i]["timestamp"];
+                        endTimestamp = rowTimestamp;
                         list.Add(li);
                     }
                     ReportProgress(string.Format("获取需要上传的会员POS储值卡付款流水结束"));
@@ -498,7 +498,7 @@ namespace JALVINO.SH.Service.Business.Trans
                         ReportProgress(string.Format("没有要上传的会员POS积分流水"));
                         return;
                     }
-                    byte[] empty = new byte[6];
+                    byte[] rowTimestamp = new byte[6];
                     List<JALVINO.SH.Service.DTO.VipFlowDTO> list = new List<JALVINO.SH.Service.DTO.VipFlowDTO>();
                     //扩充实体模型，开始wrap数据
                     for (int i = 0; i < dt.Rows.Count; i++)
@@ -527,8 +527,8 @@ namespace JALVINO.SH.Service.Business.Trans
                         li.Com_flag = dt.Rows[i]["Com_flag"].ToString();
                         // The last row of the ordered batch sets the bound for the next pass and
                         // the value saved on success.
-                        empty = (byte[])dt.Rows[i]["timestamp"];
-                        endTimestamp = empty;
+                        rowTimestamp = (byte[])dt.Rows[i]["timestamp"];
+                        endTimestamp = rowTimestamp;
                         list.Add(li);
                     }
                     ReportProgress(string.Format("获取需要上传的会员POS积分流水结束"));
