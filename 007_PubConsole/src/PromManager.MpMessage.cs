@@ -90,12 +90,12 @@ namespace PubConsole
                                 {
                                     string OpenId = item["openId"] ?? string.Empty;
                                     string Validity = item["validity"] ?? string.Empty;
-                                    bool flag = false;
+                                    bool isValid = false;
                                     DateTime now;
                                     // An empty validity means the sub-account never expires.
                                     if (string.IsNullOrEmpty(Validity))
                                     {
-                                        flag = true;
+                                        isValid = true;
                                     }
                                     else
                                     {
@@ -108,14 +108,14 @@ namespace PubConsole
                                         int comp = string.Compare(now.ToString("yyyy-MM-dd"), times.ToString("yyyy-MM-dd"));
                                         if (comp < 0)
                                         {
-                                            flag = true;
+                                            isValid = true;
                                         }
                                     }
                                     // A sub-account is used only if it belongs to the same shop
                                     // and customer number and has an openid; the shop and customer
                                     // values are trimmed before comparing.
                                     bool ifexists = item["shopId"].ToString().Trim() == shopId && item["supcustNo"].ToString().Trim() == cust_no && !string.IsNullOrEmpty(OpenId);
-                                    if (ifexists && flag)
+                                    if (ifexists && isValid)
                                     {
                                         // Overwrites fields on the parsed request object itself,
                                         // so the serialized copy carries the sub-account phone and
