@@ -71,20 +71,20 @@ namespace PubConsole
             if (items.Count == 0 || master.Buy_Qty_Money > master.SaleQty || master.Result_Price < 1)
                 return false;
 
-            decimal num = 0;
+            decimal discountQty = 0;
             if (master.Multiple_Flag != "1")
             {
-                num = master.Result_Price;
+                discountQty = master.Result_Price;
             }
             else
             {
-                num = (int)(master.SaleQty / master.Buy_Qty_Money) * master.Result_Price;
+                discountQty = (int)(master.SaleQty / master.Buy_Qty_Money) * master.Result_Price;
             }
 
             // With Multiple_Flag "1" the discounted quantity scales with whole multiples of the
             // threshold. Example: SaleQty 7, Buy_Qty_Money 3, Result_Price 1 gives (int)(7/3)*1 =
             // 2 discounted units. The cast truncates, so a partial multiple earns nothing extra.
-            LogWriter.WriteLog("num:" + num.ToString() + " SaleQty:" + master.SaleQty.ToString() + " Buy_Qty_Money:" + master.Buy_Qty_Money.ToString(), false);
+            LogWriter.WriteLog("num:" + discountQty.ToString() + " SaleQty:" + master.SaleQty.ToString() + " Buy_Qty_Money:" + master.Buy_Qty_Money.ToString(), false);
 
             decimal price = 0;
             foreach (var t in items)
@@ -92,7 +92,7 @@ namespace PubConsole
                 // Once the discount quantity is used up, the remaining lines only get this rule's
                 // spec_flag if another line already carries it. Those lines are set back to their
                 // own sale price.
-                if (num == 0)
+                if (discountQty == 0)
                 {
                     if (items.Exists(t1 => { return t1.spec_flag == master.rule_no.ToLower(); }))
                     {
@@ -113,11 +113,11 @@ namespace PubConsole
                         continue;
 
                     //商品拆分
-                    if (num >= t.sale_qnty)
+                    if (discountQty >= t.sale_qnty)
                     {
                         // The whole line fits inside the remaining quantity, so the whole line is
                         // discounted and the remainder shrinks by its quantity.
-                        num -= t.sale_qnty;
+                        discountQty -= t.sale_qnty;
                         //按线上或线下分别计算
                         PromotionHelper.SetResultToSaleflow(t, price, master.plan_no, 2);
                         t.spec_flag = master.rule_no.ToLower();
@@ -136,10 +136,10 @@ namespace PubConsole
                         t_rm_saleflow other = t.Clone() as t_rm_saleflow;
                         // flow_id 0 marks the clone as a new line. It takes the discounted
                         // quantity while the original keeps the rest at its own price. Example: a
-                        // qty 3 line with num 1 becomes a discounted qty 1 line plus an
+                        // qty 3 line with discountQty 1 becomes a discounted qty 1 line plus an
                         // undiscounted qty 2 line.
                         other.flow_id = 0;
-                        other.sale_qnty = num;
+                        other.sale_qnty = discountQty;
                         //按线上或线下分别计算
                         PromotionHelper.SetResultToSaleflow(other, price, master.plan_no, 2);
                         other.spec_flag = master.rule_no.ToLower();
@@ -152,14 +152,14 @@ namespace PubConsole
                         //新增一条记录
                         listSaleFlow.Add(other);
 
-                        t.sale_qnty -= num;
+                        t.sale_qnty -= discountQty;
                         t.plan_no = master.plan_no;
 
-                        // The remaining part is reset, and num becomes 0, so no later line is
+                        // The remaining part is reset, and discountQty becomes 0, so no later line is
                         // discounted further.
                         PromotionHelper.ResetSaleflow(t, false);
 
-                        num = 0;
+                        discountQty = 0;
                     }
                 }
             }
@@ -227,35 +227,35 @@ namespace PubConsole
             //按商品单价升序,拆分套餐
             items.Sort((x, y) => x.sale_price.CompareTo(y.sale_price));
             decimal count = items.Sum(t => t.sale_qnty);
-            decimal num = 0;
+            decimal bundleQty = 0;
 
             if (master.Multiple_Flag != "1")
             {
-                num = master.LowPriceItemDec;
+                bundleQty = master.LowPriceItemDec;
 
             }
             else
             {
                 // Same truncation as in ExecResultFR. Example: SaleQty 5, Buy_Qty_Money 2,
                 // LowPriceItemDec 2 gives 2*2 = 4 units in the bundle.
-                num = (int)(master.SaleQty / master.Buy_Qty_Money) * master.LowPriceItemDec;
+                bundleQty = (int)(master.SaleQty / master.Buy_Qty_Money) * master.LowPriceItemDec;
 
             }
 
-            LogWriter.WriteLog("num:" + num.ToString() + " SaleQty:" + master.SaleQty.ToString() + " Buy_Qty_Money:" + master.Buy_Qty_Money.ToString() + " Add_Qty_Money:" + master.Add_Qty_Money.ToString() + " Result_Price:" + master.Result_Price.ToString(), false);
+            LogWriter.WriteLog("num:" + bundleQty.ToString() + " SaleQty:" + master.SaleQty.ToString() + " Buy_Qty_Money:" + master.Buy_Qty_Money.ToString() + " Add_Qty_Money:" + master.Add_Qty_Money.ToString() + " Result_Price:" + master.Result_Price.ToString(), false);
 
-            if (num < 1)
+            if (bundleQty < 1)
                 return false;
 
             //赠送数量不能大于商品买满比例数量
-            if (num > count)
+            if (bundleQty > count)
             {
                 // The bundle cannot need more units than the qualifying lines hold in total.
-                LogWriter.WriteLog(string.Format("赠送数量{0}大于满足条件的商品销售数量{1},不执行促销方案[{2}]计算!", num.ToString(), count.ToString(), master.plan_no), false);
+                LogWriter.WriteLog(string.Format("赠送数量{0}大于满足条件的商品销售数量{1},不执行促销方案[{2}]计算!", bundleQty.ToString(), count.ToString(), master.plan_no), false);
                 return false;
             }
             //找出组合促销装商品
-            List<t_rm_saleflow> items1 = GetPromotionItems(items, num, master.Result_Price,listSaleFlow);
+            List<t_rm_saleflow> items1 = GetPromotionItems(items, bundleQty, master.Result_Price,listSaleFlow);
             if (items1 == null)
                 return false;
 
@@ -312,12 +312,12 @@ namespace PubConsole
                 //如果只有1条记录，则尝试其是否有匹配的中间结果，如果没有则强行调整 如苹果多件套促销
                 if (Math.Abs(saleAmt - master.Result_Price) < (decimal)0.01 && items1.Count == 1)
                 {
-                    decimal aa = master.Result_Price - saleAmt;
+                    decimal diff = master.Result_Price - saleAmt;
                     for (int i = 0; i < items1.Count; i++)
                     {
-                        if (Math.Abs(items1[i].sale_money + aa) > 0)
+                        if (Math.Abs(items1[i].sale_money + diff) > 0)
                         {
-                            items1[i].sale_money = items1[i].sale_money + aa;
+                            items1[i].sale_money = items1[i].sale_money + diff;
                             items1[i].pref_amt = items1[i].source_money - items1[i].sale_money;
                             isAdj = true;
                             break;
@@ -475,7 +475,7 @@ namespace PubConsole
             int i = 0;
             int j = 0;
             int start = 0;
-            bool flag = false;
+            bool found = false;
             for (i = 0; i < items.Count; i++)   //总记录数
             {
 
@@ -496,7 +496,7 @@ namespace PubConsole
                             if (items[i].sale_qnty == promotionQty && items[i].sale_money > promotionAmt)
                             {
                                 items1.Add(items[i]);
-                                flag = true;
+                                found = true;
                             }
                             break;
                         }
@@ -525,7 +525,7 @@ namespace PubConsole
                                 {
                                     if (items1.Sum(t1 => { return t1.sale_money; }) > promotionAmt)
                                     {
-                                        flag = true;
+                                        found = true;
                                         break;
                                     }
                                 }
@@ -537,15 +537,15 @@ namespace PubConsole
 
                         items2.Clear();
 
-                        if (flag)
+                        if (found)
                             break;
                     }
 
-                    if (flag)
+                    if (found)
                         break;
                 }
 
-                if (flag)
+                if (found)
                     break;
             }
 
@@ -573,7 +573,7 @@ namespace PubConsole
             //总金额
             decimal price = 0;
             //总数量
-            decimal num = 0;
+            decimal totalQty = 0;
             //组合促销装商品
             List<t_rm_saleflow> items2 = new List<t_rm_saleflow>();
             //称重商品
@@ -602,10 +602,10 @@ namespace PubConsole
                 // the line is used up, or the unit where the bundle size was reached.
                 for (i = 1; i <= item.sale_qnty; i++)
                 {
-                    num++;
+                    totalQty++;
                     price += item.sale_price;
 
-                    if (num == promotionQty)
+                    if (totalQty == promotionQty)
                     {
                         if (price <= promotionAmt)
                         {
