@@ -81,28 +81,28 @@ namespace PubConsole
                 // Ascending order matters. The last row handled leaves the highest timestamp in
                 // time_stamp, and that value becomes the next run's starting point.
                 mSql += " order by time_stamp asc";
-                DataTable dy = this.SpCont.SParam.hqDbHelper.GetData(mSql);
+                DataTable dtPlans = this.SpCont.SParam.hqDbHelper.GetData(mSql);
 
                 // With nothing new to take, the method returns before any transaction is opened
                 // and leaves the saved timestamp unchanged.
-                if (dy == null || dy.Rows.Count == 0)
+                if (dtPlans == null || dtPlans.Rows.Count == 0)
                 {
                     return;
                 }
-                DataTable dw1 = null;
-                DataTable dw2 = null;
-                DataTable dw4 = null;
-                DataTable dw5 = null;
-                DataTable dw6 = null;
-                DataTable dw7 = null;
-                DataTable dw8 = null;
+                DataTable dtMaster = null;
+                DataTable dtDetail = null;
+                DataTable dtDetailB = null;
+                DataTable dtSendExt = null;
+                DataTable dtBranch = null;
+                DataTable dtFlow = null;
+                DataTable dtStopBranch = null;
                 List<SqlServerParam> list_sql = new List<SqlServerParam>();
                 List<string> except_fields = new List<string>();
                 // time_stamp is a rowversion that the target database assigns itself, so it is
                 // left out of the master insert.
                 except_fields.Add("time_stamp");
                 string time_stamp = "";
-                foreach (DataRow dr in dy.Rows)
+                foreach (DataRow dr in dtPlans.Rows)
                 {
                     plan_no = SISString.Str2Str(SISString.TryStr(dr["plan_no"]));
                     LogWriter.WriteLog("下传促销单:" + plan_no);
@@ -141,20 +141,20 @@ namespace PubConsole
                             mSql += " ,'' as no_paywaylist";
                         }
                         mSql += " from t_pub_plan_master where plan_no='" + plan_no + "'";
-                        dw1 = this.SpCont.SParam.hqDbHelper.GetData(mSql);
-                        if (dw1 != null && dw1.Rows.Count != 0)
+                        dtMaster = this.SpCont.SParam.hqDbHelper.GetData(mSql);
+                        if (dtMaster != null && dtMaster.Rows.Count != 0)
                         {
                             // The time_stamp column may arrive either as raw bytes or as a Base64
                             // string, depending on how the helper returns it. Both forms end up as
                             // the same byte array.
                             byte[] lsTimeStamp = null;
-                            if (dw1.Rows[0]["time_stamp"] is byte[])
+                            if (dtMaster.Rows[0]["time_stamp"] is byte[])
                             {
-                                lsTimeStamp = (byte[])dw1.Rows[0]["time_stamp"];
+                                lsTimeStamp = (byte[])dtMaster.Rows[0]["time_stamp"];
                             }
                             else
                             {
-                                lsTimeStamp = Convert.FromBase64String(dw1.Rows[0]["time_stamp"].ToString());
+                                lsTimeStamp = Convert.FromBase64String(dtMaster.Rows[0]["time_stamp"].ToString());
                             }
                             // The rowversion is kept as a hex literal so it can be pasted straight
                             // into the "time_stamp > " filter on the next run. For example, bytes
@@ -173,7 +173,7 @@ namespace PubConsole
                                 // approve_flag "2", only the flag is copied. The existing rules,
                                 // items, branches, gifts and stop lists stay as they are, and no
                                 // fresh rows are inserted.
-                                if (SISString.Str2Str(SISString.TryStr(dw1.Rows[0]["approve_flag"])) == "2")
+                                if (SISString.Str2Str(SISString.TryStr(dtMaster.Rows[0]["approve_flag"])) == "2")
                                 {
                                     SqlServerParam bsql = new SqlServerParam();
                                     bsql.CommandText = "update t_pub_plan_master set approve_flag ='2' where plan_no ='" + plan_no + "'";
@@ -215,7 +215,7 @@ namespace PubConsole
                                 list_sql.Add(bsql10);
                             }
 
-                            foreach (DataRow dr1 in dw1.Rows)
+                            foreach (DataRow dr1 in dtMaster.Rows)
                             {
                                 SqlServerParam asp = new SqlServerParam();
                                 asp.CommandText = gcomdal2.GetInsrtSql(dr1, "t_pub_plan_master", except_fields);
@@ -224,10 +224,10 @@ namespace PubConsole
                             }
 
                             mSql = "select plan_no, row_id, rule_para, rule_val from t_pub_plan_detail where plan_no='" + plan_no + "'";
-                            dw2 = this.SpCont.SParam.hqDbHelper.GetData(mSql);
-                            if (dw2 != null && dw2.Rows.Count > 0)
+                            dtDetail = this.SpCont.SParam.hqDbHelper.GetData(mSql);
+                            if (dtDetail != null && dtDetail.Rows.Count > 0)
                             {
-                                foreach (DataRow dr2 in dw2.Rows)
+                                foreach (DataRow dr2 in dtDetail.Rows)
                                 {
                                     SqlServerParam asp = new SqlServerParam();
                                     asp.CommandText = gcomdal2.GetInsrtSql(dr2, "t_pub_plan_detail");
@@ -237,10 +237,10 @@ namespace PubConsole
                             }
 
                             mSql = "select plan_no, row_id, range_flag, item_no, value, extvalue, limit_qty, group_id,begin_time, end_time, num1, num2, num3, other1, other2, other3 from t_pub_plan_detail_b where plan_no='" + plan_no + "'";
-                            dw4 = this.SpCont.SParam.hqDbHelper.GetData(mSql);
-                            if (dw4 != null && dw4.Rows.Count > 0)
+                            dtDetailB = this.SpCont.SParam.hqDbHelper.GetData(mSql);
+                            if (dtDetailB != null && dtDetailB.Rows.Count > 0)
                             {
-                                foreach (DataRow dr2 in dw4.Rows)
+                                foreach (DataRow dr2 in dtDetailB.Rows)
                                 {
                                     SqlServerParam asp = new SqlServerParam();
                                     asp.CommandText = gcomdal2.GetInsrtSql(dr2, "t_pub_plan_detail_b");
@@ -260,10 +260,10 @@ namespace PubConsole
                             {
                                 mSql = "select plan_no,row_id,item_flag,item_no,qty,amt,valid_day_mode,valid_day,valid_begin_date,valid_end_date,start_day from t_pub_plan_sendext where plan_no='" + plan_no + "'";
                             }
-                            dw5 = this.SpCont.SParam.hqDbHelper.GetData(mSql);
-                            if (dw5 != null && dw5.Rows.Count > 0)
+                            dtSendExt = this.SpCont.SParam.hqDbHelper.GetData(mSql);
+                            if (dtSendExt != null && dtSendExt.Rows.Count > 0)
                             {
-                                foreach (DataRow dr2 in dw5.Rows)
+                                foreach (DataRow dr2 in dtSendExt.Rows)
                                 {
                                     SqlServerParam asp = new SqlServerParam();
                                     asp.CommandText = gcomdal2.GetInsrtSql(dr2, "t_pub_plan_sendext");
@@ -272,10 +272,10 @@ namespace PubConsole
                                 }
                             }
                             mSql = "select plan_no, branch_no from t_pub_plan_branch where plan_no='" + plan_no + "'";
-                            dw6 = this.SpCont.SParam.hqDbHelper.GetData(mSql);
-                            if (dw6 != null && dw6.Rows.Count > 0)
+                            dtBranch = this.SpCont.SParam.hqDbHelper.GetData(mSql);
+                            if (dtBranch != null && dtBranch.Rows.Count > 0)
                             {
-                                foreach (DataRow dr2 in dw6.Rows)
+                                foreach (DataRow dr2 in dtBranch.Rows)
                                 {
                                     SqlServerParam asp = new SqlServerParam();
                                     asp.CommandText = gcomdal2.GetInsrtSql(dr2, "t_pub_plan_branch");
@@ -286,10 +286,10 @@ namespace PubConsole
                             mSql = "select plan_no , plan_name, plan_desc ,rule_no ,vip_type ,begin_date ,end_date ,week,"
                                 + "begin_time,end_time,group_no,item_clsno,item_brandno ,item_no,branch_no,"
                                 + "amt,ex_amt,rate ,sale_price,price ,limit,limit_vip ,ex_amt1 ,gift_type from t_pub_plan_flow where plan_no='" + plan_no + "'";
-                            dw7 = this.SpCont.SParam.hqDbHelper.GetData(mSql);
-                            if (dw7 != null && dw7.Rows.Count > 0)
+                            dtFlow = this.SpCont.SParam.hqDbHelper.GetData(mSql);
+                            if (dtFlow != null && dtFlow.Rows.Count > 0)
                             {
-                                foreach (DataRow dr2 in dw7.Rows)
+                                foreach (DataRow dr2 in dtFlow.Rows)
                                 {
                                     SqlServerParam asp = new SqlServerParam();
                                     asp.CommandText = gcomdal2.GetInsrtSql(dr2, "t_pub_plan_flow");
@@ -298,10 +298,10 @@ namespace PubConsole
                                 }
                             }
                             mSql = "select plan_no,row_id,branch_no,item_no,memo,detail_id from t_pub_plan_stop_branch where plan_no = '" + plan_no + "'";
-                            dw8 = this.SpCont.SParam.hqDbHelper.GetData(mSql);
-                            if (dw8 != null && dw8.Rows.Count > 0)
+                            dtStopBranch = this.SpCont.SParam.hqDbHelper.GetData(mSql);
+                            if (dtStopBranch != null && dtStopBranch.Rows.Count > 0)
                             {
-                                foreach (DataRow dr2 in dw8.Rows)
+                                foreach (DataRow dr2 in dtStopBranch.Rows)
                                 {
                                     SqlServerParam asp = new SqlServerParam();
                                     asp.CommandText = gcomdal2.GetInsrtSql(dr2, "t_pub_plan_stop_branch");
@@ -417,24 +417,24 @@ namespace PubConsole
                 }
                 mSql += " order by time_stamp asc";
                 // The candidate list comes from the local database here, not from head office.
-                DataTable dy = this.SpCont.SParam.dbHelper.GetData(mSql);
+                DataTable dtPlans = this.SpCont.SParam.dbHelper.GetData(mSql);
 
-                if (dy == null || dy.Rows.Count == 0)
+                if (dtPlans == null || dtPlans.Rows.Count == 0)
                 {
                     return;
                 }
-                DataTable dw1 = null;
-                DataTable dw2 = null;
-                DataTable dw4 = null;
-                DataTable dw5 = null;
-                DataTable dw6 = null;
-                DataTable dw7 = null;
-                DataTable dw8 = null;
+                DataTable dtMaster = null;
+                DataTable dtDetail = null;
+                DataTable dtDetailB = null;
+                DataTable dtSendExt = null;
+                DataTable dtBranch = null;
+                DataTable dtFlow = null;
+                DataTable dtStopBranch = null;
                 List<SqlServerParam> list_sql = new List<SqlServerParam>();
                 List<string> except_fields = new List<string>();
                 except_fields.Add("time_stamp");
                 string time_stamp = "";
-                foreach (DataRow dr in dy.Rows)
+                foreach (DataRow dr in dtPlans.Rows)
                 {
                     plan_no = SISString.Str2Str(SISString.TryStr(dr["plan_no"]));
                     LogWriter.WriteLog("上传促销单:" + plan_no);
@@ -467,17 +467,17 @@ namespace PubConsole
                             mSql += " ,'' as no_paywaylist";
                         }
                         mSql += " from t_pub_plan_master where plan_no='" + plan_no + "'";
-                        dw1 = this.SpCont.SParam.dbHelper.GetData(mSql);
-                        if (dw1 != null && dw1.Rows.Count != 0)
+                        dtMaster = this.SpCont.SParam.dbHelper.GetData(mSql);
+                        if (dtMaster != null && dtMaster.Rows.Count != 0)
                         {
                             byte[] lsTimeStamp = null;
-                            if (dw1.Rows[0]["time_stamp"] is byte[])
+                            if (dtMaster.Rows[0]["time_stamp"] is byte[])
                             {
-                                lsTimeStamp = (byte[])dw1.Rows[0]["time_stamp"];
+                                lsTimeStamp = (byte[])dtMaster.Rows[0]["time_stamp"];
                             }
                             else
                             {
-                                lsTimeStamp = Convert.FromBase64String(dw1.Rows[0]["time_stamp"].ToString());
+                                lsTimeStamp = Convert.FromBase64String(dtMaster.Rows[0]["time_stamp"].ToString());
                             }
                             time_stamp = "0x" + BitConverter.ToString(lsTimeStamp).Replace("-", string.Empty);
 
@@ -486,7 +486,7 @@ namespace PubConsole
                             is_updatetimestamp = true;
                             if (removeMaster)
                             {
-                                if (SISString.Str2Str(SISString.TryStr(dw1.Rows[0]["approve_flag"])) == "2")
+                                if (SISString.Str2Str(SISString.TryStr(dtMaster.Rows[0]["approve_flag"])) == "2")
                                 {
                                     SqlServerParam bsql = new SqlServerParam();
                                     bsql.CommandText = "update t_pub_plan_master set approve_flag ='2' where plan_no ='" + plan_no + "'";
@@ -525,7 +525,7 @@ namespace PubConsole
                                 list_sql.Add(bsql11);
                             }
 
-                            foreach (DataRow dr1 in dw1.Rows)
+                            foreach (DataRow dr1 in dtMaster.Rows)
                             {
                                 SqlServerParam asp = new SqlServerParam();
                                 asp.CommandText = gcomdal1.GetInsrtSql(dr1, "t_pub_plan_master", except_fields);
@@ -534,10 +534,10 @@ namespace PubConsole
                             }
 
                             mSql = "select plan_no, row_id, rule_para, rule_val from t_pub_plan_detail where plan_no='" + plan_no + "'";
-                            dw2 = this.SpCont.SParam.dbHelper.GetData(mSql);
-                            if (dw2 != null && dw2.Rows.Count > 0)
+                            dtDetail = this.SpCont.SParam.dbHelper.GetData(mSql);
+                            if (dtDetail != null && dtDetail.Rows.Count > 0)
                             {
-                                foreach (DataRow dr2 in dw2.Rows)
+                                foreach (DataRow dr2 in dtDetail.Rows)
                                 {
                                     SqlServerParam asp = new SqlServerParam();
                                     asp.CommandText = gcomdal1.GetInsrtSql(dr2, "t_pub_plan_detail");
@@ -547,10 +547,10 @@ namespace PubConsole
                             }
 
                             mSql = "select plan_no, row_id, range_flag, item_no, value, extvalue, limit_qty, group_id,begin_time, end_time, num1, num2, num3, other1, other2, other3 from t_pub_plan_detail_b where plan_no='" + plan_no + "'";
-                            dw4 = this.SpCont.SParam.dbHelper.GetData(mSql);
-                            if (dw4 != null && dw4.Rows.Count > 0)
+                            dtDetailB = this.SpCont.SParam.dbHelper.GetData(mSql);
+                            if (dtDetailB != null && dtDetailB.Rows.Count > 0)
                             {
-                                foreach (DataRow dr2 in dw4.Rows)
+                                foreach (DataRow dr2 in dtDetailB.Rows)
                                 {
                                     SqlServerParam asp = new SqlServerParam();
                                     asp.CommandText = gcomdal1.GetInsrtSql(dr2, "t_pub_plan_detail_b");
@@ -567,10 +567,10 @@ namespace PubConsole
                             {
                                 mSql = "select plan_no,row_id,item_flag,item_no,qty,amt,valid_day_mode,valid_day,valid_begin_date,valid_end_date,start_day from t_pub_plan_sendext where plan_no='" + plan_no + "'";
                             }
-                            dw5 = this.SpCont.SParam.dbHelper.GetData(mSql);
-                            if (dw5 != null && dw5.Rows.Count > 0)
+                            dtSendExt = this.SpCont.SParam.dbHelper.GetData(mSql);
+                            if (dtSendExt != null && dtSendExt.Rows.Count > 0)
                             {
-                                foreach (DataRow dr2 in dw5.Rows)
+                                foreach (DataRow dr2 in dtSendExt.Rows)
                                 {
                                     SqlServerParam asp = new SqlServerParam();
                                     asp.CommandText = gcomdal1.GetInsrtSql(dr2, "t_pub_plan_sendext");
@@ -580,10 +580,10 @@ namespace PubConsole
                             }
 
                             mSql = "select plan_no, branch_no from t_pub_plan_branch where plan_no='" + plan_no + "'";
-                            dw6 = this.SpCont.SParam.dbHelper.GetData(mSql);
-                            if (dw6 != null && dw6.Rows.Count > 0)
+                            dtBranch = this.SpCont.SParam.dbHelper.GetData(mSql);
+                            if (dtBranch != null && dtBranch.Rows.Count > 0)
                             {
-                                foreach (DataRow dr2 in dw6.Rows)
+                                foreach (DataRow dr2 in dtBranch.Rows)
                                 {
                                     SqlServerParam asp = new SqlServerParam();
                                     asp.CommandText = gcomdal1.GetInsrtSql(dr2, "t_pub_plan_branch");
@@ -594,10 +594,10 @@ namespace PubConsole
                             mSql = "select plan_no , plan_name, plan_desc ,rule_no ,vip_type ,begin_date ,end_date ,week,"
                                 + "begin_time,end_time,group_no,item_clsno,item_brandno ,item_no,branch_no,"
                                 + "amt,ex_amt,rate ,sale_price,price ,limit,limit_vip ,ex_amt1 ,gift_type from t_pub_plan_flow where plan_no='" + plan_no + "'";
-                            dw7 = this.SpCont.SParam.dbHelper.GetData(mSql);
-                            if (dw7 != null && dw7.Rows.Count > 0)
+                            dtFlow = this.SpCont.SParam.dbHelper.GetData(mSql);
+                            if (dtFlow != null && dtFlow.Rows.Count > 0)
                             {
-                                foreach (DataRow dr2 in dw7.Rows)
+                                foreach (DataRow dr2 in dtFlow.Rows)
                                 {
                                     SqlServerParam asp = new SqlServerParam();
                                     asp.CommandText = gcomdal1.GetInsrtSql(dr2, "t_pub_plan_flow");
@@ -606,10 +606,10 @@ namespace PubConsole
                                 }
                             }
                             mSql = "select plan_no,row_id,branch_no,item_no,memo,detail_id from t_pub_plan_stop_branch where plan_no = '" + plan_no + "'";
-                            dw8 = this.SpCont.SParam.dbHelper.GetData(mSql);
-                            if (dw8 != null && dw8.Rows.Count > 0)
+                            dtStopBranch = this.SpCont.SParam.dbHelper.GetData(mSql);
+                            if (dtStopBranch != null && dtStopBranch.Rows.Count > 0)
                             {
-                                foreach (DataRow dr2 in dw8.Rows)
+                                foreach (DataRow dr2 in dtStopBranch.Rows)
                                 {
                                     SqlServerParam asp = new SqlServerParam();
                                     asp.CommandText = gcomdal1.GetInsrtSql(dr2, "t_pub_plan_stop_branch");
