@@ -55,8 +55,8 @@ namespace PubConsole
         public DataTable GetGiftType()
         {
             GCommonDal gCommonDal = new GCommonDal(SpCont.SParam.dbHelper);
-            string restult = gCommonDal.GetSysParm("use_Pub_GiftInterface");
-            if (restult == "1") {
+            string useGiftInterface = gCommonDal.GetSysParm("use_Pub_GiftInterface");
+            if (useGiftInterface == "1") {
                 if (SpCont.SParam.dbHelper.DbObjectExists("t_pub_gift_type", "U"))
                 {
                     StringBuilder sbSql = new StringBuilder();
@@ -100,8 +100,8 @@ namespace PubConsole
         public string GetMaxPlanNo(string branch_no, string today)
         {
             int length = branch_no.Length + 2;
-            string s1 = "PS" + branch_no;
-            string sql = "SELECT max(plan_no) FROM t_pub_plan_master WHERE left(plan_no," + length.ToString() + ")='" + SqlText(s1) + "' and substring(plan_no," + (length + 1).ToString() + ",6) ='" + SqlText(today) + "'";
+            string prefix = "PS" + branch_no;
+            string sql = "SELECT max(plan_no) FROM t_pub_plan_master WHERE left(plan_no," + length.ToString() + ")='" + SqlText(prefix) + "' and substring(plan_no," + (length + 1).ToString() + ",6) ='" + SqlText(today) + "'";
             return SISString.TryStr(SpCont.SParam.dbHelper.GetSingle(sql));
         }
 
