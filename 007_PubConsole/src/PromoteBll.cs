@@ -2025,7 +2025,7 @@ namespace PubConsole
                 return false;
             int index = -1;
             //DayOfWeek.Monday - 1 ... DayOfWeek.Sunday - 7 于0 1 ... 6 相差1
-            if ((int)DateTime.Today.DayOfWeek == 0)
+            if (DateTime.Today.DayOfWeek == DayOfWeek.Sunday)
                 index = 6;
             else
                 index = (int)DateTime.Today.DayOfWeek - 1;
