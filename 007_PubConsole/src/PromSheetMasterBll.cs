@@ -594,10 +594,7 @@ namespace PubConsole
 
         public decimal GetCashierDaySum(DateTime dtiOperDate, string cashierNo, string branchNo, string payWay)
         {
-            // The zero start value is always replaced by the data-layer result.
-            decimal result = new decimal(0);
-            result = _dal.GetCashierDaySum(dtiOperDate, cashierNo, branchNo, payWay);
-            return result;
+            return _dal.GetCashierDaySum(dtiOperDate, cashierNo, branchNo, payWay);
         }
 
         /// <summary>
@@ -650,9 +647,7 @@ namespace PubConsole
         /// <returns></returns>
         public decimal GetPayInSum(DateTime dtiOperDate, string cashierNo, string branchNo, string payWay)
         {
-            decimal result = new decimal(0);
-            result = _dal.GetPayInSum(dtiOperDate, cashierNo, branchNo, payWay);
-            return result;
+            return _dal.GetPayInSum(dtiOperDate, cashierNo, branchNo, payWay);
         }
 
         #endregion
