@@ -40,7 +40,6 @@ namespace PubConsole
 
                     GCommonBll commonBll = new GCommonBll(sp.SParam.dbHelper);
                     string post_back=string.Empty;
-                    string url2 = string.Empty;
                     string token = string.Empty;
                     string postUrl = string.Empty;
                     string guid = commonBll.GetSysParm("boss3autoreg_guid");

@@ -493,7 +493,6 @@ namespace PubConsole
                     string sqlLastExecTime = "";
                     bool isNeedExec = false;
                     string existprom = "";
-                    string execsql = "";
                     string execTime = "";
                     DateTime FileDate;
                     DateTime sqlDate;

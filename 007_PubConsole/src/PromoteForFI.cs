@@ -65,7 +65,6 @@ namespace PubConsole
             if (IsSel & spCont.SParam.is_SelfPos) //买满赠
             {
                 var itemBll = new ItemBll(PromotionHelper.IsItemQLocal, PromotionHelper.IsShowColorSize);
-                int icoun = lstSelGift.Count;
                 decimal iNum = 0;
                 bool IsMul = false;
 

@@ -370,9 +370,6 @@ namespace PubConsole
                         PubConsole.BLL.PromoteSelGift psg = new PubConsole.BLL.PromoteSelGift(master, minGift, spCont.SParam.IsNotPosCxMaMultiple, spCont.SParam.gift_num);
                         if (psg.isSelect)
                         {
-                            decimal selectQty = psg.ItemQty;
-                            decimal selectMultiple = psg.ItemMultiple;
-
                             tmplstPromot = psg.LstPromoteGift;
                             tmpPG = psg.LstPromoteGiftZZ;
                         }
