@@ -28,7 +28,7 @@ namespace PubConsole
             {
                 string HelpApi = string.Empty;
                 string _sign = string.Empty;
-                string dogno = string.Empty;
+                string responseJson = string.Empty;
                 string AnchorPointDataJson = "{" + "\"dogno\":\"" + dogid + "_" + guid + "\"" + "}";
                 if (bTest)
                 {
@@ -38,15 +38,15 @@ namespace PubConsole
                 {
                     HelpApi = (System.Configuration.ConfigurationManager.AppSettings["BossHelpUrl"] ?? "http://boss.example") + "/api/services/app/ShopInfoService/OfflineGetShopInfo";
                 }
-                dogno = MU.HttpReqJson(HelpApi, _sign, AnchorPointDataJson, 10);
-                var _dt = JsonConvert.DeserializeObject<dynamic>(dogno);
-                if (_dt.result.success.Value)
+                responseJson = MU.HttpReqJson(HelpApi, _sign, AnchorPointDataJson, 10);
+                var reply = JsonConvert.DeserializeObject<dynamic>(responseJson);
+                if (reply.result.success.Value)
                 {
-                    _ret = _dt.result.shopid;
+                    _ret = reply.result.shopid;
                 }
                 else
                 {
-                    string _strMsg = "取商户id失败：" + _dt.result.message;
+                    string _strMsg = "取商户id失败：" + reply.result.message;
                     LogWriter.WriteLog(_strMsg);
                 }
             }
