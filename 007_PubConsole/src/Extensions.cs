@@ -205,15 +205,14 @@ namespace PubConsole
             DateTime time = new DateTime(1900, 1, 1);
             DateTime now = DateTime.Now;
             TimeSpan span = new TimeSpan(now.Ticks - time.Ticks);
-            TimeSpan span2 = now.TimeOfDay;
+            TimeSpan timeOfDay = now.TimeOfDay;
             byte[] dayBytes = BitConverter.GetBytes(span.Days);
-            byte[] bytes3 = BitConverter.GetBytes((long)(span2.TotalMilliseconds / 3.333333));
+            byte[] msecsBytes = BitConverter.GetBytes((long)(timeOfDay.TotalMilliseconds / 3.333333));
             Array.Reverse(dayBytes);
-            Array.Reverse(bytes3);
+            Array.Reverse(msecsBytes);
             Array.Copy(dayBytes, dayBytes.Length - 2, bytes, bytes.Length - 6, 2);
-            Array.Copy(bytes3, bytes3.Length - 4, bytes, bytes.Length - 4, 4);
-            Guid guid3 = new Guid(bytes);
-            return guid3;
+            Array.Copy(msecsBytes, msecsBytes.Length - 4, bytes, bytes.Length - 4, 4);
+            return new Guid(bytes);
         }
         #endregion
 
@@ -527,8 +526,7 @@ namespace PubConsole
         /// </summary> 
          public static bool ContainsChinese(this string text)
          {
-             bool flag = System.Text.RegularExpressions.Regex.IsMatch(text, "[\\u4e00-\\u9fbb]");
-             return flag;
+             return System.Text.RegularExpressions.Regex.IsMatch(text, "[\\u4e00-\\u9fbb]");
          } 
         #endregion
 
