@@ -15,12 +15,12 @@ namespace PubConsole
         /// <returns></returns>
         public static string Encrypt(string encryptStr, string key)
         {
-            byte[] key1 = Encoding.UTF8.GetBytes(_iv); //对称算法的初始化向量（128位）
-            byte[] key2 = Encoding.UTF8.GetBytes(key);  //对称算法的密钥（256位）
+            byte[] ivBytes = Encoding.UTF8.GetBytes(_iv); //对称算法的初始化向量（128位）
+            byte[] keyBytes = Encoding.UTF8.GetBytes(key);  //对称算法的密钥（256位）
 
             RijndaelManaged crytoAlgorithm = new RijndaelManaged();
-            crytoAlgorithm.Key = key2;      //设置密钥的大小，单位为bit  也许为 128 192 256
-            crytoAlgorithm.IV = key1;       // IV  initialization vector （初始化向量）方向量大小等于「BlockSize大小」
+            crytoAlgorithm.Key = keyBytes;      //设置密钥的大小，单位为bit  也许为 128 192 256
+            crytoAlgorithm.IV = ivBytes;       // IV  initialization vector （初始化向量）方向量大小等于「BlockSize大小」
             crytoAlgorithm.Padding = PaddingMode.PKCS7;     //采用PKCS7算法对数据进行填充，以匹配算法的块长度
             crytoAlgorithm.Mode = CipherMode.CBC;             //加密模式
 
@@ -38,11 +38,11 @@ namespace PubConsole
         /// <returns></returns>
         public static string Decrypt(string decryptStr, string key)
         {
-            byte[] key1 = Encoding.UTF8.GetBytes(_iv); //对称算法的初始化向量（128位）
+            byte[] ivBytes = Encoding.UTF8.GetBytes(_iv); //对称算法的初始化向量（128位）
             RijndaelManaged cryptoAlgorithm = new RijndaelManaged();
 
             cryptoAlgorithm.Key = Encoding.UTF8.GetBytes(key);
-            cryptoAlgorithm.IV = key1;
+            cryptoAlgorithm.IV = ivBytes;
             cryptoAlgorithm.Padding = PaddingMode.PKCS7;     //采用PKCS7算法对补码，以匹配算法的块长度
             cryptoAlgorithm.Mode = CipherMode.CBC;             //加密模式
 

@@ -16,7 +16,7 @@ namespace PubConsole.Common
         /// <returns></returns>
         public static string Encrypt(string encryptStr)
         {
-            string inputStr = string.Empty;
+            string encryptedStr = string.Empty;
 
             System.Security.Cryptography.DESCryptoServiceProvider descsp = new System.Security.Cryptography.DESCryptoServiceProvider();
             descsp.IV = IV;
@@ -32,12 +32,12 @@ namespace PubConsole.Common
                         sw.Flush();
                         cs.FlushFinalBlock();
 
-                        inputStr = Convert.ToBase64String(ms.ToArray());
+                        encryptedStr = Convert.ToBase64String(ms.ToArray());
                     }
                 }
             }
 
-            return inputStr;
+            return encryptedStr;
         }
     }
 }
