@@ -1186,10 +1186,10 @@ and t_im_check_bak.item_no=t_bd_item_info.item_no
                     strTemp += " or  t_bd_item_info.item_clsno like '%" + whereSql + "%'  ";
                     strTemp += " or  t_bd_item_info.item_brand like '%" + whereSql + "%'  ";
                     strTemp += " or  t_bd_item_info.unit_no like '%" + whereSql + "%'  ";
-                    decimal test = 0;
-                    if (decimal.TryParse(strWhere, out test))
+                    decimal price = 0;
+                    if (decimal.TryParse(strWhere, out price))
                     {
-                        strTemp += " or t_bd_item_info.price = " + test.ToString();
+                        strTemp += " or t_bd_item_info.price = " + price.ToString();
                     }
                     sqlStr += " and (" + strTemp + ")";
                 }
