@@ -512,8 +512,8 @@ namespace PubConsole
             {
                 // The cell to select on failure is the first editable column, or column 1 when the
                 // grid reports none, so CurrentCell always points at a real cell.
-                int n1 = ucData.GetFirstEditColIndex();
-                if (n1 < 0) n1 = 1;
+                int firstEditCol = ucData.GetFirstEditColIndex();
+                if (firstEditCol < 0) firstEditCol = 1;
                 for (int i = 0; i < this.ucData.DgvData.Rows.Count; i++)
                 {
                     int itemCnt = 0;
@@ -542,7 +542,7 @@ namespace PubConsole
                     {
                         MsgBox.Show("为免影响前台促销执行效率，不参与或参与商品个数不能超过" + maxItemCnt.ToString() + "个！");
                         this.tcnMain.SelectedIndex = 2;
-                        this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[i].Cells[n1];
+                        this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[i].Cells[firstEditCol];
                         this.ucExtItem.DgvData.Focus();
                         return false;
                     }
@@ -569,8 +569,8 @@ namespace PubConsole
             {
                 // Same fallback to column 1 as in CheckExtItemCount when no editable column is
                 // found.
-                int n1 = ucData.GetFirstEditColIndex();
-                if (n1 < 0) n1 = 1;
+                int firstEditCol = ucData.GetFirstEditColIndex();
+                if (firstEditCol < 0) firstEditCol = 1;
                 for (int i = 0; i < this.ucData.DgvData.Rows.Count; i++)
                 {
                     int rowID = SISString.TryInt(SISString.Str2Str(this.ucData.DgvData.Rows[i].Cells["row_id"].Value.ToString()));
@@ -610,7 +610,7 @@ namespace PubConsole
                                             MsgBox.Show("商品[" + itemNo + "]不在类别[" + clsNo + "]中!");
                                             this.tcnMain.SelectedIndex = 2;
                                             this.ucData.DgvData.Focus();
-                                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[i].Cells[n1];
+                                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[i].Cells[firstEditCol];
                                             return false;
                                         }
                                     }
@@ -623,7 +623,7 @@ namespace PubConsole
                                             MsgBox.Show("商品[" + itemNo + "]不在品牌[" + brandNo + "]中!");
                                             this.tcnMain.SelectedIndex = 2;
                                             this.ucData.DgvData.Focus();
-                                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[i].Cells[n1];
+                                            this.ucData.DgvData.CurrentCell = this.ucData.DgvData.Rows[i].Cells[firstEditCol];
                                             return false;
                                         }
                                     }

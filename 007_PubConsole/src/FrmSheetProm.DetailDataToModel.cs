@@ -1131,11 +1131,11 @@ namespace PubConsole
                             v_rate = SISString.TryDec(SISString.Str2Str(ucData.DgvData.DtSource.Rows[i]["limit_vip"].ToString()));
                             detail.limit_qty = v_rate;
                             // limit is copied as text into other2 rather than parsed as a number.
-                            var t5 = ucData.DgvData.DtSource.Rows[i]["limit"].ToString();
-                            if (t5 == string.Empty || t5 == ""){
-                                t5 = "";
+                            var limit = ucData.DgvData.DtSource.Rows[i]["limit"].ToString();
+                            if (limit == string.Empty || limit == ""){
+                                limit = "";
                             }
-                            detail.other2 = t5;
+                            detail.other2 = limit;
                             break;
 
                         case "PEI":
