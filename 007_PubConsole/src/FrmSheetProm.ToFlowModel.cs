@@ -22,7 +22,7 @@ namespace PubConsole
                 // item, cls and brand are declared once for the whole method, so in the per-row
                 // loops each keeps the last value assigned until another row assigns it.
                 string val = "",item="",brand="",cls="";
-                decimal a, b;
+                decimal masterAmt, masterExAmt;
                 // A whole-store rule only reads the first grid row, for its rate. The grid must
                 // therefore hold at least one row, or Rows[0] throws.
                 if (_currentRuleNo == "DDA")
@@ -377,8 +377,8 @@ namespace PubConsole
                 {
                     // For the mixed rules the amounts come from the master and are the same on
                     // every flow. Brands and classes are paired by position into shared flows.
-                    a = _master.amt;
-                    b = _master.ex_amt;
+                    masterAmt = _master.amt;
+                    masterExAmt = _master.ex_amt;
                     // A sorted copy is used so that the grid itself keeps its row order. Sorting
                     // on icb_type ascending puts "B" rows before "C" rows.
                     DataTable dt = ucData.DgvData.DtSource.Copy();
@@ -434,10 +434,10 @@ namespace PubConsole
                             cls = SISString.Str2Str(dt.Rows[iCountB+i]["icb_no"].ToString());
                         }
                         icbToFlow(f,"", cls,brand);
-                        f.amt = a;
+                        f.amt = masterAmt;
                         if ("MIM/MRM/MSM/MLM/MPM/MAM/MQM/MGM/MMM/MHM".IndexOf(_currentRuleNo) >= 0)
                         {
-                            f.ex_amt = b;
+                            f.ex_amt = masterExAmt;
                         }
                         if("MAM/MQM".IndexOf(_currentRuleNo)>=0)
                         {
