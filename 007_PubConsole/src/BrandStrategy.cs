@@ -25,9 +25,9 @@ namespace PubConsole
         {   
             LogWriter.WriteLog(string.Format("ResetPayRealAmtForBrand#1:{0}", JsonConvert.SerializeObject(_giftUse)), false);
             LogWriter.WriteLog(string.Format("ResetPayRealAmtForBrand#2:{0}", JsonConvert.SerializeObject(listSelected)), false);
-            List<G_giftInfoCalc> lstSltGift = listSelected.Select(userA =>
+            List<G_giftInfoCalc> lstSltGift = listSelected.Select(gift =>
             {
-                return userA.AutoCopy<G_giftInfo, G_giftInfoCalc>();
+                return gift.AutoCopy<G_giftInfo, G_giftInfoCalc>();
             }).ToList();
 
             BaseResponse<decimal> result = new BaseResponse<decimal>();
@@ -76,16 +76,16 @@ namespace PubConsole
                 // GetDeductionAmt changes the entries it receives, so it is given a copy here
                 // while lstTmpGift itself is reused below.
                 decimal beforeAmt = GetDeductionAmt(_giftUse, SISString.CopyType<List<G_giftInfoCalc>>(lstTmpGift));
-                List<G_giftInfoCalc> lstSltGift2 = new List<G_giftInfoCalc>();
-                lstSltGift2.AddRange(lstTmpGift);
+                List<G_giftInfoCalc> lstAfterGift = new List<G_giftInfoCalc>();
+                lstAfterGift.AddRange(lstTmpGift);
 
                 //品牌商品当前选中金额的计算
-                lstSltGift2.AddRange(lstSltGiftBrand);
+                lstAfterGift.AddRange(lstSltGiftBrand);
 
                 // afterAmt covers earlier payments plus the new selection; the difference is what
                 // the new vouchers add. Example: brand sales 100, 60 already paid gives beforeAmt
                 // 60; a new 50 voucher gives afterAmt 100, so useAmt is 40.
-                decimal afterAmt = GetDeductionAmt(_giftUse, lstSltGift2);
+                decimal afterAmt = GetDeductionAmt(_giftUse, lstAfterGift);
                 LogWriter.WriteLog(string.Format("{0}:beforeAmt,{1}:afterAmt,", beforeAmt, afterAmt), false);
                 decimal useAmt = afterAmt - beforeAmt;
 
@@ -96,10 +96,10 @@ namespace PubConsole
                     return result;
                 }
                 //匹配选中状态并计算出正确的金额
-                List<hm<G_giftInfoCalc>> query1 = _giftUse.listGift.Join(
+                List<hm<G_giftInfoCalc>> matchedBrandGifts = _giftUse.listGift.Join(
                 lstSltGiftBrand, u1 => u1.giftcert_no, u2 => u2.giftcert_no, (u1, u2) => new hm<G_giftInfoCalc>(u2)).ToList();
 
-                foreach (var g in query1)
+                foreach (var g in matchedBrandGifts)
                 {
                     // A selected voucher that received nothing in the calculation means more
                     // vouchers were chosen than the sale can use.
