@@ -29,18 +29,18 @@ namespace PubConsole
             {
                 string strPlaln = string.Empty;
                 string str = string.Empty;
-                string[] supArr = frmCode.Value.Split(',');
-                for (int i = 0; i < supArr.Length; i++) 
+                string[] planArr = frmCode.Value.Split(',');
+                for (int i = 0; i < planArr.Length; i++) 
                 {
                     // The plan currently being edited is skipped so it never lists itself as
                     // mutually exclusive. When it is skipped, str keeps its previous value, so the
                     // next length check and assignment leave strPlaln unchanged.
-                    if (SISString.TryStr(supArr[i]) != this.txtPlanNo.Text)
+                    if (SISString.TryStr(planArr[i]) != this.txtPlanNo.Text)
                     {
                         // Each new code is prepended and followed by "|". For example, picking
                         // "A,B" gives "B|A|", so the list is in reverse order with a trailing
                         // separator.
-                        str = SISString.TryStr(supArr[i]) + "|" + strPlaln;
+                        str = SISString.TryStr(planArr[i]) + "|" + strPlaln;
                     }
                     // 255 is the stored field width. The check runs before strPlaln is updated, so
                     // the result keeps only the codes that fit and drops the rest.
@@ -76,23 +76,23 @@ namespace PubConsole
             if (frmCode.ShowDialog() != DialogResult.OK) return;
             if (frmCode.Value != "")
             {
-                string strPlaln = "";
+                string strPayway = "";
                 string str = string.Empty;
-                string[] supArr = frmCode.Value.Split(',');
-                foreach (string item in supArr)
+                string[] paywayArr = frmCode.Value.Split(',');
+                foreach (string item in paywayArr)
                 {
                     // Codes are prepended with a trailing "|", the same format as the
                     // exclusive-plan list. Unlike that list, the result is always assigned, even
                     // if the first code alone is over 255 and leaves it empty.
-                    str = SISString.TryStr(item) + "|" + strPlaln;
+                    str = SISString.TryStr(item) + "|" + strPayway;
                     if (str.Length > 255) 
                     {
                         MsgBox.Show("选择的付款方式内容拼接长度超过字段最大宽度255,将自动截取！");
                         break;
                     }
-                    strPlaln = str;
+                    strPayway = str;
                 }
-                txtPaywaylist.Text = strPlaln;
+                txtPaywaylist.Text = strPayway;
             }
             ChangeToEditingStatus();
         }
