@@ -563,17 +563,17 @@ namespace PubConsole
                 if (_planBranch != null && _planBranch.Rows.Count > 0)
                 {
                     string pbl = "";
-                    string sb = "";
+                    string branchNo = "";
                     for (int i = 0; i < _planBranch.Rows.Count; i++)
                     {
-                        sb = _planBranch.Rows[i]["branch_no"].ToString().Trim();
+                        branchNo = _planBranch.Rows[i]["branch_no"].ToString().Trim();
                         if (pbl == "")
                         {
-                            pbl = sb;
+                            pbl = branchNo;
                         }
                         else
                         {
-                            pbl = pbl + "|" + sb;
+                            pbl = pbl + "|" + branchNo;
                         }
                     }
                     pbl += "|";
