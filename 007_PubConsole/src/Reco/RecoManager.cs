@@ -747,10 +747,10 @@ namespace PubConsole.Reco
                     #region 初始化处理
                     if (is_need_createtb && InitSQL_Reco.procDic.Count > 0)
                     {
-                        foreach (System.Collections.Generic.KeyValuePair<string, string> d1 in InitSQL_Reco.procDic)
+                        foreach (System.Collections.Generic.KeyValuePair<string, string> procEntry in InitSQL_Reco.procDic)
                         {
-                            string key = d1.Key;
-                            string value = d1.Value;
+                            string key = procEntry.Key;
+                            string value = procEntry.Value;
                             //删除存储过程
                             sql = "drop proc " + key;
                             if (helper.DbObjectExists(key, "P"))
