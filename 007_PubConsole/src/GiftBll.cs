@@ -1689,7 +1689,7 @@ namespace PubConsole
                     }
                     if (listSaleFlow[i].sell_way != "C")
                     {
-                        decimal xm = listSaleFlow[i].source_price;
+                        decimal resetPrice = listSaleFlow[i].source_price;
                         if (giftType.keep_send_lqorgift == "1" && (listSaleFlow[i].spec_flag.ToLower() == "fi" || listSaleFlow[i].is_sale_gift))
                         {
 
@@ -1699,17 +1699,17 @@ namespace PubConsole
                             if (giftType.vipsale_ispv == "1" && giftUse.VipSaleState)
                             {
                                 var vipPrice = listSaleFlow[i].vip_price;
-                                xm = vipPrice;
+                                resetPrice = vipPrice;
                             }
                             else
                             {
-                                xm = listSaleFlow[i].source_price;
+                                resetPrice = listSaleFlow[i].source_price;
                             }
 
                             // The extra gift amount is added to the price only when gifts are
-                            // kept. sale_money still uses xm without that amount.
-                            listSaleFlow[i].sale_price = ((listSaleFlow[i].giftAddMoney > 0) && (giftType.keep_send_lqorgift == "1")) ? xm + listSaleFlow[i].giftAddMoney : xm;
-                            listSaleFlow[i].sale_money = xm * listSaleFlow[i].sale_qnty;
+                            // kept. sale_money still uses resetPrice without that amount.
+                            listSaleFlow[i].sale_price = ((listSaleFlow[i].giftAddMoney > 0) && (giftType.keep_send_lqorgift == "1")) ? resetPrice + listSaleFlow[i].giftAddMoney : resetPrice;
+                            listSaleFlow[i].sale_money = resetPrice * listSaleFlow[i].sale_qnty;
                             if (giftType.keep_send_lqorgift != "1")
                             {
                                 listSaleFlow[i].spec_flag = String.Empty;
@@ -1848,12 +1848,12 @@ namespace PubConsole
                 {
                     return 0;
                 }
-                string flag;
+                string notGiftFlag;
                 foreach (DataRow row in dt.Rows)
                 {
-                    flag = SISString.TryStr(row["not_giftflag"]);
+                    notGiftFlag = SISString.TryStr(row["not_giftflag"]);
                     LogWriter.WriteLog(string.Format("券号[{0}],flag[{1}]", SISString.TryStr(row["giftcert_no"]), SISString.TryStr(row["not_giftflag"])),false);
-                    if (flag == "1")
+                    if (notGiftFlag == "1")
                     {
                         if (!spCont.SGiftParam.PubGiftAutoUse && !spCont.SGiftParam.is_SelfPos)
                         {
