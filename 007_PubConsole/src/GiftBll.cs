@@ -2873,7 +2873,7 @@ namespace PubConsole
                     #region 做相应的处理
                     foreach (DataRow row in dt.Rows.Cast<DataRow>())
                     {
-                        currentRow = (DataRow)row;
+                        currentRow = row;
                         bool isValid = true;
                         currentRow["memo1"]=string.Empty;
                         string nopro = SISString.TryStr(currentRow["not_promotion_item"]);
