@@ -2335,11 +2335,11 @@ namespace PubConsole
                     }
                 }
 
-                decimal num = 0;
-                foreach (var item2 in listSaleFlow)
+                decimal comNo = 0;
+                foreach (var saleflowRow in listSaleFlow)
                 {
-                    num++;
-                    item2.com_no = num;
+                    comNo++;
+                    saleflowRow.com_no = comNo;
                 }
 
                 string str = Newtonsoft.Json.JsonConvert.SerializeObject(listSaleFlow);
