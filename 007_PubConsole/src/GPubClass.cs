@@ -1224,24 +1224,24 @@ namespace PubConsole
             DBHelper dbHelper = GetHelper(spCon, InterfaceFlag.Prom);
             BDItemInfoBll itemBll = new BDItemInfoBll(dbHelper);
 
-            int num = 0;
+            int matchCount = 0;
             //精确查询商品
-            num = itemBll.GetItemNoAccurate(input_data);
-            if (num == 1)
+            matchCount = itemBll.GetItemNoAccurate(input_data);
+            if (matchCount == 1)
             {
                 item_no = input_data;
                 return true;
             }
 
             //根据条件模糊查询商品
-            num = itemBll.GetItemNumByLike(input_data, trans_no, "",out item_no);
-            if (num <= 0)
+            matchCount = itemBll.GetItemNumByLike(input_data, trans_no, "",out item_no);
+            if (matchCount <= 0)
             {
                 MessageBox.Show("商品[" + input_data + "]，不存在，请重新输入！");
                 item_no = "";
                 return false;
             }
-            else if (num == 1)
+            else if (matchCount == 1)
             {
                 return true;
             }
