@@ -1445,12 +1445,12 @@ namespace PubConsole.Gift
                     if (!string.IsNullOrEmpty(gift.memo) && gift.memo.IndexOf("线上券") > 0)
                     {
                         string msg = string.Empty;
-                        bool bo = true;
+                        bool keepTrying = true;
                         LogWriter.WriteLog("列表模式开始修改线上券状态！", false);
                         // Write-off is retried until it succeeds or the cashier declines a retry.
                         // Declining marks retGift as failed, and the remaining groups are still
                         // processed.
-                        while (bo)
+                        while (keepTrying)
                         {
                             List<Results2> results2 = new List<Results2>();
                             bool boRefoundCoupon = false;
@@ -1487,7 +1487,7 @@ namespace PubConsole.Gift
                                 LogWriter.WriteLog(msg, false);
                                 if (MsgBox.ShowYesNo(msg + "是否重试？") == DialogResult.No)
                                 {
-                                    bo = false;
+                                    keepTrying = false;
                                     MsgBox.Show(msg);
                                     retGift.result.ErrorCode = "0";
                                     retGift.result.ErrorMessage = "礼券付款取消或失败。";
@@ -1505,7 +1505,7 @@ namespace PubConsole.Gift
                                         group.listGift[i].coupon_id = results2[i].id.ToString();
                                     }
                                 }
-                                bo = false;
+                                keepTrying = false;
                                 LogWriter.WriteLog("线上优惠券状态修改完成", false);
                             }
                         }

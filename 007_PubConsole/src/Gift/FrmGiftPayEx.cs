@@ -486,12 +486,12 @@ namespace PubConsole.Gift
 
                 string msg = string.Empty;
                 //开始更新优惠券状态
-                bool flag = true;
+                bool redeemPending = true;
                 LogWriter.WriteLog("开始修改线上券状态！", false);
                 List<Results2> UsePayListdata = new List<Results2>();
                 // Redeeming online is retried until it succeeds or the cashier declines. Declining
                 // closes the form without OK and returns 1.
-                while (flag)
+                while (redeemPending)
                 {
                         PubConsole.Gift.FrmScanCode frm = new FrmScanCode("");
                         LogWriter.WriteLog("2线上优惠券状态修改开始 单号：" + flowNo, false);
@@ -524,12 +524,12 @@ namespace PubConsole.Gift
                         }
                         else
                         {
-                            flag = false;
+                            redeemPending = false;
                             LogWriter.WriteLog("线上优惠券状态修改完成", false);
                         }
 
                 }
-                if (!flag)
+                if (!redeemPending)
                 {
                     // Redeemed online coupons are stored with a leading "=" and the shop id in
                     // giftmemo. The tmpList lookup below matches on this prefix.
