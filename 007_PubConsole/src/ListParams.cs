@@ -343,7 +343,7 @@ namespace PubConsole
         {
             string strRet = "";
             string sValue = "";
-            DateTime D = DateTime.Now;
+            DateTime parsedDate = DateTime.Now;
             foreach (Parms param in _listParms)
             {
                 if (strRet.Length > 0)
@@ -360,8 +360,8 @@ namespace PubConsole
                         sValue = param.Value.ToString();
                         break;
                     case ParamDataType.DateTime:
-                        if (DateTime.TryParse(param.Value.ToString(), out D))
-                            sValue = "'" + D.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                        if (DateTime.TryParse(param.Value.ToString(), out parsedDate))
+                            sValue = "'" + parsedDate.ToString("yyyy-MM-dd HH:mm:ss") + "'";
                         else
                             sValue = QuoteLiteral(param.Value.ToString());
                         break;
