@@ -305,8 +305,8 @@ namespace PubConsole.Invoice
 
             if ((GetParmValue(dtSysVar, "invoice_api_url", "") != "") && (GetParmValue(dtSysVar, "invoice_api_identity", "") != "") && (GetParmValue(dtSysVar, "invoice_api_appsecret", "") != ""))
             {
-                t_rm_invoice_setting setting1 = list.Where(a => a.invoice_branch_no == spCont.SInvoiceParm.zbBranchNo).FirstOrDefault();
-                if (setting1 == null)
+                t_rm_invoice_setting zbSetting = list.Where(a => a.invoice_branch_no == spCont.SInvoiceParm.zbBranchNo).FirstOrDefault();
+                if (zbSetting == null)
                 {
                     bool b = invoiceBll.InsertInvoiceSetting(spCont.SInvoiceParm.zbBranchNo, GetParmValue(dtSysVar, "invoice_api_url", ""),
                         GetParmValue(dtSysVar, "invoice_api_identity", ""), GetParmValue(dtSysVar, "invoice_api_appsecret", ""), GetParmValue(dtSysVar, "invoice_api_taxno", ""),
