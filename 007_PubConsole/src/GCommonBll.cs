@@ -793,8 +793,8 @@ namespace PubConsole
 
         public DataTable GetGiftType(ListParams listParms)
         {
-            DataTable dtPromSpecInfo = _dal.GetGiftType(listParms);
-            return dtPromSpecInfo;
+            DataTable dtGiftType = _dal.GetGiftType(listParms);
+            return dtGiftType;
         }
 
         #endregion
@@ -803,8 +803,8 @@ namespace PubConsole
 
         public DataTable GetGiftClass(ListParams listParms)
         {
-            DataTable dtPromSpecInfo = _dal.GetGiftClass(listParms);
-            return dtPromSpecInfo;
+            DataTable dtGiftClass = _dal.GetGiftClass(listParms);
+            return dtGiftClass;
         }
 
         #endregion
