@@ -1228,7 +1228,7 @@ namespace PubConsole.Gift
                             // Online coupons are written off first. Only local coupon numbers are
                             // left in opFirst for the state update.
                             GiftUseJson opFirst = this.WriteoffOnlineGiftData(paramJson, paramJson2, mCtx);
-                            ResultClass refont = new ResultClass();
+                            ResultClass stateResult = new ResultClass();
                             if (!string.IsNullOrEmpty(opFirst.GiftCertNo))
                             {
                                 opFirst.needPayAmt = giftInfo.needPayAmt;
@@ -1266,14 +1266,14 @@ namespace PubConsole.Gift
                                 }
                                 string json3 = JsonConvert.SerializeObject(opFirst);
                                 string json4 = this.UpdateGiftCertState(json3);
-                                refont = JsonConvert.DeserializeObject<ResultClass>(json4);
+                                stateResult = JsonConvert.DeserializeObject<ResultClass>(json4);
                                 // A failed state update turns the whole payment into a failure,
                                 // even though online write-offs have already happened.
-                                if (refont.ErrorCode != "1")
+                                if (stateResult.ErrorCode != "1")
                                 {
                                     paramJson2.result.ErrorCode = "0";
                                     paramJson2.result.ErrorMessage = "礼券付款取消或失败！";
-                                    LogWriter.WriteLog(string.Format("券号[{0}]，更新状态失败！失败原因：" + refont.ErrorMessage, paramJson2.giftcert_no), false);
+                                    LogWriter.WriteLog(string.Format("券号[{0}]，更新状态失败！失败原因：" + stateResult.ErrorMessage, paramJson2.giftcert_no), false);
                                 }
                             }
                         }
