@@ -391,7 +391,7 @@ namespace PubConsole
                     decimal sepc_price = -1;
                     decimal dec_rate = -1;
 
-                    decimal _c = 0;
+                    decimal inPrice = 0;
 
                     foreach (DataRow dr in dtImport.Rows)
                     {
@@ -652,33 +652,33 @@ namespace PubConsole
                                     if (_typeFlag == PromDataType.MainItem)
                                     {
                                         int _isRefuse = 0;
-                                        // _c is reset to 0 for every item, and the reminder call
+                                        // inPrice is reset to 0 for every item, and the reminder call
                                         // fills it by ref. The new row already exists in the table
                                         // at this point, so the reminder result can still change
                                         // its in_price and profit rate.
-                                        _c = 0;
+                                        inPrice = 0;
                                         _bll.GetPromInPriceRemind(_branch_list, _fillterTransIds, _start_date, _end_date, ref _msg,
-                                            ref _isRefuse, ref _c);
+                                            ref _isRefuse, ref inPrice);
                                         // The row is adjusted only when the call sets the refuse
-                                        // flag to 1 and returns a message. A non-negative _c then
+                                        // flag to 1 and returns a message. A non-negative inPrice then
                                         // replaces the cost price, and the profit rate is worked
                                         // out again from that cost.
                                         if (_isRefuse == 1 && _msg != "")
                                         {
-                                            if (_c >= 0)
+                                            if (inPrice >= 0)
                                             {
                                                 if (dgvData.Columns.Contains("in_price"))
                                                 {
-                                                    nrow["in_price"] = _c;
+                                                    nrow["in_price"] = inPrice;
                                                 }
                                                 if (dgvData.Columns.Contains("profit_rate")
                                                     && dgvData.Columns.Contains("in_price"))
                                                 {
-                                                    decimal bb = SISString.TryDec(nrow["sale_price"]);
-                                                    decimal aa = _c;
-                                                    if (bb != 0)
+                                                    decimal salePrice = SISString.TryDec(nrow["sale_price"]);
+                                                    decimal aa = inPrice;
+                                                    if (salePrice != 0)
                                                     {
-                                                        nrow["profit_rate"] = SISString.TryDec(((bb - aa) / bb).ToString("#0.0000"));
+                                                        nrow["profit_rate"] = SISString.TryDec(((salePrice - aa) / salePrice).ToString("#0.0000"));
                                                     }
                                                     else
                                                     {
@@ -1031,27 +1031,27 @@ namespace PubConsole
                     if (_typeFlag == PromDataType.MainItem)
                     {
                         int _isRefuse = 0;
-                        // _c starts at -1 here, so a call that leaves it untouched does not
+                        // inPrice starts at -1 here, so a call that leaves it untouched does not
                         // overwrite the cost price.
-                        decimal _c = -1;
+                        decimal inPrice = -1;
                         _bll.GetPromInPriceRemind(_branch_list, item_no, _start_date, _end_date, ref _msg,
-                            ref _isRefuse, ref _c);
+                            ref _isRefuse, ref inPrice);
                         if (_isRefuse == 1 && _msg != "")
                         {
-                            if (_c >= 0)
+                            if (inPrice >= 0)
                             {
                                 if (dgvData.Columns.Contains("in_price"))
                                 {
-                                    nrow["in_price"] = _c;
+                                    nrow["in_price"] = inPrice;
                                 }
                                 if (dgvData.Columns.Contains("profit_rate")
                                     && dgvData.Columns.Contains("in_price"))
                                 {
-                                    decimal bb = SISString.TryDec(nrow["sale_price"]);
-                                    decimal aa = _c;
-                                    if (bb != 0)
+                                    decimal salePrice = SISString.TryDec(nrow["sale_price"]);
+                                    decimal aa = inPrice;
+                                    if (salePrice != 0)
                                     {
-                                        nrow["profit_rate"] = SISString.TryDec(((bb - aa) / bb).ToString("#0.0000"));
+                                        nrow["profit_rate"] = SISString.TryDec(((salePrice - aa) / salePrice).ToString("#0.0000"));
                                     }
                                     else
                                     {
