@@ -508,9 +508,8 @@ namespace PubConsole {
 													}
 													if (dgvData.Columns.Contains("profit_rate") && dgvData.Columns.Contains("in_price")) {
 														decimal salePrice = SISString.TryDec(drv["sale_price"]);
-														decimal inPrice1 = inPrice;
 														if (salePrice != 0) {
-															drv["profit_rate"] = SISString.TryDec(((salePrice - inPrice1) / salePrice).ToString("#0.0000"));
+															drv["profit_rate"] = SISString.TryDec(((salePrice - inPrice) / salePrice).ToString("#0.0000"));
 														}
 														else {
 															drv["profit_rate"] = DBNull.Value;

@@ -675,10 +675,9 @@ namespace PubConsole
                                                     && dgvData.Columns.Contains("in_price"))
                                                 {
                                                     decimal salePrice = SISString.TryDec(nrow["sale_price"]);
-                                                    decimal aa = inPrice;
                                                     if (salePrice != 0)
                                                     {
-                                                        nrow["profit_rate"] = SISString.TryDec(((salePrice - aa) / salePrice).ToString("#0.0000"));
+                                                        nrow["profit_rate"] = SISString.TryDec(((salePrice - inPrice) / salePrice).ToString("#0.0000"));
                                                     }
                                                     else
                                                     {
@@ -1048,10 +1047,9 @@ namespace PubConsole
                                     && dgvData.Columns.Contains("in_price"))
                                 {
                                     decimal salePrice = SISString.TryDec(nrow["sale_price"]);
-                                    decimal aa = inPrice;
                                     if (salePrice != 0)
                                     {
-                                        nrow["profit_rate"] = SISString.TryDec(((salePrice - aa) / salePrice).ToString("#0.0000"));
+                                        nrow["profit_rate"] = SISString.TryDec(((salePrice - inPrice) / salePrice).ToString("#0.0000"));
                                     }
                                     else
                                     {
