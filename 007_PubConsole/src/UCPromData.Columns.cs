@@ -75,10 +75,10 @@ namespace PubConsole
                 }
                 catch { }
             }
-            int colflag = 0;
+            int colIndex = 0;
             if (dtSetData != null && dtSetData.Rows.Count > 0)
             {
-                colflag = ReSetColumns(grid, dtSetData,colflag);
+                colIndex = ReSetColumns(grid, dtSetData,colIndex);
                 // A saved layout may not list row_id even though the default list has it. Append
                 // it after the saved columns so the column still exists by name.
                 if (isHaveRowId && !grid.Columns.Contains("row_id"))
@@ -98,7 +98,7 @@ namespace PubConsole
             }
         }
 
-        private int ReSetColumns(DataGridViewEx grid, DataTable dtSetData,int colflag)
+        private int ReSetColumns(DataGridViewEx grid, DataTable dtSetData,int colIndex)
         {
             // The saved layout is read from the first row only. Each field holds a comma-separated
             // list, and entry r of every list describes the same column.
@@ -110,9 +110,9 @@ namespace PubConsole
 
             if (grid.RowNoVisible)
             {
-                // Skip past the row-number column so colflag points at the column that
+                // Skip past the row-number column so colIndex points at the column that
                 // ResetColumns is about to append.
-                colflag = colflag + 1;
+                colIndex = colIndex + 1;
             }
 
             int index = 0;
@@ -135,9 +135,9 @@ namespace PubConsole
                 li.IsVisiable = colsVisible[r] == "Y" ? true : false;
                     li.IsPrint = colsPrint[r] == "Y" ? true : false;
                     ResetColumns(grid, li);
-                    // ResetColumns always appends, so colflag is the index of the column just
+                    // ResetColumns always appends, so colIndex is the index of the column just
                     // added. The header and width must be set on that column.
-                    grid.Columns[colflag].HeaderText = colsName[r];
+                    grid.Columns[colIndex].HeaderText = colsName[r];
                     int width = 0;
                     // Widths map as follows: an empty entry gives 0, four or more characters give
                     // 1000, and anything else is parsed. For example, "120" gives 120 and "1500"
@@ -154,14 +154,14 @@ namespace PubConsole
                     {
                         width = Convert.ToInt32(colsWidth[r]);
                     }
-                    grid.Columns[colflag].Width = width;
+                    grid.Columns[colIndex].Width = width;
                     // Writes the saved header and width back to the column definition, so later
                     // readers of ListColumn see the operator's layout.
                     li.Width = width;
                     li.HeadText = colsName[r];
-                    colflag = colflag + 1;
+                    colIndex = colIndex + 1;
             }
-            return colflag;
+            return colIndex;
         }
 
         public void ResetColumns(DataGridViewEx grid, DataColumnParm li)
