@@ -1197,7 +1197,7 @@ namespace PubConsole
         {
             string sql = string.Format("SELECT time_stamp FROM t_sys_cm_breakpoint WHERE  com_table = '{0}'", tableName);
             object result = this._sqlliteHelper.GetSingle(sql);
-            if (result == null || result == (object)DBNull.Value)
+            if (result == null || result == DBNull.Value)
             {
                 return null;
             }
@@ -1246,7 +1246,7 @@ namespace PubConsole
             {
                 string sql = string.Format("SELECT update_date FROM t_sys_cm_breakpoint WHERE  com_table = '{0}'", tableName);
                 object result = this._sqlliteHelper.GetSingle(sql);
-                if (result == null || result == (object)DBNull.Value)
+                if (result == null || result == DBNull.Value)
                 {
                     return null;
                 }
