@@ -304,8 +304,7 @@ where  (oper_id = @oper_id OR grant_id = @oper_id) AND ope_date>'{0}' AND ope_da
                                         new SqlParameter("@oper_id", operID)
                                 };
             // A null or non-numeric scalar is passed through TryDec before it is returned.
-            decimal obj = SISString.TryDec(_helper.GetSingle(strSql, param));
-            return obj;
+            return SISString.TryDec(_helper.GetSingle(strSql, param));
         }
 
         #endregion
