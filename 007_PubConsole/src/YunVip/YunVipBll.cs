@@ -28,7 +28,7 @@ namespace PubConsole.YunVip
             re.branchNo = branchNo;
             re.cardNo = vipNo;
             re.description = memo == null ? "接口储值卡消费." : memo;
-            re.limitQuantityFlag = 1;
+            re.limitQuantityFlag = (int)YunVipIsNoLimitQuantity.YES;
             re.operateOrderNo = flowNo;
             re.operateSubType = (int)YunVipOperateSubType.TransactionConsumption;
             re.operateTime = YunMember.GetTimeStamp(null);
