@@ -314,9 +314,9 @@ namespace PubConsole.YunVip
                 }
                 return_model.vip_no = savmod.cardNo;
                 // Balances arrive in cents. The divisor is decimal 100.00, so 1234 becomes 12.34.
-                return_model.residual_amt = SISString.TryDec(Convert.ToDecimal(savmod.balance) / new decimal(10000, 0, 0, false, 2));
-                return_model.rechargeBalance = SISString.TryDec(Convert.ToDecimal(savmod.rechargeBalance) / new decimal(10000, 0, 0, false, 2));
-                return_model.rebateBalance = SISString.TryDec(Convert.ToDecimal(savmod.rebateBalance) / new decimal(10000, 0, 0, false, 2));
+                return_model.residual_amt = SISString.TryDec(Convert.ToDecimal(savmod.balance) / 100.00m);
+                return_model.rechargeBalance = SISString.TryDec(Convert.ToDecimal(savmod.rechargeBalance) / 100.00m);
+                return_model.rebateBalance = SISString.TryDec(Convert.ToDecimal(savmod.rebateBalance) / 100.00m);
                 // An empty rebate end date stays empty instead of being converted from a
                 // timestamp.
                 if (SISString.Str2Str(savmod.rebateEndDate) == "")
@@ -328,7 +328,7 @@ namespace PubConsole.YunVip
                     return_model.rebateEndDate = YunMember.StampToDateTime(savmod.rebateEndDate).ToString("yyyy-MM-dd");
                 }
                 return_model.branch_no = savmod.branchNo;
-                return_model.rechargeAmount = SISString.TryDec(Convert.ToDecimal(savmod.rechargeAmount) / new decimal(10000, 0, 0, false, 2));
+                return_model.rechargeAmount = SISString.TryDec(Convert.ToDecimal(savmod.rechargeAmount) / 100.00m);
                 // Consumption amount is also in cents but is divided as a double. For example,
                 // 1234 gives 12.34.
                 return_model.pay_sumamt = SISString.TryDec(savmod.consumeAmount / 100d);
@@ -500,9 +500,9 @@ namespace PubConsole.YunVip
                         return_model = new t_zt_vip_info();
                     }
                     return_model.vip_no = savmod.cardNo;
-                    return_model.residual_amt = SISString.TryDec(Convert.ToDecimal(savmod.balance) / new decimal(10000, 0, 0, false, 2));
-                    return_model.rechargeBalance = SISString.TryDec(Convert.ToDecimal(savmod.rechargeBalance) / new decimal(10000, 0, 0, false, 2));
-                    return_model.rebateBalance = SISString.TryDec(Convert.ToDecimal(savmod.rebateBalance) / new decimal(10000, 0, 0, false, 2));
+                    return_model.residual_amt = SISString.TryDec(Convert.ToDecimal(savmod.balance) / 100.00m);
+                    return_model.rechargeBalance = SISString.TryDec(Convert.ToDecimal(savmod.rechargeBalance) / 100.00m);
+                    return_model.rebateBalance = SISString.TryDec(Convert.ToDecimal(savmod.rebateBalance) / 100.00m);
                     if (SISString.Str2Str(savmod.rebateEndDate) == "")
                     {
                         return_model.rebateEndDate = "";
@@ -513,7 +513,7 @@ namespace PubConsole.YunVip
                     }
 
                     return_model.branch_no = savmod.branchNo;
-                    return_model.rechargeAmount = SISString.TryDec(Convert.ToDecimal(savmod.rechargeAmount) / new decimal(10000, 0, 0, false, 2));
+                    return_model.rechargeAmount = SISString.TryDec(Convert.ToDecimal(savmod.rechargeAmount) / 100.00m);
                     return_model.pay_sumamt = SISString.TryDec(savmod.consumeAmount / 100d);
                     return_model.pay_qty = SISString.TryDec(savmod.consumeQuantity);
                 }
@@ -1071,8 +1071,8 @@ namespace PubConsole.YunVip
 
                         //账户信息
 
-                        vip_item.rechargeBalance = SISString.TryDec(Convert.ToDecimal(model.rechargeBalance) / new decimal(10000, 0, 0, false, 2));
-                        vip_item.rebateBalance = SISString.TryDec(Convert.ToDecimal(model.rebateBalance) / new decimal(10000, 0, 0, false, 2));
+                        vip_item.rechargeBalance = SISString.TryDec(Convert.ToDecimal(model.rechargeBalance) / 100.00m);
+                        vip_item.rebateBalance = SISString.TryDec(Convert.ToDecimal(model.rebateBalance) / 100.00m);
                         vip_item.rebateEndDate = YunMember.StampToDateTime(model.rebateEndDate);
 
 
@@ -1231,7 +1231,7 @@ namespace PubConsole.YunVip
                 // sales.
                 if (accFlow.oper_type == "2")
                 {
-                    para.amount = SISString.TryLong(accFlow.sale_amt * new decimal(10000, 0, 0, false, 2));
+                    para.amount = SISString.TryLong(accFlow.sale_amt * 100.00m);
                     para.limitQuantityFlag = (int)YunVipIsNoLimitQuantity.YES;
                     para.operateSubType = (int)YunVipOperateSubType.SavingToScore;
                 }
@@ -1317,7 +1317,7 @@ namespace PubConsole.YunVip
                     para.status = (int)YunVipStatus.Success;
                     if (accFlow.oper_type == "2")
                     {
-                        para.amount = SISString.TryLong(accFlow.sale_amt * new decimal(10000, 0, 0, false, 2));
+                        para.amount = SISString.TryLong(accFlow.sale_amt * 100.00m);
                         para.limitQuantityFlag = (int)YunVipIsNoLimitQuantity.YES;
                         para.operateSubType = (int)YunVipOperateSubType.SavingToScore;
                     }
@@ -1374,7 +1374,7 @@ namespace PubConsole.YunVip
                 para.operateBy = accFlow.oper_id;
                 // after_num is the stored value received, converted to cents. For example, 5
                 // becomes 500. It is sent as both the recharge and the total amount.
-                para.rechargeAmount = SISString.TryLong(accFlow.after_num * new decimal(10000, 0, 0, false, 2));
+                para.rechargeAmount = SISString.TryLong(accFlow.after_num * 100.00m);
                 para.amount = para.rechargeAmount;
                 para.scoredOrderFlag = accFlow.scoredOrderFlag;
 
