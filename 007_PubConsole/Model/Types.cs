@@ -193,13 +193,13 @@ namespace PubConsole
     /// <summary>
     /// 连接查询的结果包装
     /// </summary>
-    public class hm<T>
+    public class MatchedGift<T>
     {
-        public T u2;
+        public T gift;
 
-        public hm(T u2)
+        public MatchedGift(T gift)
         {
-            this.u2 = u2;
+            this.gift = gift;
         }
     }
 

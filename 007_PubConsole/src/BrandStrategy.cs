@@ -96,14 +96,14 @@ namespace PubConsole
                     return result;
                 }
                 //匹配选中状态并计算出正确的金额
-                List<hm<G_giftInfoCalc>> matchedBrandGifts = _giftUse.listGift.Join(
-                lstSltGiftBrand, u1 => u1.giftcert_no, u2 => u2.giftcert_no, (u1, u2) => new hm<G_giftInfoCalc>(u2)).ToList();
+                List<MatchedGift<G_giftInfoCalc>> matchedBrandGifts = _giftUse.listGift.Join(
+                lstSltGiftBrand, u1 => u1.giftcert_no, u2 => u2.giftcert_no, (u1, u2) => new MatchedGift<G_giftInfoCalc>(u2)).ToList();
 
                 foreach (var g in matchedBrandGifts)
                 {
                     // A selected voucher that received nothing in the calculation means more
                     // vouchers were chosen than the sale can use.
-                    if (g.u2.RealAmt == 0)
+                    if (g.gift.RealAmt == 0)
                     {
                         result.Success = false;
                         result.Msg = "选中的礼券总金额已超出，存在多余选项请确认！";

@@ -47,7 +47,7 @@ namespace PubConsole
             LogWriter.WriteLog(string.Format("ResetPayRealAmtForItem#2:{0}", JsonConvert.SerializeObject(listSelected)), false);
             // Selected vouchers are copied into calculation objects so RealAmt and the reduced
             // giftcert_amt never touch the caller's list.
-            var listSelect = listSelected.Select(userA => userA.AutoCopy<G_giftInfo, G_giftInfoCalc>()).ToList();
+            var listSelect = listSelected.Select(gift => gift.AutoCopy<G_giftInfo, G_giftInfoCalc>()).ToList();
 
             var response = new BaseResponse<decimal>();
             response.Success = true;
@@ -129,13 +129,13 @@ namespace PubConsole
                 //检查选中礼券的实际扣减金额
                 var joSelectedGift = (from u1 in _giftUse.listGift
                                         join u2 in listSel on u1.giftcert_no equals u2.giftcert_no
-                                        select new hm<G_giftInfoCalc>(u2)).ToList();
+                                        select new MatchedGift<G_giftInfoCalc>(u2)).ToList();
 
                 foreach (var item in joSelectedGift)
                 {
                     // A selected voucher that received nothing in the allocation is surplus, so
                     // the whole selection is refused.
-                    if (item.u2.RealAmt == 0)
+                    if (item.gift.RealAmt == 0)
                     {
                         response.Success = false;
                         response.Msg = "选中的礼券总金额已超出，存在多余选项请确认！";

@@ -23,9 +23,9 @@ namespace PubConsole
             LogWriter.WriteLog(string.Format("ResetPayRealAmtForType#1:{0}", JsonConvert.SerializeObject(_giftUse)));
             LogWriter.WriteLog(string.Format("ResetPayRealAmtForType#2:{0}", JsonConvert.SerializeObject(listSelected)));
 
-            var listAll=listSelected.Select(userA =>
+            var listAll=listSelected.Select(gift =>
             {
-                return userA.AutoCopy<G_giftInfo, G_giftInfoCalc>();
+                return gift.AutoCopy<G_giftInfo, G_giftInfoCalc>();
             }).ToList();
 
             var res = new BaseResponse<decimal> { Success = true, Code = 1 };
@@ -89,13 +89,13 @@ namespace PubConsole
 
                 var list = (from u1 in _giftUse.listGift
                             join u2 in listTypeGift on u1.giftcert_no equals u2.giftcert_no
-                            select new hm<G_giftInfoCalc>(u2)).ToList();
+                            select new MatchedGift<G_giftInfoCalc>(u2)).ToList();
 
                 foreach (var u in list)
                 {
                     // RealAmt of 0 means the spread gave this selected voucher nothing, so it is
                     // surplus to the sale.
-                    if (u.u2.RealAmt == 0)
+                    if (u.gift.RealAmt == 0)
                     {
                         res.Success = false;
                         res.Msg = "选中的礼券总金额已超出，存在多余选项请确认！";
