@@ -147,7 +147,7 @@ namespace Jalvino.SQ10.Core
         /// </summary>
         public static Decimal TryDecimal(this object obj, Decimal defDec = 0)
         {
-            Decimal temp = new decimal(0);
+            Decimal temp = 0m;
             if (obj != null && obj != DBNull.Value && !obj.Equals(string.Empty))
             {
                 obj = obj.ToString().Replace("￥", "").Replace("$", "");

@@ -146,7 +146,7 @@ namespace Jalvino.SQ10.Core
         {
             // Currency signs ￥ and $ are removed before parsing with the current culture. For
             // example, "$3.5" gives 3.5 and "n/a" gives defDec.
-            Decimal temp = new decimal(0);
+            Decimal temp = 0m;
             if (obj != null && obj != DBNull.Value && !obj.Equals(string.Empty))
             {
                 obj = obj.ToString().Replace("￥", "").Replace("$", "");
