@@ -93,9 +93,9 @@ namespace PubElecApi
             string[] PassDir = new string[] { "log", "backup", "logs", "resources", "temp" }.Select(c => { return c.ToLowerInvariant(); }).ToArray();
             var dirs = System.IO.Directory.EnumerateDirectories(source);
             var fils = System.IO.Directory.EnumerateFiles(source);
-            foreach (string file in dirs)
+            foreach (string dir in dirs)
             {
-                var name = new DirectoryInfo(file).Name;
+                var name = new DirectoryInfo(dir).Name;
                 if (PassDir.Contains(name.ToLowerInvariant()))
                 {
                     continue;
@@ -106,7 +106,7 @@ namespace PubElecApi
                 {
                     parent = parent + System.IO.Path.DirectorySeparatorChar;
                 }
-                Compress(file, s, parent);
+                Compress(dir, s, parent);
             }
             foreach (string file in fils)
             {
