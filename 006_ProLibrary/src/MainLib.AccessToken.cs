@@ -68,7 +68,7 @@ namespace ProLibrary
                     bool bhd = (strhd == "true");
                     System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     string responseData = string.Empty;
-                    string strret = string.Empty;
+                    string headerJsonStr = string.Empty;
                     string key = SISString.Str2Str(helper.GetSysParm("wxsf_privateSecretKey"));
                     string offset = SISString.Str2Str(helper.GetSysParm("wxsf_privateSecretOffset"));
                     if (key == "")
@@ -116,7 +116,7 @@ namespace ProLibrary
                     string strSign = "shopid=" + sharidAes;
                     string sign = MD5UtilHelper.GetMD5(strSign, System.Text.Encoding.UTF8.BodyName);
                     postParam = "{\"shopid\":\"" + shopBase64 + "\",\"sign\":\"" + sign + "\"}";
-                    responseData = ProLibraryAES.MU.HttpReqJson(url, strret, postParam, 10);
+                    responseData = ProLibraryAES.MU.HttpReqJson(url, headerJsonStr, postParam, 10);
                     dynamic dyn_urlMessage = Newtonsoft.Json.JsonConvert.DeserializeObject(responseData);
                     if (dyn_urlMessage.code != 1000000)
                     {

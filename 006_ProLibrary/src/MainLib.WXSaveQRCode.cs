@@ -36,7 +36,7 @@ namespace ProLibrary
                     System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                     String strPost = String.Empty;
                     String shopid = String.Empty;
-                    String strSendUrl = String.Empty;
+                    String headerJsonStr = String.Empty;
                     String strUrl = string.Empty;
 
                     //取商户shopid
@@ -49,7 +49,7 @@ namespace ProLibrary
                     {
                         strUrl = ServiceUrl.Of("http://shop.example/api/services/app/ShopInfoService/OfflineGetShopInfo");
                     }
-                    strPost = MU.HttpReqJson(strUrl, strSendUrl, postvalue, 10);
+                    strPost = MU.HttpReqJson(strUrl, headerJsonStr, postvalue, 10);
                     dynamic resultJson = JsonConvert.DeserializeObject(strPost);
                     if (resultJson.result.success.Value)
                     {
@@ -72,7 +72,7 @@ namespace ProLibrary
                     }
 
                     postvalue = "{ \"shopid\":\"" + shopid + "\", \"scene\":\"" + shopid + "\"}";
-                    strPost = MU.HttpReqJson(strUrl, strSendUrl, postvalue, 10);
+                    strPost = MU.HttpReqJson(strUrl, headerJsonStr, postvalue, 10);
                     resultJson = JsonConvert.DeserializeObject(strPost);
                     if (resultJson.isSuccess.Value)
                     {
