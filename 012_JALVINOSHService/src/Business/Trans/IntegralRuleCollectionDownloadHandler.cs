@@ -27,7 +27,7 @@ namespace JALVINO.SH.Service.Business.Trans
             {
                 // The cast expects the response to be a DataTransResponseDTO. Any other type
                 // throws inside the try and takes the rollback path.
-                List<IntegralRuleCollection> dataList = ((DataTransResponseDTO) responseDTO).GetResponseData<List<IntegralRuleCollection>>();
+                List<IntegralRuleCollection> dataList = responseDTO.GetResponseData<List<IntegralRuleCollection>>();
                 _dbContext.Session.BeginTransaction();
                 // TRUNCATE runs inside the transaction, so in SQL Server a rollback restores the
                 // old rows.
@@ -74,7 +74,7 @@ namespace JALVINO.SH.Service.Business.Trans
         {
             try
             {
-                List<VipSetParameter> dataList = ((DataTransResponseDTO)responseDTO).GetResponseData<List<VipSetParameter>>();
+                List<VipSetParameter> dataList = responseDTO.GetResponseData<List<VipSetParameter>>();
                 _dbContext.Session.BeginTransaction();
                 // This is the same truncate-and-reload over the same table as the handler above,
                 // with VipSetParameter items.

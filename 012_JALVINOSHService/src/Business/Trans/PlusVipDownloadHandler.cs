@@ -30,8 +30,7 @@ namespace JALVINO.SH.Service.Business.Trans
         /// </summary>
         public int HandleData(EVMETOR.SH.Trans.Contracts.DTO.Trans.DownloadParameter downloadParameter, EVMETOR.SH.Trans.Contracts.DTO.Trans.DownloadResponseDTO responseDTO)
         {
-            DataTransResponseDTO dtoResponse = responseDTO;
-            List<PlusVipMaster> pluses = dtoResponse.GetResponseData<List<PlusVipMaster>>();
+            List<PlusVipMaster> pluses = responseDTO.GetResponseData<List<PlusVipMaster>>();
             ReportProgress(string.Format("获取到：{0}条数据", pluses == null ? 0 : pluses.Count));
             if (pluses == null || pluses.Count <= 0)
             {

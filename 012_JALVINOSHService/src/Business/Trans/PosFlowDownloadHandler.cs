@@ -24,7 +24,7 @@ namespace JALVINO.SH.Service.Business.Trans
     {
         public int HandleData(DownloadParameter downloadParameter, DownloadResponseDTO responseDTO)
         {
-            List<PosFlow> list = ((DataTransResponseDTO)responseDTO).GetResponseData<List<PosFlow>>();
+            List<PosFlow> list = responseDTO.GetResponseData<List<PosFlow>>();
             // A null list is reported and handled like an empty one. 0 means nothing to do, while
             // -1 is kept for failures.
             ReportProgress(string.Format("获取到：{0}条数据", (list == null ? 0 : list.Count)));
@@ -109,7 +109,7 @@ namespace JALVINO.SH.Service.Business.Trans
             var errMsg = string.Empty;
             // This cast succeeds only when _dbHelper is an MsSqlHelper. It runs outside
             // HandleData's try.
-            var schema = ((MsSqlHelper)(object)_dbHelper).GetTableSchema(tableName);
+            var schema = ((MsSqlHelper)_dbHelper).GetTableSchema(tableName);
             if (schema == null)
             {
                 DownloadError(string.Format("{0}写入时发生错误：本地找不到表结构信息。", tableName), p, null);
