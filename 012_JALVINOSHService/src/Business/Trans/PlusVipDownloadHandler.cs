@@ -52,8 +52,8 @@ namespace JALVINO.SH.Service.Business.Trans
 
             // Built before the transaction starts, so a missing schema or unmatched columns end
             // the call with nothing deleted.
-            string insertMaster = CreateInsertSql(tableName, typeof(PlusVip), downloadParameter);
-            if (string.IsNullOrEmpty(insertMaster))
+            string insertSql = CreateInsertSql(tableName, typeof(PlusVip), downloadParameter);
+            if (string.IsNullOrEmpty(insertSql))
             {
                 return -1;
             }            
@@ -68,7 +68,7 @@ namespace JALVINO.SH.Service.Business.Trans
                 _dbContext.Session.ExecuteNonQuery(deleteSql, CommandType.Text, ParameterUtils.Clone(fakeParameterList).ToArray());
                 foreach (PlusVipMaster vip in pluses)
                 {
-                    vip.lstPlusVip.ForEach(p => _dbContext.SqlQuery(insertMaster, p, CommandType.Text));
+                    vip.lstPlusVip.ForEach(p => _dbContext.SqlQuery(insertSql, p, CommandType.Text));
                 }
                 // Upsert of the download checkpoint for this table: the first run inserts it with
                 // end_cm_com_no -1, and later runs change only end_timestamp and update_date.

@@ -39,22 +39,22 @@ namespace JALVINO.SH.Service.Business.Trans
             string where = string.Format("[flow_no] IN ( {0} )", string.Join(", ", param.Select(n => n.Name)));
             
 
-            string sqlFlow = "t_rm_posflow";
-            string sqlinsert = CreateInsertSql(sqlFlow, typeof(PosFlow), downloadParameter);
+            string tableName = "t_rm_posflow";
+            string sqlinsert = CreateInsertSql(tableName, typeof(PosFlow), downloadParameter);
             // CreateInsertSql has already reported the error through DownloadError when it returns
             // empty.
             if (string.IsNullOrEmpty(sqlinsert)) return -1;
-            string deleteflow = string.Format("DELETE FROM [dbo].[{0}] WHERE {1}", sqlFlow, where);
+            string deleteflow = string.Format("DELETE FROM [dbo].[{0}] WHERE {1}", tableName, where);
 
-            sqlFlow = "t_rm_pospay";
-            string pospaySql = CreateInsertSql(sqlFlow, typeof(PosPay), downloadParameter);
+            tableName = "t_rm_pospay";
+            string pospaySql = CreateInsertSql(tableName, typeof(PosPay), downloadParameter);
             if (string.IsNullOrEmpty(pospaySql)) return -1;
-            string deletepay = string.Format("DELETE FROM [dbo].[{0}] WHERE {1}", sqlFlow, where);
+            string deletepay = string.Format("DELETE FROM [dbo].[{0}] WHERE {1}", tableName, where);
 
-            sqlFlow = "t_rm_possale";
-            string possaleSql = CreateInsertSql(sqlFlow, typeof(PosSale), downloadParameter);
+            tableName = "t_rm_possale";
+            string possaleSql = CreateInsertSql(tableName, typeof(PosSale), downloadParameter);
             if (string.IsNullOrEmpty(possaleSql)) return -1;
-            string deletesale = string.Format("DELETE FROM [dbo].[{0}] WHERE {1}", sqlFlow, where);
+            string deletesale = string.Format("DELETE FROM [dbo].[{0}] WHERE {1}", tableName, where);
 
             try
             {
