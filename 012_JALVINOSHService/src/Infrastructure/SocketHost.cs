@@ -164,8 +164,8 @@ namespace JALVINO.SH.Service.Infrastructure
                 //处理推送的日结命令
                 if (msgData.MessageBody.IndexOf("reco_auto_daysum") > -1)
                 {
-                    var dates = msgData.MessageBody.Substring(msgData.MessageBody.Length - 2).ToCharArray();
-                    EVMETOREngine.Instance.Container.Get<RecoDaySumHandler>().DaySum(dates[0].ToString(), dates[1].ToString());
+                    var daySumFlags = msgData.MessageBody.Substring(msgData.MessageBody.Length - 2).ToCharArray();
+                    EVMETOREngine.Instance.Container.Get<RecoDaySumHandler>().DaySum(daySumFlags[0].ToString(), daySumFlags[1].ToString());
                     return;
                 }
                 //处理积分通知消费信息
