@@ -420,7 +420,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     // {0} is _updateTimestampByColumn, {1} the table name and {2} the filter,
                     // which appears in the text only when a filter is set.
                     string sql = string.Format(sqlFormat, this._updateTimestampByColumn, this._uploadParameter.UploadFlag.TableName, this._updateTimestampFilter);
-                    string sql2 = "DELETE FROM sys_upload_error WHERE name = @name";
+                    string deleteErrorsSql = "DELETE FROM sys_upload_error WHERE name = @name";
                     var nameParam = new
                     {
                         name = this._uploadParameter.UploadFlag.TableName
@@ -431,7 +431,7 @@ namespace JALVINO.SH.Service.Business.Trans
                         // together with the touch; on failure both stay for the next run.
                         this._dbContext.Session.BeginTransaction();
                         this._dbContext.SqlQuery(sql, nameParam, CommandType.Text);
-                        this._dbContext.SqlQuery(sql2, nameParam, CommandType.Text);
+                        this._dbContext.SqlQuery(deleteErrorsSql, nameParam, CommandType.Text);
                         this._dbContext.Session.CommitTransaction();
                     }
                     catch (Exception ex)
