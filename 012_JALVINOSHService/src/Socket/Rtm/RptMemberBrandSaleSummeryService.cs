@@ -62,7 +62,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
 					,t4.item_brand");
             // Despite its name, this string gathers every optional filter, not only the branch
             // filter.
-            var branch_no = string.Empty;
+            var filters = string.Empty;
             if (conditions.ContainsKey("branch_no"))
             {
                 var tempBranchNo = conditions["branch_no"].ToObject<string>();
@@ -73,7 +73,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
                     // A single code without commas becomes one prefix match on @branch_no.
                     if (arrBranchNo.Length == 1)
                     {
-                        branch_no += " AND t3.branch_no LIKE @branch_no ";
+                        filters += " AND t3.branch_no LIKE @branch_no ";
                         parameters.Add(new FakeMsSqlParameter("@branch_no", tempBranchNo + "%") { SqlDbType = SqlDbType.VarChar });
                     }
                     else
@@ -95,7 +95,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
                             }
                             parameters.Add(new FakeMsSqlParameter("@branch_no_" + i, arrBranchNo[i] + "%") { SqlDbType = SqlDbType.VarChar });
                         }
-                        branch_no = branch_no + " AND ( " + strBranchNo + ")  ";
+                        filters = filters + " AND ( " + strBranchNo + ")  ";
                     }
                 }
             }
@@ -103,7 +103,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
             // present.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
-                branch_no += " AND t3.oper_date >= @beginDate AND t3.oper_date <= @endDate ";
+                filters += " AND t3.oper_date >= @beginDate AND t3.oper_date <= @endDate ";
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<DateTime>()) { SqlDbType = SqlDbType.DateTime });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>()) { SqlDbType = SqlDbType.DateTime });
             }
@@ -113,7 +113,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
                 var tempCardNo = conditions["card_id"].ToObject<string>();
                 if (!string.IsNullOrWhiteSpace(tempCardNo))
                 {
-                    branch_no += " AND t3.vip_no LIKE @card_id ";
+                    filters += " AND t3.vip_no LIKE @card_id ";
                     parameters.Add(new FakeMsSqlParameter("@card_id", tempCardNo + "%") { SqlDbType = SqlDbType.VarChar });
                 }
             }
@@ -124,7 +124,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
                 var tempItemCategoryNo = conditions["item_clsno"].ToObject<string>();
                 if (!string.IsNullOrWhiteSpace(tempItemCategoryNo))
                 {
-                    branch_no += " AND t4.item_clsno LIKE @item_clsno ";
+                    filters += " AND t4.item_clsno LIKE @item_clsno ";
                     parameters.Add(new FakeMsSqlParameter("@item_clsno", tempItemCategoryNo + "%") { SqlDbType = SqlDbType.VarChar });
                 }
             }
@@ -133,7 +133,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
                 var tempItemBrand = conditions["item_brand"].ToObject<string>();
                 if (!string.IsNullOrWhiteSpace(tempItemBrand))
                 {
-                    branch_no += " AND t4.item_brand LIKE @item_brand ";
+                    filters += " AND t4.item_brand LIKE @item_brand ";
                     parameters.Add(new FakeMsSqlParameter("@item_brand", tempItemBrand + "%") { SqlDbType = SqlDbType.VarChar });
                 }
             }
@@ -143,11 +143,11 @@ namespace JALVINO.SH.Service.Socket.Rtm
                 var tempOperId = conditions["oper_id"].ToObject<string>();
                 if (!string.IsNullOrWhiteSpace(tempOperId))
                 {
-                    branch_no += " AND t3.oper_id LIKE @oper_id ";
+                    filters += " AND t3.oper_id LIKE @oper_id ";
                     parameters.Add(new FakeMsSqlParameter("@oper_id", tempOperId + "%") { SqlDbType = SqlDbType.VarChar });
                 }
             }
-            return string.Format(sb.ToString(), branch_no);
+            return string.Format(sb.ToString(), filters);
         }
 
         protected override string GetSumSqlString(Dictionary<string, JToken> conditions)

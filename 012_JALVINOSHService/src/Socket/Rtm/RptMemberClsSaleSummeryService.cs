@@ -62,7 +62,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
 					AND isnull(t3.vip_no, '') <> ''  AND ISNULL(t4.item_clsno,'')<>''
 				GROUP BY LEFT(t3.branch_no,4),t4.item_clsno");
             // This string collects every optional filter, not just the branch filter.
-            var branch_no = string.Empty;
+            var filters = string.Empty;
             if (conditions.ContainsKey("branch_no"))
             {
                 var tempBranchNo = conditions["branch_no"].ToObject<string>();
@@ -74,7 +74,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
                     var arrBranchNo = tempBranchNo.Split(',');
                     if (arrBranchNo.Length == 1)
                     {
-                        branch_no += " AND t3.branch_no LIKE @branch_no ";
+                        filters += " AND t3.branch_no LIKE @branch_no ";
                         parameters.Add(new FakeMsSqlParameter("@branch_no", tempBranchNo + "%") { SqlDbType = SqlDbType.VarChar });
                     }
                     else
@@ -92,14 +92,14 @@ namespace JALVINO.SH.Service.Socket.Rtm
                             }
                             parameters.Add(new FakeMsSqlParameter("@branch_no_" + i, arrBranchNo[i] + "%") { SqlDbType = SqlDbType.VarChar });
                         }
-                        branch_no = branch_no + " AND ( " + strBranchNo + ")  ";
+                        filters = filters + " AND ( " + strBranchNo + ")  ";
                     }
                 }
             }
             // Inclusive at both ends, and added only when both beginDate and endDate are present.
             if (conditions.ContainsKey("beginDate") && conditions.ContainsKey("endDate"))
             {
-                branch_no += " AND t3.oper_date >= @beginDate AND t3.oper_date <= @endDate ";
+                filters += " AND t3.oper_date >= @beginDate AND t3.oper_date <= @endDate ";
                 parameters.Add(new FakeMsSqlParameter("@beginDate", conditions["beginDate"].ToObject<DateTime>()) { SqlDbType = SqlDbType.DateTime });
                 parameters.Add(new FakeMsSqlParameter("@endDate", conditions["endDate"].ToObject<DateTime>()) { SqlDbType = SqlDbType.DateTime });
             }
@@ -109,7 +109,7 @@ namespace JALVINO.SH.Service.Socket.Rtm
                 var tempCardNo = conditions["card_id"].ToObject<string>();
                 if (!string.IsNullOrWhiteSpace(tempCardNo))
                 {
-                    branch_no += " AND t3.vip_no LIKE @card_id ";
+                    filters += " AND t3.vip_no LIKE @card_id ";
                     parameters.Add(new FakeMsSqlParameter("@card_id", tempCardNo + "%") { SqlDbType = SqlDbType.VarChar });
                 }
             }
@@ -119,12 +119,12 @@ namespace JALVINO.SH.Service.Socket.Rtm
                 var tempItemCategoryNo = conditions["item_clsno"].ToObject<string>();
                 if (!string.IsNullOrWhiteSpace(tempItemCategoryNo))
                 {
-                    branch_no += " AND t4.item_clsno LIKE @item_clsno ";
+                    filters += " AND t4.item_clsno LIKE @item_clsno ";
                     parameters.Add(new FakeMsSqlParameter("@item_clsno", tempItemCategoryNo + "%") { SqlDbType = SqlDbType.VarChar });
                 }
             }
             
-            return string.Format(sb.ToString(), branch_no);
+            return string.Format(sb.ToString(), filters);
         }
 
         protected override string GetSumSqlString(Dictionary<string, JToken> conditions)
