@@ -71,7 +71,7 @@ namespace JALVINO.SH.Service.Socket
 
             try
             {
-                var dtoList = _dbContext.SqlQuery<TReportDTO>(sql, System.Data.CommandType.Text, para.ToArray()).ToList() as List<TReportDTO>;
+                var dtoList = _dbContext.SqlQuery<TReportDTO>(sql, System.Data.CommandType.Text, para.ToArray()).ToList();
 
                 BackBeforeHanddler(ref dtoList);
 
