@@ -537,7 +537,7 @@ namespace PubConsole
                     // Mixed-range and MP plans put all rule rows into a single detail with id 1.
                     if (sp.RangeFlag == "M" || sp.RuleNo == "MP")
                     {
-                        id = new decimal(1);
+                        id = 1m;
                     }
                     else if (sp.RuleNo == "DM")
                     {
@@ -584,7 +584,7 @@ namespace PubConsole
                         case "ML":
                             pd.AddGift("GAM", rv);
                             // ML always sets up exactly one gift with quantity 1.
-                            pd.Gifts[0].Qty = new decimal(1); break;
+                            pd.Gifts[0].Qty = 1m; break;
                         case "MP":
                             if (rp == "R")
                                 pd.LimitQty = SISString.TryDec(rv);      //数量范围限量
