@@ -119,11 +119,11 @@ namespace PubConsole
 
                 foreach (var pay in _giftUse.listGift)
                 {
-                    var u2 = lstSltGiftBrand.Find(t => { return t.giftcert_no == pay.giftcert_no; });
+                    var findGift = lstSltGiftBrand.Find(t => { return t.giftcert_no == pay.giftcert_no; });
 
-                    if (u2 != null)
+                    if (findGift != null)
                     {
-                        pay.giftcert_amt = u2.RealAmt;
+                        pay.giftcert_amt = findGift.RealAmt;
                     }
                 }
                 // The deduction never exceeds what is still due, so needPayAmt cannot go negative

@@ -192,10 +192,10 @@ namespace PubConsole
             // No vouchers means nothing can be deducted.
             if (lstSltGift == null || lstSltGift.Count == 0) { return 0; }
 
-            foreach (var u2 in lstSltGift)
+            foreach (var gift in lstSltGift)
             {
                 //memo设置为0为还没使用过这张券
-                u2.memo = "0";
+                gift.memo = "0";
             }
 
 
