@@ -128,14 +128,14 @@ namespace PubConsole.Gift
             // Return codes: 0 means the online path already finished or the scanner had nothing to
             // act on, so stop here; 1 means rejected, with the reason in error; 2 means go on to
             // the store voucher lookup below.
-            int betAmt = CheckScanTicketOnLine(giftNo, ref error);
-            if (betAmt < 2)
+            int scanResult = CheckScanTicketOnLine(giftNo, ref error);
+            if (scanResult < 2)
             {
-                if (betAmt == 0)
+                if (scanResult == 0)
                 {
                     return;
                 }
-                else if (betAmt == 1)
+                else if (scanResult == 1)
                 {
                     // A rejected scan clears listGift, so a coupon staged by an earlier attempt is
                     // not paid with.
@@ -399,22 +399,22 @@ namespace PubConsole.Gift
                 // measured by size.
                 if (Math.Abs(code.dvr.fullmoney) > Math.Abs(totalAmt))
                 {
-                    string tenStr = string.Format("消费满{0:N2}才可使用该券！", code.dvr.fullmoney);
+                    string limitMsg = string.Format("消费满{0:N2}才可使用该券！", code.dvr.fullmoney);
 
                     if (!string.IsNullOrEmpty(dvr.itemsingletypes))
                     {
-                        tenStr += string.Format("\r\n\r\n礼券限制购买单品[{0}]", dvr.itemsingletypes);
+                        limitMsg += string.Format("\r\n\r\n礼券限制购买单品[{0}]", dvr.itemsingletypes);
                     }
                     else if (!string.IsNullOrEmpty(dvr.itemtypes))
                     {
-                        tenStr += string.Format("\r\n\r\n礼券限制购买类别[{0}]", dvr.itemtypes);
+                        limitMsg += string.Format("\r\n\r\n礼券限制购买类别[{0}]", dvr.itemtypes);
                     }
                     else if (!string.IsNullOrEmpty(dvr.itembrandnos))
                     {
-                        tenStr += string.Format("\r\n\r\n礼券限制购买品牌[{0}]", dvr.itembrandnos);
+                        limitMsg += string.Format("\r\n\r\n礼券限制购买品牌[{0}]", dvr.itembrandnos);
                     }
 
-                    MsgBox.Show(tenStr);
+                    MsgBox.Show(limitMsg);
                     return 1;
                 }
 
@@ -430,19 +430,19 @@ namespace PubConsole.Gift
                 }
 
                 List<G_giftInfo> tmpList = null;
-                G_giftInfo lstGift = new G_giftInfo();
-                lstGift.giftcert_no = dvr.coupon_code;
-                lstGift.itemselected = dvr.itemselected;
-                lstGift.itembrandnos = dvr.itembrandnos;
-                lstGift.giftcert_amt = dvr.discountmoney;
-                lstGift.itemsingletypes = dvr.itemsingletypes;
-                lstGift.itemtypes = dvr.itemtypes;
+                G_giftInfo couponGift = new G_giftInfo();
+                couponGift.giftcert_no = dvr.coupon_code;
+                couponGift.itemselected = dvr.itemselected;
+                couponGift.itembrandnos = dvr.itembrandnos;
+                couponGift.giftcert_amt = dvr.discountmoney;
+                couponGift.itemsingletypes = dvr.itemsingletypes;
+                couponGift.itemtypes = dvr.itemtypes;
                 if (_gift.listGift == null)
                 {
                     _gift.listGift = new List<G_giftInfo>();
                 }
                 _gift.listGift.Clear();
-                _gift.listGift.Add(lstGift);
+                _gift.listGift.Add(couponGift);
 
                 var result = new BaseResponse<decimal>();
                 // Each limit option is applied in turn. The loop stops at the first one that fails
