@@ -300,10 +300,10 @@ namespace PubConsole.Gift
             // UpdateGiftStatus reads lstTmpCertificate[0].gift_money to work out the amount of a
             // discount voucher, so this list must hold the confirmed certificate.
             List<t_rm_gift_certificate> list = new List<t_rm_gift_certificate>();
-            t_rm_gift_certificate lstTmp = new t_rm_gift_certificate();
-            lstTmp.giftcert_no = cert.giftcert_no;
-            lstTmp.gift_money = cert.gift_money;
-            list.Add(lstTmp);
+            t_rm_gift_certificate tmpCert = new t_rm_gift_certificate();
+            tmpCert.giftcert_no = cert.giftcert_no;
+            tmpCert.gift_money = cert.gift_money;
+            list.Add(tmpCert);
             gUse.lstTmpCertificate = list;
 
             // On success UpdateGiftStatus has already set DialogResult and closed the form, and
