@@ -1740,7 +1740,7 @@ namespace PubConsole.Gift
 
         internal t_rm_gift_type GetGiftType(ResultClass result,string typeId)
         {
-            t_rm_gift_type dt = null;
+            t_rm_gift_type giftType = null;
             try
             {
                 SpContext mCtx = SpContext.GetMcContext();
@@ -1752,7 +1752,7 @@ namespace PubConsole.Gift
                 else
                 {
                     GiftBll bll = new GiftBll(mCtx.SGiftParam.dbHelper);
-                    dt = bll.GetGiftType(typeId);
+                    giftType = bll.GetGiftType(typeId);
                 }
             }
             catch (Exception ex)
@@ -1761,7 +1761,7 @@ namespace PubConsole.Gift
                 result.ErrorMessage = ex.Message;
                 LogWriter.WriteErrLog(ex);
             }
-            return dt;
+            return giftType;
         }
 
         /// <summary>
