@@ -83,6 +83,24 @@ namespace ScaleDeviceTests
         }
 
         [Fact]
+        public void OnePlusOneScaleReadsNetAndTareOfAFullResult()
+        {
+            UseOnePlusOneAndSnbc();
+            File.WriteAllText(Path.Combine(dir, "weight.txt"), "1.25");
+            Scale scale = DevicesControler.GetScale(1);
+            Assert.Equal(0, scale.Initialize());
+            Assert.Equal(0, scale.Tare());
+            File.WriteAllText(Path.Combine(dir, "weight.txt"), "11.375");
+            int state; double weight; decimal tare;
+            Assert.Equal(0, scale.GetStateWeightTare(out state, out weight, out tare));
+            Assert.Equal(10.125, weight);
+            Assert.Equal(1.25m, tare);
+            Assert.Equal(0, scale.GetTare(out tare));
+            Assert.Equal(1.25m, tare);
+            scale.Close();
+        }
+
+        [Fact]
         public void ScaleThatFailsToReadReportsIt()
         {
             int state; double weight; decimal tare;

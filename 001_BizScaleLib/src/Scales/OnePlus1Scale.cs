@@ -106,7 +106,7 @@ namespace BizScaleLib.Scales
 
         public override int GetStateWeightTare(out int state, out double netWeight, out decimal tare)
         {
-            StringBuilder wtInfo = new StringBuilder();
+            StringBuilder wtInfo = new StringBuilder(256);
             _resultCode = OPO_GetResult(wtInfo);
             state = ParseWeightInfo(wtInfo, out netWeight, out tare);
             return _resultCode = 1 == _resultCode ? 0 : 1;
@@ -155,7 +155,7 @@ namespace BizScaleLib.Scales
         }
         public override int GetTare(out decimal tare)
         {
-            StringBuilder wtInfo = new StringBuilder();
+            StringBuilder wtInfo = new StringBuilder(256);
             _resultCode = OPO_GetResult(wtInfo);
             string weigthInfoStr = wtInfo.ToString();
             string[] arr = weigthInfoStr.Split(',');
