@@ -158,8 +158,8 @@ namespace BizScaleLib.Printers
         public override int PrintText(string text, int size, int fontType, int fontStyle)  
         {  
             // 203dpi Support 1-6 times in width and height  
-            size = size > 45 ? 6 : size;  
             size = size < 35 ? 1 : size;  
+            size = size > 45 ? 6 : size;  
             size = ((size >= 35) && (size <= 45)) ? ((size - 33) / 2) : size;  
             _resultCode = POS_SetLineSpacing(31 * size);  
             _resultCode = POS_S_TextOut(text, 5, size, size, fontType, fontStyle);  
