@@ -575,17 +575,18 @@ namespace JALVINO.NorraNix
             // TodayIsVipDay reads the current clock, not the receipt's oper_date, unlike the rules
             // above.
             bool isvipday = TodayIsVipDay();
-            // On a day that is not a member day, the shared multiplier is set to 1, which leaves
-            // ln_max_mult unchanged.
+            decimal ln_vipday_acc = Models.GAccParam.vipday_acc;
+            // On a day that is not a member day, this receipt's member-day multiplier is 1, which
+            // leaves ln_max_mult unchanged; the shared setting is kept for later receipts.
             if (isvipday == false)
             {
-                Models.GAccParam.vipday_acc = 1;
+                ln_vipday_acc = 1;
             }
             // The member-day multiplier applies regardless of ls_double and ls_max_mult, and the
             // larger of the two values is always kept.
-            if (ln_max_mult < Models.GAccParam.vipday_acc)
+            if (ln_max_mult < ln_vipday_acc)
             {
-                ln_max_mult = Models.GAccParam.vipday_acc;
+                ln_max_mult = ln_vipday_acc;
             }
             Logger.WriteTxtLog(string.Format("会员日积分处理完成,GAccParam.vipday_acc:{0},isvipday:{1},ln_max_mult:{2},ls_double:{3}", Models.GAccParam.vipday_acc, isvipday, ln_max_mult, ls_double), accLogFileName);
         

@@ -86,6 +86,18 @@ public class NorraNixTests
         Assert.Equal(points, r.ln_vip_acc_amount);
     }
 
+    [Fact]
+    public void MemberDayMultiplierStillAppliesAfterAReceiptOnAnotherDay()
+    {
+        Rules();
+        GAccParam.vipday_acc = 3;
+        Assert.Equal(5m, Compute(new List<t_rm_saleflow> { Line("0101", 2, 25, Wednesday) }, new List<t_rm_payflow> { Pay("RMB", 50) }).ln_vip_acc_amount);
+        GAccParam.vipday_mode = "2";
+        GAccParam.vipday_value = "00010203040506";   // every day of the week is a member day
+        var r = Compute(new List<t_rm_saleflow> { Line("0101", 2, 25, Wednesday) }, new List<t_rm_payflow> { Pay("RMB", 50) });
+        Assert.Equal(15m, r.ln_vip_acc_amount);
+    }
+
     [Theory]
     [InlineData("1", "1", false)]  // member who doesn't collect points, recording on: refused
     [InlineData("1", "0", true)]   // recording off: calculated, no points
