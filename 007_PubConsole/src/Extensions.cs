@@ -353,7 +353,7 @@ namespace PubConsole
         {
             using (var md5 = new MD5CryptoServiceProvider())
             {
-                byte[] buffer = md5.ComputeHash(Encoding.ASCII.GetBytes(text));
+                byte[] buffer = md5.ComputeHash(Encoding.UTF8.GetBytes(text));
                 StringBuilder sb = new StringBuilder();
                 for (int i = 0; i < buffer.Length; i++)
                 {

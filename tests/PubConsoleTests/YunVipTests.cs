@@ -95,5 +95,13 @@ namespace PubConsoleTests
             ReVipInfoDTO forged = bll.CardSmallAmtByRMB("V001", "O2", 5m, CardSmallAmtType.Pay, "1001", "oper");
             Assert.Equal(401, forged.returnCode);
         }
+
+        /// <summary>The string MD5 extension hashes the UTF-8 bytes, upper-case hex, as the member signature (GetMD5) does.</summary>
+        [Fact]
+        public void MD5_OfChineseTextIsThatOfItsUtf8Bytes()
+        {
+            Assert.Equal("252CAAF2132528F3632FD3A0D8DADA38", "促销".MD5());
+            Assert.Equal("9AACC1C5C22B23A1DA7BA01D66CAC7ED", "特价".MD5());
+        }
     }
 }
