@@ -194,13 +194,7 @@ namespace PubConsole
         /// <returns></returns>
         public override System.Data.DataTable GetDetailsBySheetNo(String strSheetNo)
         {
-            StringBuilder strSql = new StringBuilder();
-            strSql.Append(@"select flow_id,sheet_no,");
-            strSql.Append(@"pay_way,(select top 1 pay_name from t_bd_payment_info t where t.pay_way=t_rm_payin_detail.pay_way and t.pay_flag IN('0','1')) as pay_name,");
-            strSql.Append(@"amount,par_value,rate,(par_value*rate) as rmb_value,memo,");
-            strSql.Append(@"casher_id,(select top 1 oper_name from t_sys_operator t where t.oper_id=t_rm_payin_detail.casher_id) as casher_name ");
-            strSql.AppendFormat(@" from t_rm_payin_detail where sheet_no='{0}' ", EscapeSql(strSheetNo));
-            return SpCont.SParam.dbHelper.GetData(strSql.ToString());
+            return GetDetaiByPlanNo(strSheetNo);
         }
         //获取大概建规则
         public string  GetRuleNmae(string rule_no,string range_flag)

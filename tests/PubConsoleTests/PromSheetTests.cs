@@ -159,6 +159,15 @@ namespace PubConsoleTests
             Assert.Contains(para, d);
         }
 
+        /// <summary>The sheet's details read through the base type (BaseSheetBll.GetDataBySheetNo) are the plan's detail lines.</summary>
+        [Fact]
+        public void SheetDetails_AreThePlansDetailLines()
+        {
+            _db.ExecuteSql("insert into t_pub_plan_detail(plan_no, row_id, rule_para, rule_val) values('P1', 1, 'ITEM1', 'I1')");
+            DataTable d = new PromSheetMasterBll().GetDataBySheetNo("P1");
+            Assert.Equal("ITEM1|I1", d.Rows[0]["rule_para"] + "|" + d.Rows[0]["rule_val"]);
+        }
+
         /// <summary>A merged special price (MA) by brand keeps the price box (价格) under P.</summary>
         [Fact]
         public void MergedPricePlan_KeepsItsPrice()
