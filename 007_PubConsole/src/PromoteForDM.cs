@@ -137,10 +137,9 @@ namespace PubConsole
                             pro_dm.DtCond.DefaultView.Sort = "qty desc";
                             if (pro_dm.DtCond.DefaultView.Count > 0)
                             {
-                                decimal sumQty = SISString.TryDec(pro_dm.DtCond.DefaultView[0]["qty"]);
-                                // startRangeQty can only exceed the chosen tier's qty once it
-                                // passes the top tier; with over_nodis set, units beyond it keep
-                                // their price.
+                                decimal sumQty = SISString.TryDec(pro_dm.DtCond.Compute("max(qty)", ""));
+                                // sumQty is the top tier's qty; with over_nodis set, units beyond
+                                // it keep their price.
                                 if (startRangeQty > sumQty)
                                 {
                                     if (IsNoQJ)

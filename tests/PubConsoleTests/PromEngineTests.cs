@@ -258,6 +258,17 @@ namespace PubConsoleTests
             Assert.Equal((decimal)total, sale.Sum(l => l.sale_money));
         }
 
+        /// <summary>DM per unit (sect_dis) with over_nodis: the 3rd unit, between the tiers 2 and 4, keeps tier 2's rate; only the 5th, past the top tier, keeps its price.</summary>
+        [Fact]
+        public void DM_PerUnit_UnitBetweenTiersTakesTheLowerTier()
+        {
+            Plan("DM0000001", "DM", "I", "ITEM1", "I1", "T1", "2", "R1", "0.9", "T2", "4", "R2", "0.8");
+            _db.ExecuteSql("update t_pub_plan_master set sect_dis = '1', over_nodis = '1' where plan_no = 'DM0000001'");
+            var sale = new List<t_rm_saleflow> { Line("I1", 10, 5) };
+            new OperBll(new OperState()).FullAmtTOT("000", sale, "");
+            Assert.Equal(new[] { 10m, 9m, 9m, 8m, 10m }, sale.Select(l => l.sale_money).ToArray());
+        }
+
         /// <summary>Runs the engine with the selection window on, confirming each pop-up once (the gift dialog FrmSend cancelled unless confirm).</summary>
         List<string> PopSel(Action run, bool confirm = true)
         {
