@@ -175,7 +175,7 @@ namespace Jalvino.SQ10.Core
         /// <summary>
         ///     序列化
         /// </summary>
-        /// <param name="srcData">原数据，可以是单个/列表、字典数据实体（JSON对象或JSON对象数组）</param>
+        /// <param name="srcData">原数据，可以是单个、字典数据实体（JSON对象）；列表等不成JSON对象的数据返回空JObject</param>
         public static JObject Serialize(object srcData)
         {
             if (srcData == null) return null;
