@@ -72,7 +72,12 @@ INSERT INTO t_rm_posflow (pos_no, flow_no, branch_no, oper_id, vip_no, oper_date
   VALUES ('P0003', '0002202612010001', '0002', '1001', '', '2026-12-01 23:59:30', '01', NULL, '', '2234');
 INSERT INTO t_rm_possale (pos_no, flow_id, item_no, sale_price, source_price, sale_qnty, sale_money, pref_amt, sell_way, sale_man, counter_no, spec_flag, spec_sheet_no, ot_spec_sheet_no)
   VALUES ('P0003', 1, '6901', 3.5, 3.5, 1, 3.5, 0, 'A', 'S01', 'C1', '', '', '');
-INSERT INTO t_rm_pos_account VALUES ('0002', '01', '1001', 1, '2026-12-01', '2026-12-01 08:00', '2026-12-01 23:59', 7.25, 7.5, '1');");
+INSERT INTO t_rm_pos_account VALUES ('0002', '01', '1001', 1, '2026-12-01', '2026-12-01 08:00', '2026-12-01 23:59', 7.25, 7.5, '1');
+-- One shift at branch 0003 paid in cash and by card, with 2 of change.
+INSERT INTO t_bd_payment_info VALUES ('CHG', N'找零', '0', 1, '01');
+INSERT INTO t_rm_shift_daysum VALUES ('0003', '2026-12-01', '1001', '2', 'A', 'RMB', 'RMB', 10, 10, '', '2026-12-01');
+INSERT INTO t_rm_shift_daysum VALUES ('0003', '2026-12-01', '1001', '2', 'A', 'SAV', 'RMB', 5, 5, '', '2026-12-01');
+INSERT INTO t_rm_shift_daysum VALUES ('0003', '2026-12-01', '1001', '2', 'A', 'CHG', 'RMB', 2, 2, '', '2026-12-01');");
                 _seeded = true;
             }
         }
@@ -167,6 +172,16 @@ INSERT INTO t_rm_pos_account VALUES ('0002', '01', '1001', 1, '2026-12-01', '202
         {
             var rows = QueryDay("SaleManSaleCommissionService", new JObject { ["branch_no"] = "0002" });
             Assert.Equal(3.5m, (decimal)rows.Single()["sale_money"]);
+        }
+
+        [Fact]
+        public void ShiftChangeCountsOnceInTheTotals()
+        {
+            var param = new JObject { ["branch_no"] = "0003", ["beginDate"] = "2026-12-01 00:00:00", ["endDate"] = "2026-12-01 23:59:59" };
+            var grid = Call("RptCDKDailyShiftService:Query", new JObject { ["param"] = param, ["beginPosition"] = 1, ["endPosition"] = 100 });
+            Assert.Equal(2, ((JArray)grid["rows"]).Count);
+            Assert.Equal(2m, (decimal)grid["footer"][0]["sale_amount_o"]);
+            Assert.Equal(17m, (decimal)grid["footer"][0]["sale_amount_y"]);
         }
 
         [Fact]

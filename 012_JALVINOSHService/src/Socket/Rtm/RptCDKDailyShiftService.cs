@@ -214,11 +214,19 @@ FROM   (SELECT t_rm_shift_daysum.shift_no                       AS shift_no,
         }
         /// <summary>
         /// Totals cover the money columns of the outer select, with ISNULL giving 0 when no rows
-        /// match.
+        /// match. A shift's CHG and SHC totals stand on each of its payment rows, so they, and the
+        /// CHG part of sale_amount_y, are summed once per shift.
         /// </summary>
         protected override string GetSumSqlString( Dictionary<string, JToken> conditions)
         {
-            return string.Format("ISNULL(SUM(sale_amount_o),0) sale_amount_o ,ISNULL(SUM(sale_amount_c),0) sale_amount_c ,ISNULL(SUM(sale_amount_y),0) sale_amount_y ,ISNULL(SUM(sale_amount_no),0) sale_amount_no,ISNULL(SUM(payin_amount),0) payin_amount");
+            var filter = string.Empty;
+            if (conditions.ContainsKey("filter"))
+            {
+                filter = conditions["filter"].ToObject<string>();
+            }
+            filter = string.IsNullOrWhiteSpace(filter) ? "" : string.Format("AND {0}", filter);
+            var oncePerShift = "ISNULL((SELECT SUM({0}) FROM (SELECT DISTINCT branch_no, oper_date, cashier_id, shift_no, {0} FROM det WHERE 1 = 1 {1}) shifts),0)";
+            return string.Format("{0} sale_amount_o ,{1} sale_amount_c ,ISNULL(SUM(sale_amount_no),0) + {0} sale_amount_y ,ISNULL(SUM(sale_amount_no),0) sale_amount_no,ISNULL(SUM(payin_amount),0) payin_amount", string.Format(oncePerShift, "sale_amount_o", filter), string.Format(oncePerShift, "sale_amount_c", filter));
         }
         /// <summary>
         /// Returns a comma-separated list of outer-select columns as one string rather than a
