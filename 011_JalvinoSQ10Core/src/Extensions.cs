@@ -385,7 +385,7 @@ namespace Jalvino.SQ10.Core
         /// <returns></returns>
         public static T To<T>(this DataRow row, string key, T defaultValue = default(T))
         {
-            // Gives default(T) when the row is detached, the column is missing or the value is
+            // Gives defaultValue when the row is detached, the column is missing or the value is
             // DBNull.
             if (row.Table != null && row.Table.Columns.Contains(key))
             {
@@ -404,7 +404,7 @@ namespace Jalvino.SQ10.Core
                     return JToken.FromObject(value).ToObject<T>();
                 }
             }
-            return default(T);
+            return defaultValue;
         }
 
         /// <summary>

@@ -69,4 +69,14 @@ public class SQ10CoreTests
         Assert.Equal("C9", table.Rows[0].To<List<Member>>("members")[0].card_id);
         Assert.Equal(0, "abc".TryConvertWithCore(typeof(int))); // unparseable text gives the default it asks for
     }
+
+    [Fact]
+    public void RowToGivesTheCallersDefaultForAMissingColumnOrDBNull()
+    {
+        var table = new System.Data.DataTable();
+        table.Columns.Add("qty", typeof(int));
+        table.Rows.Add(System.DBNull.Value);
+        Assert.Equal(7, table.Rows[0].To<int>("qty", 7));
+        Assert.Equal(7, table.Rows[0].To<int>("price", 7));
+    }
 }
