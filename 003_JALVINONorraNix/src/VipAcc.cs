@@ -383,15 +383,15 @@ namespace JALVINO.NorraNix
             ls_birth = vipInfo.birthday.ToString("MMdd");
             if (ls_year == "农历")
             {
-                // The month flag is tested inside the exact day match. It can therefore only be
-                // set on the birthday itself, and only when pos_vip_birthmonth is 1.
+                // The day flag needs the exact birthday. The month flag is set on any day of the
+                // birthday month, and only when pos_vip_birthmonth is 1.
                 if (sheetDate == ls_birth)
                 {
                     ls_birthday_flag = "1";
-                    if (sheetDate.Substring(0,2) == ls_birth.Substring(0, 2) && Models.GAccParam.pos_vip_birthmonth == "1")
-                    {
-                        ls_birthmonth_flag = "1";
-                    }
+                }
+                if (sheetDate.Substring(0,2) == ls_birth.Substring(0, 2) && Models.GAccParam.pos_vip_birthmonth == "1")
+                {
+                    ls_birthmonth_flag = "1";
                 }
                 Logger.WriteTxtLog(string.Format("判断是不是农历生日的那一个月,ls_birthmonth_flag:{0},vipInfo.bth_flag:{1},vipInfo.birthday:{2}", ls_birthmonth_flag, vipInfo.bth_flag, vipInfo.birthday.ToString("yyyy-MM-dd HH:mm:ss")), accLogFileName);
             }
@@ -401,10 +401,10 @@ namespace JALVINO.NorraNix
                 if (ls_currday == ls_birth)
                 {
                     ls_birthday_flag = "1";
-                    if (ls_currday.Substring(0, 2) == ls_birth.Substring(0, 2) && Models.GAccParam.pos_vip_birthmonth == "1")
-                    {
-                        ls_birthmonth_flag = "1";
-                    }
+                }
+                if (ls_currday.Substring(0, 2) == ls_birth.Substring(0, 2) && Models.GAccParam.pos_vip_birthmonth == "1")
+                {
+                    ls_birthmonth_flag = "1";
                 }
                 Logger.WriteTxtLog(string.Format("判断是不是公历生日的那一个月,ls_birthmonth_flag:{0},vipInfo.bth_flag:{1},vipInfo.birthday:{2}", ls_birthmonth_flag, vipInfo.bth_flag, vipInfo.birthday.ToString("yyyy-MM-dd HH:mm:ss")), accLogFileName);
             }

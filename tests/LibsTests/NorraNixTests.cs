@@ -87,6 +87,17 @@ public class NorraNixTests
     }
 
     [Fact]
+    public void BirthdayMonthMultiplierAppliesOnOtherDaysOfTheMonth()
+    {
+        Rules();
+        GAccParam.pos_vip_birthmonth = "1";
+        GAccParam.pos_vip_birthmonth_v = "3";
+        // Birthday is 1 June; the receipt is on 15 June.
+        var r = Compute(new List<t_rm_saleflow> { Line("0101", 2, 25, new DateTime(2025, 6, 15)) }, new List<t_rm_payflow> { Pay("RMB", 50) });
+        Assert.Equal(15m, r.ln_vip_acc_amount);
+    }
+
+    [Fact]
     public void MemberDayMultiplierStillAppliesAfterAReceiptOnAnotherDay()
     {
         Rules();
