@@ -865,6 +865,7 @@ namespace JALVINO.NorraNix
                                 // A pv line tied to a spec_sheet_no is marked, so that it is
                                 // skipped when pos_vipprice_point is 1 and pos_vip_spec_price is
                                 // 0.
+                                li_vippricepoint = 0;
                                 if (!string.IsNullOrEmpty(saleflow.spec_flag) && saleflow.spec_flag.ToLower() == "pv" && !string.IsNullOrEmpty(saleflow.spec_sheet_no))
                                 {
                                     li_vippricepoint = 1;//特价不积分
@@ -1124,6 +1125,7 @@ namespace JALVINO.NorraNix
                                     {
                                         continue;
                                     }
+                                    li_vippricepoint = 0;
                                     if (!string.IsNullOrEmpty(saleflow.spec_flag) && saleflow.spec_flag.ToLower() == "pv" && !string.IsNullOrEmpty(saleflow.spec_sheet_no))
                                     {
                                         li_vippricepoint = 1;//特价不积分

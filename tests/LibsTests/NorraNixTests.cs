@@ -148,6 +148,20 @@ public class NorraNixTests
         Assert.Equal(3m, r.ln_vip_acc_amount);
     }
 
+    [Theory]
+    [InlineData("1")]   // by amount
+    [InlineData("0")]   // by item
+    public void MemberPriceLineAfterOneOnAPriceSheetStillEarns(string consumeType)
+    {
+        Rules();
+        GAccParam.ls_consume_type = consumeType;
+        GAccParam.ls_vip_spce_price = "0";   // member-price lines on a price sheet earn nothing
+        var onSheet = Line("0101", 1, 20, Wednesday); onSheet.spec_flag = "pv"; onSheet.spec_sheet_no = "PV01"; onSheet.vip_acc_num = 1;
+        var plain = Line("0101", 1, 30, Wednesday); plain.spec_flag = "pv"; plain.vip_acc_num = 1;
+        var r = Compute(new List<t_rm_saleflow> { onSheet, plain }, new List<t_rm_payflow> { Pay("RMB", 50) });
+        Assert.Equal(30m, r.ln_vip_amount);
+    }
+
     public static IEnumerable<object[]> Refused()
     {
         yield return new object[] { "not initialised", false, new List<t_rm_payflow> { Pay("RMB", 50) }, "V001" };
