@@ -1199,7 +1199,7 @@ namespace JALVINO.NorraNix
                                         }
                                         else
                                         {
-                                            result.ln_vip_acc_amount -= ln_qty * ln_vipacc_num * ln_max_mult * (ln_pay_amount / ln_total_amount);
+                                            result.ln_vip_acc_amount -= ln_qty * ln_vipacc_num * ln_number * (ln_pay_amount / ln_total_amount);
                                         }
                                         result.ln_vip_amount -= ln_amount;
                                     }

@@ -162,6 +162,20 @@ public class NorraNixTests
         Assert.Equal(30m, r.ln_vip_amount);
     }
 
+    [Fact]
+    public void ReturnPerItemInATimeSlotWithPartPointPaymentTakesTheSlotMultiplier()
+    {
+        Rules();
+        GAccParam.ls_consume_type = "0";   // by item
+        GAccParam.payway_integral = "1";
+        GAccParam.listPriceFlow.Add(new t_pc_price_flow { item_no = "ALL", branchlist = "0001", num1 = 3 });
+        var back = Line("0101", 1, 50, Wednesday); back.sell_way = 'B'; back.vip_acc_num = 10;
+        var cash = Pay("RMB", 30); cash.sale_amount = 50; cash.is_integral = "1";
+        var card = Pay("CRD", 20); card.sale_amount = 50;
+        // 1 x 10 points, slot x3, 30 of 50 paid with point-earning money.
+        Assert.Equal(-18m, Compute(new List<t_rm_saleflow> { back }, new List<t_rm_payflow> { cash, card }).ln_vip_acc_amount);
+    }
+
     public static IEnumerable<object[]> Refused()
     {
         yield return new object[] { "not initialised", false, new List<t_rm_payflow> { Pay("RMB", 50) }, "V001" };
