@@ -87,6 +87,18 @@ namespace MallServiceTests
                 new object[] { row.flow_no, row.branch_no, row.lottery_activity_id, row.git_value, row.order_amount, row.upload_flag });
         }
 
+        [Fact]
+        public void Sale_RuleNotReadable_ReturnsItsErrorInsteadOfThrowing()
+        {
+            var service = new LotteryServiceV3();
+            service.InvokePrepared += o => Rule(2, "{\"no\":\"6901\"}"); // one condition, not a list: Json.NET's message quotes {"name":"value"}
+
+            MInvokeResult result = service.Invoke(Order("F1"));
+
+            Assert.False(result.Success);
+            Assert.StartsWith("Cannot deserialize the current JSON object (e.g. {", result.Message);
+        }
+
         static RewardLose Lose(string flowNo, long activity)
         {
             return new RewardLose() { flow_no = flowNo, card_id = "C1", openid = "o1", lottery_activity_id = activity, git_value = 2 };

@@ -101,7 +101,10 @@ namespace JALVINO.Mall.Service.Util
         {
             if (datePrefix)
                 _cache.AppendFormat("[{0}] ", DateTime.Now);
-            _cache.AppendFormat(msg, args);
+            if (args.Length == 0)
+                _cache.Append(msg);
+            else
+                _cache.AppendFormat(msg, args);
             if (newLine)
                 _cache.Append(Environment.NewLine);
         }
