@@ -120,7 +120,7 @@ namespace BizScaleLib.Scales
             string[] arr = weigthInfoStr.Split(',');
             if (arr.Length >= 6)
             {
-                netWeight = double.Parse(arr[4]);
+                netWeight = double.Parse(arr[4].Trim().Split(' ')[0]);
                 if (arr[2] == "->0<-")
                 {
                     state = 3;
@@ -137,7 +137,7 @@ namespace BizScaleLib.Scales
                 {
                     state = 4;
                 }
-                tare = Math.Abs(decimal.Parse(arr[5]));
+                tare = Math.Abs(decimal.Parse(arr[5].Trim().Split(' ')[0]));
             }
             
             return state;
@@ -159,7 +159,7 @@ namespace BizScaleLib.Scales
             _resultCode = OPO_GetResult(wtInfo);
             string weigthInfoStr = wtInfo.ToString();
             string[] arr = weigthInfoStr.Split(',');
-            tare = arr.Length >= 6 ? decimal.Parse(arr[5]) : 0;
+            tare = arr.Length >= 6 ? decimal.Parse(arr[5].Trim().Split(' ')[0]) : 0;
             return _resultCode = 1 == _resultCode ? 0 : 1;
         }
         #endregion instance methods

@@ -5,7 +5,8 @@
    directory), written by the tester. OPO_Open succeeds when that file exists. The scale keeps its own zero
    and tare; capacity 15 kg, outside 0..15 kg the device field is 'F' (over range) with the signed weight.
    OPO_GetResult writes "device,stability,zero,direction,net,tare" ("->0<-" in the zero field at zero),
-   numbers without units as the caller parses them, at most 255 characters (the caller's buffer holds 256). */
+   net and tare each a number and its unit as the SDK gives them ("003.315 kg"), at most 255 characters (the
+   caller's buffer holds 256). */
 #include <stdio.h>
 #include <stdlib.h>
 
@@ -50,7 +51,7 @@ int OPO_GetResult(char *weightInfo)
     double gross, net;
     if (!is_open || !read_gross(&gross)) return 0;
     net = gross - tare;
-    snprintf(weightInfo, 256, "%c,S,%s,,%g,%g", (gross < 0 || gross > 15) ? 'F' : 'S',
+    snprintf(weightInfo, 256, "%c,S,%s,,%07.3f kg,%07.3f kg", (gross < 0 || gross > 15) ? 'F' : 'S',
              (gross >= 0 && gross <= 15 && net == 0) ? "->0<-" : "", net, tare);
     return 1;
 }
