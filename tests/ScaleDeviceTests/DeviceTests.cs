@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using BizScaleLib;
+using BizScaleLib.NORMELOR;
 using Xunit;
 
 namespace ScaleDeviceTests
@@ -117,6 +118,13 @@ namespace ScaleDeviceTests
             File.WriteAllText(Path.Combine(dir, "weight.txt"), "0");
             scale.Tare();
             scale.Close();
+        }
+
+        [Fact]
+        public void LabelPriceFromThePricePer100gIsForTheWeight()
+        {
+            Product product = new Product("1", "Apple", "", "", 0.5, 0.5, 0, 0.5, 0, 0, new UnitPriceUnit(100, "g", 2.5, true));
+            Assert.Equal(12.5, product.Price);
         }
 
         [Fact]

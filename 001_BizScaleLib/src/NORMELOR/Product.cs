@@ -233,8 +233,8 @@ namespace BizScaleLib.NORMELOR
                     return _price;
                 else if (_unitPrice > 0 && _weight >= 0)
                     return Math.Round(_unitPrice * _weight, 2);
-                else if(_unitPriceUnit.UnitPrice > 0)
-                    return Math.Round(_unitPriceUnit.UnitPrice / _unitPriceUnit.Unit * 1000, 2);
+                else if(_unitPriceUnit.UnitPrice > 0 && _weight >= 0)
+                    return Math.Round(_unitPriceUnit.UnitPrice / _unitPriceUnit.Unit * 1000 * _weight, 2);
                 else
                     return 0.0;
             
