@@ -140,6 +140,17 @@ namespace ScaleDeviceTests
             Assert.NotEqual(0, scale.GetTare(out tare));
         }
 
+        [Fact]
+        public void SerialScaleThatGetsNoAnswerReportsIt()
+        {
+            DevicesControler.NORMELOR_DIR1 = DevicesControler.ONE_PLUS_ONE_DLL = Path.Combine(dir, "none");
+            Scale scale = DevicesControler.GetScale(1);
+            decimal tare;
+            Assert.NotEqual(0, scale.Zero());
+            Assert.NotEqual(0, scale.Tare());
+            Assert.NotEqual(0, scale.GetTare(out tare));
+        }
+
         private static void PrintReceiptAndOpenDrawer()
         {
             Printer printer = DevicesControler.GetPrinter(1);

@@ -62,16 +62,18 @@ namespace BizScaleLib.Scales
         {    
             SendCommand(GET_TARE_CMD);    
             tare = _tare;    
-            return 0;    
+            return _tareRespoines;    
         }    
     
         private void SendCommand(object cmd)    
         {    
             byte[] cmdBytes = cmd as byte[];    
+            _zeroRespones = _tareRespoines = NO_ANSWER;
             if (_scalePort != null && _scalePort.IsOpen)    
             {    
+                _waitHandle.Reset();
                 _scalePort.Write(cmdBytes, 0, cmdBytes.Length);    
-                _waitHandle.WaitOne();    
+                _waitHandle.WaitOne(ANSWER_TIMEOUT);    
             }    
         }    
     
@@ -104,6 +106,8 @@ namespace BizScaleLib.Scales
         const byte REC_DESC_PART_LEN = 5;    
         const byte CRC_PART_LEN = 2;    
         const byte EROR_FLAG = 0xC0;
+        const byte NO_ANSWER = 0xFF;
+        const int ANSWER_TIMEOUT = 3000; // ms
         
         const string UNDER_FLOW_FLAG = "UL"; 
         const string OVER_FLOW_FLAG = "OL"; 
