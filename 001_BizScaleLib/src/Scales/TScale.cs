@@ -190,6 +190,8 @@ namespace BizScaleLib.Scales
                 ? Double.Parse(Regex.Replace(wtString.Substring(startSet, 6), @"[^\d]*", "")) : _weight;  
             _tare = (wtString.IndexOf(GROSS_FLAG) >= 0) ? 0.0M : _tare;  
             _resultCode = (_weight == 0) ? (int)SCALE_ERROR.ZERO_WEIGHT : _resultCode; 
+            _state = ((int)SCALE_ERROR.ZERO_WEIGHT == _resultCode) ? 3 : ((int)SCALE_ERROR.UNSTABLE == _resultCode) ? 4
+                : ((int)SCALE_ERROR.UNDER_FLOW == _resultCode) ? UNDERLOAD : ((int)SCALE_ERROR.OVER_FLOW == _resultCode) ? OVERLOAD : 0;
             
         }    
     
