@@ -201,6 +201,7 @@ CREATE TABLE t_rm_posflow (
     kz_no         VARCHAR(20)  NULL,
     scs_flag      CHAR(1)      NULL,
     points_flag   CHAR(1)      NULL,
+    other_memo    VARCHAR(100) NULL,
     [timestamp]   TIMESTAMP,
     CONSTRAINT PK_t_rm_posflow PRIMARY KEY (pos_no)
 );
@@ -326,6 +327,14 @@ CREATE TABLE t_vip_fathercard_deduct_flow (
     flow_date      DATETIME       NULL,
     TIME_STAMP     TIMESTAMP,
     CONSTRAINT PK_t_vip_fathercard_deduct_flow PRIMARY KEY (com_no)
+);
+IF OBJECT_ID('t_vip_fathercard_deduct_error') IS NULL
+CREATE TABLE t_vip_fathercard_deduct_error (
+    branch_no VARCHAR(10)   NULL,
+    com_no    NUMERIC(16, 0) NULL,
+    flow_no   VARCHAR(20)   NULL,
+    flow_date DATETIME      NULL,
+    err_info  VARCHAR(8000) NULL
 );
 -- Number of rows of the day (@oper_date) whose FLOW_NO is repeated (DaysumUploadCheckHandler).
 IF OBJECT_ID('sp_check_duplicate_daysum') IS NULL

@@ -148,6 +148,35 @@ namespace SHServiceTests
         }
 
         [Fact]
+        public void VipDeductPaysNoReferrerForAWebOrderWhoseSharerCouldNotBeFetched()
+        {
+            string day = DateTime.Today.AddDays(-8).ToString("yyyy-MM-dd");
+            ShEnv.Run("CREATE PROCEDURE pr_getsheetno @sheet_id VARCHAR(2), @branch_no VARCHAR(4), @v_no VARCHAR(30) OUTPUT AS BEGIN SET @v_no = 'FD0001' END");
+            ShEnv.Run("CREATE PROCEDURE pr_sq_vip_deduct_calculate @oper_date DATETIME, @item_no VARCHAR(20), @sale_money DECIMAL(16,4), @sale_qnty DECIMAL(16,4), @card_id VARCHAR(20), " +
+                      "@card_type VARCHAR(255), @father_card VARCHAR(20), @father_card2 VARCHAR(20), @share_cardid VARCHAR(20) AS BEGIN " +
+                      "SELECT 'PL01' AS plan_no, CAST(10 AS NUMERIC(16,4)) AS deduct_amt, CAST(0.5 AS NUMERIC(16,4)) AS deduct_rate1, CAST(0.1 AS NUMERIC(16,4)) AS deduct_rate2, '1' AS share_flag END");
+            ShEnv.Run("INSERT INTO t_vip_father_card_master (sheet_no, approve_flag) VALUES ('FM-WX', '1');" +
+                      "INSERT INTO t_vip_father_card_info (card_no, level_no, father_no) VALUES ('V-WX', '1', 'F-WX');" +
+                      $"INSERT INTO t_rm_posflow (pos_no, flow_no, branch_no, vip_no, oper_date, other_memo) VALUES ('P-WX-1', 'FL-WX-1', '0001', 'V-WX', '{day}', '微订单:WXORDER00000000000000001');" +
+                      "INSERT INTO t_rm_possale (pos_no, flow_id, item_no, sale_qnty, sale_money, sell_way) VALUES ('P-WX-1', 1, 'WX-ITEM', 1, 10, 'A')");
+            string address = EVMETOREngine.Instance.Config.ServerAddress;
+            EVMETOREngine.Instance.Config.ServerAddress = "http://127.0.0.1:" + Shared.Ports.Free();
+            try
+            {
+                EVMETOREngine.Instance.Container.Get<VipDeductHandler>().VipDeductUpload(day, day);
+            }
+            finally
+            {
+                EVMETOREngine.Instance.Config.ServerAddress = address;
+                ShEnv.Run("DELETE FROM t_vip_father_card_master");
+            }
+
+            // Head office is down, so the web order's sharer is unknown: its referrer must not be paid instead.
+            Assert.Equal(0, Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_vip_fathercard_deduct_flow WHERE flow_no = 'FL-WX-1'")));
+            Assert.Equal(1, Convert.ToInt32(ShEnv.Scalar("SELECT COUNT(1) FROM t_vip_fathercard_deduct_error WHERE flow_no = 'FL-WX-1'")));
+        }
+
+        [Fact]
         public void VipDeductCheckJobResendsRowsHeadOfficeLacks()
         {
             string day = DateTime.Today.AddDays(-6).ToString("yyyy-MM-dd");

@@ -173,10 +173,18 @@ namespace JALVINO.SH.Service.Business.Trans
                 // Only lines with a web-order number trigger the HTTP lookup. Numbers are trimmed
                 // and de-duplicated, so one request covers the whole page.
                 List<string> sheetNos = listSales.Where(r => !string.IsNullOrWhiteSpace(r.wxsf_order)).Select(r => r.wxsf_order.Trim()).Distinct().ToList();
+                // Web-order lines whose sharers could not be fetched; each is recorded in the
+                // error table and left unpaid rather than paid to its referrers.
+                List<VipSaleFlowDTO> unfetchedSales = new List<VipSaleFlowDTO>();
                 if (sheetNos.Count > 0)
                 {
                     //获取微信推荐人
                     List<WXOrderShareCard> wxSheet = GetWXOrderShareCard(sheetNos);
+                    if (wxSheet == null)
+                    {
+                        unfetchedSales = listSales.Where(t => !string.IsNullOrWhiteSpace(t.wxsf_order)).ToList();
+                        unfetchedSales.ForEach(t => SaveDeductErrorDB(t.branch_no, t.com_no, t.flow_no, t.flow_date, "获取微订单推荐人失败"));
+                    }
                     if (wxSheet != null && wxSheet.Count > 0)
                     {
                         // A line gets the sharer whose sheet_no and trimmed item_no match it.
@@ -199,15 +207,15 @@ namespace JALVINO.SH.Service.Business.Trans
                 List<VipSaleFlowDTO> sales = listSales.Where(r => !string.IsNullOrWhiteSpace(r.share_cardid)).ToList();
 
                 // When no member on the page has referrer data and no line has a sharer, nothing
-                // can be paid. The page is skipped after moving topNo forward, and no error rows
-                // are written for it.
+                // can be paid. The page is skipped after moving topNo forward, and no other error
+                // rows are written for it.
                 if ((vipInfos == null || vipInfos.Count == 0) && sales.Count == 0)
                 {
                     topNo = listSales.Max(r => r.com_no);
                     continue;
                 }
 
-                foreach (var sale in listSales)
+                foreach (var sale in listSales.Except(unfetchedSales))
                 {
                     VipDeductCalculateDTO dto = new VipDeductCalculateDTO();
                     dto.oper_date = sale.oper_date;
@@ -452,7 +460,7 @@ namespace JALVINO.SH.Service.Business.Trans
         /// <returns></returns>
         private List<WXOrderShareCard> GetWXOrderShareCard(List<string> sheetNos)
         {
-            List<WXOrderShareCard> retList = new List<WXOrderShareCard>();
+            List<WXOrderShareCard> retList = null;
             try
             {
                 // The request body is the list of order numbers.
@@ -460,13 +468,13 @@ namespace JALVINO.SH.Service.Business.Trans
 
                 if (response != null && response.Success)
                 {
-                    retList = response.GetResponseData<List<WXOrderShareCard>>();
+                    retList = response.GetResponseData<List<WXOrderShareCard>>() ?? new List<WXOrderShareCard>();
                 }
             }
             catch (Exception e)
             {
-                // Any failure is logged and an empty list returned. The caller then treats every
-                // line on the page as having no sharer.
+                // A failed request is logged. It and a refused answer both return null, which the
+                // caller tells apart from an answer with no sharers and keeps the lines unpaid.
                 Logger.Error("分店获取微订单推荐人失败", e);
             }
 
