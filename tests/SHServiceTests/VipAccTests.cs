@@ -64,6 +64,21 @@ namespace SHServiceTests
         }
 
         [Fact]
+        public void VipAccJobFailsASaleWhoseMemberDataCannotBeCopied()
+        {
+            string dir = CloudMember("V7201", "A7201", "C");
+            // A quantity that is not whole stops the copy of the member record half way.
+            File.WriteAllText(Path.Combine(dir, "members", "V7201.json"), File.ReadAllText(Path.Combine(dir, "members", "V7201.json")).Replace("}", ",\"limitQuantity\":1.5}"));
+            JobsTests.Setting("pos_record_vip", "1");
+            ShEnv.Run("INSERT INTO t_rm_posflow (pos_no, flow_no, branch_no, vip_no, oper_date, points_flag) VALUES ('P-VX0201', 'VA0201', '0001', 'V7201', GETDATE(), '1')");
+
+            new VipAccJob().Execute(null);
+
+            Assert.False(File.Exists(Path.Combine(dir, "orders", "VA0201.json")));
+            Assert.Equal("2", ShEnv.Scalar("SELECT points_flag FROM t_rm_posflow WHERE pos_no = 'P-VX0201'").ToString().Trim());
+        }
+
+        [Fact]
         public void VipAccJobPostsASaleThatHasNoPaymentRow()
         {
             string dir = CloudMember("V7101", "A7101", "B");

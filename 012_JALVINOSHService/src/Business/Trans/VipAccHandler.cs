@@ -446,9 +446,9 @@ namespace JALVINO.SH.Service.Business.Trans
 
         /// <summary>
         /// Creates the vip record when it is null and returns it through ref, so the caller always
-        /// gets an object back even when no data was copied.
+        /// gets an object back even when no data was copied; returns false when the copy failed.
         /// </summary>
-        public void dto2vip(ReMchCommonQueryDecDTO tmpDto, ref t_rm_vip_info vip)
+        public bool dto2vip(ReMchCommonQueryDecDTO tmpDto, ref t_rm_vip_info vip)
         {
             try
             {
@@ -462,12 +462,14 @@ namespace JALVINO.SH.Service.Business.Trans
                     //会员基本信息
                     datainfo2vip(tmpDto.dataInfo, ref vip);
                 }
+                return true;
             }
             catch (Exception e)
             {
-                // The exception is logged and swallowed, so the caller goes on computing points
-                // with a partly filled record.
+                // The exception is logged and false returned, so the caller computes no points
+                // from a partly filled record.
                 Logger.Error("云会员-断网积分上传,会员转换信息异常:" + e.Message, e);
+                return false;
             }
         }
 
@@ -537,7 +539,14 @@ namespace JALVINO.SH.Service.Business.Trans
                                 #region 查询会员账号成功的话，对比数据库和云端会员资料
                                 if (retCommonQueryDTO != null && retCommonQueryDTO.returnCode == 1000)
                                 {
-                                    dto2vip(retCommonQueryDTO, ref vip);
+                                    // A member record that could not be copied fails the sale like a
+                                    // failed lookup above.
+                                    if (!dto2vip(retCommonQueryDTO, ref vip))
+                                    {
+                                        _dbHelper.ExecuteNonQuery("UPDATE t_rm_posflow SET points_flag = '2' WHERE flow_no = @strFlowNo", CommandType.Text, new SqlParameter("@strFlowNo", strFlowNo) { SqlDbType = SqlDbType.VarChar, Size = 20 });
+                                        ret = false;
+                                        continue;
+                                    }
                                 }
                                 #endregion
                             }
