@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using JALVINO.SH.Service;
 using JALVINO.SH.Service.Business.Trans;
 using JALVINO.SH.Service.Jobs;
@@ -30,6 +31,17 @@ namespace SHServiceTests
             new BackgroundUploadJob().Execute(null);
 
             Assert.Contains("910001", Uploaded("Upload"));
+        }
+
+        [Fact]
+        public void FullUploadSendsTheTableAndEnds()
+        {
+            ShEnv.Run($"INSERT INTO t_rm_daysum (FLOW_NO, branch_no, oper_date) VALUES (920001, '0001', '{Yesterday}')");
+
+            var upload = Task.Run(() => EVMETOREngine.Instance.Container.Get<DaysumUploadHandler>().UploadData(false));
+
+            Assert.True(upload.Wait(TimeSpan.FromSeconds(30)), "the full upload kept sending the same rows");
+            Assert.Contains("920001", Uploaded("Upload"));
         }
 
         [Fact]

@@ -100,6 +100,12 @@ namespace JALVINO.SH.Service.Business.Trans
                 // The range is fixed once per run; rows changed later get a time_stamp above
                 // Ending and wait for the next run.
                 this.LoadBreakpointScope();
+                // A full upload sends the whole table, so its range starts below every time_stamp
+                // instead of at the stored breakpoint.
+                if (!incrementUpload)
+                {
+                    this._uploadParameter.Starting = this._emptyTimestamp;
+                }
                 int batchCount = 0;
                 while (true)
                 {
@@ -202,9 +208,9 @@ namespace JALVINO.SH.Service.Business.Trans
                                      select c.GetCSharpType() == typeof(string) ? $"RTRIM([{c.ColumnName}]) AS [{c.ColumnName}]" : $"[{c.ColumnName}] AS [{c.ColumnName}]").ToArray());
             string sql = $"SELECT TOP {EVMETOREngine.Instance.Config.DaysumUploadBatchSize} {columnList} FROM [dbo].[{this._uploadParameter.UploadFlag.TableName}]";
             object parameter = new object();
-            // The range filter applies only to an incremental upload with both bounds non-empty;
-            // otherwise the first batch-size rows of the whole table are read.
-            if (incrementUpload && this._uploadParameter.Starting != null && this._uploadParameter.Starting.Length != 0 && this._uploadParameter.Ending != null && this._uploadParameter.Ending.Length != 0)
+            // The range filter applies whenever both bounds are non-empty, for a full upload as
+            // well, since it is what moves each batch past the one before.
+            if (this._uploadParameter.Starting != null && this._uploadParameter.Starting.Length != 0 && this._uploadParameter.Ending != null && this._uploadParameter.Ending.Length != 0)
             {
                 sql += $" WHERE [{"time_stamp"}] > @start AND [{"time_stamp"}] <= @end";
                 parameter = new
