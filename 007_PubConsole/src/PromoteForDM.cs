@@ -17,8 +17,7 @@ namespace PubConsole
         public bool ExecResultDM(List<t_rm_saleflow> listSaleflow, List<t_rm_promotion_dm> lstPromotDM)
         {
             // isSingDisPlan and IsNoQJ are overwritten on every rule visited, so after the scan
-            // they hold the values of the last rule of the last sale line looked at, not of the
-            // rule that matched.
+            // they hold the values of the last rule visited, not of the rule that matched.
             bool isSingDisPlan = false; //单品促销
             bool IsNoQJ = false;
             List<t_rm_saleflow> listRange = new List<t_rm_saleflow>();
@@ -32,10 +31,12 @@ namespace PubConsole
                     // toward the quantity threshold and never get the discount.
                     if (saleflow.sell_way == "C" || saleflow.promote_flag.Equals("N")) continue;
 
-                    // A line matching more than one rule in ListRange is added to listRange once
-                    // per match and its quantity is counted each time.
+                    // A line matching more than one rule in ListRange is added to listRange and
+                    // counted once, at its first match.
                     foreach (t_rm_plan_master rule in pro_dm.ListRange)
                     {
+                        if (listRange.Contains(saleflow))
+                            break; // 已计入范围 不重复计数
                         if (rule.OnlItems.Count > 0 && !rule.OnlItems.Contains(saleflow.item_no.Trim()))
                             continue; // 指定ONLY货号不匹配 则跳过
 

@@ -258,6 +258,16 @@ namespace PubConsoleTests
             Assert.Equal((decimal)total, sale.Sum(l => l.sale_money));
         }
 
+        /// <summary>DM over the classes 0 and 01 (a class and its sub-class): a line of class 01 matches both, yet its 2 units stay short of T1 3.</summary>
+        [Fact]
+        public void DM_LineInTwoRangesCountsOnce()
+        {
+            Plan("DM0000001", "DM", "C", "CLS1", "0", "CLS2", "01", "T1", "3", "R1", "0.8");
+            var sale = new List<t_rm_saleflow> { Line("I1", 10, 2) };
+            new OperBll(new OperState()).FullAmtTOT("000", sale, "");
+            Assert.Equal(20m, sale.Sum(l => l.sale_money));
+        }
+
         /// <summary>DM per unit (sect_dis) with over_nodis: the 3rd unit, between the tiers 2 and 4, keeps tier 2's rate; only the 5th, past the top tier, keeps its price.</summary>
         [Fact]
         public void DM_PerUnit_UnitBetweenTiersTakesTheLowerTier()
