@@ -384,9 +384,8 @@ namespace PubConsole
                 
                 if (!string.IsNullOrEmpty(objWhere.Gift_type_cond))
                 {
-                    // The text matches the voucher number or the member card, and vouchers with no
-                    // card pass whenever text is given.
-                    strSql.Append(" AND (" + tableName + ".giftcert_no like @gift_type_cond or " + tableName + ".card_id like @gift_type_cond or " + tableName + ".card_id is null) ");
+                    // The text matches the voucher number or the member card.
+                    strSql.Append(" AND (" + tableName + ".giftcert_no like @gift_type_cond or " + tableName + ".card_id like @gift_type_cond) ");
                 }
                 if (objWhere.QValidGift == "1")
                 {

@@ -143,6 +143,18 @@ namespace PubConsoleTests
             Assert.Equal(new[] { "G0008 1", "G0009 5" }, Window<FrmGiftCertMan>("GiftCertMan").Rows.Cast<DataRow>().Select(r => r["giftcert_no"] + " " + r["status"]));
         }
 
+        /// <summary>A search text matches the certificate number or the member card; certificates without a card do not pass it.</summary>
+        [Fact]
+        public void CertificateQuery_TextMatchesTheNumberOrTheCard()
+        {
+            Add("G0010");
+            Add("G0011", card: "VIP1");
+            Func<string, string[]> find = text => new GiftBll(_db).GetGiftCert(new SheetQueryParamsEntity { Gift_class_id = "", Gift_type_cond = text })
+                .Rows.Cast<DataRow>().Select(r => r["giftcert_no"].ToString()).ToArray();
+            Assert.Equal(new[] { "G0011" }, find("G0011"));
+            Assert.Equal(new[] { "G0011" }, find("VIP1"));
+        }
+
         [Fact]
         public void ConvertWindow_CopiesTheValidOldCertificates()
         {
