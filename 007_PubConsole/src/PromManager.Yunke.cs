@@ -636,7 +636,12 @@ namespace PubConsole
                 foreach (var item in file_dialog.FileNames)
                 {
                     //以post方式提交.
-                    UploadFileForYunke(url, item);
+                    string error = UploadFileForYunke(url, item);
+                    if (error.Length > 0)
+                    {
+                        MsgBox.Show("上传失败：" + error);
+                        return;
+                    }
                 }
 
                 MsgBox.Show("操作完成！");
@@ -644,6 +649,9 @@ namespace PubConsole
             }
         }
 
+        /// <summary>
+        /// Posts the file to url. Returns the error text, empty once the server has answered.
+        /// </summary>
         private string UploadFileForYunke(string url, string filePath)
         {
             string result = "";
@@ -711,14 +719,14 @@ namespace PubConsole
                 WebResponse response = request.GetResponse();
                 Stream resStream = response.GetResponseStream();
                 StreamReader sr = new StreamReader(resStream);
-                result = sr.ReadLine();
+                sr.ReadLine();
 
                 resStream.Close();
                 sr.Close();
             }
             catch (Exception ex)
             {
-                result = ex.Message + ex.StackTrace;
+                result = ex.Message;
             }
             finally
             {

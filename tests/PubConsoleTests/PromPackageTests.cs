@@ -94,5 +94,17 @@ namespace PubConsoleTests
             Assert.Equal(File.ReadAllBytes(Path.Combine(pick, "yunke_db.zip")), File.ReadAllBytes(Path.Combine(files, "yunke_db.zip")));
             Assert.Equal("{\"version\":\"20261219\"}", File.ReadAllText(Path.Combine(files, "version.json")));
         }
+
+        /// <summary>With the update centre not answering, the upload reports the failure, not completion.</summary>
+        [Fact]
+        public void YunkeUpload_ReportsAFailedPost()
+        {
+            _http.Dispose();
+            string file = Path.Combine(_appDir, "version.json");
+            File.WriteAllText(file, "{\"version\":\"20261219\"}");
+            _picked = "\"" + file + "\"";
+            OnUi(() => new PromManager().YunkeDBUpload(), Forms.DialogResult.OK);
+            Assert.StartsWith("上传失败：", Assert.Single(_boxes));
+        }
     }
 }
