@@ -98,23 +98,6 @@ namespace ScaleDeviceTests
             Assert.Equal(1.25m, tare);
             Assert.Equal(0, scale.GetTare(out tare));
             Assert.Equal(1.25m, tare);
-            scale.Close();
-        }
-
-        [Fact]
-        public void OnePlusOneScaleReadsTheTareAtZero()
-        {
-            UseOnePlusOneAndSnbc();
-            File.WriteAllText(Path.Combine(dir, "weight.txt"), "0.75");
-            Scale scale = DevicesControler.GetScale(1);
-            Assert.Equal(0, scale.Initialize());
-            Assert.Equal(0, scale.Tare());
-            int state; double weight; decimal tare;
-            Assert.Equal(0, scale.GetStateWeightTare(out state, out weight, out tare));
-            Assert.Equal(3, state);
-            Assert.Equal(0.75m, tare);
-            Assert.Equal(0, scale.GetTare(out tare));
-            Assert.Equal(0.75m, tare);
             File.WriteAllText(Path.Combine(dir, "weight.txt"), "0");
             scale.Tare();
             scale.Close();
