@@ -112,7 +112,7 @@ namespace JALVINO.SH.Service.Business.Trans
                     this.StartTimeCounting();
                     // False only when the schema cannot be read; the run then ends without the
                     // final progress message.
-                    if (!this.LoadUploadData(incrementUpload))
+                    if (!this.LoadUploadData())
                     {
                         return;
                     }
@@ -195,7 +195,7 @@ namespace JALVINO.SH.Service.Business.Trans
         /// Loads the next batch of up to DaysumUploadBatchSize rows and records its size and
         /// highest timestamp; returns false only when the schema is missing.
         /// </summary>
-        protected virtual bool LoadUploadData(bool incrementUpload)
+        protected virtual bool LoadUploadData()
         {
             Table tableSchema = this._dbHelper.GetTableSchema(this._uploadParameter.UploadFlag.TableName);
             string columnList = string.Empty;
